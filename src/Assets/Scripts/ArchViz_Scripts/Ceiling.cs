@@ -1,0 +1,4 @@
+public class Ceiling : BaseObject
+{
+	public ArchRoom room;
+}

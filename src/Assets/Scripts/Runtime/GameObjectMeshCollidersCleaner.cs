@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class GameObjectMeshCollidersCleaner : MonoBehaviour {
+
+    void OnDestroy() {
+        Utils.DestroyHierarchyMeshCollidersMeshes(gameObject);
+    }
+}

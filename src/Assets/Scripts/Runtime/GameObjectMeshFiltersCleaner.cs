@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class GameObjectMeshFiltersCleaner : MonoBehaviour {
+
+    void OnDestroy() {
+        Utils.DestroyHierarchyObjectMeshes(gameObject);
+    }
+}

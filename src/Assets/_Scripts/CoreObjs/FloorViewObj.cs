@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FloorViewObj : MonoBehaviour
+{
+    public FloorView floorView;
+}

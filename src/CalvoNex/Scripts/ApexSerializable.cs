@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace CalvoNex {
+    public interface IApexSerializable {
+        Dictionary<object, string> objectAssetPathMap { get; set; }
+        void OnDeserializeFinished();
+    }
+}

@@ -1,0 +1,5 @@
+public enum RiseOrRun
+{
+    Rise = 0,
+    Run = 1
+}

@@ -1,0 +1,7 @@
+public enum ScaleType
+{
+    Fixed = 0,
+    Free = 1,
+    AspectOverall = 2,
+    AspectFlat = 3
+}

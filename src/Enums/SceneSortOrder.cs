@@ -1,0 +1,5 @@
+public enum SceneSortOrder
+{
+    Recent = 0,
+    Name = 1
+}

@@ -1,0 +1,6 @@
+public enum ServerConnection
+{
+    MasterServer = 0,
+    GameServer = 1,
+    NameServer = 2
+}

@@ -1,0 +1,5 @@
+public enum SideType
+{
+    InnerAndOuter = 0,
+    ForwardAndBackward = 1
+}

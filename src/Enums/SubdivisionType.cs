@@ -1,0 +1,5 @@
+public enum SubdivisionType
+{
+    Smooth = 0,
+    Subdivided = 1
+}

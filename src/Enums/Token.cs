@@ -1,0 +1,27 @@
+public enum Token
+{
+    Undefined = 101,
+    Start = 102,
+    SceneHeader = 103,
+    SceneTail = 104,
+    EndGroup = 105,
+    CurrentStorey = 106,
+    CurrentRoom = 107,
+    CurrentWall = 108,
+    CurrentObject = 109,
+    Storey = 110,
+    Wall = 111,
+    WallVec = 112,
+    Room = 113,
+    Door = 114,
+    Window = 115,
+    EmptyOpening = 116,
+    Object = 117,
+    CurrentWallSideIndex = 118,
+    DefaultWallThicknesses = 119,
+    AutoSaveHeader = 120,
+    AddressProperty = 121,
+    AreaGroup = 122,
+    JSONFile = 123,
+    End = 124
+}

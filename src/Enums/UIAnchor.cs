@@ -1,0 +1,19 @@
+public enum UIAnchor
+{
+    TOPLEFT = 0,
+    TOPCENTER = 1,
+    TOPRIGHT = 2,
+    MIDLEFT = 3,
+    MIDCENTER = 4,
+    MIDRIGHT = 5,
+    BOTTOMLEFT = 6,
+    BOTTOMCENTER = 7,
+    BOTTOMRIGHT = 8,
+    LEFTSTRETCH = 9,
+    CENTERSTRETCH = 10,
+    RIGHTSTRETCH = 11,
+    BOTTOMSTRETCH = 12,
+    MIDSTRETCH = 13,
+    TOPSTRETCH = 14,
+    ALLSTRETCH = 15
+}

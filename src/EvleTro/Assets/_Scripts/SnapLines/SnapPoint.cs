@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class SnapPoint {
+	private Vector3 pt;
+}

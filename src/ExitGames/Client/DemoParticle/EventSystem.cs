@@ -1,0 +1,16 @@
+using UnityEngine;
+using ExitGames.Client.Photon;
+
+namespace ExitGames.Client.GUI
+{
+    #region Helpers
+
+    public enum GizmoType
+    {
+        WireSphere,
+        Sphere,
+        WireCube,
+        Cube
+    }
+    #endregion
+}

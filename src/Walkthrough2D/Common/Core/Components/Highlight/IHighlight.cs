@@ -1,0 +1,11 @@
+namespace Walkthrough2D
+{
+    public interface IHighlight
+    {
+        bool isHighlighted { get; }
+
+        void Show();
+
+        void Hide();
+    }
+}

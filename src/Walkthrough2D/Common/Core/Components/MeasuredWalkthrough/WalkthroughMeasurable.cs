@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Walkthrough2D
+{
+    public interface WalkthroughMeasurable
+    {
+        void Create();
+
+        void Refresh();
+
+        void Destroy();
+    }
+}

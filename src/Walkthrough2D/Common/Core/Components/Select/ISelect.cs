@@ -1,0 +1,11 @@
+namespace Walkthrough2D
+{
+    public interface ISelect
+    {
+        bool isSelected { get; }
+
+        void Show();
+
+        void Hide();
+    }
+}

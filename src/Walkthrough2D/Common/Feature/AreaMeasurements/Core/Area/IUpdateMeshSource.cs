@@ -1,0 +1,9 @@
+namespace Walkthrough2D.AreaModule
+{
+    internal interface IUpdateMeshSource
+    {
+        bool IsValid();
+
+        AreaMesh Get();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using ModularSketcher.UI;
+
+namespace Walkthrough2D.Sketch 
+{
+    public interface Directable
+    {
+        Vector3 direction { get; }
+    }
+}
