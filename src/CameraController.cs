@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DORMETIX.Libraries;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -235,17 +234,8 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 		return currentStorey.ContainsPoint(objPos);
 	}
 
-	public enum RaycastOptions
-	{
-		IgnoreWidgets = 1,
-		IgnoreSelectedObj = 1 << 1,
-		HitFloorPlane = 1 << 2,
-		SnapToWallEnds = 1 << 3
-	}
-
 	public delegate void TapImageFunc(GameObject obj);
 	public delegate bool ActOnFileFunc(string path);
-	public delegate void StandingAtCallback();
 
 	#region Customization (Show / Hide)
 

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using Walkthrough2D.Sketch;
-using WallRollback = SaveLoadManager.SaveData.WallData;
-using static LocalizationManager;
 
 public partial class Wall : BaseObject, Directable
 {

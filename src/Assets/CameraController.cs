@@ -1,23 +1,12 @@
 using System;
 using System.Collections.Generic;
-using ADM;
 using DG.Tweening;
 using Newtonsoft.Json;
-using Photon.Pun;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using IMagicKit.Core.Prefaber;
-using static MaterialSelector;
-using static MaterialMode;
-using static TemplateHandler;
-using static ControlsEditModeChanger;
-using static CustomFileBrowser;
-using static RoofUICanvas;
 using static InputExtension;
 using System.Linq;
-using LicenceManager;
-using SpaceCanvasManager;
 
 public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 {

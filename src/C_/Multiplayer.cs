@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Photon;
 using UnityEngine;
 using System;
-using Apex.Serialization;
 using System.Linq;
 
 /* Core multiplayer script. */

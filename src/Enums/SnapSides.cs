@@ -11,5 +11,7 @@ public enum SnapSides
     TeeBack = 256,
     TeeLeft = 512,
     TeeRight = 1024,
-    TeeFront = 2048
+    TeeFront = 2048,
+    HasRotateSnap = Back | Left | Right | Front,
+    All = HasRotateSnap | ObjectBack | ObjectLeft | ObjectRight | ObjectFront | TeeBack | TeeLeft | TeeRight | TeeFront
 }

@@ -1,5 +1,3 @@
-using Scribe.Network;
-using Scribe.Network.ModelReference;
 using System;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Scene = UnityEngine.SceneManagement.Scene;
-using MeshHelper = VectrosityUtils.MeshHelper;
 using Vectrosity;
 
 namespace Walkthrough2D

@@ -6,7 +6,6 @@ using Debug = UnityEngine.Debug;
 
 namespace Walkthrough2D 
 {
-	using EntityReference = CompoundBase.EntityReference;
 
 	/// <summary>
 	/// This class is responsible for only creating the representation of the windows, it needs the WindowReferences

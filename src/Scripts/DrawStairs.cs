@@ -3,12 +3,10 @@ using System.Linq;
 using UnityEngine;
 using Vectrosity;
 using Walkthrough2D.Sketch;
-using CE = CompoundBaseExtension;
 using Debug = UnityEngine.Debug;
 
 namespace Walkthrough2D 
 {
-	using Entity = CompoundBase.Entity;
 
 	public class DrawStairs : IGenerateWalkthrough2D, IUpdateWalkthrough2D
 	{

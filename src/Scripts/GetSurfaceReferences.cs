@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Walkthrough2D 
 {
-	using EntityReference = CompoundBase.EntityReference;
 
     /// <summary>
     /// This class is responsible for searching the structure target for meshes that refers to a wall or a floor, if none is found, nothing is created.

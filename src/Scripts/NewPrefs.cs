@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Photon.Pun;
 using SimpleJSON;
 using Walkthrough2D;
 using Walkthrough2D.AreaModule;
-using Walkthrough2D.EditorLogic;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CollectionExtensions = MathUtility.CollectionExtensions;
 using System.Linq;
-using CameraUtility;
 using Vectrosity;
 
 public class SnapOpening {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using Parabox.CSG;
 using Math = UnityEngine.Mathf;
 using Random = UnityEngine.Random;
 using Vector3 = UnityEngine.Vector3;

@@ -683,7 +683,7 @@ public partial class Wall : BaseObject, Walkthrough2D.Sketch.Directable {
             obj1 = obj1.nextInStorey;
         }
 
-        Room room = wallVecs[0].room;
+        ArchRoom room = wallVecs[0].room;
         if (room != null && room.isInterior) {
             UndoAction.Add(UndoType.ChangeRoom, room.gameObject, 0, true);
         }
@@ -826,7 +826,7 @@ public partial class Wall : BaseObject, Walkthrough2D.Sketch.Directable {
 
         // if the defining points of the storey ceiling height have changed,
         // update all storey objects etc
-        if (io.storey != null && io.readType != ApexFormat.ReadType.Copy) {
+        if (io.storey != null && io.readType != ReadType.Copy) {
             if (oldCeiling >= newCeilingEst || wall.internalHeight > newCeilingEst) {
                 io.storey.OnCeilingHeightChanged();
             }

@@ -354,7 +354,7 @@ public class SelectionMenuManager : MonoBehaviour
         if (resizeViewHandler.GetGameObject()!=null)
         {
             ObjectInfo info = resizeViewHandler.GetGameObject().GetComponent<ObjectInfo>();
-            if (info != null && info.scaleType == ObjectInfo.ScalingType.StretchAble)
+            if (info != null && info.scaleType == ScaleType.StretchAble)
             {
                 return;
             }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using Esquire;
 using UnityEngine;
 using Walkthrough2D;
 using Walkthrough2D.AreaModule;
 using Walkthrough2D.Sketch;
-using Walkthrough2D.W2DMath;
 	
 public class ArchRoom : BaseObject
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using TDTK;
 using System.Linq;
 using System.Security.Cryptography;
 

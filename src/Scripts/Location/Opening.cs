@@ -219,7 +219,7 @@ public class Opening : System.IComparable<Opening>
 		OpeningSide.UpdateSides(this);
 		if(go != null)
 		{
-			UndoAction.Add(UndoType.CreateOpening, go, BaseFlags.Created, true, null);
+			UndoAction.Add(UndoType.CreateOpening, go, (short)BaseFlags.Created, true, null);
 			MainSystem.recentUpdatedArea.AddOpening(this);
 		}
 	}
@@ -643,7 +643,7 @@ public class Opening : System.IComparable<Opening>
 				this,
 				SideType.ForwardAndBackward
 			);
-			side = (align == WallAlign.ExteriorFacing) 
+			side = (align == WallAlign.ForwardSide) 
 				? invisibleSketchWallSide
 				: sketchSide;
 		}
@@ -852,11 +852,11 @@ public class Opening : System.IComparable<Opening>
 		BaseObject bo = GetBaseObject();
 		if ((updateUndo || UndoAction.isOpen) && !bo.HasBit(BaseFlags.AddedToUndo))
 		{
-			UndoAction.Add(UndoType.DeleteOpening, GetGameObject(), BaseFlags.Deleted, true, null);
+			UndoAction.Add(UndoType.DeleteOpening, GetGameObject(), (short)BaseFlags.Deleted, true, null);
 		}
 		else if (UndoAction.isOpen)
 		{
-			UndoAction.FindCurrentNode(GetGameObject(), BaseFlags.Deleted);
+			UndoAction.FindCurrentNode(GetGameObject(), (short)BaseFlags.Deleted);
 		}
 
 
@@ -901,7 +901,7 @@ public class Opening : System.IComparable<Opening>
 		UndoMultiplayer.instance.RequestOwnershipAndSendLostOwnership(containerGameObject);
 
 		if(undoType != UndoType.Unknown)
-			UndoAction.Add(undoType, containerGameObject, BaseFlags.NO_BIT, true);
+			UndoAction.Add(undoType, containerGameObject, (short)BaseFlags.NO_BIT, true);
 	}
 	public void EndChanging()
 	{

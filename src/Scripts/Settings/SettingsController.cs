@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Collections;
 using TMPro;
-using AccordionUI.CustomUI;
 using AccordionUI;
 
 public class SettingsController : MonoBehaviour

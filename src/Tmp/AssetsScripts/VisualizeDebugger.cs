@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Walkthrough2D.AreaModule;
-using Ellania.Triangulation;
 
 public class VisualDebugger : MonoBehaviour
 {

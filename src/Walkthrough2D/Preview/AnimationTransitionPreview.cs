@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI.Dialogs;
 
 namespace Walkthrough2D.Preview
 {

@@ -2,12 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Parabox.CSG;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-using UI.Dialogs;
 
 namespace Walkthrough2D.Preview
 {

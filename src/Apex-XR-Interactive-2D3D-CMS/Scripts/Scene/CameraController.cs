@@ -489,6 +489,17 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed {
     public bool areaMode { get { return modeStatus == 5; } } 
     public bool is2DMode { get { return sketchMode || previewMode || areaMode; } } 
 
+    // The modeStatus values, as other code names them
+    public const int AERIAL_VIEW_MODE = MenuHelper.AERIAL_MODE;
+    public const int SKETCH_MODE = MenuHelper.SKETCH_MODE;
+    public const int VR_MODE_ON = MenuHelper.VR_MODE;
+    public const int PREVIEW_MODE = MenuHelper.PREVIEW_MODE;
+    public const int AREA_CALC_MODE = MenuHelper.AREA_MODE;
+    public const int modePreview = MenuHelper.PREVIEW_MODE;
+    public static class SofaStatus {
+        public const int onAreaMode = MenuHelper.AREA_MODE;
+    }
+
     // Cached Transform, lazy-get
     Transform _transform;
     public new Transform transform {

@@ -2016,7 +2016,7 @@ public class ObjectInfo : BaseObject, ISelectionObject
             if (io.version >= 4)
             {
                 var modifier = (CurveModifier)io.ReadByte("curveMod");
-                if (modifier == CurveModifier.Unmodified)
+                if (modifier == CurveModifier.None)
                     stairs.SetCurveUnmodified();
                 else if (modifier == CurveModifier.Cornered)
                     stairs.SetCornered();

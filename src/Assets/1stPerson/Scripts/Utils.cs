@@ -26,6 +26,10 @@ public static partial class Utils
 
   #region Logging
 
+  static string logFile = null;       // set on the first write
+  static bool logAppend = false;      // the first write of a run starts a new file
+  static int lastUpdateFrame = -1;    // frame of the last LogUpdate header
+
   public static void LogToFile(string msg)
   {
     if (logFile == null)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine.Networking;
 using System;
 using UnityEngine.SceneManagement;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

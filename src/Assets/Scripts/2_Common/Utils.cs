@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using CrossPt = PolyMesh.CrossPt;
 
 public static partial class Utils
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions.ReorderableList;
+using static UnityEngine.UI.Extensions.ReorderableList;
 
 /// <summary>
 /// Controller for the ADD FLOOR popup UX.

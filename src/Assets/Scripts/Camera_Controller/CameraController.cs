@@ -1,22 +1,9 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using DimensionsNs;
-using PropertyGridNs;
-using SpaceShipJr;
 using System.IO;
-using Dummiesman;
-using acProvider;
-using opennurbs;
-using Siccity.GLTFUtility;
-using UiComponentsNs;
-using enums;
 using UnityEngine.EventSystems;
-using DataModel;
 using UnityEngine.UI;
-using apexForms;
-using ApexComponentsNs;
-using notBoring;
 using TMPro;
 
 /// <summary>

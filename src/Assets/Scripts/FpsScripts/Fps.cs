@@ -20,7 +20,7 @@ public class Fps : MonoBehaviour
              + ", " + SystemInfo.deviceModel
              + ", SF: " + UIHelper.canvasScaleFactor;
         text.text += "\n";
-        if (CameraController.self.logMultiplayer != LogMultiplayerOption.None && Multiplayer.isConnected)
+        if (CameraController.self.logMultiplayer != LogMultiplayer.None && Multiplayer.isConnected)
         {
             text.text += ", player " + PhotonNetwork.player.ID + " " + (Multiplayer.isMaster ? "master" : "slave")
                   + ", stateId " + UndoAction.stateId

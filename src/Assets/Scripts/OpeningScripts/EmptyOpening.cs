@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Token = ApexFormat.Token;
 
 public class EmptyOpening: BaseObject, ISelectionObject
 {

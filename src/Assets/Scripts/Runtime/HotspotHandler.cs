@@ -192,8 +192,8 @@ public class HotspotHandler : MonoBehaviour
                 WallSide firstSide = collidedWallSides[0];
 
                 WhichEnd whichEnd = (Vector3.Distance(firstSide.start, bottomSpherePos) < Vector3.Distance(firstSide.end, bottomSpherePos)) ?
-                                WhichEnd.A : WhichEnd.B;
-                Vector3 end = whichEnd == WhichEnd.A ? firstSide.start : firstSide.end;
+                                WhichEnd.Start : WhichEnd.End;
+                Vector3 end = whichEnd == WhichEnd.Start ? firstSide.start : firstSide.end;
 
                 Vector3 testPosition = targetPos + (planeNormal * distance);
                 Vector3 direction = (end - testPosition).normalized;
@@ -410,10 +410,10 @@ public class HotspotHandler : MonoBehaviour
     static bool AreWallSidesObtuse(WallSide side1, WallSide side2, Vector3 position)
     {
         WhichEnd whichEndSide1 = (Vector3.Distance(side1.start, position) < Vector3.Distance(side1.end, position)) ?
-                        WhichEnd.A : WhichEnd.B;
+                        WhichEnd.Start : WhichEnd.End;
 
         WhichEnd whichEndSide2 = (Vector3.Distance(side2.start, position) < Vector3.Distance(side2.end, position)) ?
-                        WhichEnd.A : WhichEnd.B;
+                        WhichEnd.Start : WhichEnd.End;
 
         Vector3 directionSide1 = side1.GetDirection(whichEndSide1);
         Vector3 directionSide2 = side2.GetDirection(whichEndSide2);

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Vectrosity;
 using System.Linq;
-using static Walkthrough2D.Sketch.ObjectTypes;
 using Walkthrough2D.Sketch;
 using UnityEngine.PostProcessing;
 

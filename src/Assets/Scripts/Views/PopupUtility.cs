@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;

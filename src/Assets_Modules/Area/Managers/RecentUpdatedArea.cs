@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Walkthrough2D.ArchOpening;
 using HasChangedRooms = Walkthrough2D.ArchOpening.HasChangedInternalRooms;
 
 namespace Walkthrough2D.AreaModule
@@ -80,7 +79,7 @@ namespace Walkthrough2D.AreaModule
             }
         }
 
-        public void AddOpening(ArchOpening.Opening opening)
+        public void AddOpening(Opening opening)
         {
             AddAreaMesh(opening.oSides[0].areaMesh);
             AddAreaMesh(opening.oSides[1].areaMesh);

@@ -1,5 +1,3 @@
-using Walkthrough2D.ArchOpening;
-using Walkthrough2D.SceneElements;
 using UnityEngine;
 
 namespace Walkthrough2D.AreaModule

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using StoreyElement = Walkthrough2D.SceneElements.StoreyElement;
 
 namespace Walkthrough2D.AreaModule
 {

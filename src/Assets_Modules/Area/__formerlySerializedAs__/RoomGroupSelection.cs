@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Walkthrough2D.SceneElements;
-using ArchOpening = Walkthrough2D.ArchOpening;
 using UnityEngine;
-using StoreyElement = Walkthrough2D.SceneElements.StoreyElement;
 
 namespace Walkthrough2D.AreaModule
 {
@@ -84,10 +81,10 @@ namespace Walkthrough2D.AreaModule
 
             var perimeterWalls = GetGroupPerimeterWalls(selectingGroup);
 
-            var externalPerimeterWalls = new HashSet<ArchOpening.Wall>(selected.sceneElement.floor.GetPerimeterWalls());
+            var externalPerimeterWalls = new HashSet<Wall>(selected.sceneElement.floor.GetPerimeterWalls());
             var alteredRoom = selected.sceneElement.floor;
 
-            var externalExlcudedPerimeterWalls = new HashSet<ArchOpening.Wall>();
+            var externalExlcudedPerimeterWalls = new HashSet<Wall>();
             foreach (var perimWall in externalPerimeterWalls)
             {
                 foreach (var keyPair in perimeterWalls)
@@ -149,7 +146,7 @@ namespace Walkthrough2D.AreaModule
             FindOverridenSelection(selectingGroup);
         }
 
-        private void HandlePerimeterWalls(ArchOpening.Wall wall, ArchOpening.WallSide side, ArchOpening.WallSide otherSide)
+        private void HandlePerimeterWalls(Wall wall, WallSide side, WallSide otherSide)
         {
             AddWallOpenings(related,
                 wall,
@@ -168,7 +165,7 @@ namespace Walkthrough2D.AreaModule
             }
         }
 
-        private void HandleIncludedWall(ArchOpening.Wall wall, bool isSelecting, ArchOpening.WallSide selectingSide, ArchOpening.WallSide externalSide)
+        private void HandleIncludedWall(Wall wall, bool isSelecting, WallSide selectingSide, WallSide externalSide)
         {
             if (isSelecting)
             {
@@ -216,8 +213,8 @@ namespace Walkthrough2D.AreaModule
 
         private static void AddAcquiredSides(HashSet<AreaMesh> set,
             SideType sideType,
-            ArchOpening.WallSide selectingSide,
-            ArchOpening.WallSide externalSide)
+            WallSide selectingSide,
+            WallSide externalSide)
         {
             if (sideType == SideType.MIDDLE || sideType == SideType.OUTSIDE)
             {
@@ -233,9 +230,9 @@ namespace Walkthrough2D.AreaModule
         private static void GetUnrelatedSides(
             HashSet<AreaMesh> related,
             HashSet<AreaMesh> unrelated, 
-            ArchOpening.Wall wall, 
-            ArchOpening.WallSide selectingSide, 
-            ArchOpening.WallSide externalSide)
+            Wall wall, 
+            WallSide selectingSide, 
+            WallSide externalSide)
         {
             if (!related.Contains(selectingSide.areaMesh))
             {
@@ -323,9 +320,9 @@ namespace Walkthrough2D.AreaModule
         }
 
         private void AddWallOpenings(HashSet<AreaMesh> set,
-            ArchOpening.Wall wall,
-            ArchOpening.WallSide inside, 
-            ArchOpening.WallSide outside,
+            Wall wall,
+            WallSide inside, 
+            WallSide outside,
             SideType doorType,
             SideType windowType)
         {
@@ -373,7 +370,7 @@ namespace Walkthrough2D.AreaModule
         }
 
         private static void AddIncludedOpening(HashSet<AreaMesh> set,
-            ArchOpening.Wall wall, 
+            Wall wall, 
             Inclusion doorType, 
             Inclusion windowType,
             Inclusion inclusionType)
@@ -443,9 +440,9 @@ namespace Walkthrough2D.AreaModule
         }
 
 
-        private static Dictionary<AreaMesh, HashSet<ArchOpening.Wall>> GetGroupPerimeterWalls(AreaGroup areaGroup)
+        private static Dictionary<AreaMesh, HashSet<Wall>> GetGroupPerimeterWalls(AreaGroup areaGroup)
         {
-            var perimeterWalls = new Dictionary<AreaMesh, HashSet<ArchOpening.Wall>>();
+            var perimeterWalls = new Dictionary<AreaMesh, HashSet<Wall>>();
             foreach (var areaMesh in areaGroup.allMeshes)
             {
                 if (areaMesh.sceneElement == null)
@@ -458,7 +455,7 @@ namespace Walkthrough2D.AreaModule
                     continue;
                 }
 
-                var walls = new HashSet<ArchOpening.Wall>(areaMesh.sceneElement.floor.GetPerimeterWalls());
+                var walls = new HashSet<Wall>(areaMesh.sceneElement.floor.GetPerimeterWalls());
                 perimeterWalls.Add(areaMesh, walls);
             }
 

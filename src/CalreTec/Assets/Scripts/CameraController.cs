@@ -1620,7 +1620,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 
 
 
-					if (stairs.curve.modifier == CurveModifier.Curved) 
+					if (stairs.curve.modifier == CurveModifier.None) 
 
 					{
 

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using Objects;
 using UnityEngine;
-using Utils;
 using Vectrosity;
 using Walkthrough2D.Sketch;
-using static RoomMeasurement;
 
 namespace Walkthrough2D {
 

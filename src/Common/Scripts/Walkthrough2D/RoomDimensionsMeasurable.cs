@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D

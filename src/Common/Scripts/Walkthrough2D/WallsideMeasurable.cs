@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Objects;
 using UnityEngine;
-using Utils;
 using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D 

@@ -614,7 +614,7 @@ namespace Walkthrough2D.Sketch
                     var doorRef = selectedObject.entity.cached.doorReference;
                     if (doorRef != null)
                     {
-                        if (doorRef.door.type == Door.Type.Regular)
+                        if (doorRef.door.type == Door.Type.Single)
                         {
                             if (toggleHinge)
                             {

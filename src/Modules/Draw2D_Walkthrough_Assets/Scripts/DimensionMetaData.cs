@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Core.Camera;
-using GraphQL;
 using UI = UnityEngine.UI;
 using UnityEngine;
 using Vectrosity;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Extensions;
 using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Walkthrough2D;
 using Walkthrough2D.Preview;
-using Walkthrough2D.Preview.SmartDisclaimer;
 using UnityEngine;
 using Walkthrough2D.Sketch;
 using UnityEngine.UI;

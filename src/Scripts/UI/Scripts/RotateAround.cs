@@ -1,4 +1,3 @@
-using WTA.Utils;
 using Walkthrough2D.Preview;
 using DG.Tweening;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using WTA.Utils;
-using Walkthrough2D.Preview.SmartDisclaimer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

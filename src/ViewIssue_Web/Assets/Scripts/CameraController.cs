@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityStandardAssets.ImageEffects;
-using UnityStandardAssets.CrossPlatformInput;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using KnowHow.WebGL;
 using Photon;
 using Walkthrough2D.AreaModule;
 

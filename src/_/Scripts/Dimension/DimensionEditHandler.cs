@@ -4,6 +4,7 @@ using Walkthrough2D;
 using Walkthrough2D.Sketch;
 using System;
 using DG.Tweening;
+using Selectable = Walkthrough2D.Selectable;
 
 public class DimensionEditHandler : MonoBehaviour, IAllowKeycode
 {
@@ -484,7 +485,7 @@ public class DimensionEditHandler : MonoBehaviour, IAllowKeycode
 
         if (measurable.isRiseOrRun)
         {
-            if (measurable.riseOrRun == RiseOrRun.RISE)
+            if (measurable.riseOrRun == RiseOrRun.Rise)
             {
                 side.GetRisePoints(out start, out end);
             }

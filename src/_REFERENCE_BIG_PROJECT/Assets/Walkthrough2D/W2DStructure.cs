@@ -5,7 +5,6 @@ using Walkthrough2D.Sketch;
 using WallReference = Walkthrough2D.WallReference;
 using RoomReference = Walkthrough2D.RoomReference;
 using UnityEngine;
-using Walkthrough2D.Utilities;
 
 namespace Walkthrough2D
 {

@@ -1,5 +1,3 @@
-using APEX.Simulation;
-using Bribedor.UIFramework;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

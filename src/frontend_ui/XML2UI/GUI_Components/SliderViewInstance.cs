@@ -1,11 +1,9 @@
 namespace AccordionUI {
     using System;
 
-    using APEX.Simulation;
 
     using DG.Tweening;
 
-    using Bribedor.UIFramework;
 
     using TMPro;
 
@@ -13,7 +11,6 @@ namespace AccordionUI {
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
     using Object = UnityEngine.Object;
-    using Utils = APEX.Simulation.Utils;
 
     public class SliderViewInstance : ViewInstance
     {
@@ -75,7 +72,7 @@ namespace AccordionUI {
                     Opening opening = CameraController.GetOpening(null, true);
                     if(opening != null)
                     {
-                        Performance.ResizeHandler.InitializeOpeningResize(opening);
+                        ResizeHandler.InitializeOpeningResize(opening);
                         UndoAction.Add(UndoType.ChangeOpening, opening.GetGameObject());
                     }
                 }
@@ -160,7 +157,7 @@ namespace AccordionUI {
         {
             var varType = drawableVariable.varData.type;
             float restoredValue =
-                varType == VAR_TYPE.INTEGER ? (drawableVariable.dataValueNode as IntNode).IntValue
+                varType == VAR_TYPE.INT ? (drawableVariable.dataValueNode as IntNode).IntValue
                                             : varType == VAR_TYPE.FLOAT ? (drawableVariable.dataValueNode as FloatNode).FloatValue
                                             : drawableVariable.numValue;
             if (SettingsController.IsUnitConvertable(drawableVariable.varData.key))
@@ -194,7 +191,7 @@ namespace AccordionUI {
             value = MonoSingleton<UnitConversionController>.Instance.GetBaseMeasurement(value);
             switch (data.varData.type)
             {
-                case VAR_TYPE.INTEGER:
+                case VAR_TYPE.INT:
                     IntNode intNode = dataValue as IntNode;
                     intNode.IntValue = Convert.ToInt32(value);
                     data.numValue = intNode.IntValue;                                                

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Walkthrough2D.ArchOpening;
 using Debug = UnityEngine.Debug;
 
 namespace Walkthrough2D.AreaModule

@@ -20,6 +20,9 @@ public class ApexFormat : ApexStreamer
 	public const short saveChildren = 1 << 9;		//	(1<<9) Indicates that all children should be saved
 	public const short creationMask = isCreating | isDeleting;
 	public const short apexFormatFlagMask = isGroup | isCreating | isDeleting | saveChildren;
+	// Other names of isCreating and isDeleting, as Wall.Read/Write use them (the other objects test 2048 and 1024)
+	public const short INIT = isCreating;
+	public const short MOD = isDeleting;
 
 
 	public Storey storey;

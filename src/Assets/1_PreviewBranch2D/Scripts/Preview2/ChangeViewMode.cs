@@ -1,10 +1,7 @@
-using SetupPropertyAreaValues;
-using Stratus;
-using Stratus.Utilities;
+using static Walkthrough2D.Preview.SetupPropertyAreaValues;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Walkthrough2D.DXF;
 using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D.Preview

@@ -1,4 +1,3 @@
-using Stratus;
 using System.Collections.Generic;
 using UnityEngine;
 namespace Walkthrough2D.Preview

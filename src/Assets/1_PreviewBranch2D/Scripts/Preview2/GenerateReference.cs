@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Walkthrough2D;
 using Walkthrough2D.Sketch;
-using Walkthrough2D.Sketch.WalkthroughAR;
 
 namespace Walkthrough2D.Preview
 {

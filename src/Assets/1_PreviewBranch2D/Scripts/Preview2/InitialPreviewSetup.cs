@@ -1,4 +1,3 @@
-using Stratus.Utilities;
 using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D.Preview

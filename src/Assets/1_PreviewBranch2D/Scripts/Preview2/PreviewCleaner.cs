@@ -1,4 +1,3 @@
-using Stratus;
 
 namespace Walkthrough2D.Preview
 {

@@ -1,8 +1,4 @@
-using SetupPropertyAreaValues;
-using Stratus;
-using Stratus.Utilities;
 using UnityEngine;
-using Walkthrough2D.DXF;
 using Walkthrough2D.Preview;
 using Walkthrough2D.Sketch;
 

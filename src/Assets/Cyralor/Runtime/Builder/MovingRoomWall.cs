@@ -212,7 +212,7 @@ public class MovingRoomWall : ICurveUser
     internal void DropWall()
     {
         Vector3 offset = MovingRoom.movingOffset;
-        Wall wall = Wall.CreateWall( startPt+offset, endPt+offset, thickness, startHeight, null, WallFlags.RoomWall|WallFlags.MovedWithRoom, 0.001f, -1 );
+        Wall wall = Wall.CreateWall( startPt+offset, endPt+offset, thickness, startHeight, null, Wall.Option_SnapBoth, 0.001f, -1 );
         if (wall == null)
             return;
         wall.SetStartHeight(startHeight);

@@ -5,7 +5,6 @@ using AccordionUI;
 using CalvoNex;
 using DG.Tweening;
 using TMPro;
-using UI_v2.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Profiling;
 using System;
-using Utils = Walkthrough2D.Utils;
 
 #pragma warning disable 0660,0661		//we don't need these
 
@@ -377,7 +375,7 @@ public partial class Wall : BaseObject, Walkthrough2D.Sketch.Directable {
                     float endHeight = s.GetEndHeight(withWallHeight, withCeilingHeight);
                     const int steps = 64;
                     const CurveFlags flags = CurveFlags.UseCurveZ;
-                    wv.curve.GetOutline(result, IncludeEnds.Both, 0, 0, 0, 1, startHeight, endHeight, steps, flags);
+                    wv.curve.GetOutline(result, IncludeEnds.Both, 0, 0, 0, 1, startHeight, endHeight, steps, (int)flags);
                 } else {
                     points = s.GetOutline(trimCaps, withWallHeight, withCeilingHeight);
                     result.AddRange(points);

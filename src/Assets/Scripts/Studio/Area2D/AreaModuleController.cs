@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using SimpleInputNamespace;
 using Walkthrough2D.AreaModule;
 
 namespace Walkthrough2D.AreaModule

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Stopwatch = System.Diagnostics.Stopwatch;
-using UnityEngine.Assertions;
 
 namespace Walkthrough2D
 {

@@ -1,8 +1,6 @@
-using Database;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UI.TextEditor;
 using UnityEngine;
 using UnityEngine.UI;
 

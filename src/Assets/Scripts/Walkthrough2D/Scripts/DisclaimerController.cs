@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Walkthrough2D.Preview.SetupPropertyAreaValues;
+using static Walkthrough2D.Preview.SetupPropertyAreaValues;
 
 public class DisclaimerController : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using DFA;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Walkthrough2D.Structure;
 using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D.Sketch

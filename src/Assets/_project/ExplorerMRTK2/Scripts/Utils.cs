@@ -1,4 +1,5 @@
 public static partial class Utils {
+    public static int debugHoleIndex = 0;    // index of the hole being inserted, for debugging
     // Summary:
     //     Hole has to be clockwise if polygon points are counter-clockwise and vice versa
     public static bool InsertHole(System.Collections.Generic.List<System.Collections.Generic.LinkedList<PolygonPt>> polygons, PolygonPt[] hole, bool twoSided, bool useHoleY = false, float eps = 0.001f) {
@@ -616,6 +617,10 @@ public static partial class Utils {
         }
         return polyMesh;
     }
+    // Not directions: given as prevDir/nextDir to CreateSkirtingBoard, they cap that end of the board
+    // (and, for CapSkirtingAndShorten, shorten the board there by the depth of its profile).
+    public static readonly UnityEngine.Vector3 CapSkirting = new UnityEngine.Vector3(0f, -1e6f, 0f);
+    public static readonly UnityEngine.Vector3 CapSkirtingAndShorten = new UnityEngine.Vector3(0f, -2e6f, 0f);
     public static bool CreateSkirtingBoard(System.Collections.Generic.List<PolyMesh> meshes, string name, ReadIFC.GeometryType type, UnityEngine.Vector2[] profile, UnityEngine.Vector3 startPt, UnityEngine.Vector3 endPt, UnityEngine.Vector3 prevDir, UnityEngine.Vector3 nextDir, UnityEngine.Vector3 yAxis, UnityEngine.Vector3 norm, bool reverse, bool invert, Skirting skirting = null, float uStart = 0f, UnityEngine.Vector3[] clipPlanePts = null, UnityEngine.Vector3[] clipPlaneNorms = null) {
         if (profile == null) {
             return false;

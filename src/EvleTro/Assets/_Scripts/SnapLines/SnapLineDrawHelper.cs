@@ -65,7 +65,7 @@ public static class SnapLineDrawHelper {
         foreach (var horizontal in snapLines) {
             Vector2 resultOnWall;
             var isect = Utils.IsectLineSegments(out resultOnWall, wallStart, wallEnd, horizontal.start, horizontal.end);
-            var intersects = isect != Utils.ISECT_RESULT.NoIntersection;
+            var intersects = isect != IsectType.Miss;
 
             Vector3 start, end;
             horizontal.GetWorldEnds(out start, out end, projectedWall);

@@ -33,6 +33,9 @@ public sealed partial class SelectElementInfoView {
 	}
 	#endregion
 
+	public struct InfoData {
+	}
+
 	public static SelectElementInfoView Create(InfoData infodata) {
 		return container.CreateInfo();
 	}

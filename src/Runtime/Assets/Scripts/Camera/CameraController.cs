@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using Battlehub.RTHandles;
 using DG.Tweening;
 
 public partial class CameraController : MonoBehaviour, IMoveArrowPressed
@@ -561,6 +559,9 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
         SnapToWallEnds = 1 << 2,
 
         IgnoreWidgets = 1 << 3,
+
+        // Only the nearest hit: no option
+        FrontOnly = None,
     }
 
     // Returns false if nothing was hit (under the floor plane)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public class ApplyHighlightChanges : IUpdateWalkthrough2D {

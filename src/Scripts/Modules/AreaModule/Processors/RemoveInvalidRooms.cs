@@ -1,5 +1,3 @@
-using UnityEngine.Assertions;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public class RemoveInvalidRooms : IGenerateWalkthrough2D {

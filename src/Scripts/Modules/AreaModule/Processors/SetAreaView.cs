@@ -1,4 +1,3 @@
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public class SetAreaView : IUpdateWalkthrough2D {

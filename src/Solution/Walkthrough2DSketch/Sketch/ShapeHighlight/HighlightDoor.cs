@@ -66,7 +66,7 @@ namespace Walkthrough2D {
 			//  where we draw it with lines using C# NET's DrawArc implementation;
 
 			CameraController.self.type = doorType;
-			if( doorType == global::Walkthrough2D.Sketch.Door.Type.Garage ) {
+			if( doorType == global::Door.Type.Garage ) {
 
 				// Garage doors are not really a single panel, it just looks like it,
 				//  so the panels of the door are disabled.
@@ -79,26 +79,26 @@ namespace Walkthrough2D {
 				highlightholder = specialLine.rectTransform.gameObject;
 			}
 
-			if( doorType == global::Walkthrough2D.Sketch.Door.Type.Hinged ||
-							doorType == global::Walkthrough2D.Sketch.Door.Type.Double ) {
+			if( doorType == global::Door.Type.Single ||
+							doorType == global::Door.Type.Double ) {
 
 				for( int x=0; x < panels.Length; ++x )
 					panels[x].AddSwingLine(false);
 
-				if( doorType == global::Walkthrough2D.Sketch.Door.Type.Double )
+				if( doorType == global::Door.Type.Double )
 					panels[panels.Length - 1].AddSwingLine(true);
 
 				doorReference.DrawDoorJams(parentLine, cam);
 			}
 
 
-			if( doorType == global::Walkthrough2D.Sketch.Door.Type.SlideCavity )
+			if( doorType == global::Door.Type.SlideCavity )
 				specialLine = CreateDoorRepresentations.GenerateCavity( doorReference );
 
-			if( doorType == global::Walkthrough2D.Sketch.Door.Type.BifoldCentral )
+			if( doorType == global::Door.Type.BifoldCentral )
 				specialLine = CreateEmptyOpeningRepresentation.CreateOpeningLine( door.opening, 0.05f, null );
 
-			if( doorType == global::Walkthrough2D.Sketch.Door.Type.Bifold )
+			if( doorType == global::Door.Type.Bifold )
 				doorReference.DrawDoorJams(parentLine, cam);
 			#endregion
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using System;
-using DG.Tweening.Plugins;
 
 public class SaveStatusView : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.IO;
 using UnityEngine;
 using Walkthrough2D.Sketch;
-using RemoteObjectWithIdMap = ArrayOfRemoteObjectWithIdMaps.RemoteObjectWithIdMap;
 
 // Represents the polygon of a wall along the floor when viewed from above.
 public partial class Wall : BaseObject, Directable {
@@ -261,7 +260,7 @@ public partial class Wall : BaseObject, Directable {
     }
 
     // Destroy any of this Wall's WallSides that aren't the chosen one. Normally there are two, but after changing from 2 sides to 1 side, there can be three.
-    WallSide n, w = ForEachWallSide(null);
+    WallSide n, w = ForEachWallSide((WallSide)null);
     while (w != null) {
       n = w;  w = ForEachWallSide(n);
       if (n != sides[0] && n != sides[1])

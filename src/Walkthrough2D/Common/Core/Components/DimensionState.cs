@@ -7,7 +7,8 @@ namespace Walkthrough2D
         NORMAL = 0,
         LOCKED = 1,
         FAILED_LOCK = 2,
-        SELECTED = 3
+        SELECTED = 3,
+        NONE = 4
     }
     
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ModularSketcher.UI;
 
 namespace Walkthrough2D
 {

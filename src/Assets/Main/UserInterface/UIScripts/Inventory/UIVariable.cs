@@ -5,17 +5,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityUtilities;
-using UnityUtilities.UIFramework;
-using Utilities;
-using VariableStores;
-using VariableDefintions;
 using System.Linq;
-using UISystem;
-using UserInterface;
-using NativeSDK.Devices;
 using AccordionUI;
-using UserInterface.Graphics;
 
 [Serializable]
 [CreateAssetMenu(fileName = "SelectElementResizeViewHandler", menuName = "Select Elements/Resize View Handler", order = 100)]

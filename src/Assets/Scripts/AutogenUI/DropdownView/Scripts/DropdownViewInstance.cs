@@ -1,4 +1,3 @@
-using UnityCommon;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityCommon;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using UnityCommon;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1642,7 +1642,7 @@ public class SelectionMenuDelegate3D : MonoBehaviour {
         float metric = MonoSingleton<UnitConversionController>.Instance.IsDefaultMeasurement() ? SPACE_OFFSET : MonoSingleton<UnitConversionController>.Instance.GetConvertedValue(SPACE_OFFSET);
         bool[] bothDirIsAllowed = new bool[] { false, false, false };
         bothDirIsAllowed = Utils.IsBothDirectionIsAllowedToResize(objectInfo);
-        if (objectInfo.scaleType == ScaleType.RATIO) {
+        if (objectInfo.scaleType == ScaleType.AspectOverall) {
             bothDirIsAllowed = new bool[] { false, false, false };
         }
 

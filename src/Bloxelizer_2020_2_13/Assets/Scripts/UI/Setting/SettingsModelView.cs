@@ -8,7 +8,6 @@ using TMPro;
 
 using AccordionUI;
 
-using UI.Color;
 
 public class SettingsModelView : MonoBehaviour
 {

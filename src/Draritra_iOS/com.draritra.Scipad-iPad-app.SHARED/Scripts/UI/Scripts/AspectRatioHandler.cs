@@ -1,4 +1,4 @@
-using Walkthrough2D.Preview.SetupPropertyAreaValues;
+using static Walkthrough2D.Preview.SetupPropertyAreaValues;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using TMPro;
-using AppUtils;
 
 //--------------------------------------------------------------------------------
 public partial class CameraController : MonoBehaviour, IMoveArrowPressed

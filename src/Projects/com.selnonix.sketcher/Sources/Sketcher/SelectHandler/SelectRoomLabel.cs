@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UITheme;
 using Walkthrough2D;
 using Button = UnityEngine.UI.Button;
 using Input = UnityEngine.Input;

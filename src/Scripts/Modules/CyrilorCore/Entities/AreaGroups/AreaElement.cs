@@ -1,4 +1,3 @@
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  using System;

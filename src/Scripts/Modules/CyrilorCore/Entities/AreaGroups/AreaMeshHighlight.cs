@@ -16,7 +16,7 @@ namespace Walkthrough2D.AreaModule {
    if (areaMesh == null)
     return null;
 
-   var highlight = Utils.Utils.CreateEmptyMeshObject(name, null, highlightContainer);
+   var highlight = Utils.CreateEmptyMeshObject(name, null, highlightContainer);
    var meshFilter = highlight.GetComponent<MeshFilter>();
    meshFilter.sharedMesh = areaMesh.mesh;
 
@@ -46,7 +46,7 @@ namespace Walkthrough2D.AreaModule {
    get { return _highlight; }
    private set {
     if (_highlight != null) {
-     Utils.Utils.LogError("Unable to set new highlight. Avoid mixing up components for caching of different highlight behavior");
+     Utils.LogError("Unable to set new highlight. Avoid mixing up components for caching of different highlight behavior");
      return;
     }
     _highlight = value;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public class AreaMesh : MonoBehaviour {

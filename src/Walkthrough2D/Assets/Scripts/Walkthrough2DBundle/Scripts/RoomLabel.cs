@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using TMPro;
-using soldenex;
 
 namespace Walkthrough2D {
 
@@ -421,7 +420,7 @@ namespace Walkthrough2D {
 					Vector3 wallVec = wallVecEnd - wallVecStart;
 					for (int n = 0; n < 4; n++) {
 						if (Utils.IsectLineSegmentsXZ(out Vector3 intersection, wallVecStart, wallVecEnd,
-							newPosition, vectors[n]) != Utils.LineSegmentTest.NoIntersection) {
+							newPosition, vectors[n]) != IsectType.Miss) {
 							Vector3 sizeDiff = corners[n] - newPosition;
 							if ((intersection - newPosition).sqrMagnitude < sizeDiff.sqrMagnitude) {
 								corners[n] = intersection;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using soldenex;
 using UnityEngine;
 using Walkthrough2D.Sketch;
 

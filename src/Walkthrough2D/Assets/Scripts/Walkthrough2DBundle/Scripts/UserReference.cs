@@ -1,4 +1,3 @@
-using soldenex;
 using UnityEngine;
 
 namespace Walkthrough2D

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Doozy.Engine.UI;
 
 public class DraggableInputField
 {

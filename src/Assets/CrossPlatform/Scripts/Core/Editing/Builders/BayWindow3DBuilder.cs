@@ -1,7 +1,5 @@
-using ConcaveHull;
 using System;
 using System.Collections.Generic;
-using Unity.Jobs;
 using UnityEngine;
 
 /**

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using APEX;
-using MaterialMagic;
 using UnityEngine;
 using Walkthrough2D.Sketch;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using APEX;
-using UI3D;
 using UnityEngine;
 using Walkthrough2D.Sketch;
 

@@ -1,5 +1,3 @@
-using Stratus.Inputs;
-using SetupPropertyAreaValues;
 using System.Collections.Generic;
 using Walkthrough2D.Sketch;
 using UnityEngine;

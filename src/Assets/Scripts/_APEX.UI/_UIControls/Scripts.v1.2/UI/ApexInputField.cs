@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Event = UnityEngine.Event;
 using Random = UnityEngine.Random;
 using UnityEngine.EventSystems;
 

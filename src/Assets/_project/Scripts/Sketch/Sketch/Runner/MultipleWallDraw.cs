@@ -57,14 +57,14 @@ namespace Walkthrough2D.Sketch
 
             Vector3 inputDeltaDir = inputState.deltaWorldPosition;
             float inputDeltaMagnitude = inputDeltaDir.magnitude;
-            float inDeltaMagnitudeInCM = Walkthrough2D.ScalarConversion.UnityDistanceToCentimeter(threshold.updateCamera, inputDeltaMagnitude);
+            float inDeltaMagnitudeInCM = ScalarConversion.UnityDistanceToCentimeter(threshold.updateCamera, inputDeltaMagnitude);
             inputDeltaDir.Normalize();
 
             float dotInitialDirection = Mathf.Abs(Vector3.Dot(inputDeltaDir, normalCurrWallDir.normalized));
             float dotPrevDirection = Mathf.Abs(Vector3.Dot(inputDeltaDir, currWallDirection.normalized));
 
             bool isMovingInitial = dotInitialDirection > dotPrevDirection;
-            var inDistPerpCM = Walkthrough2D.ScalarConversion.UnityDistanceToCentimeter(threshold.updateCamera, perpendicularDistance);
+            var inDistPerpCM = ScalarConversion.UnityDistanceToCentimeter(threshold.updateCamera, perpendicularDistance);
             bool inPerpDistOverMinDist = inDistPerpCM > threshold.create.inCM;
             if (isMovingInitial && inPerpDistOverMinDist) {
                 Vector3 resEndWorldPt = W2DUtils.GetXZAngleSnapPosition(inputEndPt, wallEndPt, snappedAngles);

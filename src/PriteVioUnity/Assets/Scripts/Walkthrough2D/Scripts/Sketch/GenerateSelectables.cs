@@ -1,6 +1,4 @@
-using Pritevio.Data;
 using Walkthrough2D;
-using Walkthrough2D.Flooring;
 using UnityEngine;
 
 namespace Walkthrough2D.Sketch

@@ -1,10 +1,7 @@
 using Walkthrough2D;
 using UnityEngine;
 using System.Linq;
-using Object2D;
 using AccordionUI;
-using Pritevio.Data;
-using Walkthrough2D.OpeningShapePicker;
 using Walkthrough2D.Preview;
 
 namespace Walkthrough2D.Sketch

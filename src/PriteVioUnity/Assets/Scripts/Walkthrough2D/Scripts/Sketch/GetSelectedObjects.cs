@@ -1,5 +1,4 @@
 using System.Linq;
-using Object2D;
 using UnityEngine;
 using System.Collections.Generic;
 using Walkthrough2D.Preview;

@@ -1,5 +1,4 @@
 using Walkthrough2D;
-using Pritevio.Data;
 using UnityEngine;
 
 namespace Walkthrough2D.Sketch

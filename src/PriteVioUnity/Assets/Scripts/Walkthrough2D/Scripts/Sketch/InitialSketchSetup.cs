@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Pritevio.Data;
-using Object2D;
 using UnityEngine;
 
 namespace Walkthrough2D.Sketch

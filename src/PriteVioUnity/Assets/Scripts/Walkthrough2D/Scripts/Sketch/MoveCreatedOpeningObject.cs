@@ -1,4 +1,3 @@
-using Pritevio.Data;
 using UnityEngine;
 
 namespace Walkthrough2D.Sketch

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UITheme;
 
 namespace Walkthrough2D.Sketch
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public sealed class FloatingbayMesh : AreaMeshBase {
@@ -15,14 +14,14 @@ namespace Walkthrough2D.AreaModule {
     convexOutline.Add(subPanel.noWallInternalSide.startPt);
     convexOutline.Add(subPanel.noWallInternalSide.endPt);
    }
-   var outlineArea = Utils.Utils.GetDirectedArea(convexOutline.ToArray());
+   var outlineArea = Utils.GetDirectedArea(convexOutline.ToArray());
    if (outlineArea.y < 0) {
     // area on xz is negative, flip about vertex order
     convexOutline.Reverse();
    }
 
    convexOutline.BatchSetY(0);
-   var mesh = Utils.Utils.CreatePolygon(convexOutline.ToArray());
+   var mesh = Utils.CreatePolygon(convexOutline.ToArray());
    return mesh;
   }
 

@@ -1,5 +1,4 @@
 using System;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  using Chunk = PolyMesh;
@@ -16,7 +15,7 @@ namespace Walkthrough2D.AreaModule {
    for (var i = 0; i < outline.Length; i++)
     outline[i] = stairs.transform.TransformPoint(outline[i]);
 
-   Utils.Utils.BatchSetY(ref outline, 0); // Planarizing only on the vertex of outline, y-axis isn't the same until here
+   Utils.BatchSetY(ref outline, 0); // Planarizing only on the vertex of outline, y-axis isn't the same until here
 
    var hole = new Chunk("Hole");
    Array.Reverse(outline);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  using Loops = List<LinkedList<PolygonPt>>;
@@ -20,7 +19,7 @@ namespace Walkthrough2D.AreaModule {
    var lowExcludedSpace = room.CreateLowCeilingPolygons(MainSystem.lowHeadHeight, true, false, false);
    if (lowExcludedSpace != null) {
     for (var i = 0; i < lowExcludedSpace.Count; i++)
-     Utils.Utils.InsertHole(polygons, lowExcludedSpace[i].ToArray().ToPolygonPtArray());
+     Utils.InsertHole(polygons, lowExcludedSpace[i].ToArray().ToPolygonPtArray());
    }
 
    CutOutObjectAreas(polygons, storey);
@@ -36,7 +35,7 @@ namespace Walkthrough2D.AreaModule {
     var stairs = obj.GetStairs();
     if (stairs != null) {
      var hole = stairs.GetFloorHole();
-     Utils.Utils.InsertHole(polygons, hole.ToPolygonPtArray());
+     Utils.InsertHole(polygons, hole.ToPolygonPtArray());
     }
 
     var column = obj.GetColumn();
@@ -58,7 +57,7 @@ namespace Walkthrough2D.AreaModule {
 
   static void CutOutArea(Loops polygons, Vector3[] area) {
    Array.Reverse(area);
-   Utils.Utils.InsertHole(polygons, area.ToPolygonPtArray());
+   Utils.InsertHole(polygons, area.ToPolygonPtArray());
   }
 
   public override Storey GetStorey() {

@@ -1,4 +1,3 @@
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  using Chunk = PolyMesh;
@@ -7,7 +6,7 @@ namespace Walkthrough2D.AreaModule {
 
   public override UnityEngine.Mesh CreateMesh() {
    var topProjection = stairs.GetTopViewPolygon();
-   Utils.Utils.BatchSetY(ref topProjection, 0);
+   Utils.BatchSetY(ref topProjection, 0);
    var chunk = new Chunk("Stairs");
    chunk.AddPolygon(topProjection);
    var mesh = chunk.Triangulate();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public sealed class AreaGroup : AreaGroupStrategy {

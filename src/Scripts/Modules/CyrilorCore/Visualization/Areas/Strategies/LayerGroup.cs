@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine.Assertions;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  public sealed class LayerGroup : AreaGroupStrategy {

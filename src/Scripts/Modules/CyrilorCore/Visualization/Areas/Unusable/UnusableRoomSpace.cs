@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 namespace Walkthrough2D.AreaModule {
  using Chunk = PolyMesh;
@@ -92,7 +91,7 @@ namespace Walkthrough2D.AreaModule {
   void CutColumnFromSpace(Column column, List<Loops> polyList) {
    var columnOutline = column.GetOutline(false, true);
    Array.Reverse(columnOutline);
-   Utils.Utils.InsertHole(polyList, columnOutline.ToPolygonPtArray());
+   Utils.InsertHole(polyList, columnOutline.ToPolygonPtArray());
   }
 
   public override Storey GetStorey() {

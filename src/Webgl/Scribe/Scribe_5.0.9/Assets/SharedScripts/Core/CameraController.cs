@@ -1,5 +1,3 @@
-using Common;
-using Primitives3D;
 using DG.Tweening;
 using System;
 using System.Collections;

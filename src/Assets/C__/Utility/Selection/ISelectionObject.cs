@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// An object that a selection menu edits; the menu selects and highlights its game object.
+public interface ISelectionObject
+{
+    GameObject selectionObjectGO { get; }
+}

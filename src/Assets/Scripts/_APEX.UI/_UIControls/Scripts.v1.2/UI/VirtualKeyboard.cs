@@ -1,0 +1,6 @@
+/// <summary>
+/// The system's on-screen keyboard of a touch device, shared by the APEX input fields.
+/// </summary>
+public class VirtualKeyboard
+{
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class BoolEntry : ThemeEntry
+{
+    public bool value;
+}

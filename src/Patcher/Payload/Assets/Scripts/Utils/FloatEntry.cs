@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class FloatEntry : ThemeEntry
+{
+    public float value;
+}

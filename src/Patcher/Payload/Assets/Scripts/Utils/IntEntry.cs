@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IntEntry : ThemeEntry
+{
+    public int value;
+}

@@ -1,0 +1,7 @@
+// Result of a line segment intersection test (Utils.IsectLineSegments).
+public enum IsectType
+{
+    Miss,
+    Touching,
+    Intersecting
+}

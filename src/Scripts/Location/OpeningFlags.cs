@@ -1,0 +1,7 @@
+using System;
+
+[Flags]
+public enum OpeningFlags
+{
+    Default = 0
+}

@@ -1,0 +1,132 @@
+// Stand-in for Unity UI (UnityEngine.UI): Graphic and MaskableGraphic. Nothing is drawn; the fields are held
+// and the raycast test is real.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField] protected Material m_Material;
+        [SerializeField] Color m_Color = Color.white;
+        [SerializeField] bool m_RaycastTarget = true;
+
+        // The tint the CanvasRenderer would draw with (set by CrossFadeColor / CrossFadeAlpha).
+        internal Color m_RendererColor = Color.white;
+
+        public virtual Color color
+        {
+            get { return m_Color; }
+            set { m_Color = value; }
+        }
+
+        public virtual bool raycastTarget
+        {
+            get { return m_RaycastTarget; }
+            set { m_RaycastTarget = value; }
+        }
+
+        public RectTransform rectTransform
+        {
+            get { return transform as RectTransform; }
+        }
+
+        // The nearest enabled Canvas this graphic is drawn on.
+        public Canvas canvas
+        {
+            get
+            {
+                foreach (Canvas c in GetComponentsInParent<Canvas>(false))
+                {
+                    if (c.isActiveAndEnabled) return c;
+                }
+                return null;
+            }
+        }
+
+        public virtual Material material
+        {
+            get { return m_Material; }
+            set { m_Material = value; }
+        }
+
+        public virtual Texture mainTexture
+        {
+            get { return m_Material != null ? m_Material.mainTexture : null; }
+        }
+
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+        {
+            CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
+        }
+
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
+        {
+            if (!useRGB && !useAlpha) return;
+            Color c = m_RendererColor;
+            if (useRGB)
+            {
+                c.r = targetColor.r;
+                c.g = targetColor.g;
+                c.b = targetColor.b;
+            }
+            if (useAlpha) c.a = targetColor.a;
+            m_RendererColor = c;
+        }
+
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        {
+            CrossFadeColor(new Color(1f, 1f, 1f, alpha), duration, ignoreTimeScale, true, false);
+        }
+
+        // Whether a raycast at the screen point reaches this graphic: the parents' CanvasGroups must block
+        // raycasts and the parents' masks must contain the point.
+        public virtual bool Raycast(Vector2 sp, Camera eventCamera)
+        {
+            if (!isActiveAndEnabled) return false;
+            bool ignoreParentGroups = false;
+            bool continueTraversal = true;
+            for (Transform t = transform; t != null && continueTraversal; t = t.parent)
+            {
+                foreach (Component c in t.GetComponents<Component>())
+                {
+                    Canvas canvasComponent = c as Canvas;
+                    if (canvasComponent != null && canvasComponent.overrideSorting) continueTraversal = false;
+
+                    if (c is CanvasGroup group)
+                    {
+                        if (ignoreParentGroups || !group.enabled) continue;
+                        if (group.ignoreParentGroups) ignoreParentGroups = true;
+                        if (!group.blocksRaycasts) return false;
+                        continue;
+                    }
+
+                    if (c is ICanvasRaycastFilter filter)
+                    {
+                        Behaviour b = c as Behaviour;
+                        if (b != null && !b.isActiveAndEnabled) continue;
+                        if (!filter.IsRaycastLocationValid(sp, eventCamera)) return false;
+                    }
+                }
+            }
+            return true;
+        }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+        [SerializeField] bool m_Maskable = true;
+
+        public bool maskable
+        {
+            get { return m_Maskable; }
+            set { m_Maskable = value; }
+        }
+    }
+
+    // A component that decides whether a raycast at a screen point reaches its object and children.
+    public interface ICanvasRaycastFilter
+    {
+        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
+    }
+}

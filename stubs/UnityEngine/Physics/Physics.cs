@@ -1,0 +1,267 @@
+// Stand-in for the Unity engine (UnityEngine): Physics queries (rays and spheres against the enabled colliders), RaycastHit, LayerMask.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        internal Vector3 m_Point, m_Normal;
+        internal float m_Distance;
+        internal Collider m_Collider;
+        internal int m_TriangleIndex;
+
+        public Vector3 point { get => m_Point; set => m_Point = value; }
+        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
+        public float distance { get => m_Distance; set => m_Distance = value; }
+        public Collider collider => m_Collider;
+        public Transform transform => m_Collider != null ? m_Collider.transform : null;
+        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
+        public int triangleIndex => m_TriangleIndex;
+        public Vector3 barycentricCoordinate { get; set; }
+        public Vector2 textureCoord => Vector2.zero;
+        public Vector2 lightmapCoord => Vector2.zero;
+    }
+
+    public struct LayerMask
+    {
+        int m_Mask;
+        public int value { get => m_Mask; set => m_Mask = value; }
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+
+        // The project's layers: Unity's built-in ones; others are given free slots by name as they are first asked for.
+        static readonly string[] s_Names = new string[32];
+        static LayerMask()
+        {
+            s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast";
+            s_Names[4] = "Water"; s_Names[5] = "UI";
+        }
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            lock (s_Names)
+            {
+                int i = Array.IndexOf(s_Names, layerName);
+                if (i >= 0) return i;
+                for (int j = 8; j < 32; j++)
+                    if (s_Names[j] == null) { s_Names[j] = layerName; return j; }
+                return -1;
+            }
+        }
+        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (string n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l >= 0) mask |= 1 << l;
+            }
+            return mask;
+        }
+    }
+
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = -1;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool queriesHitBackfaces { get; set; }
+        public static bool autoSimulation { get; set; } = true;
+        public static bool autoSyncTransforms { get; set; } = true;
+
+        static readonly HashSet<(int, int)> s_IgnoredPairs = new HashSet<(int, int)>();
+        static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
+
+        internal static Vector3 MultiplyTransposed(Matrix4x4 m, Vector3 n) => new Vector3(
+            m.m00 * n.x + m.m10 * n.y + m.m20 * n.z,
+            m.m01 * n.x + m.m11 * n.y + m.m21 * n.z,
+            m.m02 * n.x + m.m12 * n.y + m.m22 * n.z);
+
+        // World-space axis-aligned bounds of local bounds under a matrix.
+        internal static Bounds TransformBounds(Matrix4x4 m, Bounds local, Vector3 fallback)
+        {
+            Vector3 c = m.MultiplyPoint3x4(local.center);
+            Vector3 e = local.extents;
+            Vector3 ax = m.MultiplyVector(new Vector3(e.x, 0, 0)), ay = m.MultiplyVector(new Vector3(0, e.y, 0)), az = m.MultiplyVector(new Vector3(0, 0, e.z));
+            Vector3 ext = new Vector3(
+                Mathf.Abs(ax.x) + Mathf.Abs(ay.x) + Mathf.Abs(az.x),
+                Mathf.Abs(ax.y) + Mathf.Abs(ay.y) + Mathf.Abs(az.y),
+                Mathf.Abs(ax.z) + Mathf.Abs(ay.z) + Mathf.Abs(az.z));
+            return new Bounds(c, ext * 2f);
+        }
+
+        internal static Bounds? RendererBounds(GameObject go)
+        {
+            MeshFilter mf = go.GetComponent<MeshFilter>();
+            if (mf != null && mf.sharedMesh != null) return mf.sharedMesh.bounds;
+            SpriteRenderer sr = go.GetComponent<SpriteRenderer>();
+            if (sr != null && sr.sprite != null) return sr.sprite.bounds;
+            return null;
+        }
+
+        // Slab test; the hit's distance t along d (d need not be unit) and the face normal.
+        internal static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float t, out Vector3 normal)
+        {
+            t = 0f;
+            normal = Vector3.zero;
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+            int axisMin = -1;
+            float signMin = 0f;
+            Vector3 min = b.min, max = b.max;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Mathf.Abs(d[i]) < 1e-12f)
+                {
+                    if (o[i] < min[i] || o[i] > max[i]) return false;
+                    continue;
+                }
+                float t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
+                float s = -1f;
+                if (t1 > t2) { float x = t1; t1 = t2; t2 = x; s = 1f; }
+                if (t1 > tmin) { tmin = t1; axisMin = i; signMin = s; }
+                if (t2 < tmax) tmax = t2;
+                if (tmin > tmax) return false;
+            }
+            if (tmax < 0f) return false;
+            if (tmin < 0f)
+            {
+                t = 0f;
+                normal = -d.normalized;
+                return true;
+            }
+            t = tmin;
+            Vector3 n = Vector3.zero;
+            if (axisMin >= 0) n[axisMin] = signMin;
+            normal = n;
+            return true;
+        }
+
+        static bool LayerOk(Collider c, int layerMask) => ((1 << c.gameObject.layer) & layerMask) != 0;
+        static bool TriggerOk(Collider c, QueryTriggerInteraction q) =>
+            !c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+
+        internal static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q) =>
+            Object.FindObjectsOfType<Collider>().Where(c => c.enabled && LayerOk(c, layerMask) && TriggerOk(c, q));
+
+        static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q, float radius = 0f)
+        {
+            var hits = new List<RaycastHit>();
+            if (float.IsNaN(ray.direction.x) || ray.direction.sqrMagnitude < 1e-12f) return hits;
+            foreach (Collider c in Colliders(layerMask, q))
+            {
+                if (radius <= 0f)
+                {
+                    if (c.Hit(ray, maxDistance, out RaycastHit h)) hits.Add(h);
+                }
+                else
+                {
+                    Bounds b = c.bounds;
+                    b.extents += Vector3.one * radius;
+                    if (RayBox(ray.origin, ray.direction, b, out float t, out Vector3 n) && t <= maxDistance)
+                        hits.Add(new RaycastHit { m_Point = ray.origin + ray.direction * t, m_Normal = n, m_Distance = t, m_Collider = c, m_TriangleIndex = -1 });
+                }
+            }
+            return hits;
+        }
+
+        static bool Nearest(List<RaycastHit> hits, out RaycastHit hit)
+        {
+            hit = default;
+            if (hits.Count == 0) return false;
+            hit = hits.OrderBy(h => h.distance).First();
+            return true;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(new Ray(origin, direction), out _, float.PositiveInfinity, DefaultRaycastLayers);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(new Ray(origin, direction), out _, maxDistance, DefaultRaycastLayers);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(new Ray(origin, direction), out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, DefaultRaycastLayers);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, q);
+        public static bool Raycast(Ray ray) => Raycast(ray, out _, float.PositiveInfinity, DefaultRaycastLayers);
+        public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray, out _, maxDistance, DefaultRaycastLayers);
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) => Raycast(ray, out _, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q) =>
+            Nearest(Cast(ray, maxDistance, layerMask, q), out hitInfo);
+
+        public static RaycastHit[] RaycastAll(Ray ray) => RaycastAll(ray, float.PositiveInfinity, DefaultRaycastLayers);
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => RaycastAll(ray, maxDistance, DefaultRaycastLayers);
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => RaycastAll(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q) => Cast(ray, maxDistance, layerMask, q).ToArray();
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) => RaycastAll(new Ray(origin, direction));
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => RaycastAll(new Ray(origin, direction), maxDistance);
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
+
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => RaycastNonAlloc(ray, results, float.PositiveInfinity, DefaultRaycastLayers);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) => RaycastNonAlloc(ray, results, maxDistance, DefaultRaycastLayers);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => RaycastNonAlloc(ray, results, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        {
+            List<RaycastHit> hits = Cast(ray, maxDistance, layerMask, q);
+            int n = Math.Min(hits.Count, results.Length);
+            for (int i = 0; i < n; i++) results[i] = hits[i];
+            return n;
+        }
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask);
+
+        public static bool SphereCast(Ray ray, float radius) => SphereCast(ray, radius, out _, float.PositiveInfinity, DefaultRaycastLayers);
+        public static bool SphereCast(Ray ray, float radius, float maxDistance) => SphereCast(ray, radius, out _, maxDistance, DefaultRaycastLayers);
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo) => SphereCast(ray, radius, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) => SphereCast(ray, radius, out hitInfo, maxDistance, DefaultRaycastLayers);
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Nearest(Cast(ray, maxDistance, layerMask, q, radius), out hitInfo);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo) => SphereCast(new Ray(origin, direction), radius, out hitInfo);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => SphereCast(new Ray(origin, direction), radius, out hitInfo, maxDistance);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            SphereCast(new Ray(origin, direction), radius, out hitInfo, maxDistance, layerMask, q);
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius) => SphereCastAll(ray, radius, float.PositiveInfinity, DefaultRaycastLayers);
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance) => SphereCastAll(ray, radius, maxDistance, DefaultRaycastLayers);
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Cast(ray, maxDistance, layerMask, q, radius).ToArray();
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            SphereCastAll(new Ray(origin, direction), radius, maxDistance, layerMask, q);
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Colliders(layerMask, q).Where(c => (c.ClosestPointOnBounds(position) - position).sqrMagnitude <= radius * radius).ToArray();
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => OverlapBox(center, halfExtents, Quaternion.identity, AllLayers);
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            Bounds box = TransformBounds(Matrix4x4.TRS(center, orientation, Vector3.one), new Bounds(Vector3.zero, halfExtents * 2f), center);
+            return Colliders(layerMask, q).Where(c => Overlap(c.bounds, box)).ToArray();
+        }
+        static bool Overlap(Bounds a, Bounds b) =>
+            a.min.x <= b.max.x && a.max.x >= b.min.x && a.min.y <= b.max.y && a.max.y >= b.min.y && a.min.z <= b.max.z && a.max.z >= b.min.z;
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) => OverlapSphere(position, radius, layerMask).Length > 0;
+
+        public static bool Linecast(Vector3 start, Vector3 end) => Linecast(start, end, out _, DefaultRaycastLayers);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => Linecast(start, end, out _, layerMask);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) => Linecast(start, end, out hitInfo, DefaultRaycastLayers);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask) =>
+            Raycast(new Ray(start, end - start), out hitInfo, (end - start).magnitude, layerMask);
+
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+        {
+            var key = (Math.Min(collider1.GetInstanceID(), collider2.GetInstanceID()), Math.Max(collider1.GetInstanceID(), collider2.GetInstanceID()));
+            if (ignore) s_IgnoredPairs.Add(key); else s_IgnoredPairs.Remove(key);
+        }
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
+            if (ignore) s_IgnoredLayers.Add(key); else s_IgnoredLayers.Remove(key);
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_IgnoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+        public static void SyncTransforms() { }
+        public static void Simulate(float step) { }
+    }
+}
