@@ -132,6 +132,92 @@ public partial class Wall {
         }
     }
 
+    public List<WallSide> GetWallSides() {
+        List<WallSide> sides = new List<WallSide>();
+        WallSide side = null;
+        while ((side = ForEachWallSide(side)) != null) {
+            sides.Add(side);
+        }
+        return sides;
+    }
+
+    // Main side 0 or 1, as GetSides() finds them.
+    public WallSide GetSide(int whichSide, ArchRoom room = null, Opening opening = null) {
+        WallSide side0, side1;
+        GetSides(out side0, out side1, room, opening);
+        return whichSide == 0 ? side0 : side1;
+    }
+
+    // The main side facing pt, seen at nearPt on the wall.
+    public WallSide GetSide(Vector3 pt, Vector3 nearPt) {
+        return GetSide(WhichSideIsPointOn(pt, nearPt));
+    }
+
+    // 0 if pt is on the side of side 0 (where wallVecs[0]'s normal points), else 1, seen at nearPt on the wall.
+    public int WhichSideIsPointOn(Vector3 pt, Vector3 nearPt) {
+        Vector3 onCentre;
+        if (IsCurved()) {
+            Vector3 c = arcCentre;
+            Vector3 d = nearPt - c;
+            d.y = 0;
+            onCentre = c + d.normalized * wallVecs[0].radius;
+        } else {
+            Vector3 dir = GetDirection();
+            Vector3 origin = AreJointsSetUp() ? startPt : transform.localPosition;
+            onCentre = origin + dir * Vector3.Dot(nearPt - origin, dir);
+        }
+        onCentre.y = 0;
+        Vector3 normal = wallVecs[0].GetNormal(onCentre);
+        Vector3 offset = pt - onCentre;
+        offset.y = 0;
+        return Vector3.Dot(offset, normal) > 0 ? 0 : 1;
+    }
+
+    // Height of the floor of the room on that side, above the storey floor.
+    public float GetFloorOffset(int whichSide) {
+        WallSide side = GetSide(whichSide);
+        return (side != null && side.room != null) ? side.room.floorHeightOffset : 0f;
+    }
+
+    // The radius of the middle of the wall, or (straight or flattened) its distance from the wall's origin line.
+    public float MidRadius(bool flattened) {
+        float nearest, farthest;
+        if (GetRadii(out nearest, out farthest, flattened)) {
+            return (nearest + farthest) / 2;
+        }
+        if (IsCurved() && !flattened) {
+            return wallVecs[0].radius;
+        }
+        return AreJointsSetUp() ? StoreyToWallSpace(midpoint).z : 0f;
+    }
+
+    // The radii (or distances from the wall's origin line) of its two main sides, nearest first.
+    public bool GetRadii(out float nearestRadius, out float farthestRadius, bool flattened) {
+        WallSide side0, side1;
+        GetSides(out side0, out side1);
+        if (side0 == null || side1 == null) {
+            float mid = (IsCurved() && !flattened) ? wallVecs[0].radius : 0f;
+            nearestRadius = mid - thickness / 2;
+            farthestRadius = mid + thickness / 2;
+            return false;
+        }
+        float r0 = side0.RadiusOrNormDist(flattened);
+        float r1 = side1.RadiusOrNormDist(flattened);
+        nearestRadius = Mathf.Min(r0, r1);
+        farthestRadius = Mathf.Max(r0, r1);
+        return true;
+    }
+
+    // Radius of side 0 of a curved wall: the inner side if the wall curves clockwise, else the outer.
+    public float GetMainRadius() {
+        WallSide side0 = GetSide(0);
+        if (side0 != null && side0.radius > 0) {
+            return side0.radius;
+        }
+        float r = wallVecs[0].radius;
+        return IsCurvedClockwise() ? r - thickness / 2 : r + thickness / 2;
+    }
+
     //-------------------------------------------
     // Splitting
 
@@ -160,15 +246,25 @@ public partial class Wall {
 
     // Split at pt. This wall keeps start..pt and the returned new wall takes pt..end, with the openings,
     // objects and side parts beyond pt. The old end joint goes to the new wall; the two ends at pt are
-    // left without a joint for the caller to join. joinSides0/1 link the two parts of side 0/1 in their room.
+    // left without a joint for the caller to join. A wall teeing in on side 0 goes with joinAux1, which links the
+    // two parts of side 1 in their room; on side 1, joinAux2 links those of side 0.
     // Returns null, with nothing changed, when pt is at (or past) an end of the wall.
-    public Wall Split(Vector3 pt, bool deleteEmptyJoints = true, bool joinSides0 = true, bool joinSides1 = true) {
+    public Wall Split(Vector3 pt, bool deleteEmptyJoints = true, bool joinAux1 = true, bool joinAux2 = true) {
         WallVec vec0 = wallVecs[0];
         WallVec vec1 = wallVecs[1];
         pt.y = 0;
 
+        bool jointsSetUp = AreJointsSetUp();
+        WallSide forwardSide, backwardSide;
+        GetSides(out forwardSide, out backwardSide);
+
         float splitX = StoreySpaceToParametric(pt).x;
-        float length = vec0.ArcLength();
+        float length = 0;
+        if (jointsSetUp) {
+            length = vec0.ArcLength();
+        } else if (forwardSide != null) {      // Sides only, as in files from before joints
+            length = Mathf.Max(StoreySpaceToParametric(forwardSide.start).x, StoreySpaceToParametric(forwardSide.end).x);
+        }
         if (splitX <= eps || splitX >= length - eps) {
             return null;
         }
@@ -176,7 +272,7 @@ public partial class Wall {
         SaveForUndo(UndoType.SplitWall, "Split wall");
 
         // Both parts keep the circle of a curved wall
-        bool curved = IsCurved();
+        bool curved = jointsSetUp && IsCurved();
         float radius = curved ? vec0.radius : -1;
         bool clockwise = curved && vec0.arcClockwise;
         if (curved) {
@@ -189,9 +285,6 @@ public partial class Wall {
         Vector3 oldEndPt = oldEnd != null ? oldEnd.pt : TransformPoint(new Vector3(length, 0, 0));
         float splitHeight = Mathf.Lerp(startHeight, endHeight, splitX / length);
         float oldEndHeight = endHeight;
-
-        WallSide forwardSide, backwardSide;
-        GetSides(out forwardSide, out backwardSide);
 
         Wall newWall = CreateWallObject(name, transform.parent, -1, vec0.curveMethod);
         WallVec newVec0 = newWall.wallVecs[0];
@@ -248,7 +341,7 @@ public partial class Wall {
             WallSide next = forwardSide.nextInRoom;
             forwardSide.nextInRoom = null;
             newForward.nextInRoom = next;
-            if (joinSides0) {
+            if (joinAux2) {
                 forwardSide.nextInRoom = newForward;
             }
             newVec0.SetWallSide(newForward);
@@ -261,7 +354,7 @@ public partial class Wall {
             WallSide prev = backwardSide.prevInRoom;
             backwardSide.prevInRoom = null;
             newBackward.prevInRoom = prev;
-            if (joinSides1) {
+            if (joinAux1) {
                 newBackward.nextInRoom = backwardSide;
             }
             if (backwardSide.room != null && backwardSide.room.firstSide == backwardSide && prev == null) {

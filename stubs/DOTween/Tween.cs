@@ -21,7 +21,7 @@ namespace DG.Tweening
         internal TweenCallback onComplete;
         internal TweenCallback onStepComplete;
         internal bool killed;
-        internal bool complete;
+        internal bool completed;
         internal bool sequenced;
         internal bool started;
         internal float elapsed;          // time since creation (or since its place in a sequence), delay included
@@ -59,7 +59,7 @@ namespace DG.Tweening
         /// <summary>Moves the tween to the time t (delay included), calling the callbacks passed on the way.</summary>
         internal void Goto(float t)
         {
-            if (killed || complete) return;
+            if (killed || completed) return;
             elapsed = t;
             if (t < delay) return;
             if (!started)
@@ -111,7 +111,7 @@ namespace DG.Tweening
 
         void Finish()
         {
-            complete = true;
+            completed = true;
             if (!sequenced) killed = true;
             if (onComplete != null) onComplete();
         }

@@ -5,7 +5,6 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>Marks a method that PhotonView.RPC may call by name.</summary>
-[AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute
 {
 }

@@ -87,15 +87,16 @@ namespace SimpleJSON
             return (object)node == null || node.IsNullLike ? null : node.Value;
         }
 
+        public static implicit operator int(JSONNode node)
+        {
+            return (object)node == null || node.IsNullLike ? 0 : node.AsInt;
+        }
+
         public static implicit operator JSONNode(string s)
         {
             return s == null ? (JSONNode)new JSONNull() : new JSONString(s);
         }
 
-        public static implicit operator JSONNode(double n) { return new JSONNumber(n); }
-        public static implicit operator JSONNode(int n) { return new JSONNumber(n); }
-        public static implicit operator JSONNode(float n) { return new JSONNumber(n); }
-        public static implicit operator JSONNode(bool b) { return new JSONBool(b); }
 
         public static bool operator ==(JSONNode a, object b)
         {

@@ -184,7 +184,14 @@ namespace TMPro
     {
     }
 
+    // The 3D text component; a fresh one takes TMP's default area of 20 x 5.
     public class TextMeshPro : TMP_Text
     {
+        protected override void Awake()
+        {
+            base.Awake();
+            RectTransform rt = rectTransform;
+            if (rt != null && rt.sizeDelta == new Vector2(100, 100)) rt.sizeDelta = new Vector2(20, 5);
+        }
     }
 }

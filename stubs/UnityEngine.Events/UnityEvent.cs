@@ -90,7 +90,7 @@ namespace UnityEngine.Events
 
         public void RemoveListener(UnityAction call)
         {
-            m_Calls.Remove(call);
+            m_Calls.RemoveAll(c => c == call);
         }
 
         public void RemoveAllListeners()
@@ -118,7 +118,7 @@ namespace UnityEngine.Events
 
         public void RemoveListener(UnityAction<T0> call)
         {
-            m_Calls.Remove(call);
+            m_Calls.RemoveAll(c => c == call);
         }
 
         public void RemoveAllListeners()

@@ -44,15 +44,27 @@ namespace UnityEngine.UI
             }
         }
 
+        static Material s_DefaultUI;
+
+        public static Material defaultGraphicMaterial
+        {
+            get { return s_DefaultUI != null ? s_DefaultUI : (s_DefaultUI = Canvas.GetDefaultCanvasMaterial()); }
+        }
+
+        public virtual Material defaultMaterial
+        {
+            get { return defaultGraphicMaterial; }
+        }
+
         public virtual Material material
         {
-            get { return m_Material; }
+            get { return m_Material != null ? m_Material : defaultMaterial; }
             set { m_Material = value; }
         }
 
         public virtual Texture mainTexture
         {
-            get { return m_Material != null ? m_Material.mainTexture : null; }
+            get { return material != null ? material.mainTexture : null; }
         }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
@@ -125,7 +137,7 @@ namespace UnityEngine.UI
     }
 
     // A component that decides whether a raycast at a screen point reaches its object and children.
-    public interface ICanvasRaycastFilter
+    internal interface ICanvasRaycastFilter
     {
         bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }

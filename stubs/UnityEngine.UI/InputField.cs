@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler
+    public class InputField : Selectable, IPointerClickHandler, ILayoutElement
     {
         public enum ContentType
         {
@@ -241,6 +241,11 @@ namespace UnityEngine.UI
             set { m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         }
 
+        public void SetTextWithoutNotify(string input)
+        {
+            SetText(input, false);
+        }
+
         void SetText(string value, bool sendCallback = true)
         {
             if (m_Text == value) return;
@@ -291,6 +296,40 @@ namespace UnityEngine.UI
             string processed = m_InputType == InputType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
             m_TextComponent.text = processed;
         }
+
+        public void ForceLabelUpdate()
+        {
+            UpdateLabel();
+        }
+
+        // The size of the whole text in the text component's font.
+        public virtual float preferredWidth
+        {
+            get
+            {
+                if (m_TextComponent == null) return 0;
+                TextGenerationSettings settings = m_TextComponent.GetGenerationSettings(Vector2.zero);
+                return m_TextComponent.cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, settings) / m_TextComponent.pixelsPerUnit;
+            }
+        }
+
+        public virtual float preferredHeight
+        {
+            get
+            {
+                if (m_TextComponent == null) return 0;
+                TextGenerationSettings settings = m_TextComponent.GetGenerationSettings(new Vector2(m_TextComponent.rectTransform.rect.size.x, 0.0f));
+                return m_TextComponent.cachedTextGeneratorForLayout.GetPreferredHeight(m_Text, settings) / m_TextComponent.pixelsPerUnit;
+            }
+        }
+
+        float ILayoutElement.minWidth { get { return 0; } }
+        float ILayoutElement.flexibleWidth { get { return -1; } }
+        float ILayoutElement.minHeight { get { return 0; } }
+        float ILayoutElement.flexibleHeight { get { return -1; } }
+        int ILayoutElement.layoutPriority { get { return 1; } }
+        void ILayoutElement.CalculateLayoutInputHorizontal() { }
+        void ILayoutElement.CalculateLayoutInputVertical() { }
 
         void EnforceContentType()
         {
@@ -512,12 +551,21 @@ namespace UnityEngine.UI
                 }
             }
             if (!isFocused || m_ActivatedFrame == Time.frameCount) return;
-            ProcessTyping(Input.inputString);
+            ProcessTyping(TypedThisFrame());
             if (m_AllowInput && Input.GetKeyDown(KeyCode.Escape))
             {
                 m_WasCanceled = true;
                 DeactivateInputField();
             }
+        }
+
+        // The typed characters, with backspace and enter added for those keys when the typed string lacks them.
+        static string TypedThisFrame()
+        {
+            string typed = Input.inputString ?? "";
+            if (Input.GetKeyDown(KeyCode.Backspace) && typed.IndexOf('\b') < 0) typed += "\b";
+            if ((Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) && typed.IndexOf('\n') < 0 && typed.IndexOf('\r') < 0) typed += "\n";
+            return typed;
         }
 
         // Applies the typed characters at the caret: backspace deletes, enter ends the edit of a single line.

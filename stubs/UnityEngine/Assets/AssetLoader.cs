@@ -9,7 +9,7 @@
 // A Sprite, Texture2D, Material, Font, Shader, ... that isn't there loads as a blank object of the asked type.
 //
 // GameObject object:
-//   {"name": "Panel", "active": true, "tag": "Untagged", "layer": 5,
+//   {"name": "Panel", "active": true, "tag": "Untagged", "layer": 5 (or a layer name),
 //    "rect": true,                                        (a RectTransform; implied by any of the anchor keys)
 //    "position": [x,y,z], "rotation": [x,y,z] (Euler), "scale": [x,y,z],          (local)
 //    "anchorMin": [x,y], "anchorMax": [x,y], "pivot": [x,y], "anchoredPosition": [x,y], "sizeDelta": [x,y],
@@ -286,7 +286,7 @@ namespace UnityEngine
             var go = new GameObject((string)j["name"] ?? defaultName, rect, asset);
             go.m_ActiveSelf = (bool?)j["active"] ?? true;
             if (j["tag"] != null) go.tag = (string)j["tag"];
-            if (j["layer"] != null) go.layer = (int)j["layer"];
+            if (j["layer"] != null) go.layer = j["layer"].Type == JTokenType.String ? LayerMask.NameToLayer((string)j["layer"]) : (int)j["layer"];
             Transform t = go.m_Transform;
             if (j["position"] != null) t.m_LocalPosition = V3(j["position"]);
             if (j["rotation"] != null) t.m_LocalRotation = Quaternion.Euler(V3(j["rotation"]));

@@ -186,7 +186,7 @@ namespace UnityEngine
             if (t.Assembly == s_Engine) return true;
             if (t.IsAbstract || t.IsGenericTypeDefinition) return false;
             if (t.Assembly.GetName().Name.StartsWith("System") || t.Assembly == typeof(object).Assembly) return false;
-            return (t.Attributes & TypeAttributes.Serializable) != 0;
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)

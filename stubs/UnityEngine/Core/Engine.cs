@@ -81,6 +81,10 @@ namespace UnityEngine
             DoLoadScene(name);
         }
 
+        // Makes live GameObjects from the JSON form of a prefab (see AssetLoader), e.g. for a scene maker.
+        public static GameObject BuildObject(string json, Transform parent = null) =>
+            AssetLoader.Build(Newtonsoft.Json.Linq.JObject.Parse(json), "GameObject", false, parent);
+
         public static void SetMousePosition(float x, float y) => Input.s_MousePosition = new Vector3(x, y, 0f);
         public static void MouseDown(int button) => Input.Press(Input.MouseKey(button));
         public static void MouseUp(int button) => Input.Release(Input.MouseKey(button));
@@ -100,7 +104,7 @@ namespace UnityEngine
             RunMainThreadQueue();
 
             RunStarts();
-            while (Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time)
+            for (int steps = 0; steps < 10 && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time; steps++)
             {
                 Time.s_FixedTime += Time.fixedDeltaTime;
                 Time.s_InFixed = true;
@@ -119,6 +123,7 @@ namespace UnityEngine
             RunCoroutines(Phase.EndOfFrame);
             s_InEndOfFrame = false;
             ProcessDestroys(false);
+            if (Time.s_FixedTime + Time.fixedDeltaTime * 10 < Time.s_Time) Time.s_FixedTime = Time.s_Time;
             if (s_PendingScene != null)
             {
                 string scene = s_PendingScene;
@@ -130,6 +135,26 @@ namespace UnityEngine
             }
             Compact();
             Input.EndFrame();
+        }
+
+        // The root GameObjects of every loaded scene (the active one and DontDestroyOnLoad), in creation order.
+        public static GameObject[] RootObjects() => SceneObjects().Where(g => g.m_Transform.m_Parent == null).ToArray();
+
+        // Back to a fresh start (for tests): every object gone, time and input at zero, no scenes.
+        public static void Reset()
+        {
+            foreach (GameObject go in s_GameObjects.ToArray())
+                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+            foreach (Object o in s_Loose.ToArray()) DestroyNow(o);
+            s_GameObjects.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_InvokeOwners.Clear(); s_Loose.Clear();
+            s_PendingDestroy.Clear(); s_Scenes.Clear();
+            lock (s_MainThread) s_MainThread.Clear();
+            s_PendingScene = null; s_PendingSceneOp = null; s_LoadingDepth = 0;
+            QuitRequested = false;
+            Application.s_Quitting = false;
+            Time.Reset();
+            Input.ResetInputAxes();
+            SceneManager.NewScene("", -1);
         }
 
         // Ends the application as Unity does: OnApplicationQuit to every behaviour, then everything is destroyed.
@@ -174,9 +199,12 @@ namespace UnityEngine
             lock (s_MainThread) s_MainThread.Enqueue(a);
         }
 
+        // Runs what was queued before this point (what those post runs at the next point).
         static void RunMainThreadQueue()
         {
-            while (true)
+            int n;
+            lock (s_MainThread) n = s_MainThread.Count;
+            for (; n > 0; n--)
             {
                 Action a;
                 lock (s_MainThread)

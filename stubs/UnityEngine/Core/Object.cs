@@ -66,6 +66,7 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             if (IsNullOrDead(obj)) return;
+            if (obj.m_IsAsset && !allowDestroyingAssets) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             Engine.DestroyNow(obj);
         }
         public static void DontDestroyOnLoad(Object target)

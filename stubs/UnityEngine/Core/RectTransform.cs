@@ -18,13 +18,8 @@ namespace UnityEngine
 
         public static event Action<RectTransform> reapplyDrivenProperties;
 
-        // The size of the area the anchors refer to: the parent's rect, or the screen for a root canvas.
-        internal Rect ParentRect()
-        {
-            if (m_Parent is RectTransform p) return p.rect;
-            Vector2 s = new Vector2(Screen.width, Screen.height);
-            return new Rect(-s.x * 0.5f, -s.y * 0.5f, s.x, s.y);
-        }
+        // The area the anchors refer to: the parent's rect; without a RectTransform parent, none (the size is sizeDelta).
+        internal Rect ParentRect() => m_Parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
 
         // A root canvas that isn't in world space covers the screen; its rect follows the screen size.
         Canvas ScreenCanvas()

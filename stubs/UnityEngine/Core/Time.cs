@@ -17,6 +17,14 @@ namespace UnityEngine
             s_Time += s_DeltaTime;
         }
 
+        internal static void Reset()
+        {
+            s_Time = s_FixedTime = s_Unscaled = s_DeltaTime = s_UnscaledDelta = 0f;
+            s_FrameCount = 0;
+            s_InFixed = false;
+            s_TimeScale = 1f;
+        }
+
         public static float time => s_InFixed ? s_FixedTime : s_Time;
         public static float timeSinceLevelLoad => s_Time - SceneManagement.SceneManager.s_LoadTime;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;

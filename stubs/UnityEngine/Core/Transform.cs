@@ -52,6 +52,7 @@ namespace UnityEngine
                 return;
             }
             bool wasActive = m_GameObject.activeInHierarchy;
+            Transform oldParent = m_Parent;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             Vector2 rectSize = this is RectTransform rt0 ? rt0.rect.size : default;
@@ -79,7 +80,15 @@ namespace UnityEngine
                 if (isActive) Engine.OnBecameActive(m_GameObject);
                 else Engine.OnBecameInactive(m_GameObject);
             }
-            Messages.Call(this, "OnTransformParentChanged");
+            foreach (Transform t in SelfAndDescendants()) Notify(t, "OnTransformParentChanged");
+            if (oldParent != null) Notify(oldParent, "OnTransformChildrenChanged");
+            if (m_Parent != null) Notify(m_Parent, "OnTransformChildrenChanged");
+        }
+
+        static void Notify(Transform t, string message)
+        {
+            foreach (Component c in t.m_GameObject.m_Components.ToArray())
+                if (c is MonoBehaviour mb && mb.m_Running) Messages.Call(mb, message);
         }
         static float Div(float a, float b) => Mathf.Abs(b) < 1e-12f ? a : a / b;
 

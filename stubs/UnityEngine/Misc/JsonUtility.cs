@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): JsonUtility, through Newtonsoft.Json with Unity's rules
-// (public fields and [SerializeField] private fields; no properties; [NonSerialized] left out).
+// (public fields and [SerializeField] private fields of serializable types; no properties; [NonSerialized] left out).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,7 @@ namespace UnityEngine
                     {
                         if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.IsLiteral) continue;
                         if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                        if (typeof(Delegate).IsAssignableFrom(f.FieldType) || f.Name.Contains("<")) continue;
+                        if (typeof(Delegate).IsAssignableFrom(f.FieldType) || f.Name.Contains("<") || !Cloner.IsSerializable(f.FieldType)) continue;
                         if (seen.Add(f.Name)) members.Add(f);
                     }
                 return members;
@@ -117,6 +117,9 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (typeof(Object).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+            if (json.TrimStart().StartsWith("[")) throw new ArgumentException("JSON must represent an object type.");
+            // Unity's serializer has no dictionaries: they come back empty.
+            if (typeof(System.Collections.IDictionary).IsAssignableFrom(type)) return Activator.CreateInstance(type);
             return JsonConvert.DeserializeObject(json, type, s_Settings);
         }
 

@@ -163,18 +163,19 @@ namespace UnityEngine
         static float Scale(TextGenerationSettings s) => s.scaleFactor <= 0f ? 1f : s.scaleFactor;
         static int Size(TextGenerationSettings s) => s.fontSize <= 0 ? (s.font != null ? s.font.fontSize : 14) : s.fontSize;
 
+        // Sizes come out in pixels: the settings' scaleFactor times local units, as in Unity.
         public float GetPreferredWidth(string str, TextGenerationSettings settings)
         {
             float max = 0f;
             foreach (string line in Strip(str, settings.richText).Split('\n'))
                 max = Math.Max(max, FontMetrics.Width(line, Size(settings), settings.fontStyle));
-            return max;
+            return max * Scale(settings);
         }
 
         public float GetPreferredHeight(string str, TextGenerationSettings settings)
         {
             Populate(str, settings);
-            return m_Lines.Count * FontMetrics.LineHeight(Size(settings), settings.lineSpacing == 0 ? 1f : settings.lineSpacing);
+            return m_Lines.Count * FontMetrics.LineHeight(Size(settings), settings.lineSpacing == 0 ? 1f : settings.lineSpacing) * Scale(settings);
         }
 
         public bool PopulateWithErrors(string str, TextGenerationSettings settings, GameObject context) => Populate(str, settings);
@@ -184,30 +185,44 @@ namespace UnityEngine
             m_Lines.Clear();
             m_Chars.Clear();
             int size = Size(settings);
+            float scale = Scale(settings);
             fontSizeUsedForBestFit = size;
-            float lineH = FontMetrics.LineHeight(size, settings.lineSpacing == 0 ? 1f : settings.lineSpacing);
+            float lineH = FontMetrics.LineHeight(size, settings.lineSpacing == 0 ? 1f : settings.lineSpacing) * scale;
             bool wrap = settings.horizontalOverflow == HorizontalWrapMode.Wrap && settings.generationExtents.x > 0f;
+            float maxWidth = settings.generationExtents.x * scale;
             string text = Strip(str, settings.richText);
             float x = 0f, y = 0f, widest = 0f;
-            int lineStart = 0;
-            m_Lines.Add(new UILineInfo { startCharIdx = 0, height = (int)lineH, topY = 0f });
-            for (int i = 0; i < text.Length; i++)
+            void NewLine(int start)
             {
-                char c = text[i];
-                float adv = FontMetrics.Advance(c, size, settings.fontStyle);
-                bool newline = c == '\n';
-                if (!newline && wrap && x + adv > settings.generationExtents.x && i > lineStart && c != ' ') newline = true;
-                if (newline)
+                widest = Math.Max(widest, x);
+                if (m_Lines.Count > 0) y -= lineH;
+                x = 0f;
+                m_Lines.Add(new UILineInfo { startCharIdx = start, height = (int)lineH, topY = y });
+            }
+            NewLine(0);
+            int i = 0;
+            while (i < text.Length)
+            {
+                if (text[i] == '\n')
                 {
-                    widest = Math.Max(widest, x);
-                    x = 0f;
-                    y -= lineH;
-                    lineStart = c == '\n' ? i + 1 : i;
-                    m_Lines.Add(new UILineInfo { startCharIdx = lineStart, height = (int)lineH, topY = y });
-                    if (c == '\n') { m_Chars.Add(new UICharInfo { cursorPos = new Vector2(x, y), charWidth = 0f }); continue; }
+                    m_Chars.Add(new UICharInfo { cursorPos = new Vector2(x, y), charWidth = 0f });
+                    NewLine(++i);
+                    continue;
                 }
-                m_Chars.Add(new UICharInfo { cursorPos = new Vector2(x, y), charWidth = adv });
-                x += adv;
+                // One word and the spaces after it; words move whole to the next line when they don't fit.
+                int end = i;
+                while (end < text.Length && text[end] != ' ' && text[end] != '\n') end++;
+                float wordWidth = 0f;
+                for (int k = i; k < end; k++) wordWidth += FontMetrics.Advance(text[k], size, settings.fontStyle) * scale;
+                if (wrap && x > 0f && x + wordWidth > maxWidth) NewLine(i);
+                while (end < text.Length && text[end] == ' ') end++;
+                for (; i < end; i++)
+                {
+                    float adv = FontMetrics.Advance(text[i], size, settings.fontStyle) * scale;
+                    if (wrap && x > 0f && x + adv > maxWidth && text[i] != ' ') NewLine(i);
+                    m_Chars.Add(new UICharInfo { cursorPos = new Vector2(x, y), charWidth = adv });
+                    x += adv;
+                }
             }
             widest = Math.Max(widest, x);
             m_Extents = new Rect(0f, y - lineH, widest, -y + lineH);

@@ -89,7 +89,7 @@ namespace AccordionUI
     {
         public GameObject template;
 
-        public abstract bool IsValidTemplate();
+        public virtual bool IsValidTemplate() { return true; }
         
         public abstract ViewInstance Create(VariableViewData drawableItem);
     }

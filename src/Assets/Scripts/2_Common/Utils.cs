@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CrossPt = PolyMesh.CrossPt;
 
 public static partial class Utils
 {
@@ -472,6 +471,17 @@ public static partial class Utils
 		mesh.vertices = verts.ToArray();
 		mesh.triangles = tris.ToArray();
 		mesh.RecalculateBounds();
+	}
+
+	// A cut line crossing a polygon outline (a linked list of points)
+	public class CrossPt
+	{
+		public LinkedListNode<Vector3> mNode;      // Outline point before the crossing
+		public LinkedListNode<Vector3> mExitNode;  // Where the cut leaves the polygon again
+		public Vector3 mPt;                        // Coords
+		public float mUpCoord;                     // Position along the cut, to pair crossings
+		public int mDirSign;                       // 1=crosses into the polygon, -1 out of it
+		public bool mDone;                         // Polygon cut along this crossing
 	}
 
 	public static void LogCrossPts( List<CrossPt> crossPts, string title=null)

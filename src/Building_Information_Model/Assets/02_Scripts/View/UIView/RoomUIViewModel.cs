@@ -27,7 +27,7 @@ public class RoomUIViewModel : PanoramicUIViewModel
         if (animate)
         {
             target.localScale = new Vector3(1, 0, 1);
-            target.DOScaleY(1, 0.15f);
+            target.DOScale(Vector3.one, 0.15f);
         }
         else
         {
