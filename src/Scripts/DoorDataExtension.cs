@@ -2,6 +2,11 @@ namespace Walkthrough2D
 {
     public static class DoorDataExtension
     {
+        public static bool HasDoor(this BaseEntity entity)
+        {
+            return entity.GetDoor() != null;
+        }
+
         public static bool TryGetDoor(this BaseEntity entity, out DoorReference door)
         {
             return (door = entity.GetDoor()) != null;
@@ -10,6 +15,11 @@ namespace Walkthrough2D
         public static DoorReference GetDoor(this BaseEntity entity)
         {
             return entity.cached.doorReference;
+        }
+
+        public static bool HasDoor(this Selectable selectable)
+        {
+            return selectable.entity.HasDoor();
         }
 
         public static DoorReference GetDoor(this Selectable selectable)

@@ -10,4 +10,12 @@ public static class InputStateExtension
     {
         return structure.camera.unityCamera.ScreenToWorldPoint(screenPosition);
     }
+
+    /// <summary>
+    /// Where <paramref name="worldPosition"/> of the structure's plan is on the screen.
+    /// </summary>
+    public static Vector3 GetScreenClickPosition(this W2DStructure structure, Vector3 worldPosition)
+    {
+        return structure.camera.unityCamera.WorldToScreenPoint(worldPosition);
+    }
 }

@@ -3,7 +3,7 @@
 // Files under Resources/ (the path given to Resources.Load is the file path without its extension):
 //   X.prefab  a prefab, as JSON: one GameObject object (below). Loaded as an inactive template; Instantiate makes live copies.
 //   X.asset   a ScriptableObject or other engine object, as JSON: {"type": "FontFamily", ...members...}
-//   X.mat     a Material, as JSON: {"shader": "Standard", "color": [1,1,1,1], ...members...}
+//   X.mat     a Material, as JSON: {"shader": "Standard", "color": [1,1,1,1], "_Glossiness": 0.5, ...members or shader properties...}
 //   X.png / X.jpg   an image: Texture2D or Sprite (whole image, pivot at the centre)
 //   X.txt / .json / .bytes / .csv / .xml / any other extension   a TextAsset (text and bytes of the file)
 // A Sprite, Texture2D, Material, Font, Shader, ... that isn't there loads as a blank object of the asked type.
@@ -23,6 +23,8 @@
 //                                                  member's type picks the GameObject, Transform or component;
 //   {"ref": "Child", "component": "TypeName"}      a given component there;
 //   {"asset": "Folder/Name"}                       another asset, through Resources.Load(path, member type).
+// An event member (a UnityEvent: Button.onClick, ...) takes its persistent listeners as
+//   [{"target": {"ref": "Child", "component": "TypeName"}, "method": "OnClicked"}]   (target as for references).
 // An AssetBundle (WWW.assetBundle, AssetBundle.LoadFromMemory/File) is a zip archive of files in this same form;
 // LoadAsset(name) finds the file of that name (without extension) in any folder of the archive.
 using System;
@@ -314,8 +316,8 @@ namespace UnityEngine
                 foreach (JObject cj in ch.OfType<JObject>())
                 {
                     GameObject child = Structure(cj, "GameObject", asset, ctx, comps);
-                    child.m_Transform.m_Parent = t;
-                    t.m_Children.Add(child.m_Transform);
+                    child.m_Transform.m_Parent = go.m_Transform;
+                    go.m_Transform.m_Children.Add(child.m_Transform);
                 }
             return go;
         }
@@ -341,10 +343,23 @@ namespace UnityEngine
             foreach (JProperty p in j.Properties())
             {
                 if (skip.Contains(p.Name)) continue;
+                if (target is Material mat && p.Name.StartsWith("_"))
+                {
+                    if (p.Value.Type == JTokenType.Array) mat.SetColor(p.Name, (Color)Convert(p.Value, typeof(Color), ctx));
+                    else if (p.Value is JObject) mat.SetTexture(p.Name, (Texture)Convert(p.Value, typeof(Texture), ctx));
+                    else mat.SetFloat(p.Name, (float)p.Value);
+                    continue;
+                }
                 MemberInfo m = FindMember(type, p.Name);
                 if (m == null) { Debug.LogWarning("Resources: " + type.Name + " has no member '" + p.Name + "'"); continue; }
                 Type mt = m is FieldInfo fi ? fi.FieldType : ((PropertyInfo)m).PropertyType;
                 JToken value = p.Value;
+                MethodInfo addListener = mt.GetMethod("AddPersistentListener", new[] { typeof(object), typeof(string) });
+                if (addListener != null && value is JArray calls)
+                {
+                    ctx.late.Add(() => AddListeners(target, m, mt, addListener, calls, ctx));
+                    continue;
+                }
                 Action set = () =>
                 {
                     object v = Convert(value, mt, ctx);
@@ -357,6 +372,22 @@ namespace UnityEngine
                 };
                 if (HasRef(value)) ctx.late.Add(set);
                 else set();
+            }
+        }
+
+        // An event's persistent listeners: [{"target": {"ref": "Path", "component": "Type"}, "method": "Name"}, ...].
+        static void AddListeners(object target, MemberInfo m, Type mt, MethodInfo add, JArray calls, Context ctx)
+        {
+            object ev = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+            if (ev == null)
+            {
+                ev = Activator.CreateInstance(mt, true);
+                if (m is FieldInfo f2) f2.SetValue(target, ev); else ((PropertyInfo)m).SetValue(target, ev);
+            }
+            foreach (JObject call in calls.OfType<JObject>())
+            {
+                object t = call["target"] is JObject tj ? Reference(tj, typeof(Object), ctx) : null;
+                add.Invoke(ev, new[] { t, (object)(string)call["method"] });
             }
         }
 

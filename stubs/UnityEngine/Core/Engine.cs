@@ -18,7 +18,7 @@ namespace UnityEngine
     //   loop: set input (SetMousePosition, MouseDown/MouseUp, Scroll, KeyDown/KeyUp), then Engine.RunFrame();
     //         stop when Engine.QuitRequested, then Engine.Shutdown() (OnApplicationQuit, OnDisable, OnDestroy).
     // One RunFrame: time advances by FrameTime; pending Starts; FixedUpdate; Update; Invoke; coroutines;
-    // LateUpdate; end-of-frame coroutines; due Destroy calls; a scene load requested during the frame; input reset.
+    // LateUpdate; canvas update (layout); end-of-frame coroutines; due Destroy calls; a scene load requested during the frame; input reset.
     public static class Engine
     {
         public static float FrameTime = 1f / 30f;
@@ -119,6 +119,7 @@ namespace UnityEngine
             RunCoroutines(Phase.Update);
             RunStarts();
             CallAll("LateUpdate");
+            Canvas.ForceUpdateCanvases();
             s_InEndOfFrame = true;
             RunCoroutines(Phase.EndOfFrame);
             s_InEndOfFrame = false;
@@ -326,7 +327,7 @@ namespace UnityEngine
         // ---- destruction ----
         internal static void ScheduleDestroy(Object obj, float t)
         {
-            if (obj.m_IsAsset) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
+            if (obj.IsAssetObject) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             if (obj is Transform) { Debug.LogError("Can't destroy Transform component of '" + obj.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead."); return; }
             s_PendingDestroy.Add((obj, Time.s_Time + Math.Max(0f, t)));
         }

@@ -25,6 +25,7 @@ namespace UnityEngine
         public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => m_InstanceID;
+        internal bool IsAssetObject => m_IsAsset || (this is Component c && c.m_GameObject != null && c.m_GameObject.m_IsAsset);
 
         public override string ToString() => (m_Destroyed ? "null" : name) + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => other is Object o ? this == o : (other == null && m_Destroyed);
@@ -66,7 +67,7 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             if (IsNullOrDead(obj)) return;
-            if (obj.m_IsAsset && !allowDestroyingAssets) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
+            if (obj.IsAssetObject && !allowDestroyingAssets) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             Engine.DestroyNow(obj);
         }
         public static void DontDestroyOnLoad(Object target)

@@ -56,15 +56,15 @@ namespace UnityEngine
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             Vector2 rectSize = this is RectTransform rt0 ? rt0.rect.size : default;
+            SceneManagement.Scene scene = root.m_GameObject.m_Scene;
             DetachFromParent();
             if (p != null)
             {
                 m_Parent = p;
                 p.m_Children.Add(this);
-                m_GameObject.m_Scene = p.root.m_GameObject.m_Scene;
+                scene = p.root.m_GameObject.m_Scene;
             }
-            else if (!m_GameObject.m_IsAsset)
-                m_GameObject.MoveToScene(SceneManagement.SceneManager.GetActiveScene());
+            m_GameObject.m_Scene = scene;
             if (worldPositionStays)
             {
                 if (this is RectTransform rt) rt.KeepSize(rectSize);

@@ -85,6 +85,8 @@ namespace UnityEngine
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             MissingMemberHandling = MissingMemberHandling.Ignore,
             FloatParseHandling = FloatParseHandling.Double,
+            DateParseHandling = DateParseHandling.None,
+            NullValueHandling = NullValueHandling.Ignore,
             Culture = System.Globalization.CultureInfo.InvariantCulture,
         };
 

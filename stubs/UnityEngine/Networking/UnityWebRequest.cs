@@ -122,12 +122,12 @@ namespace UnityEngine.Networking
         {
             get
             {
-                if (m_Response == null && m_Task != null && m_Task.IsCompleted) m_Response = m_Task.Result;
+                if (m_Response == null && m_Op != null && m_Op.isDone) m_Response = m_Task.Result;
                 return m_Response;
             }
         }
 
-        public bool isDone => m_Task != null && m_Task.IsCompleted;
+        public bool isDone => m_Op != null && m_Op.isDone;
         public bool isNetworkError => Response?.networkError != null;
         public bool isHttpError => Response != null && Response.networkError == null && Response.status >= 400;
         public Result result => !isDone ? Result.InProgress : isNetworkError ? Result.ConnectionError : isHttpError ? Result.ProtocolError : Result.Success;

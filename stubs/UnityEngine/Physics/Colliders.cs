@@ -153,7 +153,7 @@ namespace UnityEngine
             if (m == null) return false;
             if (convex) return Physics.RayBox(o, d, m.bounds, out t, out normal);
             if (!Physics.RayBox(o, d, m.bounds, out _, out _) && !m.bounds.Contains(o)) return false;
-            if (!m.Raycast(o, d, out t, out normal, out triangle)) return false;
+            if (!m.Raycast(o, d, Physics.queriesHitBackfaces, out t, out normal, out triangle)) return false;
             if (Vector3.Dot(normal, d) > 0f) normal = -normal;
             return true;
         }

@@ -269,8 +269,9 @@ namespace UnityEngine
             return m;
         }
 
-        // Ray test against the triangles (for MeshCollider), in the mesh's own space.
-        internal bool Raycast(Vector3 origin, Vector3 dir, out float distance, out Vector3 normal, out int triangleIndex)
+        // Ray test against the triangles (for MeshCollider), in the mesh's own space. A triangle's front
+        // face is the one its normal cross(b - a, c - a) points out of; back faces count only if asked.
+        internal bool Raycast(Vector3 origin, Vector3 dir, bool backfaces, out float distance, out Vector3 normal, out int triangleIndex)
         {
             distance = float.PositiveInfinity;
             normal = Vector3.zero;
@@ -286,7 +287,7 @@ namespace UnityEngine
                     Vector3 e1 = b - a, e2 = c - a;
                     Vector3 p = Vector3.Cross(dir, e2);
                     float det = Vector3.Dot(e1, p);
-                    if (Math.Abs(det) < 1e-9f) continue;
+                    if (Math.Abs(det) < 1e-12f || (!backfaces && det < 0f)) continue;
                     float inv = 1f / det;
                     Vector3 tv = origin - a;
                     float u = Vector3.Dot(tv, p) * inv;

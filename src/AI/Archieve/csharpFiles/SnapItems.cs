@@ -123,7 +123,7 @@ public class SnapItems {
 		return closest;
 	}
 
-	public static bool FindSnapPoint(out Vector3 snapPt, Vector3 origPt, float snapDist, bool allowDoubleSnap){
+	public static bool FindSnapPoint(out Vector3 snapPt, Vector3 origPt, float snapDist, bool allowDoubleSnap = false){
 		snapPt = Vector3.zero;
 		SnapLine		snapLine = FindSnapLine();
 		if (snapLine == null)

@@ -621,7 +621,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
     /// <summary>
     /// Loads the material.
     /// </summary>
-    public void LoadMaterial(FileStreamer io, Material material, GameObject obj = null, int index = 0)
+    public void LoadMaterial(FileStreamer io, Material material = null, GameObject obj = null, int index = 0)
     {
         MaterialReference ml = GetMaterialReference(obj);
         Color col = io.LoadColor();

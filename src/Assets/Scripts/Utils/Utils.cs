@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Utils {
-	public static Mesh CutMesh(Mesh mesh, List<Vector3[]> holes, bool twoSided, float eps = mmEps) {
+	public static Mesh CutMesh(Mesh mesh, List<Vector3[]> holes, bool twoSided = true, float eps = mmEps) {
 		if(mesh==null) {
 			return null;
 		}

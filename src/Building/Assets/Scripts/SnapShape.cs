@@ -1314,7 +1314,7 @@ public class SnapShape
         return pts;
     }
 
-    public Vector2[] GetOutline2D(bool wantSnappedOutline, bool useLocalSpace = false)
+    public Vector2[] GetOutline2D(bool wantSnappedOutline = false, bool useLocalSpace = false)
     {
         List<Vector3> pts = new List<Vector3>();
         

@@ -222,7 +222,7 @@ public static class UIHelper
     /// <summary>
     /// Sets the anchors of the rect to one of the anchor presets, and its pivot.
     /// </summary>
-    public static void ChangeAnchor(RectTransform rect, UIAnchor anchor, Vector2 pivot)
+    public static void ChangeAnchor(this RectTransform rect, UIAnchor anchor, Vector2 pivot)
     {
         Vector2 min;
         Vector2 max;
@@ -286,5 +286,24 @@ public static class UIHelper
         rect.offsetMax = Vector2.zero;
     }
 
+    /// <summary>
+    /// Sets the anchored position of a RectTransform.
+    /// </summary>
+    public static void SetAnchorPosition(this Transform transform, Vector2 position)
+    {
+        RectTransform rect = transform as RectTransform;
+        if (rect != null)
+        {
+            rect.anchoredPosition = position;
+        }
+    }
+
     #endregion
+
+    public static void SetNavigationMode(this Selectable selectable, Navigation.Mode mode)
+    {
+        Navigation navigation = selectable.navigation;
+        navigation.mode = mode;
+        selectable.navigation = navigation;
+    }
 }

@@ -2,7 +2,7 @@ public static partial class Utils {
     public static int debugHoleIndex = 0;    // index of the hole being inserted, for debugging
     // Summary:
     //     Hole has to be clockwise if polygon points are counter-clockwise and vice versa
-    public static bool InsertHole(System.Collections.Generic.List<System.Collections.Generic.LinkedList<PolygonPt>> polygons, PolygonPt[] hole, bool twoSided, bool useHoleY = false, float eps = 0.001f) {
+    public static bool InsertHole(System.Collections.Generic.List<System.Collections.Generic.LinkedList<PolygonPt>> polygons, PolygonPt[] hole, bool twoSided = true, bool useHoleY = false, float eps = 0.001f) {
         if (polygons.Count < 1) {
             return false;
         }

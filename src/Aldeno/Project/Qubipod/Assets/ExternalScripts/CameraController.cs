@@ -100,7 +100,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
 				if (currentRoom != null && storey != null)
 					uniqueName = currentRoom.name + "_" + storey.GetRoomIndex(currentRoom) + "_" + uniqueName;
 			}
-            createdObj = Multiplayer.Instantiate(ReadIFC.self.wallSidePrefab, id: -1, path: uniqueName, parent: parent);
+            createdObj = Multiplayer.Instantiate(ReadIFC.self.wallSidePrefab, viewId: -1, name: uniqueName, parent: parent);
 
             WallSide wallSide = createdObj.GetComponent<WallSide>();
             wallSide.Init();
@@ -127,7 +127,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
         if (objType == "Door")
         {
             parent = currentWall.transform;
-            createdObj = Multiplayer.Instantiate(ReadIFC.self.doorRootPrefab, id: -1, path: uniqueName, parent: parent);
+            createdObj = Multiplayer.Instantiate(ReadIFC.self.doorRootPrefab, viewId: -1, name: uniqueName, parent: parent);
 
             Door door = createdObj.GetComponent<Door>();
             int openingIndex = (int)io.Deserialize();
@@ -149,7 +149,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
         if (objType == "Window")
         {
             parent = currentWall.transform;
-            createdObj = Multiplayer.Instantiate(ReadIFC.self.windowPrefab, id: -1, path: uniqueName, parent: parent);
+            createdObj = Multiplayer.Instantiate(ReadIFC.self.windowPrefab, viewId: -1, name: uniqueName, parent: parent);
 
             Window window = createdObj.GetComponent<Window>();
             int openingIndex = (int)io.Deserialize();
@@ -163,7 +163,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
         if (objType == "EmptyOpening")
         {
             parent = currentWall.transform;
-            createdObj = Multiplayer.Instantiate(ReadIFC.self.emptyOpeningPrefab, id: -1, path: uniqueName, parent: parent);
+            createdObj = Multiplayer.Instantiate(ReadIFC.self.emptyOpeningPrefab, viewId: -1, name: uniqueName, parent: parent);
 
             EmptyOpening opening2 = createdObj.GetComponent<EmptyOpening>();
             int openingIndex = (int)io.Deserialize();
@@ -320,7 +320,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
 				prefab = ReadIFC.self.fixedPrefab;
 			else
 				prefab = ReadIFC.self.objectPrefab;
-			createdObj = Multiplayer.Instantiate(prefab, id: -1, path: uniqueName, parent: parent);
+			createdObj = Multiplayer.Instantiate(prefab, viewId: -1, name: uniqueName, parent: parent);
 			io.Load(createdObj.transform);
 			Mesh		mesh 			= io.LoadMesh();
 			Utils.SetObjectMesh(createdObj, mesh, null);

@@ -55,7 +55,7 @@ namespace Walkthrough2D.Sketch
 			if (structure.camera != null && structure.wallHolder != null)
 			{
 			    var cameraController = CameraController.self;
-				var yPos = structure.camera.unityCamera.GetCameraYPositionFromOrthographicSize(cameraController.currentStorey.GetCeilingElevation());
+				var yPos = MmCamera.GetCameraYPositionFromOrthographicSize(structure.camera.unityCamera, cameraController.currentStorey.GetCeilingElevation());
 				var cameraPosition = structure.camera.position;
 				cameraPosition.y = yPos;
 				cameraController.transform.position = cameraPosition;

@@ -1,0 +1,30 @@
+// The start of the program: `dotnet run --project player [--data DIR] < session.txt`.
+using System;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string dataFolder = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--data" && i + 1 < args.Length) dataFolder = args[++i];
+                else
+                {
+                    Console.Error.WriteLine("usage: Player [--data DIR] < commands");
+                    return 2;
+                }
+            }
+            Host.Start(dataFolder);
+            string line;
+            while (!Host.HasQuit && (line = Console.In.ReadLine()) != null)
+            {
+                if (!Host.Execute(line)) break;
+            }
+            Host.Quit();
+            return 0;
+        }
+    }
+}
