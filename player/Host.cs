@@ -20,6 +20,7 @@ namespace Player
         public static void Start(string dataFolder = null)
         {
             s_ShutDown = false;
+            Assembly.Load("Assembly-CSharp");   // the scripts, as the player loads them before the first scene
             if (dataFolder != null) Engine.SetDataFolder(dataFolder);
             Scenes.Register();
             Engine.LoadScene(Scenes.Splash);

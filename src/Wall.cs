@@ -246,7 +246,7 @@ public partial class Wall : BaseObject, Walkthrough2D.Sketch.Directable
                           rs.GetOutline( true, false, false, false);
             Vector3 sidePt = Vector3.zero;
             Vector3 s, t, r;
-            op.GetEndPoints( out s, out t, wallSide, 0, preciseHeight:false);
+            op.GetEndPoints( out s, out t, wallSide, 0);
             for( int i = 1; i < sideBdry.Count; ++i)
             {
               Vector3 pq = StoreySpaceToParametric( sideBdry[i]);
@@ -292,7 +292,7 @@ public partial class Wall : BaseObject, Walkthrough2D.Sketch.Directable
               }
             }
 
-            op.GetEndPoints( out s, out t, rs, 0, preciseHeight:false);
+            op.GetEndPoints( out s, out t, rs, 0);
             for( int j = reverseBdry.Count - 2; j >= 0; --j)
             {
               Vector3 pq = StoreySpaceToParametric( reverseBdry[j]);

@@ -3025,7 +3025,7 @@ public class WallVec : ICurveUser {
 	bool PushConnectedWallsFromStart(Vector3 offset) {
 		return PushConnectedJoints(offset, endJoint, startJoint, true);
 	}
-	public bool ShouldNeighbourLockBeFixed(WallVec neighbour, float extraOffset, out float finalOffset, out int whichSideToOffset, bool fixAngledWalls) {
+	public bool ShouldNeighbourLockBeFixed(WallVec neighbour, float extraOffset, out float finalOffset, out int whichSideToOffset, bool fixAngledWalls = false) {
 		finalOffset = 0;
 		whichSideToOffset = 0;
 		if (IsCurved() || neighbour == null || neighbour.IsCurved() || neighbour.wall == wall || IsParallel(neighbour) || !neighbour.IsLocked()) return false;

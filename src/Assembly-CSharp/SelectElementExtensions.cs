@@ -90,7 +90,7 @@ public static class SelectElementExtensions
         instance.AddSliderPointerUpListener(OnSliderPointerUp);
     }
 
-    public static void RemoveListener(SelectElementViewHandler viewHandler, SelectElementFreeViewHandler.ViewInstanceChanged onClose)
+    public static void RemoveListener(this SelectElementViewHandler viewHandler, SelectElementFreeViewHandler.ViewInstanceChanged onClose)
     {
         (viewHandler as SelectElementFreeViewHandler).RemoveListener(onClose);
     }

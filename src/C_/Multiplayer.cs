@@ -489,7 +489,7 @@ public class Multiplayer : PunBehaviour {
   }
 
   public static void SendLoadSceneEvent (
-    string fileName, bool includeUndoStack, int singleReceiver = -1,
+    string fileName, bool includeUndoStack = false, int singleReceiver = -1,
       int excludeSingleReceiver = -1)
   {
     if (!Multiplayer.isConnected) return;

@@ -165,7 +165,7 @@ public class LoadSceneController : MonoBehaviour
 		else
 		{
 			var data = fileView.data;
-			sys.LoadSceneCB(data.reference, fileView.data.isAutoSave, fileView.data.originalSceneFile);
+			sys.LoadSceneCB(data.reference as string, fileView.data.isAutoSave, fileView.data.originalSceneFile);
 			Close();
 		}
 	}

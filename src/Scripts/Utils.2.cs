@@ -195,7 +195,7 @@ public static partial class Utils {
 		return true;
 	}
 
-	public static bool IsectRays(out Vector2 isectPt, Vector2 pt, Vector2 dir, Vector2 pt2, Vector2 dir2, float eps) {
+	public static bool IsectRays(out Vector2 isectPt, Vector2 pt, Vector2 dir, Vector2 pt2, Vector2 dir2, float eps = mmEps) {
 		isectPt = Vector2.zero;
 		dir.Normalize();
 		dir2.Normalize();
@@ -498,7 +498,7 @@ public static partial class Utils {
 		}
 		return i + l;
 	}
-	public static int SkipSpace(string line, int i) {
+	public static int SkipSpace(string line, int i = 0) {
 		while (i < line.Length && char.IsWhiteSpace(line[i])) {
 			i++;
 		}
@@ -644,7 +644,7 @@ public static partial class Utils {
 		return url.Replace(" ", "%20");
 	}
 
-	public static Material GetSafeMaterial(Material material) {
+	public static Material GetSafeMaterial(this Material material) {
 		return material;
 	}
 
@@ -778,7 +778,7 @@ public static partial class Utils {
 		}
 		method();
 	}
-	public static void CallMethodAfterDelay(MonoBehaviour monoCoroutineCaller, Action method, float dur) {
+	public static void CallMethodAfterDelay(this MonoBehaviour monoCoroutineCaller, Action method, float dur) {
 		if (monoCoroutineCaller == null || method == null) {
 			return;
 		}

@@ -359,7 +359,7 @@ public static partial class Utils {
 	}
 
 	// Find the area of a flat mesh, projected in the xz plane
-	public static float GetFlatMeshArea(Mesh mesh) {
+	public static float GetFlatMeshArea(this Mesh mesh) {
 		if(mesh == null || mesh.triangles.Length < 3)
 			return 0;
 
@@ -761,12 +761,12 @@ public static partial class Utils {
 	}
 
 	// If small `a` then it is zero
-	public static bool AlmostZero(float a, float eps=mmEps) {
+	public static bool AlmostZero(this float a, float eps=mmEps) {
 		return (a >= -eps && a <= eps); 
 	}
 
 	// Find out if vector is zero by almost zero checking each coordinate
-	public static bool AlmostZero(Vector3 a, float eps=mmEps) {
+	public static bool AlmostZero(this Vector3 a, float eps=mmEps) {
 		return AlmostZero(a.x, eps) && AlmostZero(a.y, eps) && AlmostZero(a.z, eps);
 	}
 
@@ -776,7 +776,7 @@ public static partial class Utils {
 	}
 
 	// Find if 2 floats are roughly equal within an epsilon value
-	public static bool AlmostEqual(float a, float b, float eps=mmEps) {
+	public static bool AlmostEqual(this float a, float b, float eps=mmEps) {
 		return (a >= b - eps && a <= b + eps);
 	}
 
@@ -786,7 +786,7 @@ public static partial class Utils {
 	}
 
 	// Find if 2 vectors are roughly equal within an epsilon value
-	public static bool AlmostEqual(Vector3 a, Vector3 b, float eps=mmEps) {
+	public static bool AlmostEqual(this Vector3 a, Vector3 b, float eps=mmEps) {
 		return AlmostEqual(a.x, b.x, eps) && AlmostEqual(a.y, b.y, eps) && AlmostEqual(a.z, b.z, eps);
 	}
 
@@ -816,7 +816,7 @@ public static partial class Utils {
     }
 
 	// Check if a and b are pointing in the same direction
-	public static bool AlmostParallel(Vector3 a, Vector3 b, float eps=mmEps) { 
+	public static bool AlmostParallel(this Vector3 a, Vector3 b, float eps=mmEps) { 
 		int index = GetMajorAxis(b); // get the major axis index to make a proper ratio to get a_dir and b_dir in a comparable set of magnitudes
 		if(AlmostZero(b[index], eps))
 			return true; // b is almost zero, so they are parallel
@@ -874,7 +874,7 @@ public static partial class Utils {
 		return new Vector2(-vec.y, vec.x);
 	}
 	// Project vec into the plane, with +vec rotating to -vec counterclockwise
-	public static Vector3 CounterClock90(Vector3 vec) {
+	public static Vector3 CounterClock90(this Vector3 vec) {
 		return new Vector3(-vec.z, 0.0f, vec.x);
 	}
 

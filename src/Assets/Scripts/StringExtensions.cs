@@ -23,7 +23,7 @@ public static class StringExtensions
                                                 { "%2a", "*" },
                                                 { "%7e", "~" },
                                             };
-    public static string EscapeFileName(string fileName)
+    public static string EscapeFileName(this string fileName)
     {
         // first apply unity's url encoding
         string escaped = WWW.EscapeURL(fileName);
@@ -39,18 +39,18 @@ public static class StringExtensions
 
         return escaped;
     }
-    public static string UnescapeFilename(string fileName)
+    public static string UnescapeFilename(this string fileName)
     {
         string unescaped = WWW.UnEscapeURL(fileName);
         return unescaped;
     }
 
-    public static string ConcatValueAndUnit(float value, string unit)
+    public static string ConcatValueAndUnit(this float value, string unit)
     {
         return (ScalarConversion.ShowAsDecimal(value) + unit).Replace(" ", "");
     }
 
-    public static string ConcatValue(float value)
+    public static string ConcatValue(this float value)
     {
         return ScalarConversion.ShowAsDecimal(value);
     }

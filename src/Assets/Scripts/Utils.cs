@@ -5,7 +5,7 @@ using UnityEngine;
 public static partial class Utils {
   // ------------------------------------------------------------------ GETOBJECT ROUTINES
 
-  public static void DestroyChildren(GameObject obj, string withTag = null) {
+  public static void DestroyChildren(this GameObject obj, string withTag = null) {
     DestroyChildren(obj.transform, withTag);
   }
 
@@ -131,7 +131,7 @@ public static partial class Utils {
     return go;
   }
 
-  public static void DestroyMeshes(GameObject go, bool includeChildren, bool deleteMaterials = false) {
+  public static void DestroyMeshes(GameObject go, bool includeChildren = false, bool deleteMaterials = false) {
     if (deleteMaterials) DestroyMaterials(go, false);
     DestroyMeshColliderMesh(go, false);
     DestroyObjectMesh(go, false);
@@ -208,7 +208,7 @@ public static partial class Utils {
   }
 
 
-  public static void DestroyObject(GameObject obj, bool fullClean = false, bool immediate = false) {
+  public static void DestroyObject(this GameObject obj, bool fullClean = false, bool immediate = false) {
     if (fullClean) {
       if (!immediate) DestroyMeshes(obj, true);
       else            DestroyMeshesAndMaterialsImmediate(obj, true);
@@ -364,7 +364,7 @@ public static partial class Utils {
 
   // ------------------------------------------------------------------ STRING ROUTINES
 
-  public static string GetObjectPath(GameObject obj, bool unique = false) {
+  public static string GetObjectPath(this GameObject obj, bool unique = false) {
     if (obj == null) return "null";
     string str = "";
     Transform trans = obj.transform;

@@ -169,7 +169,7 @@ public class ArchRoom : BaseObject
 
 	// Functions for manipulating room name
 
-	public bool SetRoomName(string _name, bool undoable, bool applyRoomTypePreferences = true)
+	public bool SetRoomName(string _name, bool undoable = true, bool applyRoomTypePreferences = true)
 	{
 		if (roomName == _name)
 		{
@@ -3393,7 +3393,7 @@ public class ArchRoom : BaseObject
 			: UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
 	}
 
-	public ObjectInfo ForEachObject(ObjectInfo objInfo, bool includeChildObjects)
+	public ObjectInfo ForEachObject(ObjectInfo objInfo, bool includeChildObjects = false)
 	{
 		CameraController camCtrl = CameraController.self;
 		if (objInfo == null)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Walkthrough2D.Sketch;
 
 namespace Walkthrough2D {
 

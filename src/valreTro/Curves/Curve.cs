@@ -1072,7 +1072,7 @@ public class Curve
     //===================================================================
     // Outline methods.
 
-    public void GetOutline(List<Vector3> pts, IncludeEnds includeEnds, float offset=0.0f, int options=0, 
+    public void GetOutline(List<Vector3> pts, IncludeEnds includeEnds = IncludeEnds.None, float offset=0.0f, int options=0, 
             float startRatio=0.0f, float endRatio=1.0f, float startY=0.0f, float endY=float.MaxValue, 
             float numFullCircleSubdivs = 64, int minSubdivs=3)
     {

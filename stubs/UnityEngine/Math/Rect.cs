@@ -36,7 +36,13 @@ namespace UnityEngine
 
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         public bool Contains(Vector3 point) => Contains((Vector2)point);
-        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+        public bool Overlaps(Rect other) =>
+            other.m_XMin + other.m_Width > m_XMin && other.m_XMin < m_XMin + m_Width &&
+            other.m_YMin + other.m_Height > m_YMin && other.m_YMin < m_YMin + m_Height;
+
+        // With allowInverse, rects of negative width or height are taken by their absolute extent.
+        public bool Overlaps(Rect other, bool allowInverse) =>
+            allowInverse ? MinMaxRect(xMin, yMin, xMax, yMax).Overlaps(MinMaxRect(other.xMin, other.yMin, other.xMax, other.yMax)) : Overlaps(other);
 
         public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);

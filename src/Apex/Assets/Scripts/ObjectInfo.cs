@@ -2788,7 +2788,7 @@ public class ObjectInfo : BaseObject, ISelectionObject
         return transform.parent.GetComponent<WallSide>();
     }
 
-    public bool IsSameType(ObjectInfo objInfo, bool mustTakeMaterial)
+    public bool IsSameType(ObjectInfo objInfo, bool mustTakeMaterial = false)
     {
         if (objInfo == null)
             return false;
@@ -2815,7 +2815,7 @@ public class ObjectInfo : BaseObject, ISelectionObject
         return false;
     }
 
-    public bool IsSameType(GameObject obj, bool mustTakeMaterial)
+    public bool IsSameType(GameObject obj, bool mustTakeMaterial = false)
     {
         return IsSameType(obj.GetComponent<ObjectInfo>(), mustTakeMaterial);
     }

@@ -101,7 +101,7 @@ namespace Walkthrough2D
             return Utils.Cross(point, end) / end.magnitude;
         }
 
-        public static MeshCollider AddColliderOnVectorLine(VectorLine line)
+        public static MeshCollider AddColliderOnVectorLine(this VectorLine line)
         {
             var mc = line.rectTransform.gameObject.AddComponent<MeshCollider>();
             var mesh = new Mesh();

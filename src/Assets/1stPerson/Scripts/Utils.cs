@@ -330,7 +330,7 @@ public static partial class Utils
     DebugDrawArrow(pt, pt2, arrowHeadSize, arrowRatio, color, duration, transform, arcHeight, clampToSemicircle, depthTest, true);
   }
 
-  public static void DebugDrawCircle(Vector3 centre, float radius, Color? color = null, float duration = 0, Transform transform = null, bool depthTest = false)
+  public static void DebugDrawCircle(this Vector3 centre, float radius, Color? color = null, float duration = 0, Transform transform = null, bool depthTest = false)
   {
   }
 
@@ -350,7 +350,7 @@ public static partial class Utils
   {
   }
 
-  public static void DebugDrawBounds(Bounds bounds, Color? color = null, float duration = 0, Transform transform = null, float angle = 0, bool depthTest = false)
+  public static void DebugDrawBounds(this Bounds bounds, Color? color = null, float duration = 0, Transform transform = null, float angle = 0, bool depthTest = false)
   {
   }
 
@@ -452,7 +452,7 @@ public static partial class Utils
   /// <summary>
   /// Cyclic increment of n values (0,1,..,n-1,0,..)
   /// </summary>
-  public static int IncMod(int val, int mod)
+  public static int IncMod(this int val, int mod)
   {
     if (++val >= mod) val = 0;
     return val;
@@ -461,7 +461,7 @@ public static partial class Utils
   /// <summary>
   /// Cyclic decrement of n values (0,n-1,..,1,0,n-1,..)
   /// </summary>
-  public static int DecMod(int val, int mod)
+  public static int DecMod(this int val, int mod)
   {
     if (--val < 0) val = mod - 1;
     return val;
@@ -568,7 +568,7 @@ public static partial class Utils
     return Ratio(To2D(pt), To2D(from), To2D(to));
   }
 
-  public static float DegToRad(float deg)
+  public static float DegToRad(this float deg)
   {
     return deg * Mathf.PI / 180;
   }
@@ -712,7 +712,7 @@ public static partial class Utils
   /// <summary>
   /// Converts 3D point into 2D by ignoring y coordinate, i.e. projects onto the XZ plane
   /// </summary>
-  public static Vector2 To2D(Vector3 vec)
+  public static Vector2 To2D(this Vector3 vec)
   {
     return new Vector2(vec.x, vec.z);
   }
@@ -720,7 +720,7 @@ public static partial class Utils
   /// <summary>
   /// Converts 2D point into 3D by setting y to specified value
   /// </summary>
-  public static Vector3 To3D(Vector2 vec, float y = 0)
+  public static Vector3 To3D(this Vector2 vec, float y = 0)
   {
     return new Vector3(vec.x, y, vec.y);
   }
@@ -736,7 +736,7 @@ public static partial class Utils
     return vecs2;
   }
 
-  public static Vector3[] To3D(Vector2[] vecs2, float y = 0)
+  public static Vector3[] To3D(this Vector2[] vecs2, float y = 0)
   {
     if (vecs2 == null)
       return null;
@@ -758,7 +758,7 @@ public static partial class Utils
     return vecs2;
   }
 
-  public static List<Vector3> To3D(List<Vector2> vecs2, float y = 0)
+  public static List<Vector3> To3D(this List<Vector2> vecs2, float y = 0)
   {
     if (vecs2 == null)
       return null;
@@ -813,7 +813,7 @@ public static partial class Utils
     return pts2;
   }
 
-  public static PolygonPt[] ToPolygonPtArray(Vector3[] pts, float[] _values = null)
+  public static PolygonPt[] ToPolygonPtArray(this Vector3[] pts, float[] _values = null)
   {
     int len = pts.Length;
     PolygonPt[] pts2 = new PolygonPt[len];
@@ -822,7 +822,7 @@ public static partial class Utils
     return pts2;
   }
 
-  public static LinkedList<PolygonPt> ToPolygonPtLinkedList(List<Vector3> pts, float[] _values = null)
+  public static LinkedList<PolygonPt> ToPolygonPtLinkedList(this List<Vector3> pts, float[] _values = null)
   {
     LinkedList<PolygonPt> pts2 = new LinkedList<PolygonPt>();
     int len = pts.Count;
@@ -831,7 +831,7 @@ public static partial class Utils
     return pts2;
   }
 
-  public static List<LinkedList<PolygonPt>> CopyPolygons(List<LinkedList<PolygonPt>> polygons)
+  public static List<LinkedList<PolygonPt>> CopyPolygons(this List<LinkedList<PolygonPt>> polygons)
   {
     if (polygons == null)
       return null;
@@ -848,7 +848,7 @@ public static partial class Utils
     return (T[])array.Clone();
   }
 
-  public static Vector3 SetY(Vector3 vec, float y = 0)
+  public static Vector3 SetY(this Vector3 vec, float y = 0)
   {
     vec.y = y;
     return vec;
@@ -861,7 +861,7 @@ public static partial class Utils
       points[i] = SetY(points[i], y);
   }
 
-  public static void BatchSetY(IList<Vector3> points, float y = 0)
+  public static void BatchSetY(this IList<Vector3> points, float y = 0)
   {
     int len = points.Count;
     for (int i = 0; i < len; i++)
@@ -878,7 +878,7 @@ public static partial class Utils
     }
   }
 
-  public static void BatchSetY(List<LinkedList<PolygonPt>> polygons, float y = 0)
+  public static void BatchSetY(this List<LinkedList<PolygonPt>> polygons, float y = 0)
   {
     int len = polygons.Count;
     for (int i = 0; i < len; i++)

@@ -24,7 +24,7 @@ namespace AccordionUI
         private bool isInitialized = false;
         
         //---> initialize the accordion.
-        public void Initialize(bool isPooled)
+        public void Initialize(bool isPooled = true)
         {
             if (isInitialized)
                 return;

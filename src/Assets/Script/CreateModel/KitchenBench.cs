@@ -39,7 +39,7 @@ public class KitchenBench : BaseObject, ISpecialSelectionObject, ISelectionObjec
         if (topObj != null)
             return;
 
-        edgeShape = new Skirting(null, ProfileType.BENCH_TOP, false, 1.0f);
+        edgeShape = new Skirting((ObjectInfo)null, ProfileType.BENCH_TOP, false, 1.0f);
         string profileName = null;
         if (ReadIFC.self.benchTopEdgeAsset != null)
             profileName = "Profiles/BenchTop/" + ReadIFC.self.benchTopEdgeAsset.name;

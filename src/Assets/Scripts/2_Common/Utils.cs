@@ -1131,7 +1131,7 @@ public static partial class Utils
 		return IsAncestor( ancestor.transform, descendant.transform);
 	}
 
-	public static void DestroyChildren( Transform transform, string withTag = null)
+	public static void DestroyChildren( this Transform transform, string withTag = null)
 	{
 		// Go backwards, since we'll be deleting as we go.
 		for( int pos = transform.childCount-1; pos >= 0; --pos)

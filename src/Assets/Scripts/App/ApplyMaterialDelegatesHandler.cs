@@ -136,7 +136,7 @@ public class ApplyMaterialDelegatesHandler
             SelectElementApplyToViewHandler.ApplyToGridCellRef cellRefComp =
                 itemInstance.go.GetComponentInChildren<SelectElementApplyToViewHandler.ApplyToGridCellRef>();
 
-            cellRefComp.Select(animate: false);
+            cellRefComp.Select(withDelegate: false);
         }
         return isSelected;
     }

@@ -131,7 +131,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 
         SetupMoveArrowListener();
         ArchRoom.CheckDuplicateRoomNames();
-        toolbar.Init(wallMode: true);
+        toolbar.Init(persistent: true);
         LoadingUtility.Initialize(newCanvas.transform);
         LoadingUtility.Hide();
         PopupUtility.Initialize();

@@ -284,7 +284,7 @@ public static partial class Utils {
 		return t*t;
 	}
 
-	public static float Angle(Vector2 fromVec, Vector2 toVec, bool clockwise) {
+	public static float Angle(Vector2 fromVec, Vector2 toVec, bool clockwise = false) {
 		float angle = Vector2.Angle(fromVec, toVec);
 		if(clockwise != IsClockwise(fromVec, toVec)) {
 			angle = 360 - angle;
@@ -292,7 +292,7 @@ public static partial class Utils {
 		return angle;
 	}
 
-	public static float Angle(Vector3 fromVec, Vector3 toVec, bool clockwise) {
+	public static float Angle(Vector3 fromVec, Vector3 toVec, bool clockwise = false) {
 		return Angle(To2D(fromVec), To2D(toVec), clockwise);
 	}
 
@@ -435,7 +435,7 @@ public static partial class Utils {
 		return GetMinorAxis(max-min);
 	}
 
-	public static int GetMajorAxis(Vector2 vec) {
+	public static int GetMajorAxis(this Vector2 vec) {
 		vec.x = Mathf.Abs(vec.x);
 		vec.y = Mathf.Abs(vec.y);
 		if(vec.x>vec.y) {
@@ -617,7 +617,7 @@ public static partial class Utils {
 		return valid;
 	}
 
-	public static Bounds GetTotalBounds(Transform transform) {
+	public static Bounds GetTotalBounds(this Transform transform) {
 		Vector3 min, max;
 		GetTotalBounds(out min, out max, transform);
 		return new Bounds{min=min, max=max};

@@ -634,7 +634,7 @@ public class PopupUtility : PopupView
         HandleShowAction(p);
     }
 
-    public static void Show(string headerTitle, string description, string btnStr2, OnButtonClicked method2, float width = DEFAULT_WINDOW_WIDTH)
+    public static void Show(string headerTitle, string description, string btnStr2, OnButtonClicked method2 = null, float width = DEFAULT_WINDOW_WIDTH)
     {
         if (_instance != null) _instance._Show(headerTitle, description, btnStr2, method2, width);
     }

@@ -29,7 +29,7 @@ namespace Walkthrough2D.AreaModule
             get { return allMesh; }
         }
         
-        public void Populate(bool includeFloor = false)
+        public void Populate(bool includeFloor = false, bool includeStoreyColumns = false)
         {
             allMesh.Clear();
             
@@ -37,7 +37,7 @@ namespace Walkthrough2D.AreaModule
                 allMesh.Add(archRoom.floorAreaMesh);
 
             AddPerimeterSides();
-            AddObjects();
+            AddObjects(includeStoreyColumns);
             AddRoomMeshes();
 
             allMesh.RemoveNull();
@@ -52,7 +52,7 @@ namespace Walkthrough2D.AreaModule
         
         // Scan for inner objects that reside in same room...
         // such as column, stairs, unusable, etc.
-        private void AddObjects()
+        private void AddObjects(bool includeStoreyColumns)
         {
             var storey = archRoom.storey;
             if (storey == null)
@@ -68,7 +68,11 @@ namespace Walkthrough2D.AreaModule
                 }
 
                 if (room != archRoom)
+                {
+                    if (includeStoreyColumns && obj.GetColumn() != null)
+                        AddMesh(_columns, obj.GetColumn().areaMesh);
                     continue;
+                }
                 
                 // 1. Column
                 var column = obj.GetColumn();

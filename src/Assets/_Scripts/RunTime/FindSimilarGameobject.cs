@@ -112,11 +112,11 @@ public sealed class FindSimilarGameobject
 			} else {
 				//Select the whole wall instead of its wallside
 				if (target.CompareTag("Wall")) {
-					GameObject obj = CameraController.self.selectedObj;
-					if (obj != null) {
-						if (applyType == ApplyType.WALL_HEIGHT && obj.CompareTag("WallSide")) {
-							target = obj;
-							tag = obj.tag;
+					GameObject selected = CameraController.self.selectedObj;
+					if (selected != null) {
+						if (applyType == ApplyType.WALL_HEIGHT && selected.CompareTag("WallSide")) {
+							target = selected;
+							tag = selected.tag;
 						}
 					}
 				}

@@ -450,7 +450,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed {
         return null;
     }
 
-    public ArchRoom ForEachRoom(ArchRoom room, bool includeExteriorBoundaries = false) {
+    public ArchRoom ForEachRoom(ArchRoom room = null, bool includeExteriorBoundaries = false) {
         Storey storey = null;
 
         if (room == null) {

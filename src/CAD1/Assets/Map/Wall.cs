@@ -487,7 +487,7 @@ public partial class Wall : BaseObject, Sketch.Directable
 
     public void MergeIntoScene()
     {
-        if (!BaseObject.IsValid(this))
+        if (!IsValid(this))
             return;
 
         List <Wall> newWalls = new List<Wall>();
@@ -510,16 +510,16 @@ public partial class Wall : BaseObject, Sketch.Directable
         for (int h = 0; h < FixedWalls.Count; h++)
         {
             existingWall = FixedWalls[h];
-            if (!BaseObject.IsValid(existingWall))     // might have been removed by an earlier merge
+            if (!IsValid(existingWall))     // might have been removed by an earlier merge
                 continue;
             for (n = newWalls.Count, i = 0; i < n; i++)
             {
                 newWall = newWalls[i];
-                if (!BaseObject.IsValid(newWall))     // we can merge with walls that have just been split, but those may have been removed
+                if (!IsValid(newWall))     // we can merge with walls that have just been split, but those may have been removed
                     continue;
                 newWall.MergeWalls(existingWall, newWalls);
 
-                if (!BaseObject.IsValid(existingWall))
+                if (!IsValid(existingWall))
                 {
                     break;  // we don't want to merge the same wall against two other walls in one go
                 }

@@ -748,7 +748,7 @@ namespace Walkthrough2D.Sketch
                         var menu = SelectionMenuDelegate3D.Instance;
                         menu.Setup();
                         var resizeViewHandler = menu.selectionView.GetSelectElementViewHandler("Resize");
-                        controller.Select(op.GetGameObject(), null, true, toggleResize: true, optionalActiveResizeWidget: resizeViewHandler);
+                        controller.Select(op.GetGameObject(), null, true, callSelectionMenuManagerDelegate: true, forceViewHandler: resizeViewHandler);
                         menu.ClearHighlights();
                     });
                 }

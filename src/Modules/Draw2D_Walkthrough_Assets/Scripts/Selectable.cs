@@ -268,7 +268,7 @@ namespace Walkthrough2D
 
 		static HashSet<Object2D> validTouchedObjects = new HashSet<Object2D> ();
 
-		public static Selectable GetBestTouchedObject2D (ICollection<Object2D> obj2Ds, Vector3 worldClickPos)
+		public static Selectable GetBestTouchedObject2D (this ICollection<Object2D> obj2Ds, Vector3 worldClickPos)
 		{
 			if (obj2Ds.Count == 0)
 				return null;
@@ -299,7 +299,7 @@ namespace Walkthrough2D
 
 		static List<Selectable> tempSelectables = new List<Selectable> ();
 
-		public static Selectable GetBestTouchedObject<T> (ICollection<T> entities, Vector3 worldClickPoint) where T : BaseComponent
+		public static Selectable GetBestTouchedObject<T> (this ICollection<T> entities, Vector3 worldClickPoint) where T : BaseComponent
 		{
 			if (entities.Count == 0)
 				return null;

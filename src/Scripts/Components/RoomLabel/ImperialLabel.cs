@@ -78,7 +78,7 @@ namespace Walkthrough2D
             var currentValue = ImperialDimension.Parse(storedText);
             if (!string.IsNullOrEmpty(valueStr) && !currentValue.Equals(value))
             {
-                UndoAction.Add(UndoType.ChangeRoomName, _roomEntity.room.gameObject, layer: 0, undoNow: true);
+                UndoAction.Add(UndoType.ChangeRoomName, _roomEntity.room.gameObject, flags: 0, includeParent: true);
                 _roomEntity.room.imperialDimension = value;
             }
             editLabelInputField.RemoveOnUpdateListener(() => { TabCycle(); });

@@ -1012,7 +1012,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
     /// <param name="isPreview">If this mode is to active, or not active</param>
     /// <param name="force">If this mode is to be toggled as is without considering the default behaviour</param>
     /// <param name="animated">If animation is played before or after</param>
-    public void CapturePreviewMode(bool isPreview, bool force, bool animated)
+    public void CapturePreviewMode(bool isPreview, bool force, bool animated = true)
     {
         preview.Capture(building != null ? building.transform : null, isPreview, animated);
         switch (modeStatus)

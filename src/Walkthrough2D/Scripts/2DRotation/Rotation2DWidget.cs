@@ -164,7 +164,7 @@ public sealed class StraightXZLine : LineBase
         return Vector3.Lerp(startPt, endPt, ratio);
     }
 
-    public override Vector3 GetNormal(float ratio)
+    public override Vector3 GetNormal(float ratio = 0f)
     {
         Vector3 dir = endPt - GetPoint(ratio);
         Vector3 normal = new Vector3(-dir.z, 0, dir.x);

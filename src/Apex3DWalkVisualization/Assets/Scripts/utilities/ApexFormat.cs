@@ -407,7 +407,7 @@ public class ApexFormat : ApexStreamer
 	}
 
 	/* Obj serialization */
-	public bool WriteObject(GameObject obj, short flags, bool includeParent)
+	public bool WriteObject(GameObject obj, short flags = isCreating, bool includeParent = false)
 	{
 		if(obj == null) return false;
 

@@ -175,7 +175,7 @@ public static class UIHelper
     /// <summary>
     /// The first T among the given transforms whose GameObject has the given name.
     /// </summary>
-    public static T GetObject<T>(IEnumerable<Transform> transforms, string name) where T : Component
+    public static T GetObject<T>(this IEnumerable<Transform> transforms, string name) where T : Component
     {
         if (transforms == null)
         {
@@ -200,7 +200,7 @@ public static class UIHelper
     /// <summary>
     /// Every T on the parent and its descendants, inactive ones too.
     /// </summary>
-    public static List<T> GetChild<T>(Transform parent) where T : Component
+    public static List<T> GetChild<T>(this Transform parent) where T : Component
     {
         return new List<T>(parent.GetComponentsInChildren<T>(true));
     }

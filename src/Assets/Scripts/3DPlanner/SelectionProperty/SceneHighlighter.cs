@@ -84,7 +84,7 @@ public class SceneHighlighter : MonoBehaviour {
     public bool IsObjectHighlighted(GameObject obj) {
         if (obj == null) return false;
 
-        GameObject objChild = Utils.FindDescendantWithTag(CameraController.GetGeometryObject(obj).transform, "Highlight");
+        Transform objChild = Utils.FindDescendantWithTag(CameraController.GetGeometryObject(obj).transform, "Highlight");
 
         return objChild != null;
     }

@@ -318,7 +318,7 @@ public class SelectionView : MonoBehaviour
         }
     }
 
-    public void SetGroupOpenerTogglesActive(SelectionGroupType group, bool flag)
+    public void SetGroupOpenerTogglesActive(SelectionGroupType group, bool flag = true)
     {
         SelectionGroup selectionGroup = GetSelectionGroup(group);
         if (selectionGroup == null)

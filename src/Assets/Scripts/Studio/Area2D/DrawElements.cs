@@ -372,7 +372,7 @@ namespace Walkthrough2D.AreaModule
 				return;
 			}
 
-			var polygons = side.wall.CreateWallTopPolygons(0f, false, equal: true, shouldUseOpeningWidth: false, includeHole: true, side_index: side.GetSideIndex());
+			var polygons = side.wall.CreateWallTopPolygons(0f, false, wantCutDown: true, useCeilingHeight: false, alwaysBreakForOpenings: true, whichSide: side.GetSideIndex());
 			Transform target = side.wall.transform;
 			foreach (var polygon in polygons)
 			{

@@ -175,7 +175,7 @@ public class APEXSlideToggle : MonoBehaviour, IPointerClickHandler, IBeginDragHa
         slideToggle.leftOption.bgColor = leftOption;
     }
 
-    public static void SetOptionTextColor(APEXSlideToggle slideToggle, Color? leftOption, Color? rightOption) {
+    public static void SetOptionTextColor(APEXSlideToggle slideToggle, Color? leftOption, Color? rightOption = null) {
         if (rightOption.HasValue) { slideToggle.rightOption.textColor = rightOption.Value; }
         if (leftOption.HasValue) { slideToggle.leftOption.textColor = leftOption.Value; }
     }

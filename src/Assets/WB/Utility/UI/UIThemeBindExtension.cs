@@ -130,7 +130,7 @@ public static class UIThemeBindExtension
         toggle.colors = color;
     }
 
-    public static void BindOutlineColorBlock(ref ColorBlock colorblock)
+    public static void BindOutlineColorBlock(this ref ColorBlock colorblock)
     {
         colorblock.disabledColor = Get_SELECTION_OutlineDisable();
         colorblock.pressedColor = Get_SELECTION_OutlineFocus();

@@ -300,7 +300,7 @@ public static partial class Utils {
         }
         return mesh;
     }
-    public static UnityEngine.Mesh CreatePolygons(System.Collections.Generic.List<System.Collections.Generic.LinkedList<PolygonPt>> polygons, bool createUVs = false, UnityEngine.GameObject obj = null, UnityEngine.Mesh mesh = null, bool reverseVertexOrder = false, bool isUneven = false, float edgeDepth = 0f, bool useValuesAsMaxYForThickEdges = false) {
+    public static UnityEngine.Mesh CreatePolygons(this System.Collections.Generic.List<System.Collections.Generic.LinkedList<PolygonPt>> polygons, bool createUVs = false, UnityEngine.GameObject obj = null, UnityEngine.Mesh mesh = null, bool reverseVertexOrder = false, bool isUneven = false, float edgeDepth = 0f, bool useValuesAsMaxYForThickEdges = false) {
         if (mesh == null) {
             mesh = new UnityEngine.Mesh();
         } else {
@@ -417,7 +417,7 @@ public static partial class Utils {
         }
         return mesh;
     }
-    public static UnityEngine.Mesh CreateExtrusion(UnityEngine.Vector3[] poly, UnityEngine.Vector3 dir, float bot, float top, bool smoothSides) {
+    public static UnityEngine.Mesh CreateExtrusion(UnityEngine.Vector3[] poly, UnityEngine.Vector3 dir, float bot, float top, bool smoothSides = false) {
         if (GetPolygonWindingNumber(poly, dir, mmEps) < 0) {
             System.Array.Reverse(poly);
         }

@@ -134,7 +134,7 @@ public static class SelectElementFreeDelegatesHandler {
 	#endregion
 
 	#region Wall Thickness Resize
-	public static void OnWallThicknessChange(Wall wall, float newThickness, int anchor) {
+	public static void OnWallThicknessChange(Wall wall, float newThickness, int anchor = CENTRE_ANCHOR) {
 		float oldThickness = wall.thickness;
 		if(newThickness < 0 || Utils.AlmostEqual(newThickness, oldThickness, 0.001f)) { return; }
 

@@ -207,7 +207,7 @@ public class SelectElementFreeViewHandler : SelectElementViewHandler {
 		var p0 = camera.WorldToScreenPoint(wall.startPt);
 		var p1 = camera.WorldToScreenPoint(wall.endPt);
 
-		var angle = Utils.Angle(Vector2.right, p1 - p0);
+		var angle = Utils.Angle(Vector2.right, (Vector2)(p1 - p0));
 		isWallUIOnNormalAnchor = true;
 		if(angle < 180f) {
 			angle += 180;

@@ -298,7 +298,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
                     {
 
                         // Select the wall so that the back widgets can be set up
-                        Select(obj, anim: true);
+                        Select(obj);
 
                         // No matter what you hit, put a marker at the base of the wall parallel to the ground
                         var hitObj = GetHitObject(hit);
@@ -645,7 +645,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
     }
 
     public bool Raycast(Vector3 pixel, out Vector3 hitPt, out GameObject hitObj,
-            int layerMask, RaycastOptions options, float maxDist = Mathf.Infinity)
+            int layerMask, RaycastOptions options = RaycastOptions.None, float maxDist = Mathf.Infinity)
     {
         var ray = cam.ScreenPointToRay(pixel);
         return Raycast(ray, out hitPt, out hitObj, layerMask, options, maxDist);
@@ -785,7 +785,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
             if (CameraController.IsScaleWidget(touchingObj) || ObjectInfo.isResizingByResizeHandler)
             {
                 if (objInfo.snapShape != null)
-                    objInfo.snapShape.SnapToOtherObjects(objectCollisions, snapPosition: false, snapRotation: true, enableSnapping: false);
+                    objInfo.snapShape.SnapToOtherObjects(objectCollisions, allowJump: false, isInteractive: true, startFromThisShape: false);
 
                 if (objInfo.HasHitBench() && lastOOB && !isObjectColliding && collisionPauseFrameCount <= 2)
                 {
@@ -845,7 +845,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
                         bool isAllowedOnCeiling = IsAllowedOnCeiling(objInfo.gameObject) || (objInfo.GetColumn() != null);
 
                         if (!isAllowedOnCeiling &&
-                            Utils.PtInMeshXZ(sample, ceilingMesh, out var ceilingY, out var ceilingN, precision: 0.001f)
+                            Utils.PtInMeshXZ(sample, ceilingMesh, out var ceilingY, out var ceilingN, eps: 0.001f)
                             && sample.y > ceilingY + 0.001f)
                         {
                             isObjectOutOfBounds = true;

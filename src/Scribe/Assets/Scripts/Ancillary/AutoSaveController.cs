@@ -12,7 +12,7 @@ public class AutoSaveController : MonoBehaviour
     public float saveDuration = 300.0f;
     float _timeCtr = 0.0f;
 
-    public void EnableAutoSave(bool enable)
+    public void EnableAutoSave(bool enable = true)
     {
         _autoSaveEnabled = enable;
     }

@@ -127,7 +127,7 @@ public class SaveSceneModelView : MonoBehaviour
 
 
 
-    public void SetCurrentSceneName(string name, DateTime? appendDateTime)
+    public void SetCurrentSceneName(string name, DateTime? appendDateTime = null)
     {
         string result = "";
 

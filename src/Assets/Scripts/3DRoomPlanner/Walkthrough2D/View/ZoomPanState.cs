@@ -102,7 +102,7 @@ namespace Walkthrough2D
 			pinchZoomVelocity = 0f;
 		}
 
-		public static float GetZoomViewOffset(Camera camera, ZOOM state, float multiplier)
+		public static float GetZoomViewOffset(Camera camera, ZOOM state, float multiplier = 0.25f)
 		{
 			var sign = GetStateSign(state);
 			return camera.orthographicSize * multiplier * sign;

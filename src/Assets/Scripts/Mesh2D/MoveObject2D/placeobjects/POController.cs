@@ -254,14 +254,14 @@ public class POController : MonoBehaviour
             float dist = wall.GetDistanceFromWorldPt(opening.GetTransform().position, false) + opening.Height()/2;
             fitToWallAndMoveUp = new Vector3(pos.x, dist, pos.z);
         }
-        isOpeningFitToWall = cc.CanMoveOpening(opening, side, fitToWallAndMoveUp, is2D:true, isShrinked: isShrunk);
+        isOpeningFitToWall = cc.CanMoveOpening(opening, side, fitToWallAndMoveUp, exceptYAxis:true, wasShrunk: isShrunk);
         GameObject gameObject = opening.GetAttachment();
        
         //Shrinking Fails,  and it could not fit into  wall vertically. Then considering only horizontal if it's default status, without isShrunk
         if (!isOpeningFitToWall && !isShrunk)
         {
             MainSystem.shared.MoveOpening(opening, side, pos, opening.isDoor);
-            isOpeningFitToWall = cc.CanMoveOpening(opening, side, pos, is2D: true, isShrinked: isShrunk);
+            isOpeningFitToWall = cc.CanMoveOpening(opening, side, pos, exceptYAxis: true, wasShrunk: isShrunk);
         }
 
         if (!isOpeningFitToWall && gameObject != null)     //even shrunk window or delegated(halfway) window cannot be fit into 
@@ -274,7 +274,7 @@ public class POController : MonoBehaviour
         //set opening just above/below the wall, otherwise the empty one would still be instance on the wall, because it's in wall boundary.
         if (isOpeningFitToWall && isShrunk)
         {
-            MainSystem.shared.MoveOpening(opening, side, pos, isDoor: opening.isDoor);
+            MainSystem.shared.MoveOpening(opening, side, pos, exceptYAxis: opening.isDoor);
         }
 
         OpeningHandler.HorizontalWallClamp(opening);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -345,8 +346,8 @@ public class POFurniture : POView
 
             if (btn != null)
             {
-                btn.AttachIconContent(highlightIconColor);
-                btn.AttachTextContent(focusLabelColor);
+                APEXButton.AttachIconContent(btn, highlightIconColor);
+                APEXButton.AttachTextContent(btn, focusLabelColor);
                 btn.colors = normalColor;
             }
 

@@ -58,7 +58,7 @@ public class DraggableUIView {
         ColorBlock iconOptions = ColorBlock.defaultColorBlock;
         iconOptions.highlightedColor = iconOptions.selectedColor = iconOptions.normalColor = iconOptions.pressedColor = UITheme.move_widget_icon.color;
         iconOptions.disabledColor = UITheme.move_widget.color;
-        dragButton.AttachIconContent(iconOptions);
+        APEXButton.AttachIconContent(dragButton, iconOptions);
 
         ColorBlock resizeOptions = ColorBlock.defaultColorBlock;
         resizeOptions.normalColor = UITheme.resize_widget.color;

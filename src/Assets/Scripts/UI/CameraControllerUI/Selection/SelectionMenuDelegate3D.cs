@@ -228,7 +228,7 @@ public class SelectionMenuDelegate3D : MonoBehaviour {
                         pastedObject, 
                         cameraController.selectedObj,
                         cameraController.startHitPt,
-                        drop: true
+                        moveObject: true
                 );
                 Utils.CallMethodNextFrame(() => {
                     cameraController.SelectTarget(CameraController.GetMainObject(pastedObject));

@@ -34,4 +34,12 @@ public static class CollectionExtensions
 		}
 	}
 
+	public static void ForEach<T>(this IEnumerable<T> source, System.Action<T> action)
+	{
+		foreach (var item in source)
+		{
+			action(item);
+		}
+	}
+
 }

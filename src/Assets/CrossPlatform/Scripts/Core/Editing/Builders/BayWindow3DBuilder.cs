@@ -436,7 +436,7 @@ public class BayWindow3DBuilder : Window3DBuilder {
 
     private void AddSidePanels(StraightXZLine sectionLine) {
 
-        var direction = sectionLine.GetDirection(WhichEnd.Start);
+        var direction = LineBase.GetDirection(sectionLine, WhichEnd.Start);
 
         float unit = 1f / sidePanelCount;
         for (int i = 0; i < sidePanelCount; i++) {

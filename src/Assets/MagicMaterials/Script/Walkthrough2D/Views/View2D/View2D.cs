@@ -47,7 +47,7 @@ namespace Walkthrough2D {
 			return mapView;
 		}
 
-		public static View2D CreateNew(Transform parent, BaseEntity reference, Material material) {
+		public static View2D CreateNew(Transform parent, BaseEntity reference, Material material = null) {
 			var obj = new GameObject(); //to be added to the actual map
 			obj.AddComponent<MeshFilter>();
 			var meshRenderer = obj.AddComponent<MeshRenderer>();

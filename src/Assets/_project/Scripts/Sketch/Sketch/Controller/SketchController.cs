@@ -30,13 +30,13 @@ namespace Walkthrough2D.Sketch
                 new UpdateHelpLines(),
                 new SetScaleFactor(),
                 new SetupGlobalHolderChildren(),
-                new CreateRoomLabels(displayLabels:false),
+                new CreateRoomLabels(forceLayerName:false),
                 new CreateEmptyOpeningRepresentation(),
                 new CreateDoorRepresentations(),
-                new CreateWindowRepresentations(showTemplateFrame: true),
+                new CreateWindowRepresentations(delay: true),
                 new GenerateSelectables(),
-                new DrawStairs(show3D:true),
-                new DrawObject2D(show3D: true),
+                new DrawStairs(delay:true),
+                new DrawObject2D(delay: true),
                 new HandleGhostStoreys(),
                 setLayers,
                 new AnimationTransition()
@@ -61,8 +61,8 @@ namespace Walkthrough2D.Sketch
                 new SelectAndDeselectObjects(),
                 new MoveSelectedObjects(),
                 new UpdateForWallChanges(),
-                new DrawStairs(show3D:true),
-                new DrawObject2D(show3D: true),
+                new DrawStairs(delay:true),
+                new DrawObject2D(delay: true),
                 new DragDroppables(),
                 new HandleGhostStoreys(),
                 new SetAllLayers("Sketch"),
@@ -248,7 +248,7 @@ namespace Walkthrough2D.Sketch
         public void SetCreateOpeningSystems(string path) {
             SetGenerators(OnCreateOpeningGenerators(path));
             SetRunners(OnCreateOpeningRunners());
-            Generate(aerialTransition: false);
+            Generate(autoClean: false);
         }
 
         public void GenerateStairDroppable(string path) {

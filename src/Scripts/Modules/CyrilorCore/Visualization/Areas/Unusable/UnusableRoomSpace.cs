@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Walkthrough2D.AreaModule {
  using Chunk = PolyMesh;
  using Polygons = List<List<Vector2>>;
- using Loops = List<LinkedList<PolygonPt>>;
+ using Loops = LinkedList<PolygonPt>;
 
  public sealed class UnusableRoomSpace : AreaMeshBase {
   public ArchRoom archRoom;

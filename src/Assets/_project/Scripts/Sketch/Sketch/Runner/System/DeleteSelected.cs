@@ -94,7 +94,7 @@ namespace Walkthrough2D.Sketch{
             foreach (var entity in deletedObjects) {
                 var wallReference = entity.cached.wallReference;
                 if (wallReference != null) {
-                    Wall.DeleteWall(wallReference.wall, takeAction: true, reopenSketchControllerOnUndo: true);
+                    Wall.DeleteWall(wallReference.wall, updateUndo: true);
                 } else {
                     DoorReference doorRef;
                     if (entity.TryGetDoor(out doorRef)) {
