@@ -1,6 +1,5 @@
 // The Unity player's part: sets up the engine stand-in, makes the scenes, runs frames and applies the commands.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -15,6 +14,7 @@ namespace Player
     public static class Host
     {
         static bool s_ShutDown;
+        static Servers.FileServer s_Downloads;
 
         // Points the engine at its data folder (null: the per-user default), registers the scenes and loads the first.
         public static void Start(string dataFolder = null)
@@ -22,8 +22,18 @@ namespace Player
             s_ShutDown = false;
             Assembly.Load("Assembly-CSharp");   // the scripts, as the player loads them before the first scene
             if (dataFolder != null) Engine.SetDataFolder(dataFolder);
+            // The app's download server, stood in for on this machine: a setting (the host redirect) points the app at it.
+            s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
+            Engine.RedirectHost("downloads.example", s_Downloads.Url);
             Scenes.Register();
             Engine.LoadScene(Scenes.Splash);
+        }
+
+        static string RepoRoot()
+        {
+            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
+                if (File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj"))) return d.FullName;
+            return Directory.GetCurrentDirectory();
         }
 
         public static bool HasQuit => s_ShutDown;
@@ -32,7 +42,7 @@ namespace Player
         {
             for (int i = 0; i < n && !s_ShutDown; i++)
             {
-                Engine.RunFrame();
+                if (!Engine.QuitRequested) Engine.RunFrame();
                 if (Engine.QuitRequested) Quit();
             }
         }
@@ -207,7 +217,7 @@ namespace Player
         static string ShownText(GameObject go)
         {
             InputField input = go.GetComponent<InputField>();
-            if (input != null) return input.text;
+            if (input != null) return input.contentType == InputField.ContentType.Password ? new string('*', input.text.Length) : input.text;
             TMPro.TMP_InputField tmpInput = go.GetComponent<TMPro.TMP_InputField>();
             if (tmpInput != null) return tmpInput.text;
             Text text = go.GetComponent<Text>();

@@ -32,8 +32,7 @@ namespace DG.Tweening
             ease = DOTween.defaultEaseType;
         }
 
-        /// <summary>Stops the tween; with complete, it first jumps to its end and calls OnComplete.</summary>
-        public void Kill(bool complete = false)
+        internal void KillTween(bool complete)
         {
             if (killed) return;
             if (complete && loops >= 0) Goto(delay + duration * loops);
@@ -203,6 +202,15 @@ namespace DG.Tweening
             {
                 if (callbacks[i].Key <= position && fired.Add(i)) callbacks[i].Value();
             }
+        }
+    }
+
+    public static class TweenExtensions
+    {
+        /// <summary>Stops the tween; with complete, it first jumps to its end and calls OnComplete. A null tween is ignored.</summary>
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            if (t != null) t.KillTween(complete);
         }
     }
 

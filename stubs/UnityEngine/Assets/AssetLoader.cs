@@ -270,7 +270,7 @@ namespace UnityEngine
                 if (cj["enabled"] is JToken en && c is Behaviour b) b.m_Enabled = (bool)en;
                 Fill(c, cj, ctx, "type", "enabled");
             }
-            foreach (Action a in ctx.late) a();
+            for (int i = 0; i < ctx.late.Count; i++) ctx.late[i]();   // a reference inside a nested class adds to the list
             if (!asset)
             {
                 if (parent != null) root.transform.SetParent(parent, false);

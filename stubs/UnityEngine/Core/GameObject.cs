@@ -167,9 +167,21 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
 
+        // Component lookups on a prefab asset see its active parts, as they do on a live object.
+        bool ActiveForQuery
+        {
+            get
+            {
+                if (!m_IsAsset) return activeInHierarchy;
+                for (Transform t = m_Transform; t != null; t = t.m_Parent)
+                    if (!t.m_GameObject.m_ActiveSelf) return false;
+                return !m_Destroyed;
+            }
+        }
+
         internal IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive)
         {
-            foreach (Transform t in m_Transform.SelfAndDescendants(includeInactive ? (Func<Transform, bool>)null : x => x.gameObject.activeInHierarchy))
+            foreach (Transform t in m_Transform.SelfAndDescendants(includeInactive ? (Func<Transform, bool>)null : x => x.gameObject.ActiveForQuery))
                 foreach (Component c in t.m_GameObject.m_Components)
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
         }
@@ -177,7 +189,7 @@ namespace UnityEngine
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.gameObject.ActiveForQuery) continue;
                 foreach (Component c in t.m_GameObject.m_Components)
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
             }
