@@ -17,7 +17,7 @@ namespace UnityEngine
     //   Engine.LoadScene("Splash");                                   (builds it now; Awake/OnEnable run after the maker returns)
     //   loop: set input (SetMousePosition, MouseDown/MouseUp, Scroll, KeyDown/KeyUp), then Engine.RunFrame();
     //         stop when Engine.QuitRequested, then Engine.Shutdown() (OnApplicationQuit, OnDisable, OnDestroy).
-    // One RunFrame: time advances by FrameTime; pending Starts; FixedUpdate; Update; Invoke; coroutines;
+    // One RunFrame: web requests of earlier frames finish (up to 5 s); time advances by FrameTime; pending Starts; FixedUpdate; Update; Invoke; coroutines;
     // LateUpdate; canvas update (layout); end-of-frame coroutines; due Destroy calls; a scene load requested during the frame; input reset.
     public static class Engine
     {
@@ -99,6 +99,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             EnsureInit();
+            WebAccess.AwaitPending(5000);
             Time.Advance(FrameTime);
             Input.BeginFrame();
             RunMainThreadQueue();

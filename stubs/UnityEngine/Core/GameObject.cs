@@ -179,9 +179,10 @@ namespace UnityEngine
             }
         }
 
+        // The object it is called on is always searched; below it, includeInactive decides which children are.
         internal IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive)
         {
-            foreach (Transform t in m_Transform.SelfAndDescendants(includeInactive ? (Func<Transform, bool>)null : x => x.gameObject.ActiveForQuery))
+            foreach (Transform t in m_Transform.SelfAndDescendants(includeInactive ? (Func<Transform, bool>)null : x => x == m_Transform || x.m_GameObject.m_ActiveSelf))
                 foreach (Component c in t.m_GameObject.m_Components)
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
         }

@@ -38,7 +38,29 @@ namespace UnityEngine
             }
         }
 
+        static readonly List<Task> s_Pending = new List<Task>();
+
+        // Called at the start of each frame: requests sent in earlier frames finish before it goes on (up to a
+        // bound), as a request to a server on this machine does within a frame of a player running in real time.
+        internal static void AwaitPending(int millisecondsTimeout)
+        {
+            Task[] pending;
+            lock (s_Pending)
+            {
+                s_Pending.RemoveAll(t => t.IsCompleted);
+                pending = s_Pending.ToArray();
+            }
+            if (pending.Length > 0) Task.WaitAll(pending, millisecondsTimeout);
+        }
+
         internal static Task<WebResponse> Send(string url, string method, byte[] body, string contentType, IDictionary<string, string> headers, int timeoutSeconds)
+        {
+            Task<WebResponse> task = SendAsync(url, method, body, contentType, headers, timeoutSeconds);
+            lock (s_Pending) s_Pending.Add(task);
+            return task;
+        }
+
+        static Task<WebResponse> SendAsync(string url, string method, byte[] body, string contentType, IDictionary<string, string> headers, int timeoutSeconds)
         {
             return Task.Run(async () =>
             {

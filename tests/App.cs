@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+// The program as a user starts it: the Player (player/) in its own process, on a data folder of its own
+// (a fresh install unless a test prepares it), fed one command a line; the test reads what it prints.
+public static class App
+{
+    public const string Popups = "Canvas/QueuedPopupViews";
+    public const string Login = Popups + "/LoginView(Clone)";
+    public const string SceneBrowser = Popups + "/LoadScenePopup(Clone)";
+    public const string CreateNew = SceneBrowser + "/Window/FileBrowser/VerticalSelection(Clone)/ScrollView/Viewport/Content/LoadSceneItem(Clone)/MainFrameButton";
+
+    // Up to the login view; as a guest, to the scene browser; then a new, empty property in the sketch.
+    public static readonly string[] ToLogin = { "wait 90" };
+    public static readonly string[] AsGuest = { "wait 90", "click " + Login + "/LoginAsGuest", "wait 30" };
+    public static readonly string[] NewProperty = { "wait 90", "click " + Login + "/LoginAsGuest", "wait 30", "click " + CreateNew, "wait 60" };
+
+    public static string NewDataFolder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "player-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    // Runs the Player on a new data folder with these commands, then quits it; returns what it printed.
+    public static string Run(params string[] commands) => RunIn(NewDataFolder(), commands);
+
+    public static string Run(string[] start, params string[] commands)
+    {
+        var all = new string[start.Length + commands.Length];
+        start.CopyTo(all, 0);
+        commands.CopyTo(all, start.Length);
+        return RunIn(NewDataFolder(), all);
+    }
+
+    public static string RunIn(string dataFolder, params string[] commands)
+    {
+        var info = new ProcessStartInfo("dotnet")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+        info.ArgumentList.Add("--data");
+        info.ArgumentList.Add(dataFolder);
+        using Process p = Process.Start(info);
+        var output = new StringBuilder();
+        p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+        p.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+        p.BeginOutputReadLine();
+        p.BeginErrorReadLine();
+        try
+        {
+            foreach (string c in commands) p.StandardInput.WriteLine(c);
+            p.StandardInput.WriteLine("quit");
+            p.StandardInput.Close();
+        }
+        catch (IOException) { }   // the program quit before reading everything
+        if (!p.WaitForExit(180000))
+        {
+            p.Kill(true);
+            throw new TimeoutException("the Player did not finish:\n" + output);
+        }
+        p.WaitForExit();
+        lock (output) return output.ToString();
+    }
+}
