@@ -17,14 +17,18 @@ namespace Player
         static Servers.FileServer s_Downloads;
 
         // Points the engine at its data folder (null: the per-user default), registers the scenes and loads the first.
-        public static void Start(string dataFolder = null)
+        // Offline, the app's servers are not reached (the machine has no connection).
+        public static void Start(string dataFolder = null, bool offline = false)
         {
             s_ShutDown = false;
             Assembly.Load("Assembly-CSharp");   // the scripts, as the player loads them before the first scene
             if (dataFolder != null) Engine.SetDataFolder(dataFolder);
             // The app's download server, stood in for on this machine: a setting (the host redirect) points the app at it.
-            s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
-            Engine.RedirectHost("downloads.example", s_Downloads.Url);
+            if (!offline)
+            {
+                s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
+                Engine.RedirectHost("downloads.example", s_Downloads.Url);
+            }
             Scenes.Register();
             Engine.LoadScene(Scenes.Splash);
         }
@@ -165,13 +169,22 @@ namespace Player
             return found;
         }
 
+        // A part "Name[N]" picks the N-th (from 0) of the children so named, for siblings that share a name.
         static GameObject Descend(Transform t, string[] parts, int i)
         {
             if (i == parts.Length) return t.gameObject;
+            string name = parts[i];
+            int nth = -1, open = name.LastIndexOf('[');
+            if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out int n))
+            {
+                nth = n;
+                name = name.Substring(0, open);
+            }
             GameObject found = null;
             foreach (Transform c in t)
             {
-                if (c.name != parts[i]) continue;
+                if (c.name != name) continue;
+                if (nth >= 0 && nth-- != 0) continue;
                 GameObject hit = Descend(c, parts, i + 1);
                 if (hit != null && (found == null || (!found.activeInHierarchy && hit.activeInHierarchy))) found = hit;
             }

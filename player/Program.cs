@@ -1,4 +1,4 @@
-// The start of the program: `dotnet run --project player [--data DIR] < session.txt`.
+// The start of the program: `dotnet run --project player [-- --data DIR] [--offline] < session.txt`.
 using System;
 
 namespace Player
@@ -8,16 +8,18 @@ namespace Player
         public static int Main(string[] args)
         {
             string dataFolder = null;
+            bool offline = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--data" && i + 1 < args.Length) dataFolder = args[++i];
+                else if (args[i] == "--offline") offline = true;
                 else
                 {
-                    Console.Error.WriteLine("usage: Player [--data DIR] < commands");
+                    Console.Error.WriteLine("usage: Player [--data DIR] [--offline] < commands");
                     return 2;
                 }
             }
-            Host.Start(dataFolder);
+            Host.Start(dataFolder, offline);
             string line;
             while (!Host.HasQuit && (line = Console.In.ReadLine()) != null)
             {

@@ -5,8 +5,22 @@ using UnityEngine;
 // y up, z across), its two main sides, splitting it in two, and moving it sideways.
 public partial class Wall {
 
+    // A wall read from its faces (an IFC import) comes with no thickness: it is the distance between its two
+    // main faces, taken the first time it is asked for.
     public float thickness {
-        get { return _thickness; }
+        get {
+            if (_thickness < 0) {
+                WallSide side0, side1;
+                GetSides(out side0, out side1);
+                if (side0 != null && side1 != null) {
+                    float across = Mathf.Abs(StoreySpaceToParametric(side1.start).z - StoreySpaceToParametric(side0.start).z);
+                    if (across > eps) {
+                        _thickness = across;
+                    }
+                }
+            }
+            return _thickness;
+        }
         set { _thickness = value; }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 // The program as a user starts it: the Player (player/) in its own process, on a data folder of its own
@@ -16,6 +17,10 @@ public static class App
     public static readonly string[] ToLogin = { "wait 90" };
     public static readonly string[] AsGuest = { "wait 90", "click " + Login + "/LoginAsGuest", "wait 30" };
     public static readonly string[] NewProperty = { "wait 90", "click " + Login + "/LoginAsGuest", "wait 30", "click " + CreateNew, "wait 60" };
+
+    // The checkout: the Player finds Resources/ and the servers' files from its working folder.
+    static readonly string RepoRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile()), ".."));
+    static string ThisFile([CallerFilePath] string path = "") => path;
 
     public static string NewDataFolder()
     {
@@ -35,7 +40,10 @@ public static class App
         return RunIn(NewDataFolder(), all);
     }
 
-    public static string RunIn(string dataFolder, params string[] commands)
+    public static string RunIn(string dataFolder, params string[] commands) => RunIn(dataFolder, false, commands);
+
+    // Offline: the machine has no connection, the app's servers are not reached.
+    public static string RunIn(string dataFolder, bool offline, params string[] commands)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -43,10 +51,12 @@ public static class App
             RedirectStandardOutput = true,
             RedirectStandardError = true,
             UseShellExecute = false,
+            WorkingDirectory = RepoRoot,
         };
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
         info.ArgumentList.Add("--data");
         info.ArgumentList.Add(dataFolder);
+        if (offline) info.ArgumentList.Add("--offline");
         using Process p = Process.Start(info);
         var output = new StringBuilder();
         p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };

@@ -29,7 +29,7 @@ namespace Walkthrough2D
             structure.holders = new List<GameObject>();
 
             structure.roomHolder = Add(RoomReference.CreateHolderAndRooms(structure.rooms, willCreateRooms && !preview));
-            if (willCreateRooms) {
+            if (willCreateRooms && preview) {
                 RoomReference.Create2DRooms(structure.roomHolder.transform, structure.rooms);
             }
 

@@ -110,7 +110,8 @@ namespace Walkthrough2D
                 end - across, end + across
             };
 
-            if (doorJams2D == null)
+            // The jambs go with the holder they were drawn into (a highlight's holder is destroyed when it hides).
+            if (doorJams2D == null || doorJams2D.rectTransform == null)
             {
                 doorJams2D = new VectorLine("DoorJams", points, 1f, LineType.Discrete);
                 doorJams2D.color = Color.black;

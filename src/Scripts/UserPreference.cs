@@ -60,10 +60,18 @@ public class UserPreference
         else
         {
             SetDefaults();
+            Walkthrough2D.AreaModule.AreaPortalData.InitializeFromUserPreference();
         }
     }
 
+    /// <summary>Applies a preference JSON, then rebuilds the area groups and layers from it.</summary>
     public void GetDataFromJSONString(string json)
+    {
+        ReadJSON(json);
+        Walkthrough2D.AreaModule.AreaPortalData.InitializeFromUserPreference();
+    }
+
+    void ReadJSON(string json)
     {
         SetDefaults();
         if (string.IsNullOrEmpty(json))

@@ -274,6 +274,12 @@ public class WallSide : BaseObject, ISelectionObject
 		Vector3 chord = Flat(newEnd - newStart);
 		if (chord.magnitude > eps)
 			dir = chord.normalized;
+
+		// The stable face's end points are the ones lengths are locked and spread from; they follow the face,
+		// except while a curve edit holds them (Wall.lockStableCurveSides).
+		WallVec wallVec = GetWallVec();
+		if (!isCap && wallVec != null && wallVec.isStableSide && Wall.lockStableCurveSides == LockStableSide.Off)
+			UpdateStableSidePoints();
 	}
 
 	public void SetRoom(ArchRoom newRoom)
@@ -1146,7 +1152,9 @@ public class WallSide : BaseObject, ISelectionObject
 			isectPt = GetEndpoint(whichEnd);
 			return false;
 		}
-		return GetCurve().GetIntersectionPt(out isectPt, whichEnd, other.GetCurve(), keepPt, mayExtend, offset, otherOffset);
+		// A cap runs across the end of its wall: the wall's thickness gives it no offset.
+		return GetCurve().GetIntersectionPt(out isectPt, whichEnd, other.GetCurve(), keepPt, mayExtend,
+			isCap ? 0f : offset, other.isCap ? 0f : otherOffset);
 	}
 
 	// Splits this face at a point: this face keeps the part up to the point, the new face (after it in the wall
@@ -1171,31 +1179,22 @@ public class WallSide : BaseObject, ISelectionObject
 		return newSide;
 	}
 
-	// From a face leaving a junction, the face of the same wall that comes into it (the other side of the wall).
+	// From a face leaving a junction, the face whose next in the room is the next wall face leaving it: the face
+	// of the same wall that comes into the junction (the other side of the wall), or, where that face is followed
+	// by caps (a free end), the last of them.
 	public WallSide FindSideEndingAt(ref Vector3 endPt, ref bool overlapT)
 	{
 		overlapT = false;
-		Vector3 junction = start;
-		WallSide best = null;
-		float bestDist = float.MaxValue;
-		WallSide side = nextInWall;
+		WallSide side = PrevInWall();
 		int safety = 1000;
-		while (side != null && side != this && safety-- > 0)
-		{
-			if (!side.isCap && !side.discard)
-			{
-				float d = Flat(side.end - junction).magnitude;
-				if (d < bestDist)
-				{
-					bestDist = d;
-					best = side;
-				}
-			}
-			side = side.nextInWall;
-		}
-		if (best != null)
-			endPt = best.end;
-		return best;
+		while (side != null && side != this && (side.isCap || side.discard) && safety-- > 0)
+			side = side.PrevInWall();
+		if (side == null || side == this)
+			return null;
+		while (side.nextInRoom != null && side.nextInRoom != this && side.nextInRoom.isCap && safety-- > 0)
+			side = side.nextInRoom;
+		endPt = side.end;
+		return side;
 	}
 
 	// Number of straight pieces the face is drawn with.
@@ -1398,6 +1397,7 @@ public class WallSide : BaseObject, ISelectionObject
 			outline.Add(Flat(s.start));
 		float area = Utils.GetDirectedArea(outline.ToArray()).y;
 
+		newRoom.firstWallVec = GetWallVec();
 		newRoom.firstSide = this;
 		foreach (WallSide s in ring)
 			s.room = newRoom;

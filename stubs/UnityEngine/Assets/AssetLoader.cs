@@ -186,6 +186,7 @@ namespace UnityEngine
                     }
                 }
                 if (any || typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(TextAsset)) return null;
+                if (src.Files(path).Any()) return null;   // a folder is not an asset
                 return Blank(type, name);
             }
             catch (Exception e)
@@ -444,7 +445,10 @@ namespace UnityEngine
             }
             if (v is JObject obj && !typeof(Object).IsAssignableFrom(t))
             {
-                object inst = t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true);
+                // As Unity's serializer: a class without a parameterless constructor is made without running one.
+                object inst = t.IsValueType ? Activator.CreateInstance(t)
+                    : t.GetConstructor(Inst, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true)
+                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
                 Fill(inst, obj, ctx);
                 return inst;
             }

@@ -58,6 +58,7 @@ namespace UnityEngine
         AssetBundle m_Bundle;
         Texture2D m_Texture;
         readonly int m_CacheVersion = -1;
+        readonly int m_StartFrame = Time.frameCount;
 
         public WWW(string url) : this(url, null, null, null) { }
         public WWW(string url, WWWForm form) : this(url, form?.data, form?.ContentType, null) { }
@@ -77,7 +78,8 @@ namespace UnityEngine
 
         public string url { get; }
         public override bool keepWaiting => !isDone;
-        public bool isDone => m_Task.IsCompleted;
+        // As in Unity, a request is never done in the frame that sent it.
+        public bool isDone => Time.frameCount > m_StartFrame && m_Task.IsCompleted;
         public float progress => isDone ? 1f : 0f;
         public float uploadProgress => isDone ? 1f : 0f;
         public int bytesDownloaded => isDone ? Response.data.Length : 0;

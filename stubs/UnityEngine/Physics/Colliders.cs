@@ -106,8 +106,7 @@ namespace UnityEngine
             if (disc < 0f || a < 1e-12f) return false;
             float s = Mathf.Sqrt(disc);
             t = (-b - s) / a;
-            if (t < 0f) t = (-b + s) / a;
-            if (t < 0f) return false;
+            if (t < 0f) return false;   // behind the ray, or the ray starts inside
             normal = (o + d * t - center).normalized;
             return true;
         }

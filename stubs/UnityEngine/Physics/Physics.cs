@@ -128,12 +128,7 @@ namespace UnityEngine
                 if (tmin > tmax) return false;
             }
             if (tmax < 0f) return false;
-            if (tmin < 0f)
-            {
-                t = 0f;
-                normal = -d.normalized;
-                return true;
-            }
+            if (tmin < 0f) return false;   // a ray that starts inside a collider doesn't detect it, as in Unity
             t = tmin;
             Vector3 n = Vector3.zero;
             if (axisMin >= 0) n[axisMin] = signMin;

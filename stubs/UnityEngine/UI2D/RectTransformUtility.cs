@@ -37,6 +37,8 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             if (rect == null) return false;
+            Vector3 scale = rect.lossyScale;   // a rect scaled to nothing (a closed popup) covers no point
+            if (scale.x == 0f || scale.y == 0f) return false;
             return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
         }
 

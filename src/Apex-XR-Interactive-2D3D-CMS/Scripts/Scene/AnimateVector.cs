@@ -2,12 +2,14 @@ using System;
 using UnityEngine;
 
 // Moves a vector to a target over a time, component by component, a step each Update(), and reports
-// each step (and the last one as finished) to its callback.
+// each step (and the last one as finished) to its callback. A target it is at already still reports
+// finished, on the next Update(), so that its callback runs.
 public class AnimateVector
 {
     public AnimateValue[] mValues;
 
     readonly Action<Vector3, bool> callback;
+    bool finishPending;
 
     public AnimateVector(Vector3 initialValue, Action<Vector3, bool> _callback)
     {
@@ -19,6 +21,8 @@ public class AnimateVector
 
     public bool IsActive()
     {
+        if (finishPending)
+            return true;
         for (int i = 0; i < 3; i++)
         {
             if (mValues[i].IsActive())
@@ -35,6 +39,7 @@ public class AnimateVector
             if (mValues[i].SetTarget(target[i], duration))
                 started = true;
         }
+        finishPending = !started;
         return started;
     }
 
@@ -52,6 +57,7 @@ public class AnimateVector
     {
         if (!IsActive())
             return;
+        finishPending = false;
         for (int i = 0; i < 3; i++)
             mValues[i].Update();
         if (callback != null)
@@ -60,6 +66,7 @@ public class AnimateVector
 
     public void Cancel()
     {
+        finishPending = false;
         for (int i = 0; i < 3; i++)
             mValues[i].Cancel();
     }

@@ -84,7 +84,7 @@ public class AddFloorController : MonoBehaviour {
         }
 
         fv.floorView.storey = newStorey;
-        Storey.RearrangeStoreys(modelView.AddFloorBrowser.GetStoreyOrder());
+        Storey.RearrangeStoreys(modelView.AddFloorBrowser.GetStoreyOrder(), true);
         cc.ChangeStorey(currentStorey, true);
         modelView.AddFloorBrowser.DeactivateInputField();
         PopupUtility.Show(new PopupUtility.PopupParameters {

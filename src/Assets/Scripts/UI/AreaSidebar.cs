@@ -317,6 +317,7 @@ public class AreaSideBar : MonoBehaviour, CreateNewView.Event
         {
             var entry = CreateNewGroup(name);
             selectedLayer.layer.AddGroup(entry.group);
+            entry.group.AssignToLayer(selectedLayer.layer);
             ShowAreaTree();
             FindLastSelection();
         }

@@ -854,9 +854,9 @@ public class ApexFormat : ApexStreamer
 				}
 				else if(readType == ReadType.PasteProperties)
 					flags = (short)Utils.ClearBits(flags, ApexFormat.creationMask);
+				ProcessOneToken(token, flags, errors);
 				if(token == Token.SceneTail)
 					break;
-				ProcessOneToken(token, flags, errors);
 			}
 			if(storeyOrder != null)
 				Storey.RearrangeStoreys(storeyOrder, false, false, originalHighest);

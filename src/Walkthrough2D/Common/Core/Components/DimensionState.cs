@@ -8,7 +8,7 @@ namespace Walkthrough2D
         LOCKED = 1,
         FAILED_LOCK = 2,
         SELECTED = 3,
-        NONE = 4
+        NONE = NORMAL
     }
     
 }

@@ -635,7 +635,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
 			sceneFileName = path;
 
         ApexFormat      io = new ApexFormat();
-        if (!io.StartSave(path))
+        if (!io.StartSave(path, true))
             return false;
         bool        success = io.Write();
 		io.Close();

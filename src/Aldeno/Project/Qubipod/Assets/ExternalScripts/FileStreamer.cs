@@ -1,29 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Runtime.Serialization;
-using System.Text;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
 // Reader of legacy .mdl scene files. Such a file is a sequence of values, each written by .NET's
-// BinaryFormatter as one message (MS-NRBF): numbers, strings, arrays and the Serial* classes below.
+// BinaryFormatter as one message: numbers, strings, arrays and the Serial* classes below.
 // Deserialize() reads the next value; the Load* methods read the next value as a vector, a mesh, a
-// transform or a reference to an object loaded earlier. Only primitives, strings, arrays and the
-// nested [Serializable] classes of FileStreamer are created: any other type is refused.
+// transform or a reference to an object loaded earlier. Only primitives, strings, enums, arrays of them
+// and the nested [Serializable] classes of FileStreamer are created: any other type is refused.
 public class FileStreamer
 {
     public delegate string FixPathCB(FileStreamer io, string path, List<string> errors);
-
-    // The first version that refers to objects by the order they were created in, instead of by path
-    const int xObjectRefVersion = 23;
 
     public int version = -1;
     public bool debug;
     public string url;
     public Stream stream { get; private set; }
 
-    BinaryReader reader;
+    readonly BinaryFormatter formatter = new BinaryFormatter { Binder = new MdlBinder() };
     readonly List<GameObject> objectRefs = new List<GameObject>();
 
     [Serializable]
@@ -64,16 +60,53 @@ public class FileStreamer
         }
     }
 
+    // The types a .mdl file may hold; others are refused. Classes are matched by their name within
+    // FileStreamer, as older versions of the app had them elsewhere.
+    class MdlBinder : SerializationBinder
+    {
+        static readonly Type[] primitives =
+        {
+            typeof(bool), typeof(byte), typeof(sbyte), typeof(char), typeof(short), typeof(ushort), typeof(int),
+            typeof(uint), typeof(long), typeof(ulong), typeof(float), typeof(double), typeof(decimal), typeof(string),
+        };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            int bracket = typeName.IndexOf('[');
+            string name = bracket >= 0 ? typeName.Substring(0, bracket) : typeName;
+            Type type = Array.Find(primitives, t => t.FullName == name);
+            if (type == null)
+            {
+                Type nested = typeof(FileStreamer).GetNestedType(name.Substring(Math.Max(name.LastIndexOf('+'), name.LastIndexOf('.')) + 1));
+                if (nested != null && nested.IsDefined(typeof(SerializableAttribute), false))
+                    type = nested;
+            }
+            if (type == null)
+            {
+                Type enumType = typeof(FileStreamer).Assembly.GetType(name);   // an enum value, e.g. a door's type
+                if (enumType != null && enumType.IsEnum)
+                    type = enumType;
+            }
+            for (int i = bracket; type != null && i >= 0 && i < typeName.Length; i = typeName.IndexOf('[', i + 1))
+            {
+                int close = typeName.IndexOf(']', i);
+                string dims = close > i ? typeName.Substring(i + 1, close - i - 1) : null;
+                type = dims == null || dims.Trim(',').Length > 0 ? null
+                    : dims.Length == 0 ? type.MakeArrayType() : type.MakeArrayType(dims.Length + 1);
+            }
+            if (type == null)
+                throw new SerializationException("Unexpected type in MDL file: " + typeName);
+            return type;
+        }
+    }
+
     public bool StartLoad(Stream _stream, string _url)
     {
         url = _url;
         stream = _stream;
         objectRefs.Clear();
         version = -1;
-        if (stream == null)
-            return false;
-        reader = new BinaryReader(stream, Encoding.UTF8, true);
-        return true;
+        return stream != null;
     }
 
     // The file starts with its version number
@@ -99,11 +132,25 @@ public class FileStreamer
         }
     }
 
+    // A null value (the end of a list) is a message of a header, a null record and the end record, which
+    // BinaryFormatter doesn't read back: it is recognised here.
+    const int NullMessageLength = 19;
+    const byte NullRecord = 10, EndRecord = 11;
+
     public object Deserialize()
     {
-        if (reader == null)
+        if (stream == null)
             throw new SerializationException("FileStreamer: no stream to load from");
-        object value = new NrbfMessage(reader).Read();
+        long start = stream.Position;
+        byte[] head = new byte[NullMessageLength];
+        if (stream.Read(head, 0, head.Length) == head.Length && head[0] == 0 && head[17] == NullRecord && head[18] == EndRecord)
+        {
+            if (debug)
+                Utils.Log("   read null");
+            return null;
+        }
+        stream.Position = start;
+        object value = formatter.Deserialize(stream);
         if (debug)
             Utils.Log("   read " + Describe(value));
         return value;
@@ -275,431 +322,5 @@ public class FileStreamer
             result[i] = sv != null ? sv.AsVector3() : Vector3.zero;
         }
         return result;
-    }
-
-    // One BinaryFormatter message: a header, the records of the value's object graph, an end record
-    class NrbfMessage
-    {
-        enum RecordType : byte
-        {
-            SerializedStreamHeader = 0, ClassWithId = 1, SystemClassWithMembers = 2, ClassWithMembers = 3,
-            SystemClassWithMembersAndTypes = 4, ClassWithMembersAndTypes = 5, BinaryObjectString = 6,
-            BinaryArray = 7, MemberPrimitiveTyped = 8, MemberReference = 9, ObjectNull = 10, MessageEnd = 11,
-            BinaryLibrary = 12, ObjectNullMultiple256 = 13, ObjectNullMultiple = 14, ArraySinglePrimitive = 15,
-            ArraySingleObject = 16, ArraySingleString = 17,
-        }
-
-        enum BinaryType : byte { Primitive, String, Object, SystemClass, Class, ObjectArray, StringArray, PrimitiveArray }
-
-        class ClassMetadata
-        {
-            public string name;
-            public string[] memberNames;
-            public BinaryType[] memberTypes;
-            public object[] extraInfo;
-        }
-
-        class ClassRecord
-        {
-            public ClassMetadata meta;
-            public object[] values;
-        }
-
-        class ArrayRecord
-        {
-            public Type elementType;
-            public object[] values;
-        }
-
-        class Reference
-        {
-            public int id;
-        }
-
-        class Nulls
-        {
-            public int count;
-        }
-
-        readonly BinaryReader r;
-        readonly Dictionary<int, object> records = new Dictionary<int, object>();
-        readonly Dictionary<int, ClassMetadata> metadata = new Dictionary<int, ClassMetadata>();
-        readonly Dictionary<int, object> built = new Dictionary<int, object>();
-
-        public NrbfMessage(BinaryReader reader)
-        {
-            r = reader;
-        }
-
-        public object Read()
-        {
-            if ((RecordType)r.ReadByte() != RecordType.SerializedStreamHeader)
-                throw new SerializationException("Not a serialized value");
-            int rootId = r.ReadInt32();
-            r.ReadInt32();  // header id
-            int major = r.ReadInt32();
-            r.ReadInt32();  // minor version
-            if (major != 1)
-                throw new SerializationException("Unsupported serialization version " + major);
-
-            object first = null;
-            bool hasFirst = false;
-            while (true)
-            {
-                object value = ReadRecord();
-                if (value is RecordType && (RecordType)value == RecordType.MessageEnd)
-                    break;
-                if (!hasFirst)
-                {
-                    first = value;
-                    hasFirst = true;
-                }
-            }
-
-            object root;
-            if (records.TryGetValue(rootId, out root))
-                return Build(root);
-            return Build(first);
-        }
-
-        // Reads one record; returns its value (or a Reference, Nulls, or the MessageEnd marker)
-        object ReadRecord()
-        {
-            RecordType type = (RecordType)r.ReadByte();
-            switch (type)
-            {
-                case RecordType.BinaryLibrary:
-                    r.ReadInt32();
-                    r.ReadString();
-                    return ReadRecord();
-                case RecordType.MessageEnd:
-                    return RecordType.MessageEnd;
-                case RecordType.ObjectNull:
-                    return null;
-                case RecordType.ObjectNullMultiple256:
-                    return new Nulls { count = r.ReadByte() };
-                case RecordType.ObjectNullMultiple:
-                    return new Nulls { count = r.ReadInt32() };
-                case RecordType.MemberReference:
-                    return new Reference { id = r.ReadInt32() };
-                case RecordType.MemberPrimitiveTyped:
-                    return ReadPrimitive(r.ReadByte());
-                case RecordType.BinaryObjectString:
-                {
-                    int id = r.ReadInt32();
-                    string s = r.ReadString();
-                    records[id] = s;
-                    return s;
-                }
-                case RecordType.ClassWithId:
-                {
-                    int id = r.ReadInt32();
-                    int metadataId = r.ReadInt32();
-                    ClassMetadata meta;
-                    if (!metadata.TryGetValue(metadataId, out meta))
-                        throw new SerializationException("Unknown class metadata " + metadataId);
-                    return ReadClassValues(id, meta);
-                }
-                case RecordType.SystemClassWithMembersAndTypes:
-                case RecordType.ClassWithMembersAndTypes:
-                {
-                    int id = r.ReadInt32();
-                    ClassMetadata meta = new ClassMetadata();
-                    meta.name = r.ReadString();
-                    int count = r.ReadInt32();
-                    meta.memberNames = new string[count];
-                    for (int i = 0; i < count; i++)
-                        meta.memberNames[i] = r.ReadString();
-                    meta.memberTypes = new BinaryType[count];
-                    for (int i = 0; i < count; i++)
-                        meta.memberTypes[i] = (BinaryType)r.ReadByte();
-                    meta.extraInfo = new object[count];
-                    for (int i = 0; i < count; i++)
-                        meta.extraInfo[i] = ReadAdditionalInfo(meta.memberTypes[i]);
-                    if (type == RecordType.ClassWithMembersAndTypes)
-                        r.ReadInt32();  // library id
-                    metadata[id] = meta;
-                    return ReadClassValues(id, meta);
-                }
-                case RecordType.ArraySinglePrimitive:
-                {
-                    int id = r.ReadInt32();
-                    int length = r.ReadInt32();
-                    byte primitive = r.ReadByte();
-                    Array array = Array.CreateInstance(PrimitiveClrType(primitive), length);
-                    for (int i = 0; i < length; i++)
-                        array.SetValue(ReadPrimitive(primitive), i);
-                    records[id] = array;
-                    return array;
-                }
-                case RecordType.ArraySingleObject:
-                case RecordType.ArraySingleString:
-                {
-                    int id = r.ReadInt32();
-                    int length = r.ReadInt32();
-                    ArrayRecord array = new ArrayRecord();
-                    array.elementType = type == RecordType.ArraySingleString ? typeof(string) : typeof(object);
-                    array.values = ReadElementRecords(length);
-                    records[id] = array;
-                    return array;
-                }
-                case RecordType.BinaryArray:
-                    return ReadBinaryArray();
-                default:
-                    throw new SerializationException("Unsupported record " + type);
-            }
-        }
-
-        object ReadAdditionalInfo(BinaryType type)
-        {
-            switch (type)
-            {
-                case BinaryType.Primitive:
-                case BinaryType.PrimitiveArray:
-                    return r.ReadByte();
-                case BinaryType.SystemClass:
-                    return r.ReadString();
-                case BinaryType.Class:
-                {
-                    string name = r.ReadString();
-                    r.ReadInt32();  // library id
-                    return name;
-                }
-                default:
-                    return null;
-            }
-        }
-
-        ClassRecord ReadClassValues(int id, ClassMetadata meta)
-        {
-            ClassRecord record = new ClassRecord { meta = meta, values = new object[meta.memberNames.Length] };
-            records[id] = record;
-            for (int i = 0; i < record.values.Length; i++)
-            {
-                if (meta.memberTypes[i] == BinaryType.Primitive)
-                    record.values[i] = ReadPrimitive((byte)meta.extraInfo[i]);
-                else
-                    record.values[i] = ReadRecord();
-            }
-            return record;
-        }
-
-        object ReadBinaryArray()
-        {
-            int id = r.ReadInt32();
-            byte arrayType = r.ReadByte();
-            int rank = r.ReadInt32();
-            int[] lengths = new int[rank];
-            for (int i = 0; i < rank; i++)
-                lengths[i] = r.ReadInt32();
-            if (arrayType >= 3)
-            {
-                for (int i = 0; i < rank; i++)
-                    r.ReadInt32();  // lower bounds
-            }
-            if (rank != 1)
-                throw new SerializationException("Multi-dimensional arrays are not supported");
-            BinaryType elementType = (BinaryType)r.ReadByte();
-            object info = ReadAdditionalInfo(elementType);
-            int length = lengths[0];
-
-            if (elementType == BinaryType.Primitive)
-            {
-                byte primitive = (byte)info;
-                Array array = Array.CreateInstance(PrimitiveClrType(primitive), length);
-                for (int i = 0; i < length; i++)
-                    array.SetValue(ReadPrimitive(primitive), i);
-                records[id] = array;
-                return array;
-            }
-
-            ArrayRecord record = new ArrayRecord();
-            switch (elementType)
-            {
-                case BinaryType.String:
-                    record.elementType = typeof(string);
-                    break;
-                case BinaryType.PrimitiveArray:
-                    record.elementType = PrimitiveClrType((byte)info).MakeArrayType();
-                    break;
-                case BinaryType.Class:
-                case BinaryType.SystemClass:
-                    record.elementType = ResolveType((string)info) ?? typeof(object);
-                    break;
-                default:
-                    record.elementType = typeof(object);
-                    break;
-            }
-            record.values = ReadElementRecords(length);
-            records[id] = record;
-            return record;
-        }
-
-        object[] ReadElementRecords(int length)
-        {
-            object[] values = new object[length];
-            int i = 0;
-            while (i < length)
-            {
-                object value = ReadRecord();
-                Nulls nulls = value as Nulls;
-                if (nulls != null)
-                    i += nulls.count;
-                else
-                    values[i++] = value;
-            }
-            return values;
-        }
-
-        object ReadPrimitive(byte primitive)
-        {
-            switch (primitive)
-            {
-                case 1: return r.ReadBoolean();
-                case 2: return r.ReadByte();
-                case 3: return r.ReadChar();
-                case 5: return decimal.Parse(r.ReadString(), System.Globalization.CultureInfo.InvariantCulture);
-                case 6: return r.ReadDouble();
-                case 7: return r.ReadInt16();
-                case 8: return r.ReadInt32();
-                case 9: return r.ReadInt64();
-                case 10: return r.ReadSByte();
-                case 11: return r.ReadSingle();
-                case 12: return new TimeSpan(r.ReadInt64());
-                case 13: return DateTime.FromBinary(r.ReadInt64());
-                case 14: return r.ReadUInt16();
-                case 15: return r.ReadUInt32();
-                case 16: return r.ReadUInt64();
-                case 17: return null;
-                case 18: return r.ReadString();
-                default: throw new SerializationException("Unknown primitive type " + primitive);
-            }
-        }
-
-        static Type PrimitiveClrType(byte primitive)
-        {
-            switch (primitive)
-            {
-                case 1: return typeof(bool);
-                case 2: return typeof(byte);
-                case 3: return typeof(char);
-                case 5: return typeof(decimal);
-                case 6: return typeof(double);
-                case 7: return typeof(short);
-                case 8: return typeof(int);
-                case 9: return typeof(long);
-                case 10: return typeof(sbyte);
-                case 11: return typeof(float);
-                case 12: return typeof(TimeSpan);
-                case 13: return typeof(DateTime);
-                case 14: return typeof(ushort);
-                case 15: return typeof(uint);
-                case 16: return typeof(ulong);
-                case 18: return typeof(string);
-                default: throw new SerializationException("Unknown primitive type " + primitive);
-            }
-        }
-
-        // The Serial* classes of FileStreamer, by their serialized name ("FileStreamer+SerialVector3")
-        static Type ResolveType(string name)
-        {
-            int sep = Math.Max(name.LastIndexOf('+'), name.LastIndexOf('.'));
-            string shortName = name.Substring(sep + 1);
-            Type type = typeof(FileStreamer).GetNestedType(shortName, BindingFlags.Public | BindingFlags.NonPublic);
-            if (type != null && type.IsDefined(typeof(SerializableAttribute), false))
-                return type;
-            return null;
-        }
-
-        object Build(object value)
-        {
-            Reference reference = value as Reference;
-            if (reference != null)
-            {
-                object done;
-                if (built.TryGetValue(reference.id, out done))
-                    return done;
-                object record;
-                if (!records.TryGetValue(reference.id, out record))
-                    throw new SerializationException("Reference to a missing object " + reference.id);
-                return BuildRecord(reference.id, record);
-            }
-            ClassRecord classRecord = value as ClassRecord;
-            ArrayRecord arrayRecord = value as ArrayRecord;
-            if (classRecord != null || arrayRecord != null)
-            {
-                foreach (KeyValuePair<int, object> pair in records)
-                {
-                    if (pair.Value == value)
-                        return BuildRecord(pair.Key, value);
-                }
-            }
-            return value;
-        }
-
-        object BuildRecord(int id, object record)
-        {
-            object done;
-            if (built.TryGetValue(id, out done))
-                return done;
-
-            ArrayRecord arrayRecord = record as ArrayRecord;
-            if (arrayRecord != null)
-            {
-                Array array = Array.CreateInstance(arrayRecord.elementType, arrayRecord.values.Length);
-                built[id] = array;
-                for (int i = 0; i < array.Length; i++)
-                    array.SetValue(ConvertTo(Build(arrayRecord.values[i]), arrayRecord.elementType), i);
-                return array;
-            }
-
-            ClassRecord classRecord = record as ClassRecord;
-            if (classRecord == null)
-            {
-                built[id] = record;
-                return record;
-            }
-
-            ClassMetadata meta = classRecord.meta;
-            // A boxed number or bool is written as its System type with the value in m_value, an enum
-            // value as its type with the number in value__: both are read as the number
-            if (meta.memberNames.Length == 1 && ((meta.name.StartsWith("System.") && meta.memberNames[0] == "m_value") || meta.memberNames[0] == "value__"))
-            {
-                object boxed = Build(classRecord.values[0]);
-                built[id] = boxed;
-                return boxed;
-            }
-
-            Type type = ResolveType(meta.name);
-            if (type == null)
-                throw new SerializationException("Unexpected type in MDL file: " + meta.name);
-            object obj = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
-            built[id] = obj;
-            for (int i = 0; i < meta.memberNames.Length; i++)
-            {
-                FieldInfo field = type.GetField(meta.memberNames[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (field != null)
-                    field.SetValue(obj, ConvertTo(Build(classRecord.values[i]), field.FieldType));
-            }
-            return obj;
-        }
-
-        static object ConvertTo(object value, Type type)
-        {
-            if (value == null || type.IsInstanceOfType(value))
-                return value;
-            if (type.IsArray && value is Array)
-            {
-                Array source = (Array)value;
-                Type elementType = type.GetElementType();
-                Array result = Array.CreateInstance(elementType, source.Length);
-                for (int i = 0; i < source.Length; i++)
-                    result.SetValue(ConvertTo(source.GetValue(i), elementType), i);
-                return result;
-            }
-            if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
-                return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
-            throw new SerializationException("Cannot read " + value.GetType().Name + " as " + type.Name);
-        }
     }
 }

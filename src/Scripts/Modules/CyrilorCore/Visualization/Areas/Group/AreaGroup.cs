@@ -65,6 +65,8 @@ namespace Walkthrough2D.AreaModule {
   internal void ChangeNameAndKey(string name, string key) {
    this.areaName = name;
    this.key      = key;
+   if (layerGroup != null)
+    layerGroup.AddGroup(this); // its layer lists the new name
   }
 
   public bool IsContain(AreaMesh mesh) {

@@ -1,0 +1,255 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Floors (G), area calculation (H), preview (I), undo and redo (J).
+// Screen pixels, origin bottom-left; the popups' footers hold Cancel then Save, two buttons of one name,
+// so Save is pressed where it lies.
+public class PlanTests
+{
+    const string Level = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Level";
+    const string Levels = Level + "/Dropdown Menu/Viewport";
+    const string Modes = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Walk";
+    const string AddFloorPopup = App.Popups + "/AddFloorPopup(Clone)";
+    const string ManagePopup = App.Popups + "/ManageFloorPopup(Clone)";
+    const string FloorItem = ManagePopup + "/Window/Body/Viewport/Content/ManageFloorItem(Clone)/Landscape";
+    const string Popup = App.Popups + "/PopupUtility(Clone)";
+    const string SideBar = "Canvas/AreaSideBar";
+    const string AreaEntry = SideBar + "/Groups/LayerEntry(Clone)/Content/AreaEntry(Clone)";
+    const string AreaPopup = App.Popups + "/CreateNewAreaPopup(Clone)";
+    const string Undo = "Canvas/ToolbarHolder/UndoRedoToolbar(Clone)";
+    const string PreviewPanel = "DraggableUICanvas/RoomlabelSettingPanel/ScrollView/Viewport/Content";
+    const string PreviewSheet = "AspectRatioCanvas(Clone)/ScreenSize/PreviewSize";
+
+    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+    static string[] Press(int x, int y) => new[] { "pointer " + x + " " + y, "press", "wait 1", "release", "wait 5" };
+
+    // Tap and hold, then drag round a rectangle back to the start: four walls that close a room of 7.95 m x 5.91 m.
+    static readonly string[] DrawRoom =
+    {
+        "pointer 800 500", "press", "wait 10",
+        "pointer 900 500", "wait 2", "pointer 1000 500", "wait 2", "pointer 1100 500", "wait 2", "pointer 1200 500", "wait 10",
+        "pointer 1200 600", "wait 2", "pointer 1200 700", "wait 2", "pointer 1200 800", "wait 10",
+        "pointer 1100 800", "wait 2", "pointer 1000 800", "wait 2", "pointer 900 800", "wait 2", "pointer 800 800", "wait 10",
+        "pointer 800 700", "wait 2", "pointer 800 600", "wait 2", "pointer 800 514", "wait 10",
+        "release", "wait 10",
+    };
+
+    // A room drawn in the sketch, then the preview with its setup panel open (the edit button at the bottom right).
+    static readonly string[] RoomInPreview = Commands(App.NewProperty, DrawRoom, Mode("Preview"), new[] { "click Canvas/EditButton(Clone)", "wait 5" });
+
+    static readonly string[] PressSave = { "pointer 1105 215", "press", "wait 1", "release", "wait 40" };
+
+    static string[] LevelMenu(string item) => new[] { "click " + Level + "/HLGDropdown", "wait 5", "click " + Level + "/Dropdown Menu/" + item, "wait 10" };
+
+    static string[] Mode(string item) => new[] { "click " + Modes + "/HLGDropdown", "wait 5", "click " + Modes + "/Dropdown Menu/Viewport/Content/" + item, "wait 60" };
+
+    static string[] AddFloor(string name) => Commands(LevelMenu("Add Floor"), new[] { "type " + AddFloorPopup + "/Window/Body/InputFieldAddFloor " + name }, PressSave);
+
+    // The dump of the last "dump PATH" command: from the line naming PATH's object to the end.
+    static string LastDump(string output, string name) => output.Substring(output.LastIndexOf("\n" + name + "\n") + 1);
+
+    // The names a dump shows for objects of this name, in order ("TxtName", "MainName", ...).
+    static string[] Shown(string dump, string name) =>
+        Regex.Matches(dump, "\n *" + Regex.Escape(name) + " \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
+
+    // The objects right under the dump's first object, each with its active state (under the building: the storeys, highest first).
+    static string[] Children(string dump) =>
+        dump.Split('\n').Skip(1).TakeWhile(l => l.StartsWith(" ")).Where(l => Regex.IsMatch(l, "^  [^ ]")).Select(l => l.Trim()).ToArray();
+
+    [Fact]
+    public void AddFloorPutsTheNewFloorOnTop()
+    {
+        string output = App.Run(App.NewProperty, Commands(LevelMenu("Add Floor"),
+            new[] { "dump " + AddFloorPopup + "/Window/Body", "type " + AddFloorPopup + "/Window/Body/InputFieldAddFloor First" },
+            PressSave, new[] { "dump " + Popup, "dump " + Levels, "dump building" }));
+
+        Assert.Equal(new[] { "New Floor", "Ground" }, Shown(output.Substring(output.IndexOf("\nBody\n")), "MainName"));
+        Assert.Contains("Description \"First storey added\"", output);
+        Assert.Equal(new[] { "First", "Ground" }, Shown(LastDump(output, "Viewport"), "TxtName"));
+        Assert.Equal(new[] { "First (inactive)", "Ground" }, Children(LastDump(output, "building")));
+    }
+
+    // "Copy existing floor" copies the chosen floor's walls (and so its room) onto the new floor.
+    [Fact]
+    public void AddFloorCanCopyAnExistingFloor()
+    {
+        string output = App.Run(App.NewProperty, Commands(DrawRoom, LevelMenu("Add Floor"), new[]
+        {
+            "click " + AddFloorPopup + "/Window/Body/Copy/ToggleCopyExisting", "wait 2",
+            "type " + AddFloorPopup + "/Window/Body/InputFieldAddFloor First",
+        }, PressSave, new[] { "dump building" }));
+
+        string building = LastDump(output, "building");
+        string first = building.Substring(0, building.IndexOf("\n  Ground"));
+        Assert.StartsWith("building\n  First (inactive)", first);
+        Assert.Equal(4, Regex.Matches(first, "\n    Wall(?=\n)").Count);
+        Assert.Matches("\n    Room \\d+\n", first);
+    }
+
+    [Fact]
+    public void ManageFloorsRenamesAndReordersOnSave()
+    {
+        string output = App.Run(App.NewProperty, Commands(AddFloor("First"), LevelMenu("Manage Floor"), new[]
+        {
+            "click " + FloorItem + "/NameHolder/MainName", "wait 2",
+            "type " + FloorItem + "/InputEditName Attic", "click " + FloorItem + "/InputEditName/Done", "wait 2",
+            // drag Ground's handle above the first floor
+            "pointer 710 736", "wait 2", "press", "wait 2", "pointer 710 780", "wait 2", "pointer 710 850", "wait 2", "release", "wait 2",
+            "dump " + ManagePopup + "/Window/Body",
+        }, PressSave, new[] { "dump " + Levels, "dump building" }));
+
+        Assert.Equal(new[] { "Ground", "Attic" }, Shown(LastDump(output, "Body"), "MainName"));
+        Assert.Equal(new[] { "Ground", "Attic" }, Shown(LastDump(output, "Viewport"), "TxtName"));
+        Assert.Equal(new[] { "Ground", "Attic" }, Children(LastDump(output, "building")));
+    }
+
+    // Deleting asks first and the only floor left can't be deleted; leaving with unsaved edits asks too.
+    [Fact]
+    public void ManageFloorsAsksBeforeDeletingOrLeavingUnsaved()
+    {
+        string output = App.Run(App.NewProperty, Commands(AddFloor("First"), LevelMenu("Manage Floor"), new[]
+        {
+            "click " + FloorItem + "/Delete", "wait 5", "dump " + Popup,
+            "click " + Popup + "/Window/Buttons/Button2", "wait 10",
+            "dump " + ManagePopup + "/Window/Body", "dump building",
+            "click " + FloorItem + "/NameHolder/MainName", "wait 2", "type " + FloorItem + "/InputEditName Basement",
+            "pointer 815 215", "press", "wait 1", "release", "wait 10", "dump " + Popup,
+        }));
+
+        Assert.Contains("Description \"Do you really want to delete First?\"", output);
+        string body = LastDump(output, "Body");
+        Assert.Equal(new[] { "Ground" }, Shown(body, "MainName"));
+        Assert.Contains("Delete (inactive)", body);
+        Assert.Equal(new[] { "Ground" }, Children(LastDump(output, "building")));
+        Assert.Contains("Description \"Are you sure you want to leave without saving your changes?\"", LastDump(output, "PopupUtility(Clone)"));
+    }
+
+    [Fact]
+    public void UndoAndRedoAnAddedFloor()
+    {
+        string output = App.Run(App.NewProperty, Commands(AddFloor("First"), new[]
+        {
+            "click " + Undo + "/UndoButton", "wait 10", "dump " + Levels, "dump building",
+            "click " + Undo + "/RedoButton", "wait 10", "dump " + Levels,
+            "hold LeftControl", "key Z", "let LeftControl", "wait 10", "dump building",
+        }));
+
+        string[] dumps = Regex.Split(output, "\n(?=Viewport\n|building\n)");
+        Assert.Equal(new[] { "Ground" }, Shown(dumps[1], "TxtName"));
+        Assert.Equal(new[] { "Ground" }, Children(dumps[2]));
+        Assert.Equal(new[] { "First", "Ground" }, Shown(dumps[3], "TxtName"));
+        Assert.Equal(new[] { "Ground" }, Children(dumps[4]));
+    }
+
+    [Fact]
+    public void AnAreaGroupIsCreatedRenamedAndDeleted()
+    {
+        string output = App.Run(App.NewProperty, Commands(Mode("Calculate"), new[]
+        {
+            "click " + SideBar + "/Groups/LayerEntry(Clone)/Header", "wait 3",
+            "click " + SideBar + "/Buttons/AddArea", "wait 5",
+            "type " + AreaPopup + "/Field Lounge", "click " + AreaPopup + "/Buttons/Save", "wait 5", "dump " + SideBar + "/Groups",
+            "click " + AreaEntry + "/Edit", "wait 5", "dump " + AreaPopup + "/Header",
+            "type " + AreaPopup + "/Field Living", "click " + AreaPopup + "/Buttons/Save", "wait 5",
+        }, Mode("Sketch"), Mode("Calculate"), new[]
+        {
+            "dump " + SideBar + "/Groups",
+            "click " + AreaEntry, "wait 3", "click " + SideBar + "/Buttons/DeleteArea", "wait 5", "dump " + SideBar + "/Groups",
+        }));
+
+        string[] dumps = Regex.Split(output, "\n(?=Groups\n)");
+        Assert.Equal(new[] { "Default" }, Shown(dumps[1], "Label"));
+        Assert.Equal(new[] { "Lounge" }, Shown(dumps[1], "Name"));
+        Assert.Equal(new[] { "0.00m²", "0.00m²" }, Shown(dumps[1], "Area"));
+        Assert.Contains("Title \"Edit Area\"", output);
+        Assert.Equal(new[] { "Living" }, Shown(dumps[2], "Name"));
+        Assert.Empty(Shown(dumps[3], "Name"));
+    }
+
+    [Fact]
+    public void PreviewShowsThePlanWithItsAreasAndSwitchesTo3D()
+    {
+        string output = App.Run(RoomInPreview,
+            "dump Preview-Holder", "dump " + PreviewSheet + "/LayoutGroup",
+            "click " + PreviewPanel + "/ToggleSlider(Clone)/SlideToggle", "wait 30", "dump Preview-Holder");
+
+        string plan = output.Substring(output.IndexOf("\nPreview-Holder\n"));
+        Assert.Contains("FloorName \"Ground\"", plan);
+        Assert.Contains("Room_Name \"Room\"", plan);
+        Assert.Contains("Metric_Dimension \"7.95m x 5.91m\"", plan);
+        Assert.DoesNotContain("Quad GF", plan.Substring(0, plan.IndexOf("\nLayoutGroup\n")));
+        Assert.Equal(new[] { "46.98m²", "46.98m²", "52.69m²" }, Shown(LastDump(output, "LayoutGroup"), "ValueText"));
+        Assert.Contains("Quad GF", LastDump(output, "Preview-Holder"));
+    }
+
+    // The panel's two tabs: the floor plan setup (here the export aspect ratio is changed and the first logo shown), and the room labels,
+    // whose toggles show or hide each label.
+    [Fact]
+    public void PreviewSetupPanelHasItsTabsAndHidesARoomLabel()
+    {
+        string output = App.Run(RoomInPreview, Commands(new[]
+        {
+            "dump " + PreviewPanel, "click " + PreviewPanel + "/APEXDropDown(Clone)/Dropdown", "wait 3",
+            "click " + PreviewPanel + "/APEXDropDown(Clone)/Dropdown/Dropdown List/Item 3: 16:9", "wait 5", "dump " + PreviewPanel + "/APEXDropDown(Clone)/Dropdown",
+        }, Press(1815, 390), new[] { "dump Preview-Holder" },   // Logo 1
+            Press(1800, 710), new[] { "dump " + PreviewPanel }, Press(1794, 282), new[] { "dump Preview-Holder/GF/RoomNameHolder" }));
+
+        string setup = output.Substring(output.IndexOf("\nContent\n"));
+        Assert.Equal(new[] { "Show 3D", "Disclaimer", "2D Colour", "Logo 1", "Logo 2", "Logo 3", "Watermark" }, Shown(setup.Substring(0, setup.IndexOf("\nContent\n", 1)), "TextMain"));
+        Assert.Contains("Text \"Export Aspect Ratio\"", setup);
+        Assert.Contains("Caption \"5:4\"", setup);
+        Assert.Contains("Caption \"16:9\"", LastDump(output, "Dropdown"));
+        Assert.Equal(new[] { "FirstLogo", "SecondLogo (inactive)" }, Children(LastDump(output, "Preview-Holder")).Where(c => c.Contains("Logo")).Take(2).ToArray());
+        string labels = LastDump(output, "Content");
+        Assert.Equal(new[] { "Dimensions", "Show all", "Ground", "Room" }, Shown(labels.Substring(0, labels.IndexOf("\nRoomNameHolder")), "Text").Where(t => !t.StartsWith("Room ")).ToArray());
+        Assert.Contains("Room_Name (inactive) \"Room\"", LastDump(output, "RoomNameHolder"));
+    }
+
+    [Fact]
+    public void TheDisclaimerIsShownAndEditedOnTheSheet()
+    {
+        string output = App.Run(RoomInPreview, Commands(Press(1815, 540), new[] { "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" },
+            Press(1339, 125), new[] { "type Canvas/DraggableInputField(Clone)/InputField Sold as seen", "key Return", "wait 5",
+            "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" }));
+
+        Assert.Contains("DisclaimerPanel(Clone)\n  DisclaimerText \"Enter disclaimer text here\"", output);
+        Assert.Contains("DisclaimerText \"Sold as seen\"", LastDump(output, "DisclaimerPanel(Clone)"));
+    }
+
+    // With an area selected, a tap on a room's floor adds it to the area and a second tap takes it out.
+    [Fact]
+    public void TappingAFloorAddsItToTheSelectedAreaAndTappingAgainRemovesIt()
+    {
+        string output = App.Run(App.NewProperty, Commands(DrawRoom, Mode("Calculate"), new[]
+        {
+            "dump Canvas/Legends(Clone)",
+            "click " + SideBar + "/Groups/LayerEntry(Clone)/Header", "wait 3", "click " + SideBar + "/Buttons/AddArea", "wait 5",
+            "type " + AreaPopup + "/Field Lounge", "click " + AreaPopup + "/Buttons/Save", "wait 5",
+            "click " + AreaEntry, "wait 3",
+        }, Press(1000, 650), new[] { "dump " + SideBar + "/Groups" }, Press(1000, 650), new[] { "dump " + SideBar + "/Groups" }));
+
+        Assert.Contains("Label \"Low ceiling\"", output);
+        Assert.Contains("Label \"Unusable space\"", output);
+        string[] dumps = Regex.Split(output, "\n(?=Groups\n)");
+        Assert.Equal(new[] { "46.98m²", "46.98m²" }, Shown(dumps[1], "Area"));   // the layer's total, then the area's
+        Assert.Equal(new[] { "0.00m²", "0.00m²" }, Shown(dumps[2], "Area"));
+    }
+
+    [Fact]
+    public void UndoTakesBackADrawnRoomAndRedoRestoresIt()
+    {
+        string output = App.Run(App.NewProperty, Commands(DrawRoom, new[]
+        {
+            "click " + Undo + "/UndoButton", "wait 10", "dump Sketch-Holder/WallHolder",
+            "hold LeftControl", "key Y", "let LeftControl", "wait 10", "dump Sketch-Holder/WallHolder", "dump Sketch-Holder/RoomNameHolder",
+        }));
+
+        string[] dumps = Regex.Split(output, "\n(?=WallHolder\n)");
+        Assert.Empty(Children(dumps[1]));
+        Assert.Equal(new[] { "Wall", "Wall", "Wall", "Wall" }, Children(dumps[2]));
+        Assert.Contains("Room_Name \"Room\"", LastDump(output, "RoomNameHolder"));
+    }
+}

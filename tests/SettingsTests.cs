@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// Settings (K1), the theme's defaults (K2), the property address popup (C1) and multiplayer sessions (L1, L2).
+public class SettingsTests
+{
+    const string Site = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Site";
+    const string SiteItem = Site + "/Dropdown Menu/Viewport/Content/";
+    const string Panel = "Canvas/SettingsCanvas(Clone)/Holder";
+    const string General = Panel + "/Accordion/Sections/General Settings/Body/Content";
+    const string Advanced = Panel + "/Accordion/Sections/Advanced Setting/Body/Content";
+    const string Popup = App.Popups + "/PopupUtility(Clone)";
+    const string Address = App.Popups + "/AddressPropertyPopup(Clone)";
+
+    static readonly string[] OpenSettings = { "click Canvas/ToolbarHolder/Toolbar/RightAnchor/Settings", "wait 10" };
+    static readonly string[] Save = { "click " + Site, "click " + SiteItem + "Save", "wait 10" };
+    static readonly string[] StartSession =
+        { "click " + Site, "click " + SiteItem + "Multiplayer", "wait 5", "dump " + Popup, "click " + Popup + "/Window/Buttons/Button2", "wait 30" };
+
+    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+    // The value a setting shows: the text of the first field or caption after its label in a dump.
+    static string Shown(string dump, string label)
+    {
+        string[] lines = dump.Split('\n').Select(l => l.Trim()).ToArray();
+        int i = Array.IndexOf(lines, "Label \"" + label + "\"");
+        Assert.True(i >= 0, "no setting '" + label + "' in:\n" + dump);
+        string value = lines.Skip(i + 1).First(l => l.StartsWith("InputField \"") || l.StartsWith("Caption \"") || l.StartsWith("OptionLabel \""));
+        return value.Substring(value.IndexOf('"') + 1).TrimEnd('"');
+    }
+
+    [Fact]
+    public void SettingsChangedInThePanelAreKeptAndShownInTheChosenUnit()
+    {
+        string dir = App.NewDataFolder();
+        App.RunIn(dir, Commands(App.NewProperty, OpenSettings,
+            new[] { "type " + General + "/slider_normal(Clone)/InputField 1.8",
+                    "click " + Advanced + "/dropdown_normal(Clone)/Dropdown",
+                    "click " + Advanced + "/dropdown_normal(Clone)/Dropdown/Dropdown List/Viewport/Content/Item 1: feet",
+                    "click " + Panel + "/Header/CloseButton", "wait 10" }));
+
+        string output = App.RunIn(dir, Commands(App.NewProperty, OpenSettings, new[] { "dump " + Panel }));
+
+        Assert.Equal("feet", Shown(output, "Unit of Measurement"));
+        Assert.Equal("5.91", Shown(output, "Character Height"));         // 1.8 m
+        Assert.Equal("0.33", Shown(output, "Indoor wall thickness"));    // 0.1 m
+        Assert.Equal("0.66", Shown(output, "Outdoor wall thickness"));   // 0.2 m
+        Assert.Equal("60.00", Shown(output, "Camera View Angle"));       // an angle: not converted
+    }
+
+    [Fact]
+    public void TheThemeGivesTheDefaultsThatResetToDefaultRestores()
+    {
+        string output = App.Run(App.NewProperty, Commands(OpenSettings, new[]
+        {
+            "dump " + Panel,
+            "type " + General + "/slider_normal(Clone)/InputField 1.8",
+            "click " + Panel + "/ResetToDefault", "wait 10", "dump " + Popup,
+            "click " + Popup + "/Window/Buttons/Button2", "wait 10", "dump " + General,
+        }));
+
+        Assert.Contains("+- TOOLBAR as 'DataNode'", output);   // the CSV theme, read from Resources
+        Assert.Equal("1.60", Shown(output, "Character Height"));
+        Assert.Equal("60.00", Shown(output, "Camera View Angle"));
+        Assert.Equal("0.10", Shown(output, "Indoor wall thickness"));
+        Assert.Equal("meters", Shown(output, "Unit of Measurement"));
+        string reset = output.Substring(output.IndexOf("Title \"Hold on!\""));
+        Assert.Contains("Description \"This will change the setting values to our default settings\"", reset);
+        Assert.Equal("1.60", Shown(reset, "Character Height"));
+    }
+
+    [Fact]
+    public void TheAddressIsAskedBeforeTheFirstSaveAndItsCountryIsRemembered()
+    {
+        string dir = App.NewDataFolder();
+        string first = App.RunIn(dir, Commands(App.NewProperty, Save, new[]
+        {
+            "dump " + Address,
+            "click " + Address + "/Country", "click " + Address + "/Country/Dropdown List/Viewport/Content/Item 13: Australia",
+            "click " + Address + "/Header/Close", "wait 20",
+            "dump " + App.Popups + "/SaveScenePopup(Clone)/Window/Header",
+        }));
+        string second = App.RunIn(dir, Commands(App.NewProperty, Save, new[] { "dump " + Address + "/Country" }));
+
+        Assert.Contains("Title \"Add Address\"", first);
+        Assert.Contains("Caption \"United Kingdom\"", first);
+        Assert.Contains("HeaderText \"Save As...\"", first);   // the save goes on once the popup closes
+        Assert.Contains("Caption \"Australia\"", second);
+    }
+
+    [Fact]
+    public void AMultiplayerSessionStartsForTheOpenProperty()
+    {
+        string output = App.Run(App.NewProperty, Commands(StartSession, new[] { "dump Multiplayer", "dump Canvas/NotificationViewModel/ContentArea" }));
+
+        Assert.Contains("Description \"Start a multiplayer session for Untitled?", output);
+        Assert.Contains("Message \"You have created multiplayer session Untitled\"", output);
+        Assert.Contains("  PlayerTarget_1", output);   // this player's target under the Multiplayer object
+    }
+
+    [Fact]
+    public void LeavingTheSessionAsksFirstThenDisconnects()
+    {
+        const string Leave = Popup + "/Window/Buttons/Button2";
+        string output = App.Run(App.NewProperty, Commands(StartSession, new[]
+        {
+            "click " + Site, "click " + SiteItem + "Multiplayer", "wait 5", "dump " + Popup,
+            "click " + Leave, "wait 30", "dump Multiplayer", "dump Canvas/NotificationViewModel/ContentArea",
+        }));
+
+        string left = output.Substring(output.IndexOf("Title \"Hold On!\""));
+        Assert.Contains("Description \"Leaving this property will remove you from this multiplayer session\"", left);
+        Assert.Contains("Text \"Leave Multiplayer\"", left);
+        Assert.Contains("Message \"You have left multiplayer session Untitled\"", left);
+        Assert.DoesNotContain("PlayerTarget_1", left);
+    }
+}

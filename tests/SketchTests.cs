@@ -1,0 +1,301 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The 2D sketch editor (E): drawing walls and rooms, selecting, moving, the selection menu, deleting.
+// The plan's camera shows 1 m as 49 px; screen pixels, origin bottom-left.
+public class SketchTests
+{
+    const string Holder = "Sketch-Holder";
+    const string Menu = "Canvas/SelectionMenu";
+    const string Accordion = Menu + "/NewSelectionObjectWindow/SelectionAccordionView/Sections";
+
+    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+    // Tap and hold, then drag round a rectangle and back near the start: four walls that close a room
+    // (8 m x 6 m between (800,500) and (1200,800)).
+    static readonly string[] DrawRoom =
+    {
+        "pointer 800 500", "press", "wait 10",
+        "pointer 900 500", "wait 2", "pointer 1000 500", "wait 2", "pointer 1100 500", "wait 2", "pointer 1200 500", "wait 10",
+        "pointer 1200 600", "wait 2", "pointer 1200 700", "wait 2", "pointer 1200 800", "wait 10",
+        "pointer 1100 800", "wait 2", "pointer 1000 800", "wait 2", "pointer 900 800", "wait 2", "pointer 800 800", "wait 10",
+        "pointer 800 700", "wait 2", "pointer 800 600", "wait 2", "pointer 800 514", "wait 10",
+        "release", "wait 10",
+    };
+
+    static readonly string[] NewRoom = Commands(App.NewProperty, DrawRoom);
+
+    static string[] Tap(int x, int y) => new[] { "pointer " + x + " " + y, "press", "wait 2", "release", "wait 10" };
+
+    // A tap on the bottom wall selects it; its menu's opener toggles stand in a column beside the tap, 56 px apart:
+    // WallResize, WallCurve, AddDoor, AddWindow, WallHide, Paste, Delete.
+    static readonly string[] SelectBottomWall = Tap(880, 500);
+    static string[] Opener(int row) => Tap(937, 507 - 56 * row);
+
+    // A slider of an accordion in a dump: its label, then (after the slider's parts) its input field's text.
+    static string Field(string label, string value) => "Label \"" + label + "\"\n(?:.*\n)*?\\s*InputField \"" + value + "\"\n";
+
+    static int Count(string text, string what) => Regex.Matches(text, Regex.Escape(what)).Count;
+
+    // The dump of the last "dump PATH" command: from the line naming PATH's object to the end.
+    static string LastDump(string output, string name) => output.Substring(output.LastIndexOf("\n" + name) + 1);
+
+    [Fact]
+    public void HoldAndDragDrawsWallsThatCloseARoom()
+    {
+        string output = App.Run(NewRoom, "dump " + Holder + "/WallHolder", "dump " + Holder + "/RoomNameHolder");
+
+        Assert.Equal(4, Count(LastDump(output, "WallHolder"), "  Wall"));
+        Assert.Contains("Room_Name \"Room\"", output);
+        Assert.Contains("Metric_Dimension \"7.95m x 5.91m\"", output);
+    }
+
+    // Without the hold the drag draws nothing; a drag that ends far from its start leaves walls but no room.
+    [Fact]
+    public void AWallNeedsTheHoldAndARoomNeedsAClosedLoop()
+    {
+        string output = App.Run(App.NewProperty,
+            "pointer 800 500", "press", "pointer 900 500", "wait 2", "pointer 1000 500", "wait 2", "release", "wait 10",
+            "dump " + Holder + "/WallHolder",
+            "pointer 800 300", "press", "wait 10", "pointer 1000 300", "wait 10", "pointer 1000 250", "wait 2", "pointer 1000 200", "wait 10", "release", "wait 10",
+            "dump " + Holder + "/WallHolder", "dump " + Holder + "/RoomNameHolder");
+
+        int first = output.IndexOf("\nWallHolder");
+        Assert.Equal(0, Count(output.Substring(first, output.IndexOf("\nWallHolder", first + 1) - first), "  Wall"));
+        Assert.Equal(2, Count(LastDump(output, "WallHolder").Split("\nRoomNameHolder")[0], "  Wall"));
+        Assert.DoesNotContain("RoomLabel", LastDump(output, "RoomNameHolder"));
+    }
+
+    // A tap selects a wall and shows its menu's seven openers; Shift and a tap add a second wall, leaving only Delete
+    // for the two; a tap on empty space deselects and hides the menu.
+    [Fact]
+    public void TappingSelectsShiftTappingAddsAndTappingEmptySpaceDeselects()
+    {
+        const string Openers = "dump " + Menu + "/SelectionObjectPanel/ButtonGroup";
+        string output = App.Run(NewRoom, Commands(SelectBottomWall, new[] { Openers, "hold LeftShift" }, Tap(1200, 580),
+            new[] { "let LeftShift", Openers }, Tap(400, 300), new[] { "dump " + Menu }));
+
+        int first = output.IndexOf("\nButtonGroup"), second = output.IndexOf("\nButtonGroup", first + 1);
+        Assert.Equal(7, Regex.Matches(output.Substring(first, second - first), @"ToggleButton\(Clone\)\n").Count);
+        Assert.Single(Regex.Matches(output.Substring(second, output.IndexOf("\nSelectionMenu") - second), @"ToggleButton\(Clone\)\n"));
+        Assert.Contains("SelectionObjectPanel (inactive)", LastDump(output, "SelectionMenu"));
+    }
+
+    [Fact]
+    public void DraggingASelectedWallMovesIt()
+    {
+        string output = App.Run(NewRoom, Commands(SelectBottomWall, new[]
+        {
+            "press", "wait 1", "pointer 880 490", "wait 1", "pointer 880 470", "wait 1", "pointer 880 450", "wait 2", "release", "wait 10",
+            "dump " + Holder + "/RoomNameHolder",
+        }));
+
+        Assert.Contains("Metric_Dimension \"7.95m x 6.93m\"", output);
+    }
+
+    // The WallResize opener shows the wall's heights and thickness; a typed height is the wall's new height, shown
+    // again when the menu is reopened, while the other walls keep theirs.
+    [Fact]
+    public void TheWallSizeMenuSetsTheWallHeight()
+    {
+        const string Height = Accordion + "/Wall Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid/GridItemPoolCell/Content/slider_normal(Clone)";
+        string output = App.Run(NewRoom, Commands(SelectBottomWall, Opener(0),
+            new[] { "dump " + Accordion, "type " + Height + "/InputField 3.1", "wait 10" },
+            Tap(400, 300), SelectBottomWall, Opener(0), new[] { "dump " + Height },
+            Tap(400, 300), Tap(1200, 580), new[] { "pointer 1285 587", "press", "wait 2", "release", "wait 10", "dump " + Height }));
+
+        Assert.Contains("Label \"Wall Height\"", output);
+        Assert.Contains("TitleText \"Wall Thickness\"", output);
+        Assert.Contains("InputField \"0.20\"", output);
+        int reopened = output.IndexOf("\nslider_normal(Clone)");
+        Assert.Contains("InputField \"3.10\"", output.Substring(reopened, output.LastIndexOf("\nslider_normal(Clone)") - reopened));
+        Assert.Contains("InputField \"2.40\"", LastDump(output, "slider_normal(Clone)"));
+    }
+
+    // Tapping the bottom wall's outer length (8.35 m) opens its editor; a typed length applied from the middle moves
+    // both ends: 7 m outside is 6.60 m inside. The edited length is locked (padlock); the padlock unlocks it.
+    [Fact]
+    public void TappingALengthEditsItAndLocksIt()
+    {
+        const string Edit = "Canvas/DimensionsPanel/DimensionEditView(Clone)";
+        string output = App.Run(NewRoom, Commands(Tap(1000, 483), new[]
+        {
+            "dump " + Edit, "type " + Edit + "/InputFieldEditDimension 7", "click " + Edit + "/Directions/Middle", "wait 10",
+            "dump " + Holder + "/RoomNameHolder", "dump Canvas/DimensionsPanel",
+            "click Canvas/DimensionsPanel/DimensionLabel(Clone)/Padlock", "wait 10", "dump Canvas/DimensionsPanel",
+        }));
+
+        Assert.Contains("InputFieldEditDimension \"8.348\"", output);
+        Assert.Contains("Metric_Dimension \"6.60m x 5.91m\"", output);
+        int first = output.IndexOf("\nDimensionsPanel");
+        Assert.Matches("TMPro \"7.00m\"\\n.*\\n    Padlock\\n", output.Substring(first, output.LastIndexOf("\nDimensionsPanel") - first));
+        Assert.DoesNotMatch("    Padlock\\n", LastDump(output, "DimensionsPanel"));
+    }
+
+    // The WallCurve opener puts a handle at the wall's middle; dragging it 1 m bows the wall, which then shows its
+    // arc height.
+    [Fact]
+    public void TheCurveHandleBowsAWall()
+    {
+        string output = App.Run(NewRoom, Commands(SelectBottomWall, Opener(1), new[]
+        {
+            "dump " + Holder + "/WallHolder",
+            "pointer 1000 500", "press", "wait 2", "pointer 1000 490", "wait 2", "pointer 1000 470", "wait 2", "pointer 1000 450", "wait 5",
+            "release", "wait 10", "dump Canvas/DimensionsPanel",
+        }));
+
+        Assert.Contains("CurvingWallHandlePrefab(Clone)", output);
+        Assert.Contains("TMPro \"1.02m\"", LastDump(output, "DimensionsPanel"));
+    }
+
+    // WallHide takes the wall out (no height, no thickness): the side walls then run to its centre line, 10 cm longer.
+    [Fact]
+    public void WallHideTakesTheWallOut()
+    {
+        string output = App.Run(NewRoom, Commands(new[] { "dump Canvas/DimensionsPanel" }, SelectBottomWall, Opener(4),
+            new[] { "dump Canvas/DimensionsPanel" }));
+
+        int first = output.IndexOf("\nDimensionsPanel");
+        string before = output.Substring(first, output.LastIndexOf("\nDimensionsPanel") - first);
+        Assert.Equal(2, Count(before, "TMPro \"6.31m\""));
+        Assert.DoesNotContain("6.41m", before);
+        Assert.Equal(2, Count(LastDump(output, "DimensionsPanel"), "TMPro \"6.41m\""));
+    }
+
+    // The + key zooms in: a tap beyond the wall's end (8.2 m wide = 400 px) finds the wall once it is drawn larger;
+    // a drag on empty space pans the plan, and the same tap misses it again.
+    [Fact]
+    public void KeysZoomAndADragPansThePlan()
+    {
+        const string Panel = "dump " + Menu + "/SelectionObjectPanel";
+        string output = App.Run(NewRoom, Commands(Tap(1300, 470), new[] { Panel, "key Equals", "wait 20", "key Equals", "wait 20" },
+            Tap(1300, 470), new[] { Panel }, Tap(400, 300),
+            new[] { "pointer 600 300", "press", "pointer 500 300", "wait 1", "pointer 400 300", "wait 1", "release", "wait 20" },
+            Tap(1300, 470), new[] { Panel }));
+
+        string[] panels = output.Split("\nSelectionObjectPanel").Skip(1).ToArray();
+        Assert.StartsWith(" (inactive)", panels[0]);
+        Assert.StartsWith("\n", panels[1]);
+        Assert.StartsWith(" (inactive)", panels[2]);
+    }
+
+    // Leaving the sketch for the aerial view builds the room in 3D (with its ceiling lights); coming back draws the
+    // sketch again from the building.
+    [Fact]
+    public void TheSketchGoesTo3DAndBack()
+    {
+        const string Mode = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Walk";
+        string output = App.Run(NewRoom,
+            "click " + Mode, "wait 2", "click " + Mode + "/Dropdown Menu/Viewport/Content/Aerial", "wait 90",
+            "dump " + Holder, "dump building",
+            "click " + Mode, "wait 2", "click " + Mode + "/Dropdown Menu/Viewport/Content/Sketch", "wait 90",
+            "dump " + Holder);
+
+        Assert.Contains("Player: no object at '" + Holder + "'", output);
+        string building = LastDump(output, "building").Split("\n" + Holder)[0];
+        Assert.Contains("    Room\n", building);
+        Assert.Contains("Downlight 0", building);
+        Assert.Equal(4, Count(building, "    Wall\n"));
+        string sketch = LastDump(output, Holder);
+        Assert.Equal(4, Count(sketch, "    Wall\n"));
+        Assert.Contains("Metric_Dimension \"7.95m x 5.91m\"", sketch);
+    }
+
+    // A tap on the room's name selects the label (move, rotate and resize widgets); a second tap edits it in place;
+    // the typed name is the room's once the edit ends (a tap elsewhere).
+    [Fact]
+    public void TappingTheRoomNameTwiceRenamesTheRoom()
+    {
+        const string Field = "Canvas/Apex Input Field Themed(Clone)";
+        string output = App.Run(NewRoom, Commands(Tap(1000, 677), new[] { "dump " + Holder + "/WidgetHolder" }, Tap(1000, 677),
+            new[] { "dump " + Field, "type " + Field + " Kitchen", "wait 5" }, Tap(400, 300), new[] { "dump " + Holder + "/RoomNameHolder" }));
+
+        Assert.Contains("LabelMoveWidget(Clone)", output);
+        Assert.Contains("Apex Input Field Themed(Clone) \"Room\"", output);
+        Assert.Contains("RoomLabel-Kitchen\n    Room_Name \"Kitchen\"", output);
+    }
+
+    // On a floor added above the room, the sketch shows the floor below as ghost walls to draw over.
+    [Fact]
+    public void AFloorAboveShowsTheWallsBelowAsGhosts()
+    {
+        const string Level = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Level";
+        string output = App.Run(NewRoom,
+            "click " + Level + "/HLGDropdown", "wait 5", "click " + Level + "/Dropdown Menu/Add Floor", "wait 10",
+            "type " + App.Popups + "/AddFloorPopup(Clone)/Window/Body/InputFieldAddFloor First",
+            "pointer 1105 215", "press", "wait 1", "release", "wait 60",   // the popup's Save
+            "click " + Level + "/HLGDropdown", "wait 5", "click " + Level + "/Dropdown Menu/Viewport/Content/MenuItem(Clone)", "wait 60",
+            "dump " + Holder, "dump Canvas/ToolbarHolder/Toolbar/SceneNamePanel/FloorName");
+
+        string sketch = LastDump(output, Holder);
+        Assert.Equal(4, Count(sketch.Split("\n  WallHolder")[0], "\n    Wall"));
+        Assert.Equal(0, Count(sketch.Split("\n  WallHolder")[1].Split("\n  DoorHolder")[0], "Wall"));
+        Assert.Contains("FloorName \"- First\"", output);
+    }
+
+    // The wall's AddDoor opener opens the Place Objects menu on its doors; picking one puts it in the wall where it was
+    // tapped. Then a tap on empty space and one on the door select the door alone; its openers stand beside it:
+    // Swing, Hinge, Resize, ShowIn3D, Copy, Delete.
+    static readonly string[] DoorInRoom = Commands(NewRoom, SelectBottomWall, Opener(2), new[]
+    {
+        "dump DraggableUICanvas/POPanel/ScrollView/Viewport/Content",
+        "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Single Swing", "wait 30",
+    });
+    static readonly string[] SelectDoor = Commands(Tap(400, 300), Tap(880, 500));
+    static string[] DoorOpener(int row) => Tap(952, 471 - 56 * row);
+
+    // AddWindow on the right wall (its openers beside a tap at 1200,580) offers the windows the same way.
+    [Fact]
+    public void AddDoorAndAddWindowPutTheChosenOpeningInTheWall()
+    {
+        string output = App.Run(DoorInRoom, Commands(new[] { "dump " + Holder + "/DoorHolder", "dump Canvas/DimensionsPanel", "dump building" },
+            Tap(400, 300), Tap(1200, 580), Tap(1285, 419),
+            new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Sash", "wait 30", "dump " + Holder + "/WindowHolder" }));
+
+        Assert.Contains("Single Swing\n", output);
+        Assert.Contains("Garage\n", output);
+        Assert.Contains("  Door2D\n    DoorOpening", output);
+        Assert.Contains("TMPro \"0.82m\"", output);
+        Assert.Matches("\n    Wall\n(      .*\n)*      Door\n", LastDump(output, "building"));
+        Assert.Contains("WindowHolder\n  Window2D", output);
+    }
+
+    // Resize shows the door's sizes: a typed height leaves 0.2 m to the 2.4 m ceiling. Swing and Hinge flip the door.
+    [Fact]
+    public void TheDoorMenuResizesAndFlipsTheDoor()
+    {
+        const string Size = Accordion + "/Size/Body/Content";
+        string output = App.Run(DoorInRoom, Commands(SelectDoor, DoorOpener(2), new[]
+        {
+            "dump " + Size, "type " + Size + "/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid/GridItemPoolCell/slider_normal(Clone)/InputField 2.2",
+            "wait 10", "dump " + Size,
+        }, DoorOpener(0)));
+
+        string before = output.Substring(output.IndexOf("\nContent\n"), output.LastIndexOf("\nContent\n") - output.IndexOf("\nContent\n"));
+        Assert.Matches(Field("Width", "0.82"), before);
+        Assert.Matches(Field("Door to ceiling", "0.36"), before);
+        Assert.Matches(Field("Door to ceiling", "0.2"), LastDump(output, "Content"));
+        Assert.Contains("Action: DoorSwingSide", output);
+    }
+
+    // Copy on a door, then Paste on another part of the wall: a second door.
+    [Fact]
+    public void ADoorCopiedAndPastedOnAWallMakesASecondDoor()
+    {
+        string output = App.Run(DoorInRoom, Commands(SelectDoor, DoorOpener(4), Tap(400, 300), Tap(1100, 500),
+            new[] { "pointer 1157 227", "press", "wait 2", "release", "wait 20", "dump " + Holder + "/DoorHolder" }));
+
+        Assert.Equal(2, Count(LastDump(output, "DoorHolder"), "  Door2D\n"));
+    }
+
+    [Fact]
+    public void TheDeleteKeyRemovesTheSelectedWallAndItsRoom()
+    {
+        string output = App.Run(NewRoom, Commands(SelectBottomWall, new[] { "key Delete", "wait 10", "dump " + Holder }));
+
+        Assert.Equal(3, Count(output.Substring(output.LastIndexOf("\n  WallHolder")).Split("\n  DoorHolder")[0], "    Wall"));
+        Assert.DoesNotContain("RoomLabel", output.Substring(output.LastIndexOf("\nSketch-Holder")));
+    }
+}
