@@ -258,6 +258,10 @@ namespace Player
             data.pointerPressRaycast = data.pointerCurrentRaycast = new RaycastResult { gameObject = go };
             data.pointerEnter = go;
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerEnterHandler);
+            // A press elsewhere than the selected object deselects it, as the event system's pointer input does.
+            EventSystem es = EventSystem.current;
+            if (es != null && ExecuteEvents.GetEventHandler<ISelectHandler>(go) != es.currentSelectedGameObject)
+                es.SetSelectedGameObject(null, data);
             GameObject pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             if (pressed == null) pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
             data.pointerPress = pressed;

@@ -8,7 +8,8 @@ using Microsoft.Data.Sqlite;
 using Xunit;
 
 // Account and start-up (A) and property files (B): guest, account pages, the Site menu's login, new, the
-// unsaved-changes guard, save, save as, auto-save, save on quit, window size and exit.
+// unsaved-changes guard, save, save as, auto-save, save on quit, window size and exit; offline: log in, auto-login,
+// log out, the first-run gate, the user's scene list (open, delete, search and sort), IFC and .mdl files.
 public class FilesTests
 {
     const string Site = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Site";

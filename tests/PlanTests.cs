@@ -1,11 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
-// Floors (G), area calculation (H), preview (I), undo and redo (J).
-// Screen pixels, origin bottom-left; the popups' footers hold Cancel then Save, two buttons of one name,
-// so Save is pressed where it lies.
+// Floors (G), area calculation (H), preview (I), undo and redo (J). Screen pixels, origin bottom-left.
 public class PlanTests
 {
     const string Level = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Level";
@@ -40,6 +41,11 @@ public class PlanTests
     // A room drawn in the sketch, then the preview with its setup panel open (the edit button at the bottom right).
     static readonly string[] RoomInPreview = Commands(App.NewProperty, DrawRoom, Mode("Preview"), new[] { "click Canvas/EditButton(Clone)", "wait 5" });
 
+    // The floor popups' footers hold Cancel, then Save.
+    static string[] FooterButton(string popup, int index) => new[] { "click " + popup + "/Window/Footer/Template(Clone)[" + index + "]", "wait 40" };
+
+    // Save of the Add Floor popup pressed with the mouse: the press also takes the focus off the name field, so the
+    // keyboard's shortcuts work again (the Player's click leaves the field selected).
     static readonly string[] PressSave = { "pointer 1105 215", "press", "wait 1", "release", "wait 40" };
 
     static string[] LevelMenu(string item) => new[] { "click " + Level + "/HLGDropdown", "wait 5", "click " + Level + "/Dropdown Menu/" + item, "wait 10" };
@@ -58,6 +64,44 @@ public class PlanTests
     // The objects right under the dump's first object, each with its active state (under the building: the storeys, highest first).
     static string[] Children(string dump) =>
         dump.Split('\n').Skip(1).TakeWhile(l => l.StartsWith(" ")).Where(l => Regex.IsMatch(l, "^  [^ ]")).Select(l => l.Trim()).ToArray();
+
+    // ---- A user's preferences (floor names, layers and area types) and sketches ----
+
+    const string Preferences = "{\"FloorNames\": [{\"FloorName\": \"Basement\"}, {\"FloorName\": \"Level 1\"}, {\"FloorName\": \"Level 2\"}], "
+        + "\"LayerTypes\": [{\"LayerName\": \"Building\", \"AreaName\": [\"Living\", \"Service\"]}], "
+        + "\"AreaTypes\": [{\"AreaName\": \"Living\", \"ConflictIndexforWalls\": 1}, {\"AreaName\": \"Service\", \"ConflictIndexforWalls\": 2}]}";
+
+    static readonly string[] AutoLogin = { "wait 150" };   // a remembered user is logged in at start: the scene browser lists her sketches
+
+    static string Tile(int index) => App.SceneBrowser + "/Window/FileBrowser/VerticalSelection(Clone)/ScrollView/Viewport/Content/LoadSceneItem(Clone)[" + index + "]/MainFrameButton";
+
+    // A data folder after a first run online: the remembered account jane (id 42, logged in yesterday) in Settings.db,
+    // her preferences, and her (empty) list of sketches, Users/42/Scribe.db and Sketches/, as a sync leaves them.
+    static string UserFolder()
+    {
+        string dir = App.NewDataFolder();
+        App.RunIn(dir, App.AsGuest);
+        string day = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.000");
+        Sql(Path.Combine(dir, "Settings.db"), "INSERT INTO User VALUES (42, 'jane', '" + Convert.ToBase64String(Encoding.UTF8.GetBytes("secret"))
+            + "', 'Jane', NULL, NULL, 'jane', '" + day + "', 'jane', '" + day + "', 0, 1, '" + day + "', '" + day + "')");
+        string user = Path.Combine(dir, "Users", "42");
+        Directory.CreateDirectory(Path.Combine(user, "Sketches"));
+        File.WriteAllText(Path.Combine(user, "SketchPreference.json"), Preferences);
+        Sql(Path.Combine(user, "Scribe.db"), "CREATE TABLE Sketch (ID INTEGER PRIMARY KEY NOT NULL, PortalUserID INTEGER NULL, ReferenceID VARCHAR(255) NULL, "
+            + "FileName VARCHAR(255) NOT NULL, URL VARCHAR(255) NULL, CreatedBy VARCHAR(50) NOT NULL, CreatedDate VARCHAR(50) NOT NULL, ModifiedBy VARCHAR(50) NOT NULL, "
+            + "ModifiedDate VARCHAR(50) NOT NULL, IsDeleted INTEGER NOT NULL, LastSyncDate VARCHAR(50) NULL, IsFromServer INTEGER NOT NULL, IsModified INTEGER NOT NULL, "
+            + "IsActive INTEGER NOT NULL)");
+        return dir;
+    }
+
+    static void Sql(string db, string command)
+    {
+        using var connection = new SqliteConnection("Data Source=" + db + ";Pooling=False");
+        connection.Open();
+        using SqliteCommand sql = connection.CreateCommand();
+        sql.CommandText = command;
+        sql.ExecuteNonQuery();
+    }
 
     [Fact]
     public void AddFloorPutsTheNewFloorOnTop()
@@ -99,7 +143,7 @@ public class PlanTests
             // drag Ground's handle above the first floor
             "pointer 710 736", "wait 2", "press", "wait 2", "pointer 710 780", "wait 2", "pointer 710 850", "wait 2", "release", "wait 2",
             "dump " + ManagePopup + "/Window/Body",
-        }, PressSave, new[] { "dump " + Levels, "dump building" }));
+        }, FooterButton(ManagePopup, 1), new[] { "dump " + Levels, "dump building" }));
 
         Assert.Equal(new[] { "Ground", "Attic" }, Shown(LastDump(output, "Body"), "MainName"));
         Assert.Equal(new[] { "Ground", "Attic" }, Shown(LastDump(output, "Viewport"), "TxtName"));
@@ -116,8 +160,7 @@ public class PlanTests
             "click " + Popup + "/Window/Buttons/Button2", "wait 10",
             "dump " + ManagePopup + "/Window/Body", "dump building",
             "click " + FloorItem + "/NameHolder/MainName", "wait 2", "type " + FloorItem + "/InputEditName Basement",
-            "pointer 815 215", "press", "wait 1", "release", "wait 10", "dump " + Popup,
-        }));
+        }, FooterButton(ManagePopup, 0), new[] { "dump " + Popup }));
 
         Assert.Contains("Description \"Do you really want to delete First?\"", output);
         string body = LastDump(output, "Body");
@@ -194,8 +237,10 @@ public class PlanTests
         {
             "dump " + PreviewPanel, "click " + PreviewPanel + "/APEXDropDown(Clone)/Dropdown", "wait 3",
             "click " + PreviewPanel + "/APEXDropDown(Clone)/Dropdown/Dropdown List/Item 3: 16:9", "wait 5", "dump " + PreviewPanel + "/APEXDropDown(Clone)/Dropdown",
-        }, Press(1815, 390), new[] { "dump Preview-Holder" },   // Logo 1
-            Press(1800, 710), new[] { "dump " + PreviewPanel }, Press(1794, 282), new[] { "dump Preview-Holder/GF/RoomNameHolder" }));
+            "click " + PreviewPanel + "/ToggleSlider(Clone)[3]/SlideToggle", "wait 5", "dump Preview-Holder",   // Logo 1
+            "click DraggableUICanvas/RoomlabelSettingPanel/TabPanel/POTab(Clone)[1]", "wait 5", "dump " + PreviewPanel,
+            "click " + PreviewPanel + "/ToggleDefault(Clone)[3]/ToggleRoom", "wait 5", "dump Preview-Holder/GF/RoomNameHolder",
+        }));
 
         string setup = output.Substring(output.IndexOf("\nContent\n"));
         Assert.Equal(new[] { "Show 3D", "Disclaimer", "2D Colour", "Logo 1", "Logo 2", "Logo 3", "Watermark" }, Shown(setup.Substring(0, setup.IndexOf("\nContent\n", 1)), "TextMain"));
@@ -211,7 +256,7 @@ public class PlanTests
     [Fact]
     public void TheDisclaimerIsShownAndEditedOnTheSheet()
     {
-        string output = App.Run(RoomInPreview, Commands(Press(1815, 540), new[] { "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" },
+        string output = App.Run(RoomInPreview, Commands(new[] { "click " + PreviewPanel + "/ToggleSlider(Clone)[1]/SlideToggle", "wait 5", "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" },
             Press(1339, 125), new[] { "type Canvas/DraggableInputField(Clone)/InputField Sold as seen", "key Return", "wait 5",
             "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" }));
 
@@ -251,5 +296,50 @@ public class PlanTests
         Assert.Empty(Children(dumps[1]));
         Assert.Equal(new[] { "Wall", "Wall", "Wall", "Wall" }, Children(dumps[2]));
         Assert.Contains("Room_Name \"Room\"", LastDump(output, "RoomNameHolder"));
+    }
+
+    // The first floor of a new property and each added floor take the next name of the user's list.
+    [Fact]
+    public void FloorsAreNamedFromTheUsersPreferences()
+    {
+        string output = App.RunIn(UserFolder(), true, Commands(AutoLogin, new[] { "click " + Tile(0), "wait 60" }, LevelMenu("Add Floor"),
+            new[] { "dump " + AddFloorPopup + "/Window/Body/InputFieldAddFloor" }, PressSave, new[] { "dump building" }));
+
+        Assert.Contains("InputFieldAddFloor \"Level 1\"", output);
+        Assert.Equal(new[] { "Level 1 (inactive)", "Basement" }, Children(LastDump(output, "building")));
+    }
+
+    // The user's layers and area types make the area groups of the sidebar.
+    [Fact]
+    public void TheUsersLayersAndAreaTypesMakeTheAreaGroups()
+    {
+        string output = App.RunIn(UserFolder(), true, Commands(AutoLogin, new[] { "click " + Tile(0), "wait 60" }, Mode("Calculate"),
+            new[] { "dump " + SideBar + "/Groups" }));
+
+        string groups = LastDump(output, "Groups");
+        Assert.Equal(new[] { "Building" }, Shown(groups, "Label"));
+        Assert.Equal(new[] { "Living", "Service" }, Shown(groups, "Name"));
+    }
+
+    // Area groups with what they hold (H5) and the preview's settings (I5) are saved in the property and come back with it.
+    [Fact]
+    public void AreasAndPreviewSettingsComeBackWithTheSavedProperty()
+    {
+        string dir = UserFolder();
+        const string SavePopup = App.Popups + "/SaveScenePopup(Clone)/Window";
+        App.RunIn(dir, true, Commands(AutoLogin, new[] { "click " + Tile(0), "wait 60" }, DrawRoom, Mode("Calculate"), new[] { "click " + AreaEntry + "[0]", "wait 3" },
+            Press(1000, 650), Mode("Preview"), new[] { "click Canvas/EditButton(Clone)", "wait 5", "click " + PreviewPanel + "/ToggleSlider(Clone)[1]/SlideToggle", "wait 5" },
+            Press(1339, 125), new[]
+            {
+                "type Canvas/DraggableInputField(Clone)/InputField Sold as seen", "key Return", "wait 5",
+                "click Canvas/ToolbarHolder/Toolbar/LeftAnchor/Site", "click Canvas/ToolbarHolder/Toolbar/LeftAnchor/Site/Dropdown Menu/Viewport/Content/Save As", "wait 10",
+                "type " + SavePopup + "/FileName Plan", "click " + SavePopup + "/Footer/Button(Clone)[1]", "wait 60",
+            }));
+
+        string output = App.RunIn(dir, true, Commands(AutoLogin, new[] { "click " + Tile(1), "wait 60" }, Mode("Calculate"), new[] { "dump " + SideBar + "/Groups" },
+            Mode("Preview"), new[] { "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" }));
+
+        Assert.Equal(new[] { "46.98m²", "46.98m²", "0.00m²" }, Shown(LastDump(output, "Groups"), "Area"));   // the layer, Living, Service
+        Assert.Contains("DisclaimerPanel(Clone)\n  DisclaimerText \"Sold as seen\"", output);
     }
 }

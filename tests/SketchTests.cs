@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 // The 2D sketch editor (E): drawing walls and rooms, selecting, moving, the selection menu, deleting.
@@ -280,6 +283,24 @@ public class SketchTests
         Assert.Contains("Action: DoorSwingSide", output);
     }
 
+    // A bay window's BayWindow opener shows its panel count, depth and width; a typed panel count of 3 (from 2) gives
+    // it two more panes.
+    [Fact]
+    public void TheBayWindowMenuSetsItsPanelCount()
+    {
+        const string Bay = Accordion + "/Bay Window/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid/GridItemPoolCell/Content/slider_normal(Clone)";
+        string output = App.Run(NewRoom, Commands(Tap(1200, 580), Tap(1285, 419),
+            new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Bay Sash", "wait 30", "dump " + Holder + "/WindowHolder" },
+            Tap(400, 300), Tap(1200, 580), Tap(1192, 499),
+            new[] { "dump " + Accordion, "type " + Bay + "/InputField 3", "wait 20", "dump " + Holder + "/WindowHolder" }));
+
+        Assert.Matches(Field("Panel Count", "2"), output);
+        Assert.Matches(Field("Depth", "1.00"), output);
+        int first = output.IndexOf("\nWindowHolder");
+        Assert.Equal(5, Count(output.Substring(first, output.LastIndexOf("\nWindowHolder") - first), "    TestPanel\n"));
+        Assert.Equal(7, Count(LastDump(output, "WindowHolder"), "    TestPanel\n"));
+    }
+
     // Copy on a door, then Paste on another part of the wall: a second door.
     [Fact]
     public void ADoorCopiedAndPastedOnAWallMakesASecondDoor()
@@ -288,6 +309,57 @@ public class SketchTests
             new[] { "pointer 1157 227", "press", "wait 2", "release", "wait 20", "dump " + Holder + "/DoorHolder" }));
 
         Assert.Equal(2, Count(LastDump(output, "DoorHolder"), "  Door2D\n"));
+    }
+
+    // A data folder where the user jane/secret (id 42) logged in online yesterday: her account in Settings.db, her
+    // (empty) sketch list in Users/42/Scribe.db, and the sketch preference her login synced, with two room types.
+    static string JanesFolder()
+    {
+        string dir = App.NewDataFolder();
+        App.RunIn(dir, App.ToLogin);   // a first run (online) makes Settings.db
+        string last = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.000");
+        Sql(Path.Combine(dir, "Settings.db"), "INSERT INTO User VALUES (42, 'jane', '" + Convert.ToBase64String(Encoding.UTF8.GetBytes("secret"))
+            + "', 'Jane', 'jane@example.com', NULL, 'jane', '" + last + "', 'jane', '" + last + "', 0, 0, '" + last + "', '" + last + "')");
+        string user = Path.Combine(dir, "Users", "42");
+        Directory.CreateDirectory(Path.Combine(user, "Sketches"));
+        Sql(Path.Combine(user, "Scribe.db"), "CREATE TABLE Sketch (ID INTEGER PRIMARY KEY NOT NULL, PortalUserID INTEGER NULL, ReferenceID VARCHAR(255) NULL, "
+            + "FileName VARCHAR(255) NOT NULL, URL VARCHAR(255) NULL, CreatedBy VARCHAR(50) NOT NULL, CreatedDate VARCHAR(50) NOT NULL, ModifiedBy VARCHAR(50) NOT NULL, "
+            + "ModifiedDate VARCHAR(50) NOT NULL, IsDeleted INTEGER NOT NULL, LastSyncDate VARCHAR(50) NULL, IsFromServer INTEGER NOT NULL, IsModified INTEGER NOT NULL, "
+            + "IsActive INTEGER NOT NULL)");
+        File.WriteAllText(Path.Combine(user, "SketchPreference.json"), "{\"RoomTypes\": ["
+            + "{\"RoomTypeName\": \"Wet Areas\", \"RoomNames\": [\"Kitchen\", \"Bathroom\", \"Laundry\"]}, "
+            + "{\"RoomTypeName\": \"Living\", \"RoomNames\": [\"Lounge\", \"Dining\"]}]}");
+        return dir;
+    }
+
+    static void Sql(string db, string command)
+    {
+        using var connection = new SqliteConnection("Data Source=" + db + ";Pooling=False");
+        connection.Open();
+        using SqliteCommand sql = connection.CreateCommand();
+        sql.CommandText = command;
+        sql.ExecuteNonQuery();
+    }
+
+    // While the room's name is edited, its menu button lists the room types of the user's sketch preference; a room
+    // name picked there is the room's.
+    [Fact]
+    public void ARoomTypeFromThePreferenceNamesTheRoom()
+    {
+        const string Types = Accordion + "/Wet Areas/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Empty Grid";
+        string output = App.RunIn(JanesFolder(), true, Commands(App.ToLogin, new[]
+        {
+            "type " + App.Login + "/Username/InputField jane", "type " + App.Login + "/Password/InputField secret",
+            "click " + App.Login + "/Login", "wait 120", "click " + App.CreateNew, "wait 60",
+        }, DrawRoom, Tap(1000, 677), Tap(1000, 677), new[]
+        {
+            "click Canvas/Apex Input Field Themed(Clone)/TickCrossButtons(Clone)/Menu", "wait 20", "dump " + Accordion,
+            "click " + Types + "/Laundry", "wait 10",
+        }, Tap(400, 300), new[] { "dump " + Holder + "/RoomNameHolder" }));
+
+        Assert.Contains("HeaderText \"Living\"", output);
+        Assert.Contains("Lounge\n", output);
+        Assert.Contains("RoomLabel-Laundry\n    Room_Name \"Laundry\"", LastDump(output, "RoomNameHolder"));
     }
 
     [Fact]

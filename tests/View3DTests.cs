@@ -39,6 +39,16 @@ public class View3DTests
     // Lines of a dump that read exactly LINE once indented (an object, active, with no text).
     static int Lines(string text, string line) => text.Split('\n').Count(l => l.Trim() == line);
 
+    // The value the first input field after this label shows in a dump.
+    static string Field(string dump, string label)
+    {
+        string[] lines = dump.Split('\n').Select(l => l.Trim()).ToArray();
+        int i = Array.IndexOf(lines, "Label \"" + label + "\"");
+        Assert.True(i >= 0, "no field '" + label + "' in:\n" + dump);
+        string value = lines.Skip(i + 1).First(l => l.StartsWith("InputField \""));
+        return value.Substring(value.IndexOf('"') + 1).TrimEnd('"');
+    }
+
     // A marker in the output: the Player's answer to a dump of a path that names nothing.
     static string Mark(string name) => "dump " + name;
     static string Part(string output, string from, string to = null)
@@ -210,8 +220,8 @@ public class View3DTests
         Assert.Contains("Select room Room 2", Part(output, "tap"));
     }
 
-    // D2: a floor added on top (copying the ground floor) is chosen in the Level menu: it shows, and the aerial
-    // camera now looks at its rooms.
+    // D2, D7: a floor added on top (copying the ground floor) is chosen in the Level menu: it shows, and the aerial
+    // camera now looks at its rooms; choosing the ground floor again hides the floor above.
     [Fact]
     public void LevelMenuTakesTheViewToTheChosenFloor()
     {
@@ -224,13 +234,20 @@ public class View3DTests
             "pointer 1105 215", "press", "wait 1", "release", "wait 40", Mark("added"), "dump building",
             "click " + Level + "/HLGDropdown", "wait 5", "click " + Level + "/Dropdown Menu/Viewport/Content/MenuItem(Clone)", "wait 60",
             Mark("chosen"), "dump building", "dump Canvas/ToolbarHolder/Toolbar/SceneNamePanel/FloorName",
-        }, Tap(1100, 540)));
+        }, Tap(1100, 540), new[]
+        {
+            "click " + Level + "/HLGDropdown", "wait 5", "click " + Level + "/Dropdown Menu/Viewport/Content/MenuItem(Clone)[1]", "wait 60",
+            Mark("ground"), "dump building", "dump Canvas/ToolbarHolder/Toolbar/SceneNamePanel/FloorName",
+        }));
 
         Assert.Contains("First (inactive)", Part(output, "added", "chosen"));
-        string chosen = Part(output, "chosen");
+        string chosen = Part(output, "chosen", "ground");
         Assert.Equal(1, Lines(chosen, "First"));
         Assert.Contains("FloorName \"- First\"", chosen);
         Assert.Contains(" Select Room 3 at ", chosen);   // a room of the first floor
+        string ground = Part(output, "ground");          // D7: the aerial view of a storey hides the ones above it
+        Assert.Contains("First (inactive)", ground);
+        Assert.Contains("FloorName \"- Ground\"", ground);
     }
 
     // D10: the room's photos (kept beside the scenes) show in the bottom bar; a photo opens full screen over the
@@ -320,5 +337,143 @@ public class View3DTests
         Assert.Contains("Label \"Split Level Height\"", output);
         Assert.Contains("Action: FloorHeight", output);
         Assert.Matches(" Select Room 1 at \\([-0-9.]+, 0\\.5, ", Part(output, "raised"));
+    }
+
+    // The world point of the last tap the program reports on this object ("Select NAME at (x, y, z)").
+    static float[] Hit(string output, string name)
+    {
+        MatchCollection m = Regex.Matches(output, " Select " + Regex.Escape(name) + " at \\(([-0-9.]+), ([-0-9.]+), ([-0-9.]+)\\)");
+        Assert.True(m.Count > 0, "no tap on " + name + " in:\n" + output);
+        GroupCollection g = m[m.Count - 1].Groups;
+        return new[] { float.Parse(g[1].Value, System.Globalization.CultureInfo.InvariantCulture), float.Parse(g[2].Value, System.Globalization.CultureInfo.InvariantCulture), float.Parse(g[3].Value, System.Globalization.CultureInfo.InvariantCulture) };
+    }
+
+    // D4: S walks back (the floor straight ahead is then further off), the mouse wheel dollies forward; walking
+    // on with W stops at the wall instead of going through it.
+    [Fact]
+    public void KeysAndWheelWalkButWallsStopTheWalk()
+    {
+        string output = App.Run(WalkInRoom1, Commands(Tap(960, 100), new[] { Mark("back"), "hold S", "wait 30", "let S", "wait 20" }, Tap(960, 100),
+            new[] { Mark("wheel"), "scroll 1", "wait 20" }, Tap(960, 100),
+            new[] { Mark("on"), "hold W", "wait 150", "let W", "wait 20" }, Tap(960, 100)));
+
+        float start = Hit(output.Substring(0, output.IndexOf("no object at 'back'")), "Room 1")[2];
+        float back = Hit(Part(output, "back", "wheel"), "Room 1")[2];
+        float wheel = Hit(Part(output, "wheel", "on"), "Room 1")[2];
+        Assert.True(back < start - 0.5f, start + " -> " + back);
+        Assert.True(wheel > back + 0.1f, back + " -> " + wheel);
+        string on = Part(output, "on");
+        Assert.Contains(" Select WallSide2 at ", on);   // right in front of the wall, looking down at it
+        Assert.True(Hit(on, "WallSide2")[2] < 2.5f);
+        Assert.DoesNotContain("Ext.Room", on);
+    }
+
+    // F4: the wall menu's Add Door offers the door types; the one picked goes into the wall where it was tapped,
+    // with its architraves.
+    [Fact]
+    public void AddDoorPutsThePickedDoorInTheTappedWall()
+    {
+        const string Types = "DraggableUICanvas/POPanel/ScrollView/Viewport/Content";
+        string output = App.Run(WalkInRoom1, Commands(Tap(960, 400), Tap(376, 592),
+            new[] { "dump " + Types, Mark("pick"), "click " + Types + "/Single Swing", "wait 30", "dump building/Ground" }));
+
+        Assert.Contains("Text \"Single Swing\"", output);
+        Assert.Contains("Text \"Sliding\"", output);
+        string picked = Part(output, "pick");
+        Assert.Contains("Action: CreateOpening", picked);
+        Assert.Matches("\n  Wall\n(    .*\n)*    Door\n", picked.Replace("\r", ""));
+        Assert.Equal(1, Lines(picked, "DoorArch"));
+    }
+
+    // F7 (and F4's Add Window): a window added to the wall is selected; its Resize section shows its sizes, and a
+    // typed width re-centres it (the distances to the wall corners shrink alike).
+    [Fact]
+    public void ResizeChangesTheWindowsWidth()
+    {
+        const string Grid = Menu + "/NewSelectionObjectWindow/SelectionAccordionView/Sections/Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
+        string output = App.Run(WalkInRoom1, Commands(Tap(960, 400), Tap(376, 536),
+            new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Sash", "wait 30" }, Tap(960, 100), Tap(960, 450), Tap(782, 521),
+            new[] { "dump " + Grid, "type " + Grid + "/GridItemPoolCell[1]/slider_normal(Clone)/InputField 1.6", "wait 30", Mark("typed"), "dump " + Grid }));
+
+        Assert.Contains(" Select Window at ", output);
+        Assert.Equal("1", Field(output, "Width"));
+        Assert.Equal("1.971", Field(output, "Distance to left wall corner"));
+        string typed = Part(output, "typed");
+        Assert.Equal("1.6", Field(typed, "Width"));
+        Assert.Equal("1.671", Field(typed, "Distance to left wall corner"));
+        Assert.Equal("1.671", Field(typed, "Distance to right wall corner"));
+    }
+
+    // From the Place Objects menu, the catalogue tab's item at (x, y) dragged onto the aerial view at (toX, toY).
+    static string[] PlaceFromCatalogue(int tab, int x, int y, int toX, int toY) => new[]
+    {
+        "click " + Left + "/Place Objects", "wait 30", "click DraggableUICanvas/POPanel/TabPanel/POTab(Clone)[" + tab + "]", "wait 5",
+        "pointer " + x + " " + y, "press", "wait 3", "pointer " + (x + 40) + " " + (y - 20), "wait 3", "pointer 600 600", "wait 3",
+        "pointer " + toX + " " + toY, "wait 5", "release", "wait 30",
+    };
+
+    // F3: an item of the catalogue dragged into a room stands there at its catalogue size; its model is downloaded
+    // from the vendor's server, which isn't reachable here, so a box holds its place.
+    [Fact]
+    public void CatalogueItemDraggedIntoTheRoomIsPlaced()
+    {
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), new[] { "click " + Left + "/Place Objects", "wait 30",
+            "dump DraggableUICanvas/POPanel/ScrollView/Viewport/Content", "click " + Left + "/Place Objects", "wait 10" },
+            PlaceFromCatalogue(0, 542, 878, 1100, 540), new[] { "wait 30", "dump building/Ground" }, Tap(1102, 546)));
+
+        Assert.Contains("Text \"Bath 1\"", output);
+        Assert.Contains("Text \"Toilet\"", output);
+        Assert.Matches("\n  bath 1\n    ScaleNode\\(Clone\\)\n      Cube\n", LastDump(output, "Ground").Replace("\r", ""));
+        Assert.Contains("DownloadAssetBundle Failed", output);
+        Assert.Contains(" Select bath 1 at ", output);
+    }
+
+    // F8: stairs from the catalogue are built in place; selected, their menu offers the stair sections; Reverse
+    // turns the flight round and Delete removes it.
+    [Fact]
+    public void StairsArePlacedReversedAndDeleted()
+    {
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(7, 142, 878, 1100, 540),
+            new[] { "dump building/Ground/Stairs" }, Tap(1112, 569), Tap(996, 442), Tap(996, 274), new[] { "wait 30", Mark("deleted"), "dump building/Ground" }));
+
+        Assert.Matches("Stairs\n  ScaleNode\\(Clone\\)\n    Stairs\n      Steps\n      Risers\n      Support\n", output.Replace("\r", ""));
+        Assert.Contains(" Select Stairs at ", output);
+        Assert.Contains("SetAndShowViewHandler key: StairsReverseViewHandler", output);
+        Assert.Contains("Action: ChangeStairs", output);
+        Assert.Contains("Action: DeleteObject", output);
+        Assert.Equal(0, Lines(Part(output, "deleted"), "Stairs"));
+    }
+
+    // F12: a kitchen bench and a round column from the catalogue are built in place, each with its own menu.
+    [Fact]
+    public void BenchAndColumnArePlacedWithTheirMenus()
+    {
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(3, 342, 678, 1100, 540),
+            new[] { "click " + Left + "/Place Objects", "wait 10" }, PlaceFromCatalogue(6, 242, 878, 800, 540), new[] { "dump building/Ground" },
+            new[] { Mark("bench") }, Tap(1104, 550), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" },
+            new[] { Mark("column") }, Tap(787, 568), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" }));
+
+        string ground = output.Substring(output.IndexOf("\nGround")).Replace("\r", "");
+        Assert.Matches("\n  Work surface\n    ScaleNode\\(Clone\\)\n      KitchenBench\n        Top\n        Sides\n        TopEdge\n", ground);
+        Assert.Matches("\n  Column - round\n    ScaleNode\\(Clone\\)\n      Column\n        ColumnGeom\n", ground);
+        Assert.Contains(" Select Work surface at ", Part(output, "bench"));
+        Assert.Contains(" Select Column - round at ", Part(output, "column"));
+        Assert.Equal(5, Lines(Part(output, "bench", "column"), "ToggleButton(Clone)"));   // Bench Top, Bench Front, Resize, Copy, Delete
+        Assert.Equal(6, Lines(Part(output, "column"), "ToggleButton(Clone)"));           // Column, Skirting, Coving, Resize, Copy, Delete
+    }
+
+    // D6: a door put in the wall between the rooms opens by itself as the walk reaches it: Room 2's floor shows
+    // through the doorway.
+    [Fact]
+    public void DoorOpensWhenTheWalkReachesIt()
+    {
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), DoubleTap(1250, 530), new[] { "hold LeftArrow", "wait 28", "let LeftArrow", "wait 10" },
+            Tap(960, 540), Tap(1699, 562), new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Single Swing", "wait 30", Mark("closed") },
+            Tap(960, 100), new[] { "hold W", "wait 150", "let W", "wait 30", Mark("walked") }, Tap(960, 100)));
+
+        Assert.Contains(" Select WallSide0 at (-0.2", output);   // the wall between the rooms
+        Assert.Contains("Action: CreateOpening", output);
+        Assert.Contains(" Select Room 1 at ", Part(output, "closed", "walked"));
+        Assert.Contains(" Select Room 2 at ", Part(output, "walked"));
     }
 }

@@ -11,6 +11,7 @@ public enum ColumnFlags
     AutoGeometry = 1 << 2,
     AllowMaterial = 1 << 3,
     NeedHeight = 1 << 4,
-    AutoArrangeX = 1 << 5,
-    AutoArrangeY = 1 << 6,
+    // A column sized on its own ("columnAuto" in the catalogue) builds its own geometry and takes materials.
+    AutoArrangeX = 1 << 5 | AutoGeometry | AllowMaterial,
+    AutoArrangeY = 1 << 6 | AutoGeometry | AllowMaterial,
 }

@@ -567,9 +567,18 @@ public class Stairs : BaseObject, ISpecialSelectionObject, ISelectionObject, ISn
 
 		BuildMeshes(info.dimensions);
 
+		// The whole flight takes taps: steps, risers and support together.
 		MeshCollider collider = GetCollider();
 		if (collider != null)
-			collider.sharedMesh = Utils.GetObjectMesh(supportObj);
+		{
+			GameObject[] parts = { stepObj, riserObj, supportObj };
+			var combine = new CombineInstance[parts.Length];
+			for (int i = 0; i < parts.Length; i++)
+				combine[i] = new CombineInstance { mesh = Utils.GetObjectMesh(parts[i]), transform = Matrix4x4.identity };
+			var mesh = new Mesh();
+			mesh.CombineMeshes(combine, true, true);
+			collider.sharedMesh = mesh;
+		}
 
 		info.UpdateHoles();
 

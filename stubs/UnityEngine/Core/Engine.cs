@@ -110,6 +110,7 @@ namespace UnityEngine
                 Time.s_FixedTime += Time.fixedDeltaTime;
                 Time.s_InFixed = true;
                 CallAll("FixedUpdate");
+                if (Physics.autoSimulation) Physics.Simulate(Time.fixedDeltaTime);
                 Time.s_InFixed = false;
                 RunCoroutines(Phase.Fixed);
             }

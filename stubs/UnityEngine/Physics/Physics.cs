@@ -136,6 +136,51 @@ namespace UnityEngine
             return true;
         }
 
+        // The physics step (the engine's after FixedUpdate): the moving (non-kinematic) bodies of active objects go where
+        // their velocity takes them (gravity and drag applied, frozen axes kept). A body with colliders stops against
+        // the other solid colliders in its way (bounds against bounds; those it already overlaps don't hold it).
+        public static void Simulate(float dt)
+        {
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                if (body.isKinematic) continue;
+                Vector3 v = body.velocity;
+                if (body.useGravity) v += gravity * dt;
+                v *= Mathf.Clamp01(1f - body.drag * dt);
+                RigidbodyConstraints c = body.constraints;
+                if ((c & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
+                if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
+                if ((c & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
+                if (v != Vector3.zero) v = Sweep(body, v, dt);
+                body.velocity = v;
+                if (v != Vector3.zero) body.transform.position += v * dt;
+            }
+        }
+
+        // The velocity that keeps the body's colliders out of the first solid collider on its way this step.
+        static Vector3 Sweep(Rigidbody body, Vector3 v, float dt)
+        {
+            Collider[] own = body.GetComponentsInChildren<Collider>().Where(x => x.enabled && !x.isTrigger).ToArray();
+            if (own.Length == 0) return v;
+            Bounds shape = own[0].bounds;
+            foreach (Collider x in own) shape.Encapsulate(x.bounds);
+            float dist = v.magnitude * dt;
+            Vector3 dir = v.normalized;
+            foreach (Collider other in Object.FindObjectsOfType<Collider>())
+            {
+                if (!other.enabled || other.isTrigger || other.attachedRigidbody == body) continue;
+                if (GetIgnoreLayerCollision(body.gameObject.layer, other.gameObject.layer)) continue;
+                Bounds b = other.bounds;
+                b.extents += shape.extents;
+                if (RayBox(shape.center, dir, b, out float t, out Vector3 n) && t < dist)
+                {
+                    dist = Mathf.Max(0f, t - 0.01f);
+                    v = dir * (dist / dt);
+                }
+            }
+            return v;
+        }
+
         static bool LayerOk(Collider c, int layerMask) => ((1 << c.gameObject.layer) & layerMask) != 0;
         static bool TriggerOk(Collider c, QueryTriggerInteraction q) =>
             !c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
@@ -257,6 +302,5 @@ namespace UnityEngine
         }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_IgnoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
         public static void SyncTransforms() { }
-        public static void Simulate(float step) { }
     }
 }
