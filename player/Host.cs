@@ -148,9 +148,9 @@ namespace Player
 
         static KeyCode Key(string name)
         {
-            if (Enum.TryParse(name.Trim(), true, out KeyCode k) && Enum.IsDefined(typeof(KeyCode), k)) return k;
             string n = name.Trim();
-            if (n.Length == 1 && char.IsDigit(n[0]) && Enum.TryParse("Alpha" + n, out k)) return k;
+            if (n.Length == 1 && char.IsDigit(n[0]) && Enum.TryParse("Alpha" + n, out KeyCode k)) return k;   // the digit keys, not a KeyCode number
+            if (Enum.TryParse(n, true, out k) && Enum.IsDefined(typeof(KeyCode), k)) return k;
             throw new PlayerException("unknown key '" + name + "'");
         }
 

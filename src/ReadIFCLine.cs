@@ -650,7 +650,7 @@ public partial class ReadIFC
             url = ObjectIdMap.FindURL(strippedName, ioVersion );
         }
 
-        obj = CameraController.self.StartImportingObject(url, strippedName, info);
+        obj = CameraController.self.StartImportingObject(url, strippedName, info, null, false);
         if (obj != null)
             obj.name = name;
 

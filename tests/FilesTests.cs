@@ -393,6 +393,19 @@ public class FilesTests
         Assert.DoesNotContain("AddWall:", output);
     }
 
+    // An opening with no window in it comes in as an empty opening of its wall; opening the file changes nothing, so
+    // leaving the property asks nothing.
+    [Fact]
+    public void AnIfcOpeningWithoutAWindowBecomesAnEmptyOpening()
+    {
+        string output = App.RunIn(UserFolder(true, 1, "RoomOpening.ifc"), true, Commands(AutoLogin,
+            new[] { "click " + Tile(1) + "/MainFrameButton", "wait 60", "dump building/Ground/South" }, Menu("New"), new[] { "dump " + Popup }));
+
+        Assert.Contains("\nSouth\n  FloorStrips\n  CeilingStrips\n  EmptyOpening\n", output.Replace("\r", ""));
+        Assert.DoesNotContain("NullReferenceException", output);
+        Assert.DoesNotContain("Title \"Hold on!\"", output);
+    }
+
     // A legacy .mdl scene: each value written by BinaryFormatter in the order FinishLoadingMDL reads them
     // (version 46: camera, modes, names, then each storey with its objects, then connections and materials).
     static void WriteMdl(string path, params object[] values)

@@ -342,4 +342,47 @@ public class PlanTests
         Assert.Equal(new[] { "46.98m²", "46.98m²", "0.00m²" }, Shown(LastDump(output, "Groups"), "Area"));   // the layer, Living, Service
         Assert.Contains("DisclaimerPanel(Clone)\n  DisclaimerText \"Sold as seen\"", output);
     }
+
+    // Press, move through the points in steps, release.
+    static string[] Drag(params int[] xy)
+    {
+        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
+        for (int i = 2; i < xy.Length; i += 2)
+            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
+        commands.AddRange(new[] { "wait 3", "release", "wait 10" });
+        return commands.ToArray();
+    }
+
+    static string[] WidgetDumps(string output) => output.Split("\nWidgetHolder").Skip(1).ToArray();
+
+    // Logo 1 shown on the sheet: a tap shows its move, rotate and resize handles, and the move handle drags the logo 200 px
+    // down: a tap at its old place then finds nothing, one at its new place finds it again.
+    [Fact]
+    public void TheMoveHandleDragsALogoOnTheSheet()
+    {
+        const string Widgets = "dump Preview-Holder/WidgetHolder";
+        string output = App.Run(RoomInPreview, Commands(new[] { "click " + PreviewPanel + "/ToggleSlider(Clone)[3]/SlideToggle", "wait 5" },
+            Press(960, 540), new[] { Widgets }, Drag(960, 435, 960, 420, 960, 400, 960, 235),
+            Press(1700, 900), Press(960, 540), new[] { Widgets }, Press(1700, 900), Press(960, 340), new[] { Widgets }));
+
+        string[] widgets = WidgetDumps(output);
+        Assert.Contains("LabelRotateWidget(Clone)", widgets[0]);
+        Assert.Contains("LabelResizeWidget(Clone)", widgets[0]);
+        Assert.DoesNotContain("LabelMoveWidget(Clone)", widgets[1]);
+        Assert.Contains("LabelMoveWidget(Clone)", widgets[2]);
+    }
+
+    // The storey's plan, tapped, is dragged 100 px down the sheet: its room's name is then found there, not where it was.
+    [Fact]
+    public void DraggingTheStoreyPlanMovesItOnTheSheet()
+    {
+        const string Sheet = "dump Preview-Holder";
+        string output = App.Run(RoomInPreview, Commands(Press(960, 626), new[] { Sheet }, Press(1700, 900), Press(900, 500),
+            Drag(900, 500, 900, 480, 900, 450, 900, 400), Press(1700, 900), Press(960, 626), new[] { Sheet }, Press(1700, 900), Press(956, 521), new[] { Sheet }));
+
+        string[] sheets = output.Split("\nPreview-Holder\n").Skip(1).ToArray();
+        Assert.Contains("LabelMoveWidget(Clone)", sheets[0]);
+        Assert.DoesNotContain("LabelMoveWidget(Clone)", sheets[1]);
+        Assert.Contains("LabelMoveWidget(Clone)", sheets[2]);
+    }
 }

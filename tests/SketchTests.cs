@@ -12,7 +12,7 @@ public class SketchTests
 {
     const string Holder = "Sketch-Holder";
     const string Menu = "Canvas/SelectionMenu";
-    const string Accordion = Menu + "/NewSelectionObjectWindow/SelectionAccordionView/Sections";
+    const string Accordion = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections";
 
     static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
@@ -96,6 +96,49 @@ public class SketchTests
         }));
 
         Assert.Contains("Metric_Dimension \"7.95m x 6.93m\"", output);
+    }
+
+    // Press, move through the points in steps, release.
+    static string[] Drag(params int[] xy)
+    {
+        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
+        for (int i = 2; i < xy.Length; i += 2)
+            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
+        commands.AddRange(new[] { "wait 3", "release", "wait 10" });
+        return commands.ToArray();
+    }
+
+    // A selected wall shows handles on its corners; dragging the bottom left one 1 m left and 1 m down moves that corner
+    // alone: the bottom and left walls lengthen (9.00 m and 6.99 m inside), the right and top walls keep their lengths.
+    [Fact]
+    public void DraggingACornerHandleMovesThatCorner()
+    {
+        string output = App.Run(NewRoom, Commands(SelectBottomWall, new[] { "dump " + Holder + "/WidgetHolder" },
+            Drag(800, 500, 790, 490, 770, 470, 750, 450), new[] { "dump Canvas/DimensionsPanel" }));
+
+        Assert.Equal(2, Count(output, "JointHandlePrefab(Clone)"));
+        Assert.Contains("Action: MoveCorner", output);
+        string lengths = LastDump(output, "DimensionsPanel");
+        Assert.Contains("TMPro \"9.00m\"", lengths);
+        Assert.Contains("TMPro \"6.99m\"", lengths);
+        Assert.Contains("TMPro \"7.96m\"", lengths);
+        Assert.Contains("TMPro \"5.92m\"", lengths);
+    }
+
+    // A tap on the floor selects the room; dragging it moves the whole room 2 m down, keeping its size: a tap 1 m below
+    // its old bottom wall, on nothing before, then lands on its floor.
+    [Fact]
+    public void DraggingASelectedRoomMovesItWhole()
+    {
+        const string Floor = "dump " + Holder + "/RoomHolder";
+        string output = App.Run(NewRoom, Commands(Tap(1000, 450), new[] { Floor }, Tap(400, 300), Tap(1000, 600),
+            Drag(1000, 600, 1000, 590, 1000, 560, 1000, 502), new[] { "dump " + Holder + "/RoomNameHolder" }, Tap(400, 300), Tap(1000, 450), new[] { Floor }));
+
+        Assert.Contains("Action: MoveRoom", output);
+        Assert.Contains("Metric_Dimension \"7.95m x 5.91m\"", LastDump(output, "RoomNameHolder"));
+        string[] floors = output.Split("\nRoomHolder\n").Skip(1).ToArray();
+        Assert.DoesNotContain("Highlight", floors[0].Split("\nClear")[0]);
+        Assert.StartsWith("  Floor\n    Highlight", floors[1]);
     }
 
     // The WallResize opener shows the wall's heights and thickness; a typed height is the wall's new height, shown
@@ -369,5 +412,59 @@ public class SketchTests
 
         Assert.Equal(3, Count(output.Substring(output.LastIndexOf("\n  WallHolder")).Split("\n  DoorHolder")[0], "    Wall"));
         Assert.DoesNotContain("RoomLabel", output.Substring(output.LastIndexOf("\nSketch-Holder")));
+    }
+
+    // Stairs dragged from the Place Objects menu (Stairs tab) onto the plan are drawn there, "UP" at their foot, 3 m long up
+    // the screen and 0.9 m wide. Selected, their ring turns them a quarter: a tap right of their middle, on the floor before,
+    // then finds them.
+    [Fact]
+    public void StairsFromThePlaceObjectsMenuAreDrawnAndTurnedByTheirRing()
+    {
+        const string Stairs = "dump " + Holder + "/WallHolder/StairsHolder";
+        string output = App.Run(NewRoom, Commands(new[]
+        {
+            "click Canvas/ToolbarHolder/Toolbar/LeftAnchor/Place Objects", "wait 30", "click DraggableUICanvas/POPanel/TabPanel/POTab(Clone)[7]", "wait 5",
+            "pointer 142 878", "press", "wait 3", "pointer 182 858", "wait 3", "pointer 600 600", "wait 3", "pointer 1000 650", "wait 5", "release", "wait 30",
+            "dump " + Holder + "/WallHolder",
+        }, Tap(400, 300), Tap(1060, 650), new[] { Stairs }, Tap(400, 300), Tap(1000, 650),
+            Drag(913, 650, 915, 630, 925, 600, 950, 575, 1000, 563), Tap(400, 300), Tap(1060, 650), new[] { Stairs }));
+
+        Assert.Contains("StairsHolder\n    TextHolder\n      DirectionText \"UP\"", output);
+        string[] stairs = output.Split("\nStairsHolder\n").Skip(1).ToArray();
+        Assert.DoesNotContain("Highlight", stairs[0]);
+        Assert.Contains("Action: RotateObject", output);
+        Assert.Contains("  Highlight\n", stairs[1]);
+    }
+
+    // A tap on the room's name selects its label; the move widget below it drags it 1 m down (then a tap on its new place
+    // selects it, one on its old place does not); the resize and rotate widgets resize and turn it.
+    [Fact]
+    public void TheRoomLabelWidgetsMoveResizeAndTurnIt()
+    {
+        const string Widgets = "dump " + Holder + "/WidgetHolder";
+        string output = App.Run(NewRoom, Commands(Tap(1000, 677), Drag(1000, 593, 1000, 580, 1000, 560, 1000, 543),
+            Tap(400, 300), Tap(1000, 677), new[] { Widgets }, Tap(400, 300), Tap(1000, 627), new[] { Widgets },
+            Drag(1095, 543, 1110, 543, 1130, 543, 1150, 543), Drag(912, 546, 912, 560, 915, 600, 930, 640)));
+
+        Assert.Contains("Action: MoveLabel", output);
+        string[] widgets = output.Split("\nWidgetHolder").Skip(1).ToArray();
+        Assert.DoesNotContain("LabelMoveWidget(Clone)", widgets[0]);
+        Assert.Contains("LabelMoveWidget(Clone)", widgets[1]);
+        Assert.Contains("Action: ResizeLabel", output);
+        Assert.Contains("Action: RotateLabel", output);
+    }
+
+    // While a size label is edited (a second tap), Tab after each number adds its unit, and " x " after the first; Enter
+    // makes the typed size the label's.
+    [Fact]
+    public void TabAddsTheUnitsToATypedSizeLabel()
+    {
+        const string Field = "Canvas/Apex Input Field Themed(Clone)";
+        string output = App.Run(NewRoom, Commands(Tap(1000, 622), Tap(1000, 622), new[] { "dump " + Field }, Enumerable.Repeat("key Backspace", 13).ToArray(),
+            new[] { "key Alpha8", "key Tab", "key Alpha6", "key Period", "key Alpha5", "key Tab", "dump " + Field, "key Return", "wait 10", "dump " + Holder + "/RoomNameHolder" }));
+
+        Assert.Contains("Apex Input Field Themed(Clone) \"7.95m x 5.91m\"", output);
+        Assert.Contains("Apex Input Field Themed(Clone) \"8m x 6.5m\"", output);
+        Assert.Contains("Metric_Dimension \"8.00m x 6.50m\"", LastDump(output, "RoomNameHolder"));
     }
 }

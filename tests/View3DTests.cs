@@ -195,7 +195,7 @@ public class View3DTests
     [Fact]
     public void SkirtingShowToggleTurnsTheWallsSkirtingOff()
     {
-        const string Title = Menu + "/SelectionObjectPanel/TitlePanel";
+        const string Title = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/TitlePanel";
         string output = App.Run(WalkInRoom1, Commands(Tap(960, 400), Tap(376, 424), new[] { "dump " + Title, "click " + Title + "/SlideToggle", "wait 30", Mark("off") },
             Tap(960, 100), Tap(960, 400), Tap(1591, 423), new[] { Mark("again"), "dump " + Title },
             new[] { "hold LeftArrow", "wait 20", "let LeftArrow" }, Tap(960, 400), Tap(1577, 422), new[] { Mark("other"), "dump " + Title }));
@@ -285,8 +285,8 @@ public class View3DTests
     [Fact]
     public void WallMaterialAppliesToTheChosenScope()
     {
-        const string Grid = Menu + "/NewSelectionObjectWindow/SelectionAccordionView/Sections/Materials/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
-        const string Scope = Menu + "/SelectionObjectPanel/SelectionDropDownPanel/SelectionDropdown";
+        const string Grid = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections/Materials/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
+        const string Scope = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionDropDownPanel/SelectionDropdown";
         const string Popup = App.Popups + "/PopupUtility(Clone)";
         const string Site = Left + "/Site";
         string dir = App.NewDataFolder();
@@ -330,7 +330,7 @@ public class View3DTests
     [Fact]
     public void SplitLevelRaisesTheRoomsFloor()
     {
-        const string Slider = Menu + "/NewSelectionObjectWindow/SelectionAccordionView/Sections/Split Level/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid/GridItemPoolCell/Content/slider_normal(Clone)";
+        const string Slider = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections/Split Level/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid/GridItemPoolCell/Content/slider_normal(Clone)";
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), Tap(1100, 540), Tap(1067, 480),
             new[] { "dump " + Slider, "type " + Slider + "/InputField 0.5", "wait 30" }, Tap(1067, 480), new[] { Mark("raised") }, Tap(1200, 500)));
 
@@ -390,7 +390,7 @@ public class View3DTests
     [Fact]
     public void ResizeChangesTheWindowsWidth()
     {
-        const string Grid = Menu + "/NewSelectionObjectWindow/SelectionAccordionView/Sections/Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
+        const string Grid = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections/Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
         string output = App.Run(WalkInRoom1, Commands(Tap(960, 400), Tap(376, 536),
             new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Sash", "wait 30" }, Tap(960, 100), Tap(960, 450), Tap(782, 521),
             new[] { "dump " + Grid, "type " + Grid + "/GridItemPoolCell[1]/slider_normal(Clone)/InputField 1.6", "wait 30", Mark("typed"), "dump " + Grid }));
@@ -434,7 +434,7 @@ public class View3DTests
     public void StairsArePlacedReversedAndDeleted()
     {
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(7, 142, 878, 1100, 540),
-            new[] { "dump building/Ground/Stairs" }, Tap(1112, 569), Tap(996, 442), Tap(996, 274), new[] { "wait 30", Mark("deleted"), "dump building/Ground" }));
+            new[] { "dump building/Ground/Stairs" }, Tap(1112, 569), Tap(1059, 510), Tap(1059, 342), new[] { "wait 30", Mark("deleted"), "dump building/Ground" }));
 
         Assert.Matches("Stairs\n  ScaleNode\\(Clone\\)\n    Stairs\n      Steps\n      Risers\n      Support\n", output.Replace("\r", ""));
         Assert.Contains(" Select Stairs at ", output);
@@ -475,5 +475,65 @@ public class View3DTests
         Assert.Contains("Action: CreateOpening", output);
         Assert.Contains(" Select Room 1 at ", Part(output, "closed", "walked"));
         Assert.Contains(" Select Room 2 at ", Part(output, "walked"));
+    }
+
+    // Press, move through the points in steps, release.
+    static string[] Drag(params int[] xy)
+    {
+        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
+        for (int i = 2; i < xy.Length; i += 2)
+            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
+        commands.AddRange(new[] { "wait 5", "release", "wait 30" });
+        return commands.ToArray();
+    }
+
+    // F2: a bench from the catalogue: its rotation ring turns it a quarter and a drag moves it 1 m left (a tap where only the
+    // turned and moved bench stands then finds it); the scale widget of its Resize section lengthens it, as its Width shows.
+    [Fact]
+    public void ObjectWidgetsTurnMoveAndResizeABench()
+    {
+        const string Size = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections/Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(3, 342, 678, 1100, 540), new[] { "click " + Left + "/Place Objects", "wait 10" },
+            Tap(1104, 550), Drag(1100, 590, 1115, 588, 1135, 575, 1148, 555, 1150, 540), Drag(1104, 550, 1090, 550, 1060, 550, 1038, 550),
+            Tap(1700, 950), new[] { Mark("moved") }, Tap(1050, 512), Tap(1017, 462), new[] { "dump " + Size },
+            Drag(1052, 512, 1052, 500, 1052, 480), new[] { Mark("resized"), "dump " + Size }));
+
+        Assert.Contains("Action: RotateObject", output);
+        Assert.Contains("Action: MoveObject", output);
+        string moved = Part(output, "moved", "resized");
+        Assert.Contains(" Select Work surface at ", moved);
+        Assert.Equal("1.2", Field(moved, "Width"));
+        float width = float.Parse(Field(Part(output, "resized"), "Width"), System.Globalization.CultureInfo.InvariantCulture);
+        Assert.True(width > 1.4f, "width " + width);
+    }
+
+    // F11: Copy on a placed column, then Paste in the menu of Room 1's floor: a second column stands where the floor was tapped.
+    [Fact]
+    public void ACopiedColumnIsPastedWhereTheFloorWasTapped()
+    {
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(6, 242, 878, 800, 540), new[] { "click " + Left + "/Place Objects", "wait 10" },
+            Tap(787, 568), Tap(870, 363), Tap(1100, 540), Tap(1067, 368), new[] { "dump building/Ground", Mark("pasted") }, Tap(1700, 950), Tap(1100, 568)));
+
+        Assert.Contains("Action: Paste", output);
+        string ground = LastDump(output, "Ground").Replace("\r", "");
+        Assert.Equal(2, Regex.Matches(ground, "\n  Column - round\n    ScaleNode\\(Clone\\)").Count);
+        Assert.True(Hit(Part(output, "pasted"), "Column - round")[0] > 1f);   // in Room 1, right of the first column
+    }
+
+    // F8: the stairs' Support section offers the Stair Support and Style Beneath choices, showing the flight's (Boxed, Steps);
+    // the ones picked (Under Central, Smooth) are the flight's, shown again when the section is opened anew.
+    [Fact]
+    public void StairsSupportAndStyleBeneathAreChosenInTheirSection()
+    {
+        const string Choices = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections/Support/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
+        static string Box(int choice, int item) => "click " + Choices + "/GridItemPoolCell[" + choice + "]/Content/checkbox_buttons(Clone)/ToggleGroup/ToggleCheckBox(Clone)[" + item + "]/Box";
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(7, 142, 878, 1100, 540), Tap(1112, 569), Tap(1059, 566),
+            new[] { "dump " + Choices, Box(0, 3), "wait 30", Box(1, 1), "wait 30" }, Tap(1700, 950), Tap(1112, 569), Tap(1059, 566), new[] { Mark("reopened"), "dump " + Choices }));
+
+        static string[] Checked(string dump) => Regex.Matches(dump.Replace("\r", ""), "\n *Check\n *Label \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
+        Assert.Contains("TitleText \"Stair Support\"", output);
+        Assert.Contains("TitleText \"Style Beneath\"", output);
+        Assert.Equal(new[] { "Boxed", "Steps" }, Checked(output.Substring(0, output.IndexOf("no object at 'reopened'"))));
+        Assert.Equal(new[] { "Under Central", "Smooth" }, Checked(Part(output, "reopened")));
     }
 }

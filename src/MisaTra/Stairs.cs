@@ -76,6 +76,10 @@ public class Stairs : BaseObject, ISpecialSelectionObject, ISelectionObject, ISn
 
 		ApplyAllMaterials();
 		RequestGeometryUpdate();
+
+		// Register with the 2D views
+		if (CameraController.self != null)
+			CameraController.self.InformNewStairs(this);
 	}
 
 	//================================

@@ -235,6 +235,8 @@ public static partial class Utils {
 					}
 				}
 			}
+			else if(sign == 0 && pos.x >= Mathf.Min(pt1.x, pt2.x) - eps && pos.x <= Mathf.Max(pt1.x, pt2.x) + eps)
+				return InOutEnum.TOUCHING; // on an edge along the ray
 			j = i;
 		}
 

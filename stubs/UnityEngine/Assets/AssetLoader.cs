@@ -12,7 +12,7 @@
 //   {"name": "Panel", "active": true, "tag": "Untagged", "layer": 5 (or a layer name),
 //    "rect": true,                                        (a RectTransform; implied by any of the anchor keys)
 //    "position": [x,y,z], "rotation": [x,y,z] (Euler), "scale": [x,y,z],          (local)
-//    "anchorMin": [x,y], "anchorMax": [x,y], "pivot": [x,y], "anchoredPosition": [x,y], "sizeDelta": [x,y],
+//    "anchorMin": [x,y], "anchorMax": [x,y], "pivot": [x,y], "anchoredPosition": [x,y], "sizeDelta": [x,y] ([0,0] if left out),
 //    "components": [{"type": "UnityEngine.UI.Text", "enabled": true, "text": "Hello", ...}],
 //    "children": [ ...GameObject objects... ]}
 // Component (and asset) members: every other key names a field (any access) or a settable property of the type.
@@ -299,7 +299,7 @@ namespace UnityEngine
                 if (j["anchorMin"] != null) r.m_AnchorMin = V2(j["anchorMin"]);
                 if (j["anchorMax"] != null) r.m_AnchorMax = V2(j["anchorMax"]);
                 if (j["pivot"] != null) r.m_Pivot = V2(j["pivot"]);
-                if (j["sizeDelta"] != null) r.m_SizeDelta = V2(j["sizeDelta"]);
+                r.m_SizeDelta = j["sizeDelta"] != null ? V2(j["sizeDelta"]) : Vector2.zero;
                 if (j["anchoredPosition"] != null) r.m_AnchoredPosition = V2(j["anchoredPosition"]);
                 else if (j["position"] != null) r.m_AnchoredPosition = new Vector2(t.m_LocalPosition.x, t.m_LocalPosition.y);
             }

@@ -25,19 +25,31 @@ namespace UnityEngine
         // Events set before a frame show in that frame: GetKeyDown/Up for that frame, GetKey from then on.
         internal static void BeginFrame()
         {
+            string typed = "";
             foreach (var (key, down) in s_Pending)
             {
-                if (down) { if (s_Held.Add(key)) s_Down.Add(key); }
+                if (down) { if (s_Held.Add(key)) { s_Down.Add(key); typed += Typed(key); } }
                 else if (s_Held.Remove(key)) s_Up.Add(key);
             }
             s_Pending.Clear();
             s_Scroll = s_ScrollPending;
             s_ScrollPending = 0f;
-            s_InputString = s_InputStringPending;
+            s_InputString = s_InputStringPending + typed.Replace("\0", "");
             s_InputStringPending = "";
             s_MouseDelta = s_FrameBegun ? new Vector2(s_MousePosition.x - s_LastMouse.x, s_MousePosition.y - s_LastMouse.y) : Vector2.zero;
             s_LastMouse = s_MousePosition;
             s_FrameBegun = true;
+        }
+
+        // The character a key types as it goes down (none for keys that type nothing), as a keyboard does.
+        static char Typed(KeyCode key)
+        {
+            int k = (int)key;
+            if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return (char)('0' + k - (int)KeyCode.Keypad0);
+            if (key == KeyCode.KeypadPeriod) return '.';
+            if (k < 32 || k > 126) return '\0';
+            bool shift = s_Held.Contains(KeyCode.LeftShift) || s_Held.Contains(KeyCode.RightShift);
+            return shift && k >= 'a' && k <= 'z' ? char.ToUpperInvariant((char)k) : (char)k;
         }
 
         internal static void EndFrame()

@@ -26,7 +26,7 @@ namespace UnityEngine
         {
             if (m_Parent != null || m_GameObject == null) return null;
             Canvas c = m_GameObject.GetComponent<Canvas>();
-            return c != null && c.renderMode != RenderMode.WorldSpace ? c : null;
+            return c != null && c.enabled && c.renderMode != RenderMode.WorldSpace ? c : null;
         }
 
         void SyncScreenCanvas()

@@ -109,11 +109,11 @@ public class OpeningHandler : MonoBehaviour
         newWindow.RequestViewUpdate(ArchWindowMetadata.Create(opening, type, newWindow.mNumPanesX));
     }
 
-    public static void CreateEmptyOpening(Opening opening)
+    public static void CreateEmptyOpening(Opening opening, bool undoable = true)
     {
         Transform holder = opening.wall.transform;
         EmptyOpening newEmptyOpening = Multiplayer.Instantiate(ReadIFC.self.emptyOpeningPrefab, "EmptyOpening", holder).GetComponent<EmptyOpening>();
-        opening.AttachOpening(newEmptyOpening, true);
+        opening.AttachOpening(newEmptyOpening, undoable);
         
         newEmptyOpening.CreateColliders();
     }

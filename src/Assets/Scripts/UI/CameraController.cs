@@ -135,6 +135,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
         LoadingUtility.Initialize(newCanvas.transform);
         LoadingUtility.Hide();
         PopupUtility.Initialize();
+        ApplyUserSettings();
         Utils.Log("Screen " + Screen.width + " x " + Screen.height + ", " + Screen.dpi + " DPI, " + UIHelper.dpi + " true DPI");
         Utils.Log("Device: " + SystemInfo.deviceModel);
         Utils.Log("Mouse present: " + Input.mousePresent.ToString() + ", touch supported: " + Input.touchSupported.ToString());

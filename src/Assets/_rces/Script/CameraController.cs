@@ -535,7 +535,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed {
             for (int i=0; i < wall.openings.Count; i++) {
                 Opening opening = wall.openings[i];
                 if (opening.emptyOpening == null) {
-                    OpeningHandler.CreateEmptyOpening(opening);
+                    OpeningHandler.CreateEmptyOpening(opening, false);
                 }
             }
         }

@@ -38,6 +38,9 @@ public sealed class TouchMovementWidget : ITouchable
         Vector3 widgetScreenPos = _cam.WorldToScreenPoint(_widget.go.transform.position);
         widgetScreenPos.z = screenPos.z = 0f;
         distance = Vector3.Distance(widgetScreenPos, screenPos);
+
+        // A widget takes the selection as it is touched, so that a drag moves it alone.
+        _widget.GetSelectable().select.Show();
         return true;
     }
 }

@@ -195,7 +195,7 @@ public class POFurniture : POView
             }
         }
 
-        if (contentPanel.transform.childCount == 0)
+        if (contentPanel.transform.childCount == 0 && isDownloadContentFinished)   // not when the tab toggled on above is already downloading
         {
             POMenuHelper.SetToggle(menus[currentTabIndex].apexToggle, true);
             pouiHandler.DownloadObjects(currentTabIndex);

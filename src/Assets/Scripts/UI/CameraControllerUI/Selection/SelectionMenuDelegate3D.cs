@@ -223,10 +223,11 @@ public class SelectionMenuDelegate3D : MonoBehaviour {
                 break;
 
             case "Paste":
-                GameObject pastedObject = cameraController.copyPasteController.Paste(cameraController.selectedObj);
+                GameObject pasteParent = cameraController.selectedObj;
+                GameObject pastedObject = cameraController.copyPasteController.Paste(pasteParent);
                 cameraController.MovePastedObject(
                         pastedObject, 
-                        cameraController.selectedObj,
+                        pasteParent,
                         cameraController.startHitPt,
                         moveObject: true
                 );
