@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
+using Microsoft.Data.Sqlite;
 
 // The program as a user starts it: the Player (player/) in its own process, on a data folder of its own
 // (a fresh install unless a test prepares it), fed one command a line; the test reads what it prints.
@@ -77,5 +78,34 @@ public static class App
         }
         p.WaitForExit();
         lock (output) return output.ToString();
+    }
+
+    // Adds to a data folder that an earlier run left (its Settings.db exists) what an online login of jane/secret
+    // (id 42) leaves: her account in Settings.db (table User of ScribeUserDBHandler), logged in some days ago, and
+    // her list of sketches, Users/42/Scribe.db (table Sketch of ScribeLocalDBHandler) with Sketches/, as the sync
+    // leaves them; with her synced sketch preference when one is given. Returns her folder, Users/42.
+    public static string AddJane(string dir, bool remembered, double daysSinceLogin, string preference = null)
+    {
+        string lastLogin = DateTime.UtcNow.AddDays(-daysSinceLogin).ToString("yyyy-MM-dd HH:mm:ss.000");
+        Sql(Path.Combine(dir, "Settings.db"), "INSERT INTO User VALUES (42, 'jane', '" + Convert.ToBase64String(Encoding.UTF8.GetBytes("secret"))
+            + "', 'Jane', 'jane@example.com', NULL, 'jane', '" + lastLogin + "', 'jane', '" + lastLogin + "', 0, " + (remembered ? 1 : 0)
+            + ", '" + lastLogin + "', '" + lastLogin + "')");
+        string user = Path.Combine(dir, "Users", "42");
+        Directory.CreateDirectory(Path.Combine(user, "Sketches"));
+        Sql(Path.Combine(user, "Scribe.db"), "CREATE TABLE Sketch (ID INTEGER PRIMARY KEY NOT NULL, PortalUserID INTEGER NULL, ReferenceID VARCHAR(255) NULL, "
+            + "FileName VARCHAR(255) NOT NULL, URL VARCHAR(255) NULL, CreatedBy VARCHAR(50) NOT NULL, CreatedDate VARCHAR(50) NOT NULL, ModifiedBy VARCHAR(50) NOT NULL, "
+            + "ModifiedDate VARCHAR(50) NOT NULL, IsDeleted INTEGER NOT NULL, LastSyncDate VARCHAR(50) NULL, IsFromServer INTEGER NOT NULL, IsModified INTEGER NOT NULL, "
+            + "IsActive INTEGER NOT NULL)");
+        if (preference != null) File.WriteAllText(Path.Combine(user, "SketchPreference.json"), preference);
+        return user;
+    }
+
+    public static object Sql(string db, string command)
+    {
+        using var connection = new SqliteConnection("Data Source=" + db + ";Pooling=False");
+        connection.Open();
+        using SqliteCommand sql = connection.CreateCommand();
+        sql.CommandText = command;
+        return sql.ExecuteScalar();
     }
 }

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Text;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 // Account and start-up (A) and property files (B): guest, account pages, the Site menu's login, new, the
@@ -225,39 +223,21 @@ public class FilesTests
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        string lastLogin = DateTime.UtcNow.AddDays(-daysSinceLogin).ToString("yyyy-MM-dd HH:mm:ss.000");
-        Sql(Path.Combine(dir, "Settings.db"), "INSERT INTO User VALUES (42, 'jane', '" + Convert.ToBase64String(Encoding.UTF8.GetBytes("secret"))
-            + "', 'Jane', 'jane@example.com', NULL, 'jane', '" + lastLogin + "', 'jane', '" + lastLogin + "', 0, " + (remembered ? 1 : 0)
-            + ", '" + lastLogin + "', '" + lastLogin + "')");
-
-        string user = Path.Combine(dir, "Users", "42");
-        Directory.CreateDirectory(Path.Combine(user, "Sketches"));
-        Sql(Path.Combine(user, "Scribe.db"), "CREATE TABLE Sketch (ID INTEGER PRIMARY KEY NOT NULL, PortalUserID INTEGER NULL, ReferenceID VARCHAR(255) NULL, "
-            + "FileName VARCHAR(255) NOT NULL, URL VARCHAR(255) NULL, CreatedBy VARCHAR(50) NOT NULL, CreatedDate VARCHAR(50) NOT NULL, ModifiedBy VARCHAR(50) NOT NULL, "
-            + "ModifiedDate VARCHAR(50) NOT NULL, IsDeleted INTEGER NOT NULL, LastSyncDate VARCHAR(50) NULL, IsFromServer INTEGER NOT NULL, IsModified INTEGER NOT NULL, "
-            + "IsActive INTEGER NOT NULL)");
+        string user = App.AddJane(dir, remembered, daysSinceLogin);
         for (int i = 0; i < sketches.Length; i++)
         {
             string from = sketches[i].EndsWith(".apex3d") ? Path.Combine(Used.Value, "Scenes", "My House.apex3d") : Path.Combine(TestData, sketches[i]);
             if (File.Exists(from))
                 File.Copy(from, Path.Combine(user, "Sketches", sketches[i]));
             string modified = DateTime.UtcNow.AddDays(-1 - i).ToString("yyyy-MM-ddTHH:mm:ss.000");
-            Sql(Path.Combine(user, "Scribe.db"), "INSERT INTO Sketch VALUES (" + (i + 1) + ", 42, 'device', '" + sketches[i] + "', NULL, '42', '"
+            App.Sql(Path.Combine(user, "Scribe.db"), "INSERT INTO Sketch VALUES (" + (i + 1) + ", 42, 'device', '" + sketches[i] + "', NULL, '42', '"
                 + modified + "', '42', '" + modified + "', 0, NULL, 1, 0, 1)");
         }
         return dir;
     }
 
-    static object Sql(string db, string command)
-    {
-        using var connection = new SqliteConnection("Data Source=" + db + ";Pooling=False");
-        connection.Open();
-        using SqliteCommand sql = connection.CreateCommand();
-        sql.CommandText = command;
-        return sql.ExecuteScalar();
-    }
 
-    static long IsRemembered(string dir) => (long)Sql(Path.Combine(dir, "Settings.db"), "SELECT IsRemembered FROM User WHERE ID = 42");
+    static long IsRemembered(string dir) => (long)App.Sql(Path.Combine(dir, "Settings.db"), "SELECT IsRemembered FROM User WHERE ID = 42");
 
     // The scene names a dump shows, in order.
     static string[] Names(string dump) =>

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 // Floors (G), area calculation (H), preview (I), undo and redo (J). Screen pixels, origin bottom-left.
@@ -81,26 +79,8 @@ public class PlanTests
     {
         string dir = App.NewDataFolder();
         App.RunIn(dir, App.AsGuest);
-        string day = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.000");
-        Sql(Path.Combine(dir, "Settings.db"), "INSERT INTO User VALUES (42, 'jane', '" + Convert.ToBase64String(Encoding.UTF8.GetBytes("secret"))
-            + "', 'Jane', NULL, NULL, 'jane', '" + day + "', 'jane', '" + day + "', 0, 1, '" + day + "', '" + day + "')");
-        string user = Path.Combine(dir, "Users", "42");
-        Directory.CreateDirectory(Path.Combine(user, "Sketches"));
-        File.WriteAllText(Path.Combine(user, "SketchPreference.json"), Preferences);
-        Sql(Path.Combine(user, "Scribe.db"), "CREATE TABLE Sketch (ID INTEGER PRIMARY KEY NOT NULL, PortalUserID INTEGER NULL, ReferenceID VARCHAR(255) NULL, "
-            + "FileName VARCHAR(255) NOT NULL, URL VARCHAR(255) NULL, CreatedBy VARCHAR(50) NOT NULL, CreatedDate VARCHAR(50) NOT NULL, ModifiedBy VARCHAR(50) NOT NULL, "
-            + "ModifiedDate VARCHAR(50) NOT NULL, IsDeleted INTEGER NOT NULL, LastSyncDate VARCHAR(50) NULL, IsFromServer INTEGER NOT NULL, IsModified INTEGER NOT NULL, "
-            + "IsActive INTEGER NOT NULL)");
+        App.AddJane(dir, remembered: true, daysSinceLogin: 1, Preferences);
         return dir;
-    }
-
-    static void Sql(string db, string command)
-    {
-        using var connection = new SqliteConnection("Data Source=" + db + ";Pooling=False");
-        connection.Open();
-        using SqliteCommand sql = connection.CreateCommand();
-        sql.CommandText = command;
-        sql.ExecuteNonQuery();
     }
 
     [Fact]

@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 // The 2D sketch editor (E): drawing walls and rooms, selecting, moving, the selection menu, deleting.
@@ -360,28 +358,10 @@ public class SketchTests
     {
         string dir = App.NewDataFolder();
         App.RunIn(dir, App.ToLogin);   // a first run (online) makes Settings.db
-        string last = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.000");
-        Sql(Path.Combine(dir, "Settings.db"), "INSERT INTO User VALUES (42, 'jane', '" + Convert.ToBase64String(Encoding.UTF8.GetBytes("secret"))
-            + "', 'Jane', 'jane@example.com', NULL, 'jane', '" + last + "', 'jane', '" + last + "', 0, 0, '" + last + "', '" + last + "')");
-        string user = Path.Combine(dir, "Users", "42");
-        Directory.CreateDirectory(Path.Combine(user, "Sketches"));
-        Sql(Path.Combine(user, "Scribe.db"), "CREATE TABLE Sketch (ID INTEGER PRIMARY KEY NOT NULL, PortalUserID INTEGER NULL, ReferenceID VARCHAR(255) NULL, "
-            + "FileName VARCHAR(255) NOT NULL, URL VARCHAR(255) NULL, CreatedBy VARCHAR(50) NOT NULL, CreatedDate VARCHAR(50) NOT NULL, ModifiedBy VARCHAR(50) NOT NULL, "
-            + "ModifiedDate VARCHAR(50) NOT NULL, IsDeleted INTEGER NOT NULL, LastSyncDate VARCHAR(50) NULL, IsFromServer INTEGER NOT NULL, IsModified INTEGER NOT NULL, "
-            + "IsActive INTEGER NOT NULL)");
-        File.WriteAllText(Path.Combine(user, "SketchPreference.json"), "{\"RoomTypes\": ["
+        App.AddJane(dir, remembered: false, daysSinceLogin: 1, "{\"RoomTypes\": ["
             + "{\"RoomTypeName\": \"Wet Areas\", \"RoomNames\": [\"Kitchen\", \"Bathroom\", \"Laundry\"]}, "
             + "{\"RoomTypeName\": \"Living\", \"RoomNames\": [\"Lounge\", \"Dining\"]}]}");
         return dir;
-    }
-
-    static void Sql(string db, string command)
-    {
-        using var connection = new SqliteConnection("Data Source=" + db + ";Pooling=False");
-        connection.Open();
-        using SqliteCommand sql = connection.CreateCommand();
-        sql.CommandText = command;
-        sql.ExecuteNonQuery();
     }
 
     // While the room's name is edited, its menu button lists the room types of the user's sketch preference; a room
