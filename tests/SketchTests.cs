@@ -124,19 +124,22 @@ public class SketchTests
     }
 
     // A tap on the floor selects the room; dragging it moves the whole room 2 m down, keeping its size: a tap 1 m below
-    // its old bottom wall, on nothing before, then lands on its floor.
+    // its old bottom wall, on nothing before, then lands on its floor, and a tap on its left wall where it now stands
+    // selects that wall.
     [Fact]
     public void DraggingASelectedRoomMovesItWhole()
     {
         const string Floor = "dump " + Holder + "/RoomHolder";
         string output = App.Run(NewRoom, Commands(Tap(1000, 450), new[] { Floor }, Tap(400, 300), Tap(1000, 600),
-            Drag(1000, 600, 1000, 590, 1000, 560, 1000, 502), new[] { "dump " + Holder + "/RoomNameHolder" }, Tap(400, 300), Tap(1000, 450), new[] { Floor }));
+            Drag(1000, 600, 1000, 590, 1000, 560, 1000, 502), new[] { "dump " + Holder + "/RoomNameHolder" }, Tap(400, 300), Tap(1000, 450), new[] { Floor },
+            Tap(400, 300), Tap(800, 430), new[] { "dump " + Holder + "/WallHolder" }));
 
         Assert.Contains("Action: MoveRoom", output);
         Assert.Contains("Metric_Dimension \"7.95m x 5.91m\"", LastDump(output, "RoomNameHolder"));
         string[] floors = output.Split("\nRoomHolder\n").Skip(1).ToArray();
         Assert.DoesNotContain("Highlight", floors[0].Split("\nClear")[0]);
         Assert.StartsWith("  Floor\n    Highlight", floors[1]);
+        Assert.Single(Regex.Matches(LastDump(output, "WallHolder"), "  Wall\n    Highlight\n"));
     }
 
     // The WallResize opener shows the wall's heights and thickness; a typed height is the wall's new height, shown

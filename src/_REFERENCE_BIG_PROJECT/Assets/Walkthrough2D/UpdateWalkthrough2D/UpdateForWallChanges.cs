@@ -176,6 +176,8 @@ namespace Walkthrough2D
 					wallReference.entity.AddSelectable(new SelectWall(sketchStructure, wallReference));
 					var moveWall = new MoveWallObject(wall, sketchStructure.walls, sketchStructure.selectables);
 					wallReference.entity.AddSelectable(moveWall);
+					// A wall read this frame (moved room, redo) gets its sides, so its 2D mesh, in LateUpdate: rebuild it then
+					CameraController.self.sketch.AddUpdatedWalls(wall);
 				}
 			}
 		}
