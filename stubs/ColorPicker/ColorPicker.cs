@@ -12,21 +12,7 @@ namespace AdvancedColorPicker
 
     public class ColorPicker : MonoBehaviour
     {
-        [SerializeField]
-        Color color = Color.red;
-
         /// <summary>Raised with the new colour each time the picked colour changes.</summary>
         public ColorChangedEvent OnColorChanged = new ColorChangedEvent();
-
-        public Color CurrentColor
-        {
-            get { return color; }
-            set
-            {
-                if (color == value) return;
-                color = value;
-                OnColorChanged.Invoke(color);
-            }
-        }
     }
 }

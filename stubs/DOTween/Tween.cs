@@ -39,11 +39,6 @@ namespace DG.Tweening
             killed = true;
         }
 
-        internal float FullDuration
-        {
-            get { return loops < 0 ? float.PositiveInfinity : delay + duration * loops; }
-        }
-
         internal bool TargetIsGone
         {
             get { return target is UnityEngine.Object o && o == null; }
@@ -150,32 +145,10 @@ namespace DG.Tweening
         readonly List<KeyValuePair<float, Tween>> tweens = new List<KeyValuePair<float, Tween>>();
         readonly List<KeyValuePair<float, TweenCallback>> callbacks = new List<KeyValuePair<float, TweenCallback>>();
         readonly HashSet<int> fired = new HashSet<int>();
-        float lastInsert;
 
         internal Sequence()
         {
             ease = Ease.Linear;
-        }
-
-        public Sequence Append(Tween t)
-        {
-            return Insert(duration, t);
-        }
-
-        public Sequence Join(Tween t)
-        {
-            return Insert(lastInsert, t);
-        }
-
-        public Sequence Insert(float atPosition, Tween t)
-        {
-            if (t == null || t.sequenced || t.loops < 0) return this;
-            DOTween.Unregister(t);
-            t.sequenced = true;
-            tweens.Add(new KeyValuePair<float, Tween>(atPosition, t));
-            lastInsert = atPosition;
-            duration = Math.Max(duration, atPosition + t.FullDuration);
-            return this;
         }
 
         public Sequence AppendInterval(float interval)
@@ -240,12 +213,6 @@ namespace DG.Tweening
         {
             if (t != null && !t.started) t.loopType = loopType;
             return SetLoops(t, loops);
-        }
-
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            if (t != null) t.target = target;
-            return t;
         }
 
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
@@ -313,11 +280,6 @@ namespace DG.Tweening
         {
             active.Add(t);
             DOTweenComponent.Ensure();
-        }
-
-        internal static void Unregister(Tween t)
-        {
-            active.Remove(t);
         }
 
         /// <summary>One frame of every running tween.</summary>

@@ -26,11 +26,6 @@ public class PhotonStream
 {
     readonly Queue<object> data = new Queue<object>();
 
-    public PhotonStream(bool write)
-    {
-        isWriting = write;
-    }
-
     public bool isWriting { get; private set; }
 
     public void SendNext(object obj)

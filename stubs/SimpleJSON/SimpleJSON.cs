@@ -49,8 +49,6 @@ namespace SimpleJSON
         public virtual bool IsObject { get { return false; } }
         public virtual bool IsString { get { return false; } }
         public virtual bool IsNumber { get { return false; } }
-        public virtual bool IsBoolean { get { return false; } }
-        public virtual bool IsNull { get { return false; } }
 
         public virtual double AsDouble
         {
@@ -62,23 +60,9 @@ namespace SimpleJSON
         }
 
         public virtual int AsInt { get { return (int)AsDouble; } }
-        public virtual long AsLong { get { return (long)AsDouble; } }
         public virtual float AsFloat { get { return (float)AsDouble; } }
 
-        public virtual bool AsBool
-        {
-            get
-            {
-                bool b;
-                if (bool.TryParse(Value, out b)) return b;
-                return !string.IsNullOrEmpty(Value);
-            }
-        }
-
         public virtual JSONArray AsArray { get { return this as JSONArray; } }
-        public virtual JSONObject AsObject { get { return this as JSONObject; } }
-
-        public virtual IEnumerable<JSONNode> Children { get { yield break; } }
 
         internal bool IsNullLike { get { return this is JSONNull || this is JSONMissing; } }
 
@@ -90,11 +74,6 @@ namespace SimpleJSON
         public static implicit operator int(JSONNode node)
         {
             return (object)node == null || node.IsNullLike ? 0 : node.AsInt;
-        }
-
-        public static implicit operator JSONNode(string s)
-        {
-            return s == null ? (JSONNode)new JSONNull() : new JSONString(s);
         }
 
 
@@ -170,7 +149,6 @@ namespace SimpleJSON
 
         public override bool IsArray { get { return true; } }
         public override int Count { get { return list.Count; } }
-        public override IEnumerable<JSONNode> Children { get { return list; } }
 
         public override JSONNode this[int index]
         {
@@ -209,11 +187,6 @@ namespace SimpleJSON
         public override bool IsObject { get { return true; } }
         public override int Count { get { return items.Count; } }
 
-        public override IEnumerable<JSONNode> Children
-        {
-            get { foreach (var kv in items) yield return kv.Value; }
-        }
-
         int IndexOf(string key)
         {
             for (int i = 0; i < items.Count; i++)
@@ -245,11 +218,6 @@ namespace SimpleJSON
                 if (index >= 0 && index < items.Count)
                     items[index] = new KeyValuePair<string, JSONNode>(items[index].Key, value);
             }
-        }
-
-        public bool HasKey(string key)
-        {
-            return IndexOf(key) >= 0;
         }
 
         internal override void Write(Utf8JsonWriter writer)
@@ -355,8 +323,6 @@ namespace SimpleJSON
             this.data = data;
         }
 
-        public override bool IsBoolean { get { return true; } }
-
         public override string Value
         {
             get { return data ? "true" : "false"; }
@@ -366,8 +332,6 @@ namespace SimpleJSON
                 if (bool.TryParse(value, out b)) data = b;
             }
         }
-
-        public override bool AsBool { get { return data; } }
 
         public override bool Equals(object obj)
         {
@@ -389,15 +353,11 @@ namespace SimpleJSON
 
     public class JSONNull : JSONNode
     {
-        public override bool IsNull { get { return true; } }
-
         public override string Value
         {
             get { return "null"; }
             set { }
         }
-
-        public override bool AsBool { get { return false; } }
 
         public override bool Equals(object obj)
         {
@@ -419,7 +379,6 @@ namespace SimpleJSON
     internal class JSONMissing : JSONNode
     {
         public override JSONArray AsArray { get { return new JSONArray(); } }
-        public override JSONObject AsObject { get { return new JSONObject(); } }
 
         public override bool Equals(object obj)
         {

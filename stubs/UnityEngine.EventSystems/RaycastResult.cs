@@ -18,26 +18,11 @@ namespace UnityEngine.EventSystems
         public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
-        public Vector3 worldNormal;
         public Vector2 screenPosition;
 
         public bool isValid
         {
             get { return module != null && gameObject != null; }
-        }
-
-        public void Clear()
-        {
-            gameObject = null;
-            module = null;
-            distance = 0;
-            index = 0;
-            depth = 0;
-            sortingLayer = 0;
-            sortingOrder = 0;
-            worldNormal = Vector3.up;
-            worldPosition = Vector3.zero;
-            screenPosition = Vector2.zero;
         }
 
         public override string ToString()

@@ -60,11 +60,6 @@ namespace UnityEngine.Events
             return m_PersistentCalls[index].methodName;
         }
 
-        public Object GetPersistentTarget(int index)
-        {
-            return m_PersistentCalls[index].target as Object;
-        }
-
         // Used by the asset loader to wire what a scene or prefab serializes.
         public void AddPersistentListener(object target, string methodName)
         {
@@ -86,11 +81,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             m_Calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            m_Calls.RemoveAll(c => c == call);
         }
 
         public void RemoveAllListeners()

@@ -25,17 +25,6 @@ namespace UnityEngine.UI
             {
                 this.text = text;
             }
-
-            public OptionData(Sprite image)
-            {
-                this.image = image;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
         }
 
         [Serializable]
@@ -63,9 +52,7 @@ namespace UnityEngine.UI
 
         public RectTransform template { get { return m_Template; } set { m_Template = value; RefreshShownValue(); } }
         public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
         public Text itemText { get { return m_ItemText; } set { m_ItemText = value; RefreshShownValue(); } }
-        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; RefreshShownValue(); } }
 
         public List<OptionData> options
         {
@@ -83,11 +70,6 @@ namespace UnityEngine.UI
         {
             get { return m_Value; }
             set { Set(value); }
-        }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
         }
 
         void Set(int value, bool sendCallback = true)
@@ -139,12 +121,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> options)
         {
             foreach (string option in options) this.options.Add(new OptionData(option));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite option in options) this.options.Add(new OptionData(option));
             RefreshShownValue();
         }
 

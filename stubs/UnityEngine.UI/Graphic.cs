@@ -31,19 +31,6 @@ namespace UnityEngine.UI
             get { return transform as RectTransform; }
         }
 
-        // The nearest enabled Canvas this graphic is drawn on.
-        public Canvas canvas
-        {
-            get
-            {
-                foreach (Canvas c in GetComponentsInParent<Canvas>(false))
-                {
-                    if (c.isActiveAndEnabled) return c;
-                }
-                return null;
-            }
-        }
-
         static Material s_DefaultUI;
 
         public static Material defaultGraphicMaterial
@@ -60,11 +47,6 @@ namespace UnityEngine.UI
         {
             get { return m_Material != null ? m_Material : defaultMaterial; }
             set { m_Material = value; }
-        }
-
-        public virtual Texture mainTexture
-        {
-            get { return material != null ? material.mainTexture : null; }
         }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
@@ -127,13 +109,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
     }
 
     // A component that decides whether a raycast at a screen point reaches its object and children.

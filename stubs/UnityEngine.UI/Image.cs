@@ -3,14 +3,6 @@ namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic, ICanvasRaycastFilter, ILayoutElement
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
         public enum FillMethod
         {
             Horizontal,
@@ -21,9 +13,6 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] Sprite m_Sprite;
-        [SerializeField] Type m_Type = Type.Simple;
-        [SerializeField] bool m_PreserveAspect;
-        [SerializeField] bool m_FillCenter = true;
         [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] float m_FillAmount = 1.0f;
         [SerializeField] bool m_FillClockwise = true;
@@ -41,24 +30,6 @@ namespace UnityEngine.UI
         {
             get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
             set { m_OverrideSprite = value; }
-        }
-
-        public Type type
-        {
-            get { return m_Type; }
-            set { m_Type = value; }
-        }
-
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
-        }
-
-        public bool fillCenter
-        {
-            get { return m_FillCenter; }
-            set { m_FillCenter = value; }
         }
 
         public FillMethod fillMethod
@@ -83,22 +54,6 @@ namespace UnityEngine.UI
         {
             get { return m_FillOrigin; }
             set { m_FillOrigin = value; }
-        }
-
-        public float alphaHitTestMinimumThreshold
-        {
-            get { return m_AlphaHitTestMinimumThreshold; }
-            set { m_AlphaHitTestMinimumThreshold = value; }
-        }
-
-        public override Texture mainTexture
-        {
-            get
-            {
-                Sprite s = overrideSprite;
-                if (s != null) return s.texture;
-                return base.mainTexture;
-            }
         }
 
         // An image asks for its sprite's size.
@@ -129,23 +84,11 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         [SerializeField] Texture m_Texture;
-        [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture
         {
             get { return m_Texture; }
             set { m_Texture = value; }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set { m_UVRect = value; }
-        }
-
-        public override Texture mainTexture
-        {
-            get { return m_Texture != null ? m_Texture : base.mainTexture; }
         }
     }
 }

@@ -120,12 +120,6 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public OnValidateInput onValidateInput
-        {
-            get { return m_OnValidateInput; }
-            set { m_OnValidateInput = value; }
-        }
-
         public int characterLimit
         {
             get { return m_CharacterLimit; }
@@ -135,28 +129,6 @@ namespace UnityEngine.UI
                 if (m_CharacterLimit == limit) return;
                 m_CharacterLimit = limit;
                 if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text;
-            }
-        }
-
-        public bool readOnly
-        {
-            get { return m_ReadOnly; }
-            set { m_ReadOnly = value; }
-        }
-
-        public bool wasCanceled
-        {
-            get { return m_WasCanceled; }
-        }
-
-        public char asteriskChar
-        {
-            get { return m_AsteriskChar; }
-            set
-            {
-                if (m_AsteriskChar == value) return;
-                m_AsteriskChar = value;
-                UpdateLabel();
             }
         }
 
@@ -182,17 +154,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public InputType inputType
-        {
-            get { return m_InputType; }
-            set
-            {
-                if (m_InputType == value) return;
-                m_InputType = value;
-                SetToCustom();
-            }
-        }
-
         public TouchScreenKeyboardType keyboardType
         {
             get { return m_KeyboardType; }
@@ -215,11 +176,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool multiLine
-        {
-            get { return m_LineType == LineType.MultiLineNewline || m_LineType == LineType.MultiLineSubmit; }
-        }
-
         public int caretPosition
         {
             get { return m_CaretSelectPosition; }
@@ -227,18 +183,6 @@ namespace UnityEngine.UI
             {
                 m_CaretPosition = m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length);
             }
-        }
-
-        public int selectionAnchorPosition
-        {
-            get { return m_CaretPosition; }
-            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        }
-
-        public int selectionFocusPosition
-        {
-            get { return m_CaretSelectPosition; }
-            set { m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         }
 
         public void SetTextWithoutNotify(string input)

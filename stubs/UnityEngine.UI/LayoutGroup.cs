@@ -100,13 +100,6 @@ namespace UnityEngine.UI
             m_TotalFlexibleSize[axis] = totalFlexible;
         }
 
-        // Puts the child at `pos` from the parent's left (axis 0) or top (axis 1) edge, keeping or setting its size.
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos)
-        {
-            if (rect == null) return;
-            SetChildAlongAxisWithScale(rect, axis, pos, 1.0f);
-        }
-
         protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor)
         {
             if (rect == null) return;
@@ -152,8 +145,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
         public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
         public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; } }
-        public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; } }
 
         protected void CalcAlongAxis(int axis, bool isVertical)
         {

@@ -11,8 +11,7 @@ namespace UnityEngine.UI
         {
             LeftToRight,
             RightToLeft,
-            BottomToTop,
-            TopToBottom
+            BottomToTop
         }
 
         [Serializable]
@@ -33,11 +32,6 @@ namespace UnityEngine.UI
         {
             get { return m_Value; }
             set { Set(value); }
-        }
-
-        public void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         public float size

@@ -9,9 +9,7 @@ namespace UnityEngine.UI
         public enum Transition
         {
             None,
-            ColorTint,
-            SpriteSwap,
-            Animation
+            ColorTint
         }
 
         protected enum SelectionState
@@ -37,17 +35,6 @@ namespace UnityEngine.UI
         {
             get { return m_Navigation; }
             set { m_Navigation = value; }
-        }
-
-        public Transition transition
-        {
-            get { return m_Transition; }
-            set
-            {
-                if (m_Transition == value) return;
-                m_Transition = value;
-                OnSetProperty();
-            }
         }
 
         public ColorBlock colors
@@ -175,18 +162,6 @@ namespace UnityEngine.UI
         {
             if (m_TargetGraphic == null) return;
             m_TargetGraphic.CrossFadeColor(targetColor, instant ? 0f : m_Colors.fadeDuration, true, true);
-        }
-
-        protected bool IsHighlighted()
-        {
-            if (!IsActive() || !IsInteractable()) return false;
-            return isPointerInside && !isPointerDown && !hasSelection;
-        }
-
-        protected bool IsPressed()
-        {
-            if (!IsActive() || !IsInteractable()) return false;
-            return isPointerDown;
         }
 
         void EvaluateAndTransitionToSelectionState()

@@ -89,11 +89,6 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
         public float normalizedValue
         {
             get

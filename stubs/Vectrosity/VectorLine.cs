@@ -298,19 +298,6 @@ namespace Vectrosity
             m_widths = null;
         }
 
-        public void SetWidth(float width, int index)
-        {
-            int segs = SegmentCount;
-            if (index < 0 || index >= segs)
-            {
-                Debug.LogError("VectorLine.SetWidth: index " + index + " out of range (0.." + (segs - 1) + ")");
-                return;
-            }
-            if (m_widths == null) m_widths = new List<float>();
-            while (m_widths.Count < segs) m_widths.Add(m_lineWidth);
-            m_widths[index] = width;
-        }
-
         public float GetWidth(int index)
         {
             return m_widths != null && index >= 0 && index < m_widths.Count ? m_widths[index] : m_lineWidth;
@@ -321,20 +308,6 @@ namespace Vectrosity
         {
             m_color = color;
             m_colors = null;
-            ApplyColors();
-        }
-
-        public void SetColor(Color color, int index)
-        {
-            int segs = SegmentCount;
-            if (index < 0 || index >= segs)
-            {
-                Debug.LogError("VectorLine.SetColor: index " + index + " out of range (0.." + (segs - 1) + ")");
-                return;
-            }
-            if (m_colors == null) m_colors = new List<Color>();
-            while (m_colors.Count < segs) m_colors.Add(m_color);
-            m_colors[index] = color;
             ApplyColors();
         }
 

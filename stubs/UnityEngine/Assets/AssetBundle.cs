@@ -6,16 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        public AssetBundle assetBundle { get; internal set; }
-    }
-
-    public class AssetBundleRequest : ResourceRequest
-    {
-        public Object[] allAssets { get; internal set; }
-    }
-
     public sealed class AssetBundle : Object
     {
         AssetLoader.ZipSource m_Source;
@@ -37,28 +27,6 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => LoadFromMemory(binary);
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-        {
-            var r = new AssetBundleCreateRequest { assetBundle = LoadFromMemory(binary) };
-            r.Complete();
-            return r;
-        }
-        public static AssetBundle LoadFromFile(string path)
-        {
-            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
-            AssetBundle b = LoadFromMemory(File.ReadAllBytes(path));
-            if (b != null) b.m_Name = Path.GetFileNameWithoutExtension(path);
-            return b;
-        }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-        {
-            var r = new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) };
-            r.Complete();
-            return r;
-        }
-        public static AssetBundle[] GetAllLoadedAssetBundles() => s_Loaded.Where(b => b != null).ToArray();
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (AssetBundle b in s_Loaded.ToArray()) b.Unload(unloadAllObjects); }
 
         // An asset's name is its file name without extension, in any folder of the archive.
         string PathOf(string name)
@@ -73,10 +41,7 @@ namespace UnityEngine
         static string Strip(string f) { int dot = f.LastIndexOf('.'); return dot > f.LastIndexOf('/') ? f.Substring(0, dot) : f; }
 
         public Object mainAsset => GetAllAssetNames().Select(n => LoadAsset(n)).FirstOrDefault(o => o != null);
-        public bool isStreamedSceneAssetBundle => false;
-        public bool Contains(string name) => PathOf(name) != null;
         public string[] GetAllAssetNames() => m_Source.AllFiles.Where(f => !f.EndsWith(".meta")).Select(f => Strip(f).ToLowerInvariant()).Distinct().ToArray();
-        public string[] GetAllScenePaths() => new string[0];
 
         public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
@@ -86,15 +51,6 @@ namespace UnityEngine
             string p = PathOf(name);
             return p == null ? null : AssetLoader.Load(m_Source, p, type ?? typeof(Object));
         }
-        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            var r = new AssetBundleRequest { m_Asset = LoadAsset(name, type) };
-            r.Complete();
-            return r;
-        }
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
         public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).OfType<T>().ToArray();
         public Object[] LoadAllAssets(Type type) => GetAllAssetNames().Select(n => LoadAsset(n, type)).Where(o => o != null).ToArray();
 

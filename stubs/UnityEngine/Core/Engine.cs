@@ -42,7 +42,6 @@ namespace UnityEngine
         internal class Invocation
         {
             public MethodInfo method;
-            public string name;
             public float due;
             public float repeat;
         }
@@ -54,8 +53,6 @@ namespace UnityEngine
             Application.s_PersistentDataPath = Path.GetFullPath(dir);
             PlayerPrefs.Reload();
         }
-        public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
-        public static void SetResourcesFolder(string dir) => Resources.s_Root = Path.GetFullPath(dir);
 
         // WWW and UnityWebRequest reach only this machine: requests to `host` (e.g. "downloads.example", or
         // "host:port") go to `target` (e.g. "http://localhost:5001"); any other non-local host fails to resolve.
@@ -63,16 +60,12 @@ namespace UnityEngine
         {
             lock (WebAccess.s_Redirects) WebAccess.s_Redirects[host] = target;
         }
-        public static string RedirectUrl(string url) => WebAccess.Redirect(url);
 
         public static void RegisterScene(string name, Action maker)
         {
             int index = s_Scenes.TryGetValue(name, out var old) ? old.index : s_Scenes.Count;
             s_Scenes[name] = (index, maker);
         }
-        internal static string SceneNameAt(int index) => s_Scenes.FirstOrDefault(s => s.Value.index == index).Key;
-        internal static int SceneIndexOf(string name) => s_Scenes.TryGetValue(name, out var s) ? s.index : -1;
-        internal static int SceneCount => s_Scenes.Count;
 
         // Loads a scene at once (the host's start). From game code, SceneManager.LoadScene waits for the frame's end.
         public static void LoadScene(string name)
@@ -91,10 +84,6 @@ namespace UnityEngine
         public static void Scroll(float delta) => Input.s_ScrollPending += delta;
         public static void KeyDown(KeyCode key) => Input.Press(key);
         public static void KeyUp(KeyCode key) => Input.Release(key);
-        public static void TypeText(string text) => Input.s_InputStringPending += text;
-
-        public static void Focus(bool focus) => Broadcast("OnApplicationFocus", focus);
-        public static void Pause(bool pause) => Broadcast("OnApplicationPause", pause);
 
         public static void RunFrame()
         {
@@ -142,23 +131,6 @@ namespace UnityEngine
 
         // The root GameObjects of every loaded scene (the active one and DontDestroyOnLoad), in creation order.
         public static GameObject[] RootObjects() => SceneObjects().Where(g => g.m_Transform.m_Parent == null).ToArray();
-
-        // Back to a fresh start (for tests): every object gone, time and input at zero, no scenes.
-        public static void Reset()
-        {
-            foreach (GameObject go in s_GameObjects.ToArray())
-                if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
-            foreach (Object o in s_Loose.ToArray()) DestroyNow(o);
-            s_GameObjects.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_InvokeOwners.Clear(); s_Loose.Clear();
-            s_PendingDestroy.Clear(); s_Scenes.Clear();
-            lock (s_MainThread) s_MainThread.Clear();
-            s_PendingScene = null; s_PendingSceneOp = null; s_LoadingDepth = 0;
-            QuitRequested = false;
-            Application.s_Quitting = false;
-            Time.Reset();
-            Input.ResetInputAxes();
-            SceneManager.NewScene("", -1);
-        }
 
         // Ends the application as Unity does: OnApplicationQuit to every behaviour, then everything is destroyed.
         public static void Shutdown()
@@ -505,12 +477,6 @@ namespace UnityEngine
                 co.m_Wait = null;
                 Step(co);
             }
-        }
-
-        // ---- Invoke ----
-        internal static void TrackInvokes(MonoBehaviour b)
-        {
-            if (!s_InvokeOwners.Contains(b)) s_InvokeOwners.Add(b);
         }
 
         static void RunInvokes()

@@ -63,40 +63,10 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetKey(string name) => TryKey(name, out KeyCode k) && GetKey(k);
-        public static bool GetKeyDown(string name) => TryKey(name, out KeyCode k) && GetKeyDown(k);
-        public static bool GetKeyUp(string name) => TryKey(name, out KeyCode k) && GetKeyUp(k);
-
-        static bool TryKey(string name, out KeyCode key)
-        {
-            string n = name.Replace(" ", "");
-            if (n.Length == 1 && char.IsDigit(n[0])) n = "Alpha" + n;
-            if (name == "enter" || name == "return") n = "Return";
-            if (Enum.TryParse(n, true, out key)) return true;
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
 
         public static bool GetMouseButton(int button) => s_Held.Contains(MouseKey(button));
         public static bool GetMouseButtonDown(int button) => s_Down.Contains(MouseKey(button));
         public static bool GetMouseButtonUp(int button) => s_Up.Contains(MouseKey(button));
-
-        public static bool GetButton(string buttonName) => ButtonKeys(buttonName).Exists(GetKey);
-        public static bool GetButtonDown(string buttonName) => ButtonKeys(buttonName).Exists(GetKeyDown);
-        public static bool GetButtonUp(string buttonName) => ButtonKeys(buttonName).Exists(GetKeyUp);
-
-        static List<KeyCode> ButtonKeys(string name)
-        {
-            switch (name)
-            {
-                case "Fire1": return new List<KeyCode> { KeyCode.LeftControl, KeyCode.Mouse0 };
-                case "Fire2": return new List<KeyCode> { KeyCode.LeftAlt, KeyCode.Mouse1 };
-                case "Fire3": return new List<KeyCode> { KeyCode.LeftShift, KeyCode.Mouse2 };
-                case "Jump": return new List<KeyCode> { KeyCode.Space };
-                case "Submit": return new List<KeyCode> { KeyCode.Return, KeyCode.KeypadEnter };
-                case "Cancel": return new List<KeyCode> { KeyCode.Escape };
-                default: throw new ArgumentException("Input Button " + name + " is not setup.");
-            }
-        }
 
         // The default input axes of a Unity project.
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
@@ -117,41 +87,21 @@ namespace UnityEngine
         public static Vector3 mousePosition => s_MousePosition;
         public static Vector2 mouseScrollDelta => new Vector2(0f, s_Scroll);
         public static bool mousePresent => true;
-        public static bool anyKey => s_Held.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
         public static string inputString => s_InputString;
-        public static string compositionString => "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
 
         public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
-        public static Vector3 acceleration => Vector3.zero;
-        public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
-        public static void ResetInputAxes() { s_Held.Clear(); s_Down.Clear(); s_Up.Clear(); }
     }
 
-    public enum IMECompositionMode { Auto = 0, On = 1, Off = 2 }
-    public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-    public enum TouchType { Direct = 0, Indirect = 1, Stylus = 2 }
+    public enum TouchPhase { Began = 0, Ended = 3 }
 
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
-        public float radius { get; set; }
-        public TouchType type { get; set; }
     }
 
     public enum KeyCode

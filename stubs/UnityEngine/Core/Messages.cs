@@ -28,8 +28,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(Object target, string name, int argCount = 0) => Find(target.GetType(), name, argCount) != null;
-
         // Calls the message if the object has it; an exception is logged and swallowed, as in Unity.
         internal static object Call(Object target, string name, params object[] args)
         {
@@ -44,21 +42,6 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
             catch (Exception e) { Debug.LogException(e, target); }
             return null;
-        }
-
-        // SendMessage: the method with no parameter or one parameter that accepts the value.
-        internal static bool Send(MonoBehaviour target, string name, object value)
-        {
-            MethodInfo m = Find(target.GetType(), name, 1);
-            if (m != null && (value == null ? !m.GetParameters()[0].ParameterType.IsValueType : m.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
-            {
-                Invoke(target, m, new[] { value });
-                return true;
-            }
-            m = Find(target.GetType(), name, 0);
-            if (m == null) return false;
-            Invoke(target, m, null);
-            return true;
         }
     }
 }

@@ -46,15 +46,9 @@ namespace UnityEngine
 
         // ---- Instantiate ----
         public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Instantiate(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Instantiate(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, true, position, rotation);
 
         // ---- Destroy ----
         public static void Destroy(Object obj) => Destroy(obj, 0f);
@@ -98,20 +92,13 @@ namespace UnityEngine
                     if (type.IsInstanceOfType(o)) yield return o;
         }
 
-        public static Object FindObjectOfType(Type type) => LiveObjects(type, false).FirstOrDefault();
-        public static Object FindObjectOfType(Type type, bool includeInactive) => LiveObjects(type, includeInactive).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => (T)LiveObjects(typeof(T), false).FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)LiveObjects(typeof(T), includeInactive).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => LiveObjects(type, false).ToArray();
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => LiveObjects(type, includeInactive).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => LiveObjects(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => LiveObjects(typeof(T), includeInactive).Cast<T>().ToArray();
     }
 
     [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
-    }
+HideInHierarchy = 1     }
 }

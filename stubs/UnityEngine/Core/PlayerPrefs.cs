@@ -7,11 +7,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public static class PlayerPrefs
     {
         static Dictionary<string, object> s_Values;
@@ -69,17 +64,10 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key) => Get(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public static float GetFloat(string key) => Get(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
-        public static string GetString(string key) => Get(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
-        public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (s_Lock) { if (Values.Remove(key)) Write(); } }
-        public static void DeleteAll() { lock (s_Lock) { Values.Clear(); Write(); } }
         public static void Save() { lock (s_Lock) { if (s_Values != null) Write(); } }
     }
 }

@@ -5,8 +5,7 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+        public enum Axis { }
 
         internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -15,8 +14,6 @@ namespace UnityEngine
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f);
 
         internal RectTransform() { }
-
-        public static event Action<RectTransform> reapplyDrivenProperties;
 
         // The area the anchors refer to: the parent's rect; without a RectTransform parent, none (the size is sizeDelta).
         internal Rect ParentRect() => m_Parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
@@ -103,11 +100,6 @@ namespace UnityEngine
                 hasChanged = true;
             }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
-            set { m_LocalPosition.z = value.z; anchoredPosition = new Vector2(value.x, value.y); }
-        }
 
         public Vector2 offsetMin
         {
@@ -151,23 +143,6 @@ namespace UnityEngine
             Vector2 sd = m_SizeDelta;
             sd[i] = size - parentSize * (m_AnchorMax[i] - m_AnchorMin[i]);
             sizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            Vector2 min = m_AnchorMin, max = m_AnchorMax, sd = m_SizeDelta, ap = m_AnchoredPosition;
-            min[axis] = a;
-            max[axis] = a;
-            sd[axis] = size;
-            ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            m_AnchorMin = min;
-            m_AnchorMax = max;
-            m_SizeDelta = sd;
-            m_AnchoredPosition = ap;
-            Changed();
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)

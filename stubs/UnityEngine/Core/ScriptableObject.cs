@@ -10,16 +10,6 @@ namespace UnityEngine
         public ScriptableObject() { }
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type t = TypeFinder.Find(className);
-            if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t))
-            {
-                Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-                return null;
-            }
-            return CreateInstance(t);
-        }
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = Create(type);
@@ -42,7 +32,5 @@ namespace UnityEngine
             Messages.Call(this, "Awake");
             Messages.Call(this, "OnEnable");
         }
-
-        public void SetDirty() { }
     }
 }

@@ -17,34 +17,16 @@ namespace UnityEngine
             s_Time += s_DeltaTime;
         }
 
-        internal static void Reset()
-        {
-            s_Time = s_FixedTime = s_Unscaled = s_DeltaTime = s_UnscaledDelta = 0f;
-            s_FrameCount = 0;
-            s_InFixed = false;
-            s_TimeScale = 1f;
-        }
-
         public static float time => s_InFixed ? s_FixedTime : s_Time;
-        public static float timeSinceLevelLoad => s_Time - SceneManagement.SceneManager.s_LoadTime;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => s_Unscaled;
         public static float unscaledDeltaTime => s_UnscaledDelta;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static float fixedTime => s_FixedTime;
-        public static float fixedUnscaledTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float realtimeSinceStartup => s_Unscaled;
         public static float timeScale
         {
             get => s_TimeScale;
             set => s_TimeScale = value < 0f ? 0f : value;
         }
         public static int frameCount => s_FrameCount;
-        public static int renderedFrameCount => s_FrameCount;
-        public static bool inFixedTimeStep => s_InFixed;
-        public static int captureFramerate { get; set; }
     }
 }

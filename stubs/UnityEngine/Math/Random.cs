@@ -7,8 +7,5 @@ namespace UnityEngine
 
         public static int Range(int minInclusive, int maxExclusive) =>
             maxExclusive > minInclusive ? generator.Next(minInclusive, maxExclusive) : minInclusive;
-
-        public static float Range(float minInclusive, float maxInclusive) =>
-            minInclusive + (float)generator.NextDouble() * (maxInclusive - minInclusive);
     }
 }

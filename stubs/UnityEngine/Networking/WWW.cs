@@ -9,48 +9,6 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWWForm
-    {
-        readonly List<(string name, byte[] data, string file, string mime)> m_Fields = new List<(string, byte[], string, string)>();
-        readonly string m_Boundary = "----UnityBoundary" + Guid.NewGuid().ToString("N").Substring(0, 16);
-        bool m_Multipart;
-
-        public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
-        public void AddField(string fieldName, string value, Encoding e) => m_Fields.Add((fieldName, e.GetBytes(value ?? ""), null, null));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, "file.dat", "application/octet-stream");
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) => AddBinaryData(fieldName, contents, fileName, "application/octet-stream");
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-        {
-            m_Multipart = true;
-            m_Fields.Add((fieldName, contents ?? new byte[0], fileName ?? "file.dat", mimeType ?? "application/octet-stream"));
-        }
-
-        public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", ContentType } };
-        internal string ContentType => m_Multipart ? "multipart/form-data; boundary=\"" + m_Boundary + "\"" : "application/x-www-form-urlencoded";
-
-        public byte[] data
-        {
-            get
-            {
-                if (!m_Multipart)
-                    return Encoding.UTF8.GetBytes(string.Join("&", m_Fields.Select(f => WWW.EscapeURL(f.name) + "=" + WWW.EscapeURL(Encoding.UTF8.GetString(f.data)))));
-                var ms = new MemoryStream();
-                void W(string s) { byte[] b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); }
-                foreach (var f in m_Fields)
-                {
-                    W("--" + m_Boundary + "\r\n");
-                    if (f.file == null) W("Content-Disposition: form-data; name=\"" + f.name + "\"\r\nContent-Type: text/plain; charset=\"utf-8\"\r\n\r\n");
-                    else W("Content-Disposition: form-data; name=\"" + f.name + "\"; filename=\"" + f.file + "\"\r\nContent-Type: " + f.mime + "\r\n\r\n");
-                    ms.Write(f.data, 0, f.data.Length);
-                    W("\r\n");
-                }
-                W("--" + m_Boundary + "--\r\n");
-                return ms.ToArray();
-            }
-        }
-    }
-
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly Task<WebResponse> m_Task;
@@ -61,9 +19,6 @@ namespace UnityEngine
         readonly int m_StartFrame = Time.frameCount;
 
         public WWW(string url) : this(url, null, null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form?.data, form?.ContentType, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, "application/x-www-form-urlencoded", null) { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, null, headers) { }
         WWW(string url, byte[] postData, string contentType, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -82,8 +37,6 @@ namespace UnityEngine
         public bool isDone => Time.frameCount > m_StartFrame && m_Task.IsCompleted;
         public float progress => isDone ? 1f : 0f;
         public float uploadProgress => isDone ? 1f : 0f;
-        public int bytesDownloaded => isDone ? Response.data.Length : 0;
-        public ThreadPriority threadPriority { get; set; }
 
         WebResponse Response
         {
@@ -118,7 +71,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
             }
         }
-        public Dictionary<string, string> responseHeaders => Response?.headers ?? new Dictionary<string, string>();
         public Texture2D texture
         {
             get
@@ -131,8 +83,6 @@ namespace UnityEngine
                 return m_Texture;
             }
         }
-        public Texture2D textureNonReadable => texture;
-        public void LoadImageIntoTexture(Texture2D tex) { if (tex != null) tex.LoadImage(bytes); }
         public AssetBundle assetBundle
         {
             get
@@ -183,15 +133,7 @@ namespace UnityEngine
             }
             catch (Exception e) { Debug.LogWarning("Caching: " + e.Message); }
         }
-        internal static bool ClearCache()
-        {
-            string d = Path.Combine(Application.persistentDataPath, "UnityCache");
-            if (Directory.Exists(d)) Directory.Delete(d, true);
-            return true;
-        }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url, version, CachedBytes(url, version));
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => LoadFromCacheOrDownload(url, version);
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) => new WWW(url, -1, null);
     }
 }

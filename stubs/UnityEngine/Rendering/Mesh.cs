@@ -5,12 +5,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum MeshTopology { Triangles = 0 }
 
     namespace Rendering
     {
-        public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
-        public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+        public enum ShadowCastingMode { On = 1, ShadowsOnly = 3 }
     }
 
     public struct CombineInstance
@@ -18,8 +17,6 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
         public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
-        public Vector4 lightmapScaleOffset { get; set; }
-        public Vector4 realtimeLightmapScaleOffset { get; set; }
     }
 
     public sealed class Mesh : Object
@@ -35,8 +32,6 @@ namespace UnityEngine
 
         public Mesh() { }
 
-        public Rendering.IndexFormat indexFormat { get; set; }
-        public bool isReadable => true;
         public int vertexCount => m_Vertices.Length;
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
@@ -112,44 +107,10 @@ namespace UnityEngine
             m_SubMeshes[submesh] = Copy(triangles);
             m_Topology[submesh] = MeshTopology.Triangles;
         }
-        public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles?.ToArray(), submesh, true);
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) => SetTriangles(triangles?.ToArray(), submesh, calculateBounds);
         public int[] GetTriangles(int submesh)
         {
             if (submesh < 0 || submesh >= m_SubMeshes.Count) { Debug.LogError("Failed getting triangles. Submesh index is out of bounds."); return new int[0]; }
             return m_Topology[submesh] == MeshTopology.Triangles ? Copy(m_SubMeshes[submesh]) : new int[0];
-        }
-        public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(GetTriangles(submesh)); }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
-        {
-            if (!CheckSubMesh(submesh)) return;
-            m_SubMeshes[submesh] = Copy(indices);
-            m_Topology[submesh] = topology;
-        }
-        public void SetIndices(List<int> indices, MeshTopology topology, int submesh) => SetIndices(indices?.ToArray(), topology, submesh, true);
-        public int[] GetIndices(int submesh) => submesh >= 0 && submesh < m_SubMeshes.Count ? Copy(m_SubMeshes[submesh]) : new int[0];
-        public MeshTopology GetTopology(int submesh) => m_Topology[submesh];
-        public uint GetIndexCount(int submesh) => (uint)m_SubMeshes[submesh].Length;
-
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(m_Vertices); }
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals?.ToArray();
-        public void GetNormals(List<Vector3> result) { result.Clear(); result.AddRange(m_Normals); }
-        public void SetTangents(List<Vector4> inTangents) => tangents = inTangents?.ToArray();
-        public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
-        public void SetColors(List<Color32> inColors) => colors32 = inColors?.ToArray();
-        public void GetColors(List<Color> result) { result.Clear(); result.AddRange(m_Colors); }
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            Vector2[] a = uvs?.ToArray();
-            switch (channel) { case 0: uv = a; break; case 1: uv2 = a; break; case 2: uv3 = a; break; case 3: uv4 = a; break; }
-        }
-        public void SetUVs(int channel, Vector2[] uvs) => SetUVs(channel, uvs?.ToList());
-        public void GetUVs(int channel, List<Vector2> result)
-        {
-            result.Clear();
-            result.AddRange(channel == 0 ? m_Uv : channel == 1 ? m_Uv2 : channel == 2 ? m_Uv3 : m_Uv4);
         }
 
         public void Clear() => Clear(true);
@@ -191,28 +152,6 @@ namespace UnityEngine
             m_Normals = n;
         }
 
-        public void RecalculateTangents()
-        {
-            var t = new Vector4[m_Vertices.Length];
-            for (int i = 0; i < t.Length; i++)
-            {
-                Vector3 normal = i < m_Normals.Length ? m_Normals[i] : Vector3.up;
-                Vector3 tan = Vector3.Cross(normal, Vector3.up);
-                if (tan.sqrMagnitude < 1e-6f) tan = Vector3.Cross(normal, Vector3.forward);
-                tan = tan.normalized;
-                t[i] = new Vector4(tan.x, tan.y, tan.z, -1f);
-            }
-            m_Tangents = t;
-        }
-
-        public void MarkDynamic() { }
-        public void Optimize() { }
-        public void OptimizeIndexBuffers() { }
-        public void OptimizeReorderVertexBuffer() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-
-        public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true, false);
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true, false);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) => CombineMeshes(combine, mergeSubMeshes, useMatrices, false);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)
         {

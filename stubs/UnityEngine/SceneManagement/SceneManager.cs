@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -13,15 +13,7 @@ namespace UnityEngine.SceneManagement
         internal string m_Name;
         internal int m_BuildIndex;
 
-        public int handle => m_Handle;
-        public string name => m_Name;
-        public int buildIndex => m_BuildIndex;
-        public string path => m_Name == null ? null : "Assets/Scenes/" + m_Name + ".unity";
-        public bool isLoaded => m_Handle != 0 && (m_Handle == SceneManager.s_Active.m_Handle || m_Handle == SceneManager.DontDestroyScene.m_Handle);
-        public bool IsValid() => m_Handle != 0;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() => Engine.Roots(this).ToArray();
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
@@ -53,31 +45,10 @@ namespace UnityEngine.SceneManagement
 
         internal static void RaiseLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
 
-        public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => Engine.SceneCount;
         public static Scene GetActiveScene() => s_Active;
-        public static bool SetActiveScene(Scene scene) => scene == s_Active;
-        public static Scene GetSceneAt(int index) => s_Active;
-        public static Scene GetSceneByName(string name) => s_Active.m_Name == name ? s_Active : default;
-        public static Scene GetSceneByBuildIndex(int buildIndex) => s_Active.m_BuildIndex == buildIndex ? s_Active : default;
 
         // The load happens at the end of the current frame, as in Unity.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.RequestScene(sceneName, null);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            string name = Engine.SceneNameAt(sceneBuildIndex);
-            if (name == null) { Debug.LogError("Cannot load scene: Invalid scene name (empty string) and invalid build index " + sceneBuildIndex); return; }
-            Engine.RequestScene(name, null);
-        }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            var op = new AsyncOperation();
-            Engine.RequestScene(sceneName, op);
-            return op;
-        }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(Engine.SceneNameAt(sceneBuildIndex));
     }
 }

@@ -4,11 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+    public enum TextAnchor { UpperLeft = 0, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5 }
     public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
     public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
-    public enum TextClipping { Overflow = 0, Clip = 1 }
 
     public struct CharacterInfo
     {
@@ -53,29 +52,11 @@ namespace UnityEngine
 
     public sealed class Font : Object
     {
-        public static event Action<Font> textureRebuilt;
-
         public Font() { }
-        public Font(string name) { m_Name = name ?? ""; }
-
-        public Material material { get; set; }
-        public string[] fontNames { get; set; } = new string[0];
-        public bool dynamic => true;
         public int fontSize { get; set; } = 16;
-        public int ascent => (int)(fontSize * 0.9f);
-        public int lineHeight => (int)FontMetrics.LineHeight(fontSize);
-        public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
-
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames.Length > 0 ? fontnames[0] : "") { fontNames = fontnames, fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new[] { "Arial" };
 
         public bool HasCharacter(char c) => !char.IsControl(c) || c == '\t';
-        public void RequestCharactersInTexture(string characters) => RequestCharactersInTexture(characters, 0, FontStyle.Normal);
-        public void RequestCharactersInTexture(string characters, int size) => RequestCharactersInTexture(characters, size, FontStyle.Normal);
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) => GetCharacterInfo(ch, out info, 0, FontStyle.Normal);
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) => GetCharacterInfo(ch, out info, size, FontStyle.Normal);
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
         {
             int s = size <= 0 ? fontSize : size;
@@ -116,23 +97,12 @@ namespace UnityEngine
         public int startCharIdx;
         public int height;
         public float topY;
-        public float leading;
     }
 
     public struct UICharInfo
     {
         public Vector2 cursorPos;
         public float charWidth;
-    }
-
-    public struct UIVertex
-    {
-        public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
-        public Color32 color;
-        public Vector2 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255), normal = Vector3.back };
     }
 
     // Lays text out in lines (wrapping at spaces when the settings ask for it) with the plain metrics above.
@@ -143,19 +113,7 @@ namespace UnityEngine
         Rect m_Extents;
 
         public TextGenerator() { }
-        public TextGenerator(int initialCapacity) { }
-
-        public int lineCount => m_Lines.Count;
-        public int characterCount => m_Chars.Count;
-        public int characterCountVisible => m_Chars.Count;
-        public int vertexCount => m_Chars.Count * 4;
         public int fontSizeUsedForBestFit { get; private set; }
-        public Rect rectExtents => m_Extents;
-        public IList<UILineInfo> lines => m_Lines;
-        public IList<UICharInfo> characters => m_Chars;
-        public IList<UIVertex> verts => new UIVertex[0];
-        public UILineInfo[] GetLinesArray() => m_Lines.ToArray();
-        public UICharInfo[] GetCharactersArray() => m_Chars.ToArray();
 
         static string Strip(string text, bool rich) =>
             rich ? System.Text.RegularExpressions.Regex.Replace(text ?? "", "<[^>]+>", "") : text ?? "";
@@ -177,8 +135,6 @@ namespace UnityEngine
             Populate(str, settings);
             return m_Lines.Count * FontMetrics.LineHeight(Size(settings), settings.lineSpacing == 0 ? 1f : settings.lineSpacing) * Scale(settings);
         }
-
-        public bool PopulateWithErrors(string str, TextGenerationSettings settings, GameObject context) => Populate(str, settings);
 
         public bool Populate(string str, TextGenerationSettings settings)
         {
@@ -228,8 +184,6 @@ namespace UnityEngine
             m_Extents = new Rect(0f, y - lineH, widest, -y + lineH);
             return true;
         }
-
-        public void Invalidate() { m_Lines.Clear(); m_Chars.Clear(); }
     }
 
     [Serializable]
@@ -243,8 +197,6 @@ namespace UnityEngine
         public int vertical => top + bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public Rect Add(Rect rect) => new Rect(rect.x - left, rect.y - top, rect.width + horizontal, rect.height + vertical);
-        public Rect Remove(Rect rect) => new Rect(rect.x + left, rect.y + top, rect.width - horizontal, rect.height - vertical);
         public override string ToString() => "RectOffset (l:" + left + " r:" + right + " t:" + top + " b:" + bottom + ")";
     }
 }

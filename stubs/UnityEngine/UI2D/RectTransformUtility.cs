@@ -44,32 +44,5 @@ namespace UnityEngine
 
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) =>
             cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
-
-        public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos) =>
-            cam != null ? cam.ScreenPointToRay(screenPos) : new Ray(new Vector3(screenPos.x, screenPos.y, -100000f), Vector3.forward);
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => new Vector2(Mathf.Round(point.x), Mathf.Round(point.y));
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var corners = new Vector3[4];
-            RectTransform rt = child as RectTransform;
-            if (rt == null) return new Bounds(Vector3.zero, Vector3.zero);
-            rt.GetWorldCorners(corners);
-            var b = new Bounds(root.InverseTransformPoint(corners[0]), Vector3.zero);
-            for (int i = 1; i < 4; i++) b.Encapsulate(root.InverseTransformPoint(corners[i]));
-            return b;
-        }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
-
-        public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive)
-        {
-            Vector2 p = rect.pivot; p[axis] = 1f - p[axis]; rect.pivot = p;
-            Vector2 ap = rect.anchoredPosition; ap[axis] = -ap[axis]; rect.anchoredPosition = ap;
-            Vector2 min = rect.anchorMin, max = rect.anchorMax;
-            float t = min[axis]; min[axis] = 1f - max[axis]; max[axis] = 1f - t;
-            rect.anchorMin = min; rect.anchorMax = max;
-        }
     }
 }
