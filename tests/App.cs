@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Microsoft.Data.Sqlite;
@@ -18,6 +19,21 @@ public static class App
     public static readonly string[] ToLogin = { "wait 90" };
     public static readonly string[] AsGuest = { "wait 90", "click " + Login + "/LoginAsGuest", "wait 30" };
     public static readonly string[] NewProperty = { "wait 90", "click " + Login + "/LoginAsGuest", "wait 30", "click " + CreateNew, "wait 60" };
+
+    // A session's parts, one after another.
+    public static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+    // Press, move through the points in steps, release.
+    public static string[] Drag(params int[] xy) => DragWaiting(3, 10, xy);
+
+    public static string[] DragWaiting(int beforeRelease, int afterRelease, int[] xy)
+    {
+        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
+        for (int i = 2; i < xy.Length; i += 2)
+            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
+        commands.AddRange(new[] { "wait " + beforeRelease, "release", "wait " + afterRelease });
+        return commands.ToArray();
+    }
 
     // The checkout: the Player finds Resources/ and the servers' files from its working folder.
     static readonly string RepoRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile()), ".."));

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static App;
 
 // Mends of faults on the main paths that gave a job a visible result: the Place Objects panel opened by a wall's
 // AddDoor opener, and the stairs' Support section (F8). Screen pixels, origin bottom-left.
@@ -9,7 +10,6 @@ public class FaultsTests
     const string Left = "Canvas/ToolbarHolder/Toolbar/LeftAnchor";
     const string Window = "Canvas/SelectionMenu/SelectionObjectPanel/NewSelectionObjectWindow";
 
-    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
     static string[] Tap(int x, int y) => new[] { "pointer " + x + " " + y, "press", "wait 2", "release", "wait 30" };
 
     // Tap and hold, then drag: a wall from (x0,y0) to (x1,y1) in the sketch.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
+using static App;
 
 // Account and start-up (A) and property files (B): guest, account pages, the Site menu's login, new, the
 // unsaved-changes guard, save, save as, auto-save, save on quit, window size and exit; offline: log in, auto-login,
@@ -36,7 +37,6 @@ public class FilesTests
     // A wall of the ground storey in a dump of the building.
     static bool HasWall(string dump) => dump.Split('\n').Any(l => l.TrimEnd('\r') == "    Wall");
 
-    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
     // What the program printed after the given marker command's output began (the marker is a dump of a missing path).
     static string After(string output, string marker) => output.Substring(output.IndexOf("no object at '" + marker + "'"));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static App;
 
 // Floors (G), area calculation (H), preview (I), undo and redo (J). Screen pixels, origin bottom-left.
 public class PlanTests
@@ -21,7 +22,6 @@ public class PlanTests
     const string PreviewPanel = "DraggableUICanvas/RoomlabelSettingPanel/ScrollView/Viewport/Content";
     const string PreviewSheet = "AspectRatioCanvas(Clone)/ScreenSize/PreviewSize";
 
-    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
     static string[] Press(int x, int y) => new[] { "pointer " + x + " " + y, "press", "wait 1", "release", "wait 5" };
 
@@ -321,16 +321,6 @@ public class PlanTests
 
         Assert.Equal(new[] { "46.98m²", "46.98m²", "0.00m²" }, Shown(LastDump(output, "Groups"), "Area"));   // the layer, Living, Service
         Assert.Contains("DisclaimerPanel(Clone)\n  DisclaimerText \"Sold as seen\"", output);
-    }
-
-    // Press, move through the points in steps, release.
-    static string[] Drag(params int[] xy)
-    {
-        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
-        for (int i = 2; i < xy.Length; i += 2)
-            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
-        commands.AddRange(new[] { "wait 3", "release", "wait 10" });
-        return commands.ToArray();
     }
 
     static string[] WidgetDumps(string output) => output.Split("\nWidgetHolder").Skip(1).ToArray();

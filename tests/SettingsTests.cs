@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static App;
 
 // Settings (K1), the theme's defaults (K2), the property address popup (C1) and multiplayer sessions (L1, L2).
 public class SettingsTests
@@ -19,7 +20,6 @@ public class SettingsTests
     static readonly string[] StartSession =
         { "click " + Site, "click " + SiteItem + "Multiplayer", "wait 5", "dump " + Popup, "click " + Popup + "/Window/Buttons/Button2", "wait 30" };
 
-    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
     // The value a setting shows: the text of the first field or caption after its label in a dump.
     static string Shown(string dump, string label)

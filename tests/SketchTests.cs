@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static App;
 
 // The 2D sketch editor (E): drawing walls and rooms, selecting, moving, the selection menu, deleting.
 // The plan's camera shows 1 m as 49 px; screen pixels, origin bottom-left.
@@ -12,7 +13,6 @@ public class SketchTests
     const string Menu = "Canvas/SelectionMenu";
     const string Accordion = Menu + "/SelectionObjectPanel/NewSelectionObjectWindow/SelectionAccordionView/Sections";
 
-    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
     // Tap and hold, then drag round a rectangle and back near the start: four walls that close a room
     // (8 m x 6 m between (800,500) and (1200,800)).
@@ -94,16 +94,6 @@ public class SketchTests
         }));
 
         Assert.Contains("Metric_Dimension \"7.95m x 6.93m\"", output);
-    }
-
-    // Press, move through the points in steps, release.
-    static string[] Drag(params int[] xy)
-    {
-        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
-        for (int i = 2; i < xy.Length; i += 2)
-            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
-        commands.AddRange(new[] { "wait 3", "release", "wait 10" });
-        return commands.ToArray();
     }
 
     // A selected wall shows handles on its corners; dragging the bottom left one 1 m left and 1 m down moves that corner

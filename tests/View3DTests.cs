@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static App;
 
 // Viewing and navigation (D) and 3D editing (F), on a property of two rooms drawn in the sketch.
 // Screen pixels, origin bottom-left; the 3D views' cameras are where the program puts them.
@@ -12,7 +13,6 @@ public class View3DTests
     const string Menu = "Canvas/SelectionMenu";
     const string Notes = "Canvas/NotificationViewModel/ContentArea";
 
-    static string[] Commands(params string[][] parts) => parts.SelectMany(p => p).ToArray();
 
     static string[] Mode(string item) => new[] { "click " + Left + "/Walk", "click " + Left + "/Walk/Dropdown Menu/Viewport/Content/" + item, "wait 60" };
 
@@ -478,14 +478,7 @@ public class View3DTests
     }
 
     // Press, move through the points in steps, release.
-    static string[] Drag(params int[] xy)
-    {
-        var commands = new System.Collections.Generic.List<string> { "pointer " + xy[0] + " " + xy[1], "press", "wait 2" };
-        for (int i = 2; i < xy.Length; i += 2)
-            commands.AddRange(new[] { "pointer " + xy[i] + " " + xy[i + 1], "wait 2" });
-        commands.AddRange(new[] { "wait 5", "release", "wait 30" });
-        return commands.ToArray();
-    }
+    static string[] Drag(params int[] xy) => App.DragWaiting(5, 30, xy);
 
     // F2: a bench from the catalogue: its rotation ring turns it a quarter and a drag moves it 1 m left (a tap where only the
     // turned and moved bench stands then finds it); the scale widget of its Resize section lengthens it, as its Width shows.
