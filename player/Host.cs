@@ -15,6 +15,7 @@ namespace Player
     {
         static bool s_ShutDown;
         static Servers.FileServer s_Downloads;
+        static Servers.AddressServer s_Addresses;
 
         // Points the engine at its data folder (null: the per-user default), registers the scenes and loads the first.
         // Offline, the app's servers are not reached (the machine has no connection).
@@ -28,6 +29,9 @@ namespace Player
             {
                 s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
                 Engine.RedirectHost("downloads.example", s_Downloads.Url);
+                s_Addresses ??= new Servers.AddressServer(Path.Combine(RepoRoot(), "stubs", "Servers", "addresses.txt"));
+                Engine.RedirectHost("api.addressy.com", s_Addresses.Url);
+                Engine.RedirectHost("address-proxy.example", s_Addresses.Url);
             }
             Scenes.Register();
             Engine.LoadScene(Scenes.Splash);

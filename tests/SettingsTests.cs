@@ -71,23 +71,42 @@ public class SettingsTests
         Assert.Equal("1.60", Shown(reset, "Character Height"));
     }
 
+    // The search (the Loqate stand-in's addresses.txt) lists as the postcode is typed, a postcode of several addresses
+    // as those; the one picked is saved in the file and shown again once it is reopened (from jane's list, offline).
     [Fact]
-    public void TheAddressIsAskedBeforeTheFirstSaveAndItsCountryIsRemembered()
+    public void TheAddressIsAskedBeforeTheFirstSaveFoundSavedAndItsCountryIsRemembered()
     {
+        const string Found = Address + "/Addresses/ScrollView/Viewport/Content";
+        const string SaveAs = App.Popups + "/SaveScenePopup(Clone)/Window";
         string dir = App.NewDataFolder();
         string first = App.RunIn(dir, Commands(App.NewProperty, Save, new[]
         {
             "dump " + Address,
-            "click " + Address + "/Country", "click " + Address + "/Country/Dropdown List/Viewport/Content/Item 13: Australia",
-            "click " + Address + "/Header/Close", "wait 20",
-            "dump " + App.Popups + "/SaveScenePopup(Clone)/Window/Header",
+            "click " + Address + "/Country", "click " + Address + "/Country/Dropdown List/Viewport/Content/Item 107: Ireland",
+            "type " + Address + "/PostCode nowhere", "wait 10", "dump " + Found,
+            "type " + Address + "/PostCode D02 X285", "wait 10", "dump " + Found,
+            "click " + Found + "/Grafton Court, 14 Grafton Street Dublin 2, Dublin, Co. Dublin, D02 X285", "click " + Address + "/Save", "wait 20",
+            "dump " + SaveAs + "/Header", "type " + SaveAs + "/FileName Flat", "click " + SaveAs + "/Footer/Button(Clone)[1]", "wait 60",
+            "call LoqateUtility.CaptureInteractiveFindv110 x false IRL|Nowhere o IRL 10 en", "wait 10", "dump Canvas/NotificationViewModel/ContentArea",
         }));
-        string second = App.RunIn(dir, Commands(App.NewProperty, Save, new[] { "dump " + Address + "/Country" }));
+        string user = App.AddJane(dir, remembered: true, daysSinceLogin: 1);
+        File.Copy(Path.Combine(dir, "Scenes", "Flat.apex3d"), Path.Combine(user, "Sketches", "Flat.apex3d"));
+        App.Sql(Path.Combine(user, "Scribe.db"), "INSERT INTO Sketch VALUES (1, 42, 'device', 'Flat.apex3d', NULL, '42', '2024-01-01T00:00:00.000', "
+            + "'42', '2024-01-01T00:00:00.000', 0, NULL, 1, 0, 1)");
+        string second = App.RunIn(dir, true, Commands(new[] { "wait 150", "click " + App.SceneBrowser
+            + "/Window/FileBrowser/VerticalSelection(Clone)/ScrollView/Viewport/Content/LoadSceneItem(Clone)[1]/MainFrameButton", "wait 60",
+            "click " + Site, "click " + SiteItem + "Edit Address", "wait 10", "dump " + Address }));
 
         Assert.Contains("Title \"Add Address\"", first);
         Assert.Contains("Caption \"United Kingdom\"", first);
-        Assert.Contains("HeaderText \"Save As...\"", first);   // the save goes on once the popup closes
-        Assert.Contains("Caption \"Australia\"", second);
+        string[] lists = first.Split("\nContent\n");
+        Assert.False(lists[1].StartsWith("  "), lists[1]);   // nothing matches
+        Assert.Equal(3, lists[2].Split('\n').Count(l => l.StartsWith("  ") && l.EndsWith("Grafton Street Dublin 2, Dublin, Co. Dublin, D02 X285")));
+        Assert.Contains("HeaderText \"Save As...\"", first);   // the save goes on once the address is found
+        Assert.Contains("Message \"Loqate Error: Unknown Id\"", first);
+        Assert.Contains("Title \"Edit Address\"", second);
+        Assert.Contains("RetrievedAddress \"14, Grafton Court, Grafton Street, Dublin 2, Dublin, D02 X285, Ireland\"", second);
+        Assert.Contains("Caption \"Ireland\"", second);
     }
 
     [Fact]
