@@ -60,7 +60,10 @@ public static class App
     public static string RunIn(string dataFolder, params string[] commands) => RunIn(dataFolder, false, commands);
 
     // Offline: the machine has no connection, the app's servers are not reached.
-    public static string RunIn(string dataFolder, bool offline, params string[] commands)
+    public static string RunIn(string dataFolder, bool offline, params string[] commands) => RunIn(dataFolder, offline, null, commands);
+
+    // leica: the reading that the Leica meter's stand-in sends (LEICA_DISTO); null, no meter.
+    public static string RunIn(string dataFolder, bool offline, string leica, string[] commands)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -74,6 +77,7 @@ public static class App
         info.ArgumentList.Add("--data");
         info.ArgumentList.Add(dataFolder);
         if (offline) info.ArgumentList.Add("--offline");
+        info.Environment["LEICA_DISTO"] = leica;
         using Process p = Process.Start(info);
         var output = new StringBuilder();
         p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };

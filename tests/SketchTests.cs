@@ -171,6 +171,24 @@ public class SketchTests
         Assert.DoesNotMatch("    Padlock\\n", LastDump(output, "DimensionsPanel"));
     }
 
+    // The Bluetooth menu joins the Leica meter, whose stand-in sends its reading (7 m), then again as its "=" key: the
+    // tapped length's editor takes the reading and the repeat applies it, locked, and opens the next side's editor.
+    // A second tap on the menu disconnects. With no meter the connect fails and says so.
+    [Fact]
+    public void ALeicaReadingFillsALengthAndItsRepeatAppliesIt()
+    {
+        const string Bluetooth = "click Canvas/ToolbarHolder/Toolbar/RightAnchor/Bluetooth";
+        const string Notes = "dump Canvas/NotificationViewModel/ContentArea";
+        string output = App.RunIn(App.NewDataFolder(), false, "7", Commands(NewRoom, new[] { Bluetooth, "wait 5" }, Tap(1000, 483),
+            new[] { "dump Canvas/DimensionsPanel", Bluetooth, "wait 30", Notes }));
+        string none = App.RunIn(App.NewDataFolder(), false, null, Commands(App.NewProperty, new[] { Bluetooth, "wait 30", Notes }));
+
+        Assert.Matches("TMPro \"7.00m\"\n.*\n    Padlock\n", output);
+        Assert.Contains("InputFieldEditDimension \"6.311\"", LastDump(output, "DimensionsPanel"));
+        Assert.Contains("Disconnected to Bluetooth and Disto", LastDump(output, "ContentArea"));
+        Assert.Contains("Failed to connect to Bluetooth and Disto", LastDump(none, "ContentArea"));
+    }
+
     // The WallCurve opener puts a handle at the wall's middle; dragging it 1 m bows the wall, which then shows its
     // arc height.
     [Fact]
