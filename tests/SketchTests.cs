@@ -43,14 +43,19 @@ public class SketchTests
     // The dump of the last "dump PATH" command: from the line naming PATH's object to the end.
     static string LastDump(string output, string name) => output.Substring(output.LastIndexOf("\n" + name) + 1);
 
+    // A room, then three walls from its right-hand corners that close a second room (4 m x 6 m) against it: the two
+    // rooms share that wall, now an inner one and thinner.
     [Fact]
     public void HoldAndDragDrawsWallsThatCloseARoom()
     {
-        string output = App.Run(NewRoom, "dump " + Holder + "/WallHolder", "dump " + Holder + "/RoomNameHolder");
+        string output = App.Run(NewRoom, "dump " + Holder + "/WallHolder", "dump " + Holder + "/RoomNameHolder",
+            "pointer 1200 500", "press", "wait 10", "pointer 1300 500", "wait 2", "pointer 1400 500", "wait 10", "pointer 1400 650", "wait 2",
+            "pointer 1400 800", "wait 10", "pointer 1300 800", "wait 2", "pointer 1200 800", "wait 10", "release", "wait 10", "dump " + Holder + "/RoomNameHolder");
 
-        Assert.Equal(4, Count(LastDump(output, "WallHolder"), "  Wall"));
+        Assert.Equal(4, Count(LastDump(output, "WallHolder").Split("\nRoomNameHolder")[0], "  Wall"));
         Assert.Contains("Room_Name \"Room\"", output);
         Assert.Contains("Metric_Dimension \"7.95m x 5.91m\"", output);
+        Assert.Equal(new[] { "8.00m x 5.91m", "3.92m x 5.91m" }, Regex.Matches(LastDump(output, "RoomNameHolder"), "Metric_Dimension \"(.*)\"").Select(m => m.Groups[1].Value).ToArray());
     }
 
     // Without the hold the drag draws nothing; a drag that ends far from its start leaves walls but no room.

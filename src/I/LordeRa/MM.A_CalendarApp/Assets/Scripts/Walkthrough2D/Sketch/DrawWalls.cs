@@ -132,6 +132,7 @@ public class DrawWalls : IUpdateWalkthrough2D {
 
     cornerWallEvaluator.onNewWall = OnNewWall;
     GetSelectedObjects.CancelMultiSelection(sketcher);
+    HandleWallGuide(); // the directions to snap to from where the pointer is now, not from the frame before
     cornerWallEvaluator.StartWithInitialWall(wallStartPt, inputEndPt, fromWall);
   }
 
