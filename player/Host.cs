@@ -26,8 +26,11 @@ namespace Player
             // The app's download server, stood in for on this machine: a setting (the host redirect) points the app at it.
             if (!offline)
             {
-                s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
+                s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"),
+                    new Servers.Catalogue(Path.Combine(RepoRoot(), "Resources", "ObjectIds.txt")).Make);
                 Engine.RedirectHost("downloads.example", s_Downloads.Url);
+                Engine.RedirectHost("configs.vendor.example", s_Downloads.Url);   // the catalogue, its bundles, the skyboxes and the guest's list
+                Engine.RedirectHost("scenes.example", s_Downloads.Url);
             }
             Scenes.Register();
             Engine.LoadScene(Scenes.Splash);

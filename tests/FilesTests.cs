@@ -41,13 +41,17 @@ public class FilesTests
     // What the program printed after the given marker command's output began (the marker is a dump of a missing path).
     static string After(string output, string marker) => output.Substring(output.IndexOf("no object at '" + marker + "'"));
 
+    // The guest's list of sample properties comes from the scene server; one opens with its rooms.
     [Fact]
     public void GuestGoesStraightToTheSceneBrowser()
     {
-        string output = App.Run(App.AsGuest, "dump " + App.SceneBrowser);
+        string output = App.Run(App.AsGuest, "dump " + App.SceneBrowser, "click " + Tile(2) + "/MainFrameButton", "wait 60", "dump building", "dump " + SceneName);
 
         Assert.Contains("HeaderText \"Open...\"", output);
-        Assert.Contains("MainName \"Create New\"", output);
+        Assert.Equal(new[] { "Create New", "Garden Flat", "Semi Detached", "Family House" }, Names(output));
+        Assert.Contains("SceneName \"Semi Detached\"", output);
+        Assert.Contains("\n    Room 1\n", output.Replace("\r", ""));
+        Assert.Contains("\n    Room 2\n", output.Replace("\r", ""));
     }
 
     [Fact]

@@ -412,8 +412,8 @@ public class View3DTests
         "pointer " + toX + " " + toY, "wait 5", "release", "wait 30",
     };
 
-    // F3: an item of the catalogue dragged into a room stands there at its catalogue size; its model is downloaded
-    // from the vendor's server, which isn't reachable here, so a box holds its place.
+    // F3: an item of the catalogue dragged into a room stands there at its catalogue size; the category's thumbnails
+    // and the item's model come from the catalogue server's bundles, the model in place of the box that held it.
     [Fact]
     public void CatalogueItemDraggedIntoTheRoomIsPlaced()
     {
@@ -423,9 +423,10 @@ public class View3DTests
 
         Assert.Contains("Text \"Bath 1\"", output);
         Assert.Contains("Text \"Toilet\"", output);
-        Assert.Matches("\n  bath 1\n    ScaleNode\\(Clone\\)\n      Cube\n", LastDump(output, "Ground").Replace("\r", ""));
-        Assert.Contains("DownloadAssetBundle Failed", output);
-        Assert.Contains(" Select bath 1 at ", output);
+        Assert.DoesNotContain("download error", output);
+        Assert.Matches("\n  Bath 1\n    ScaleNode\\(Clone\\)\n      Bath 1\n", LastDump(output, "Ground").Replace("\r", ""));
+        Assert.Equal(1, Count(output, "Start download bathroom/bath 1"));
+        Assert.Contains(" Select Bath 1 at (2.0, 0.6, ", output);   // on top of its 0.56 m box
     }
 
     // F8: stairs from the catalogue are built in place; selected, their menu offers the stair sections; Reverse

@@ -1,4 +1,5 @@
-// Stand-in for the app's download server (downloads.example): serves the files under a folder over HTTP on this machine.
+// Stand-in for the app's download, catalogue and scene servers: serves the files under a folder over HTTP on this machine,
+// and what a maker (Catalogue) makes for a path no file is at.
 using System;
 using System.IO;
 using System.Net;
@@ -10,12 +11,14 @@ namespace Servers
     {
         readonly HttpListener listener = new HttpListener();
         readonly string root;
+        readonly Func<string, byte[]> maker;
 
         public string Url { get; }
 
-        public FileServer(string root)
+        public FileServer(string root, Func<string, byte[]> maker = null)
         {
             this.root = Path.GetFullPath(root);
+            this.maker = maker;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -33,9 +36,11 @@ namespace Servers
             catch (Exception) { return; }
             listener.BeginGetContext(Answer, null);
 
-            string file = Path.GetFullPath(Path.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/')));
-            bool found = file.StartsWith(root + Path.DirectorySeparatorChar) && File.Exists(file);
-            byte[] body = found ? File.ReadAllBytes(file) : new byte[0];
+            string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
+            string file = Path.GetFullPath(Path.Combine(root, path));
+            byte[] body = file.StartsWith(root + Path.DirectorySeparatorChar) && File.Exists(file) ? File.ReadAllBytes(file) : maker?.Invoke(path);
+            bool found = body != null;
+            body ??= new byte[0];
             context.Response.StatusCode = found ? 200 : 404;
             context.Response.ContentLength64 = body.Length;
             if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(body, 0, body.Length);

@@ -26,7 +26,8 @@
 // An event member (a UnityEvent: Button.onClick, ...) takes its persistent listeners as
 //   [{"target": {"ref": "Child", "component": "TypeName"}, "method": "OnClicked"}]   (target as for references).
 // An AssetBundle (WWW.assetBundle, AssetBundle.LoadFromMemory/File) is a zip archive of files in this same form;
-// LoadAsset(name) finds the file of that name (without extension) in any folder of the archive.
+// LoadAsset(name) finds the file of that name (without extension) in any folder of the archive; its prefabs'
+// {"asset": path} references name files of the archive.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -244,6 +245,7 @@ namespace UnityEngine
         class Context
         {
             public GameObject root;
+            public Source bundle;
             public List<Action> late = new List<Action>();
         }
 
@@ -253,16 +255,16 @@ namespace UnityEngine
             {
                 if (src.prefabs.TryGetValue(file, out GameObject cached)) return cached;
                 JObject j = JObject.Parse(src.Text(file));
-                GameObject go = Build(j, name, true);
+                GameObject go = Build(j, name, true, null, src as ZipSource);
                 src.prefabs[file] = go;
                 return go;
             }
         }
 
         // Builds a GameObject tree from the JSON above: as an asset template, or live (Awake etc. then run).
-        internal static GameObject Build(JObject j, string defaultName, bool asset, Transform parent = null)
+        internal static GameObject Build(JObject j, string defaultName, bool asset, Transform parent = null, Source bundle = null)
         {
-            var ctx = new Context();
+            var ctx = new Context { bundle = bundle };
             var comps = new List<(Component, JObject)>();
             GameObject root = Structure(j, defaultName, asset, ctx, comps);
             ctx.root = root;
@@ -457,7 +459,11 @@ namespace UnityEngine
 
         static object Reference(JObject o, Type t, Context ctx)
         {
-            if (o["asset"] != null) return Resources.Load((string)o["asset"], typeof(Object).IsAssignableFrom(t) ? t : typeof(Object));
+            if (o["asset"] != null)
+            {
+                Type at = typeof(Object).IsAssignableFrom(t) ? t : typeof(Object);
+                return ctx.bundle != null ? Load(ctx.bundle, (string)o["asset"], at) : Resources.Load((string)o["asset"], at);
+            }
             if (ctx.root == null) return null;
             string path = ((string)o["ref"] ?? "").Trim('/');
             Transform tr = path.Length == 0 || path == "." ? ctx.root.transform : ctx.root.transform.Find(path);

@@ -757,7 +757,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
                         {
                             if (refObj != null)
                             {
-                                this.ImportObject(asset, refObj);
+                                this.ImportObject(asset, refObj, false);
                             }
                         }
                     }
@@ -811,7 +811,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
                 {
                     // Use a prototype object for instantiation. AssetBundles cannot be instantiated when still downloading from Unity Cloud.
                     Utils.Log("Duplicate download " + down.url + ", queue " + i + "/" + downloadQueue.Count + ", " + downloadCounter + " active");
-                    this.ImportObject(instance, obj);
+                    this.ImportObject(instance, obj, false);
                     down.refObjs.RemoveAt(r); r--;
                 }
             }
