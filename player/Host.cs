@@ -24,11 +24,14 @@ namespace Player
             s_ShutDown = false;
             Assembly.Load("Assembly-CSharp");   // the scripts, as the player loads them before the first scene
             if (dataFolder != null) Engine.SetDataFolder(dataFolder);
-            // The app's download server, stood in for on this machine: a setting (the host redirect) points the app at it.
+            // The app's servers, stood in for on this machine: a setting (the host redirect) points the app at them.
             if (!offline)
             {
-                s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
+                s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"),
+                    new Servers.Catalogue(Path.Combine(RepoRoot(), "Resources", "ObjectIds.txt")).Make);
                 Engine.RedirectHost("downloads.example", s_Downloads.Url);
+                Engine.RedirectHost("configs.vendor.example", s_Downloads.Url);   // the catalogue, its bundles, the skyboxes and the guest's list
+                Engine.RedirectHost("scenes.example", s_Downloads.Url);
                 s_Addresses ??= new Servers.AddressServer(Path.Combine(RepoRoot(), "stubs", "Servers", "addresses.txt"));
                 Engine.RedirectHost("api.addressy.com", s_Addresses.Url);
                 Engine.RedirectHost("address-proxy.example", s_Addresses.Url);
