@@ -15,6 +15,8 @@ namespace Player
     {
         static bool s_ShutDown;
         static Servers.FileServer s_Downloads;
+        static Servers.PortalServer s_Portal;
+        public static string PortalFolder;   // the portal's store (--portal DIR); null: beside the per-user data folder
 
         // Points the engine at its data folder (null: the per-user default), registers the scenes and loads the first.
         // Offline, the app's servers are not reached (the machine has no connection).
@@ -28,6 +30,10 @@ namespace Player
             {
                 s_Downloads ??= new Servers.FileServer(Path.Combine(RepoRoot(), "stubs", "Servers", "downloads"));
                 Engine.RedirectHost("downloads.example", s_Downloads.Url);
+                s_Portal ??= new Servers.PortalServer(Path.Combine(RepoRoot(), "stubs", "Servers", "portal"), PortalFolder
+                    ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", Application.companyName, "Portal"));
+                foreach (string host in new[] { "portal.example", "portal-test.example", "portal-uat.example" })
+                    Engine.RedirectHost(host, s_Portal.Url);
             }
             Scenes.Register();
             Engine.LoadScene(Scenes.Splash);

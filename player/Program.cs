@@ -13,9 +13,10 @@ namespace Player
             {
                 if (args[i] == "--data" && i + 1 < args.Length) dataFolder = args[++i];
                 else if (args[i] == "--offline") offline = true;
+                else if (args[i] == "--portal" && i + 1 < args.Length) Host.PortalFolder = args[++i];
                 else
                 {
-                    Console.Error.WriteLine("usage: Player [--data DIR] [--offline] < commands");
+                    Console.Error.WriteLine("usage: Player [--data DIR] [--offline] [--portal DIR] < commands");
                     return 2;
                 }
             }

@@ -46,6 +46,9 @@ public static class App
         return dir;
     }
 
+    // The store of the portal's stand-in for the runs on a data folder (a temporary folder beside it).
+    public static string PortalFolder(string dataFolder) => dataFolder + "-portal";
+
     // Runs the Player on a new data folder with these commands, then quits it; returns what it printed.
     public static string Run(params string[] commands) => RunIn(NewDataFolder(), commands);
 
@@ -73,6 +76,8 @@ public static class App
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
         info.ArgumentList.Add("--data");
         info.ArgumentList.Add(dataFolder);
+        info.ArgumentList.Add("--portal");
+        info.ArgumentList.Add(PortalFolder(dataFolder));
         if (offline) info.ArgumentList.Add("--offline");
         using Process p = Process.Start(info);
         var output = new StringBuilder();

@@ -17,7 +17,7 @@ namespace UnityEngine
     //   Engine.LoadScene("Splash");                                   (builds it now; Awake/OnEnable run after the maker returns)
     //   loop: set input (SetMousePosition, MouseDown/MouseUp, Scroll, KeyDown/KeyUp), then Engine.RunFrame();
     //         stop when Engine.QuitRequested, then Engine.Shutdown() (OnApplicationQuit, OnDisable, OnDestroy).
-    // One RunFrame: web requests of earlier frames finish (up to 5 s); time advances by FrameTime; pending Starts; FixedUpdate; Update; Invoke; coroutines;
+    // One RunFrame: web requests of earlier frames finish (up to 5 s); time advances by FrameTime; WebClient's requests finish; pending Starts; FixedUpdate; Update; Invoke; coroutines;
     // LateUpdate; canvas update (layout); end-of-frame coroutines; due Destroy calls; a scene load requested during the frame; input reset.
     public static class Engine
     {
@@ -56,9 +56,12 @@ namespace UnityEngine
 
         // WWW and UnityWebRequest reach only this machine: requests to `host` (e.g. "downloads.example", or
         // "host:port") go to `target` (e.g. "http://localhost:5001"); any other non-local host fails to resolve.
+        // The runtime's own web requests (System.Net's WebRequest, under WebClient) to `host` go there too.
         public static void RedirectHost(string host, string target)
         {
             lock (WebAccess.s_Redirects) WebAccess.s_Redirects[host] = target;
+            System.Net.WebRequest.RegisterPrefix("http://" + host + "/", WebAccess.Redirected.Creator);
+            System.Net.WebRequest.RegisterPrefix("https://" + host + "/", WebAccess.Redirected.Creator);
         }
 
         public static void RegisterScene(string name, Action maker)
@@ -92,6 +95,10 @@ namespace UnityEngine
             Time.Advance(FrameTime);
             Input.BeginFrame();
             RunMainThreadQueue();
+            // The runtime's async operations (WebClient's) started on the main thread finish too (up to 5 s), their
+            // continuations running here as they come.
+            for (var wait = System.Diagnostics.Stopwatch.StartNew(); Volatile.Read(ref s_Operations) > 0 && wait.ElapsedMilliseconds < 5000; Thread.Sleep(1))
+                RunMainThreadQueue();
 
             RunStarts();
             for (int steps = 0; steps < 10 && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time; steps++)
@@ -152,8 +159,13 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
         }
 
+        // Async operations of System.Net (WebClient) started on the main thread and not yet completed.
+        static int s_Operations;
+
         sealed class MainThreadContext : SynchronizationContext
         {
+            public override void OperationStarted() => Interlocked.Increment(ref s_Operations);
+            public override void OperationCompleted() => Interlocked.Decrement(ref s_Operations);
             public override void Post(SendOrPostCallback d, object state) => Engine.Post(() => d(state));
             public override void Send(SendOrPostCallback d, object state)
             {

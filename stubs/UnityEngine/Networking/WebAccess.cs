@@ -38,6 +38,13 @@ namespace UnityEngine
             }
         }
 
+        // Makes System.Net's requests to a redirected host (Engine.RedirectHost) go to its target.
+        internal sealed class Redirected : IWebRequestCreate
+        {
+            internal static readonly Redirected Creator = new Redirected();
+            public System.Net.WebRequest Create(Uri uri) => System.Net.WebRequest.CreateHttp(Redirect(uri.AbsoluteUri));
+        }
+
         static readonly List<Task> s_Pending = new List<Task>();
 
         // Called at the start of each frame: requests sent in earlier frames finish before it goes on (up to a

@@ -310,7 +310,7 @@ public class ScribeLocalDBHandler
             else
             {
                 newSketch = new ScribeSketch();
-                Paramaters.Add("ID", GetLatestID("Sketch") + 1);
+                Paramaters.Add("ID", newSketch.ID = GetLatestID("Sketch") + 1);
                 Paramaters.Add("PortalUserID", CurrentUserID);
                 Paramaters.Add("ReferenceID", SystemInfo.deviceUniqueIdentifier);
                 Paramaters.Add("FileName", SketchFilename);

@@ -1,0 +1,105 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+using static App;
+
+// The portal (its stand-in, stubs/Servers/PortalServer.cs, on a store of the test's own): online login, sketch sync up
+// and down, the synced sketch preference, and the web page's portal files.
+public class PortalTests
+{
+    const string Site = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Site";
+    const string SavePopup = App.Popups + "/SaveScenePopup(Clone)";
+    const string SceneName = "Canvas/ToolbarHolder/Toolbar/SceneNamePanel/SceneName";
+    const string Tiles = App.SceneBrowser + "/Window/FileBrowser/VerticalSelection(Clone)/ScrollView/Viewport/Content";
+
+    static string[] LogIn(string password) => new[]
+    {
+        "type " + App.Login + "/Username/InputField jane", "type " + App.Login + "/Password/InputField " + password,
+        "click " + App.Login + "/Login", "wait 150",
+    };
+
+    static string Tile(int index) => Tiles + "/LoadSceneItem(Clone)[" + index + "]/MainFrameButton";
+
+    // The scene names a dump shows, in order.
+    static string[] Names(string dump) =>
+        dump.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("MainName \"")).Select(l => l.Substring(10, l.Length - 11)).ToArray();
+
+    static string Jane(string dir) => Path.Combine(PortalFolder(dir), "Users", "42");
+
+    [Fact]
+    public void TheSeededAccountLogsInOnlineAndItsSketchesComeDownAndOpen()
+    {
+        string dir = NewDataFolder();
+        string output = RunIn(dir, Commands(ToLogin, LogIn("wrong"), new[] { "dump " + App.Login + "/WrongUsernamePassword" },
+            LogIn("secret"), new[] { "dump " + Tiles, "click " + Tile(1), "wait 60", "dump " + SceneName, "dump building" }));
+
+        Assert.Contains("WrongUsernamePassword \"Wrong username or password\"", output);   // shown: the portal answered no account
+        Assert.Equal(new[] { "Create New", "Cottage" }, Names(output));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Jane(dir), "Sketches", "Cottage.apex3d")), File.ReadAllBytes(Path.Combine(dir, "Users", "42", "Sketches", "Cottage.apex3d")));
+        Assert.Contains("SceneName \"Cottage\"", output);
+        Assert.Contains("\n    Wall\n", output);
+    }
+
+    // "Remember me" is on by default: the next start logs in online by itself, and its sync brings down what another
+    // device stored since.
+    [Fact]
+    public void ARememberedUserLogsInOnlineAtTheNextStartAndGetsWhatAnotherDeviceStored()
+    {
+        string dir = NewDataFolder();
+        RunIn(dir, Commands(ToLogin, LogIn("secret")));
+        File.WriteAllBytes(Path.Combine(Jane(dir), "Sketches", "Barn.apex3d"), File.ReadAllBytes(Path.Combine(Jane(dir), "Sketches", "Cottage.apex3d")));
+
+        string output = RunIn(dir, "wait 150", "dump " + Tiles, "dump Canvas/NotificationViewModel/ContentArea");
+
+        Assert.Equal(new[] { "Barn", "Cottage", "Create New" }, Names(output).OrderBy(n => n));
+        Assert.Contains("Message \"User Sync successfully\"", output);
+        Assert.True(File.Exists(Path.Combine(dir, "Users", "42", "Sketches", "Barn.apex3d")));
+    }
+
+    // The synced preference names the new property's floor; saved, the property is uploaded with this device's id.
+    [Fact]
+    public void ANewPropertyTakesTheSyncedFloorNamesAndIsUploadedWhenSaved()
+    {
+        string dir = NewDataFolder();
+        string output = RunIn(dir, Commands(ToLogin, LogIn("secret"), new[] { "click " + App.CreateNew, "wait 60", "dump building" },
+            new[] { "pointer 800 500", "press", "wait 20", "pointer 1000 500", "wait 2", "pointer 1100 500", "wait 2", "release", "wait 10" },
+            new[]
+            {
+                "click " + Site, "click " + Site + "/Dropdown Menu/Viewport/Content/Save As", "wait 10",
+                "click " + App.Popups + "/AddressPropertyPopup(Clone)/Header/Close", "wait 10",
+                "type " + SavePopup + "/Window/FileName Loft", "click " + SavePopup + "/Window/Footer/Button(Clone)[1]", "wait 60",
+            }));
+
+        Assert.StartsWith("building\n  Lower Ground\n", output.Substring(output.IndexOf("building\n")));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "Users", "42", "Sketches", "Loft.apex3d")), File.ReadAllBytes(Path.Combine(Jane(dir), "Sketches", "Loft.apex3d")));
+        Assert.Matches("\"Loft.apex3d\":\"[0-9a-f]{40}\"", File.ReadAllText(Path.Combine(Jane(dir), "Uploads.json")));
+    }
+
+    // The web page names the portal user: the app lists the user's sketches and auto-saves, opens one the page names, and
+    // deletes auto-saves on the portal: one of the open property's, or all of a property's.
+    [Fact]
+    public void TheWebPagesPortalUserListsOpensAndDeletesOnThePortal()
+    {
+        string dir = NewDataFolder();
+        RunIn(dir, ToLogin);   // the portal's store is made at the first start
+        string revisions = Path.Combine(Jane(dir), "Revisions");
+        foreach (string name in new[] { "Cottage/Cottage auto-save 1.apex3d", "Cottage/Cottage auto-save 2.apex3d", "Barn/Barn auto-save 1.apex3d" })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(revisions, name)));
+            File.Copy(Path.Combine(Jane(dir), "Sketches", "Cottage.apex3d"), Path.Combine(revisions, name));
+        }
+
+        // A call's arguments are split at spaces: a name's spaces are sent escaped, as the page's requests send them.
+        string output = RunIn(dir, Commands(AsGuest, new[]
+        {
+            "call PortalHandler.ReceivedPortalUserPROD 42~false", "wait 30", "call PortalHandler.ReceivedPortalAutoSaveURL", "wait 30", "dump " + Tiles,
+            "call PortalHandler.OpenSketchFile https://portal.example/API/Users/42/Sketches/Cottage.apex3d", "wait 60", "dump " + SceneName,
+            "call PortalHandler.DeleteBackUpInServer Cottage%20auto-save%201", "call PortalHandler.DeleteAllAutoSaveOfSceneInServer Barn", "wait 5",
+        }));
+
+        Assert.Equal(new[] { "Create New", "Barn auto-save 1", "Cottage auto-save 1", "Cottage auto-save 2", "Cottage" }, Names(output));
+        Assert.Contains("SceneName \"Cottage\"", output);
+        Assert.Equal(new[] { "Cottage auto-save 2.apex3d" }, Directory.GetFiles(Path.Combine(revisions, "Cottage")).Select(Path.GetFileName).ToArray());
+        Assert.False(Directory.Exists(Path.Combine(revisions, "Barn")));
+    }
+}
