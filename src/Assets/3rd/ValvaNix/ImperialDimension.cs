@@ -39,8 +39,8 @@ public class ImperialDimension
 
     public void Validate()
     {
-        w_inches += MeasurementConversionUtils.FeetToInches(w_feet);
-        h_inches += MeasurementConversionUtils.FeetToInches(h_feet);
+        w_inches = Mathf.Round(w_inches + MeasurementConversionUtils.FeetToInches(w_feet));
+        h_inches = Mathf.Round(h_inches + MeasurementConversionUtils.FeetToInches(h_feet));
         
         w_feet = w_inches / 12;
         w_inches = w_feet % 1;
