@@ -134,7 +134,11 @@ public static class SelectElementFreeDelegatesHandler {
 	#endregion
 
 	#region Wall Thickness Resize
-	public static void OnWallThicknessChange(Wall wall, float newThickness, int anchor = CENTRE_ANCHOR) {
+	public static void OnWallThicknessChange(Wall wall, float newThickness) {
+		wall.SetThickness(newThickness, AnchorSide.Auto, false, true);
+	}
+
+	public static void OnWallThicknessChange(Wall wall, float newThickness, int anchor) {
 		float oldThickness = wall.thickness;
 		if(newThickness < 0 || Utils.AlmostEqual(newThickness, oldThickness, 0.001f)) { return; }
 
@@ -147,7 +151,7 @@ public static class SelectElementFreeDelegatesHandler {
 			anchorSide = isNormalAnchor ? AnchorSide.Negative : AnchorSide.Positive;
 		}
 
-		wall.SetThickness(newThickness, anchorSide);
+		wall.SetThickness(newThickness, anchorSide, false, true);
 	}
 	#endregion
 }
