@@ -292,6 +292,9 @@ public class FilesTests
         Assert.Contains("InputField \"\"", popups.Substring(popups.IndexOf("\n  LoginView(Clone)")));
         Assert.Contains("Message \"Logged Out Successfully\"", output);
         Assert.Equal(0, IsRemembered(dir));
+        // The account's dates are written as they are, in 24 hours (a login at 22:07 is not stored as 10:07).
+        var stored = DateTime.Parse((string)App.Sql(Path.Combine(dir, "Settings.db"), "SELECT LastLoginDate FROM User WHERE ID = 42"));
+        Assert.InRange((DateTime.UtcNow - stored).TotalMinutes, 0, 10);
     }
 
     [Fact]

@@ -169,7 +169,7 @@ public sealed class LoginAPI
 					{
 						if (isOnline)
 						{
-							userByUsername.LastLoginDate = DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000");
+							userByUsername.LastLoginDate = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000");
 						}
 						dbObj.SaveEditNewPortalUser(userByUsername);
 					}

@@ -301,9 +301,9 @@ public class ScribeUserDBHandler
             if (checkuser != null)
             {
                 //update record
-                param.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
+                param.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
                 param.Add("IsRemembered", currentUser.IsRemembered);
-                param.Add("LastLoginDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
+                param.Add("LastLoginDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
 
                 var cmdObj = conn.CreateCommand();
                 var cmd = ScribeDataHelper.UpdateReferenceCommand(cmdObj, "User", param, "ID",currentUser.ID.ToString());
@@ -322,13 +322,13 @@ public class ScribeUserDBHandler
                 param.Add("Email", currentUser.Email);
                 param.Add("LastIPAddress", currentUser.Username);
                 param.Add("CreatedBy", currentUser.Username);
-                param.Add("CreatedDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
+                param.Add("CreatedDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
                 param.Add("ModifiedBy", currentUser.Username);
-                param.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
+                param.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
                 param.Add("IsDeleted", currentUser.IsDeleted);
                 param.Add("IsRemembered", currentUser.IsRemembered);
-                param.Add("LastLoginDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
-                param.Add("LastSyncDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
+                param.Add("LastLoginDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
+                param.Add("LastSyncDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
 
                 var cmd = ScribeDataHelper.CreateReferenceCommand(cmdObj, "User", param);
 
@@ -353,7 +353,7 @@ public class ScribeUserDBHandler
             if (checkuser != null)
             {
                 //update record
-                param.Add("LastSyncDate", DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss.000"));
+                param.Add("LastSyncDate", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.000"));
 
                 var cmdObj = conn.CreateCommand();
                 var cmd = ScribeDataHelper.UpdateReferenceCommand(cmdObj, "User", param, "ID", UserID.ToString());
