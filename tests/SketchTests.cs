@@ -133,19 +133,25 @@ public class SketchTests
     }
 
     // The WallResize opener shows the wall's heights and thickness; a typed height is the wall's new height, shown
-    // again when the menu is reopened, while the other walls keep theirs.
+    // again when the menu is reopened, while the other walls keep theirs. A typed thickness (0.3 m) is applied by a
+    // direction: the third keeps the outer face, so the room is 10 cm shallower inside; it is kept, shown when reopened.
     [Fact]
-    public void TheWallSizeMenuSetsTheWallHeight()
+    public void TheWallSizeMenuSetsTheWallHeightAndThickness()
     {
-        const string Height = Accordion + "/Wall Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid/GridItemPoolCell/Content/slider_normal(Clone)";
+        const string Grid = Accordion + "/Wall Size/Body/Content/VerticalSelection(Clone)/ScrollView/Viewport/Content/Grid";
+        const string Height = Grid + "/GridItemPoolCell/Content/slider_normal(Clone)";
+        const string Thickness = Grid + "/GridItemPoolCell[3]/Content/radio_buttons_input_field(Clone)";
         string output = App.Run(NewRoom, Commands(SelectBottomWall, Opener(0),
             new[] { "dump " + Accordion, "type " + Height + "/InputField 3.1", "wait 10" },
-            Tap(400, 300), SelectBottomWall, Opener(0), new[] { "dump " + Height },
+            new[] { "type " + Thickness + "/InputField 0.3", "wait 10", "click " + Thickness + "/ToggleGroup/ToggleButton(Clone)[2]", "wait 10" },
+            Tap(400, 300), SelectBottomWall, Opener(0), new[] { "dump " + Height, "dump " + Thickness, "dump " + Holder + "/RoomNameHolder" },
             Tap(400, 300), Tap(1200, 580), new[] { "pointer 1285 587", "press", "wait 2", "release", "wait 10", "dump " + Height }));
 
         Assert.Contains("Label \"Wall Height\"", output);
         Assert.Contains("TitleText \"Wall Thickness\"", output);
         Assert.Contains("InputField \"0.20\"", output);
+        Assert.Contains("InputField \"0.30\"", LastDump(output, "radio_buttons_input_field(Clone)"));
+        Assert.Contains("Metric_Dimension \"7.95m x 5.81m\"", output);
         int reopened = output.IndexOf("\nslider_normal(Clone)");
         Assert.Contains("InputField \"3.10\"", output.Substring(reopened, output.LastIndexOf("\nslider_normal(Clone)") - reopened));
         Assert.Contains("InputField \"2.40\"", LastDump(output, "slider_normal(Clone)"));
@@ -187,18 +193,19 @@ public class SketchTests
         Assert.Contains("TMPro \"1.02m\"", LastDump(output, "DimensionsPanel"));
     }
 
-    // WallHide takes the wall out (no height, no thickness): the side walls then run to its centre line, 10 cm longer.
+    // WallHide takes the wall out (no height, no thickness): the side walls then stop at its inner face, 20 cm shorter
+    // outside. The U key brings it back as it was.
     [Fact]
-    public void WallHideTakesTheWallOut()
+    public void WallHideTakesTheWallOutAndTheUKeyBringsItBack()
     {
         string output = App.Run(NewRoom, Commands(new[] { "dump Canvas/DimensionsPanel" }, SelectBottomWall, Opener(4),
-            new[] { "dump Canvas/DimensionsPanel" }));
+            new[] { "wait 20", "dump Canvas/DimensionsPanel" }, Tap(400, 300), new[] { "key U", "wait 10", "dump Canvas/DimensionsPanel" }));
 
-        int first = output.IndexOf("\nDimensionsPanel");
-        string before = output.Substring(first, output.LastIndexOf("\nDimensionsPanel") - first);
-        Assert.Equal(2, Count(before, "TMPro \"6.31m\""));
-        Assert.DoesNotContain("6.41m", before);
-        Assert.Equal(2, Count(LastDump(output, "DimensionsPanel"), "TMPro \"6.41m\""));
+        string[] panels = output.Split("\nDimensionsPanel").Skip(1).ToArray();
+        Assert.Equal(2, Count(panels[0], "TMPro \"6.31m\""));
+        Assert.Equal(2, Count(panels[1], "TMPro \"6.11m\""));
+        Assert.Equal(2, Count(panels[2], "TMPro \"6.31m\""));
+        Assert.Equal(2, Count(panels[2], "TMPro \"5.91m\""));
     }
 
     // The + key zooms in: a tap beyond the wall's end (8.2 m wide = 400 px) finds the wall once it is drawn larger;
@@ -389,9 +396,9 @@ public class SketchTests
 
     // Stairs dragged from the Place Objects menu (Stairs tab) onto the plan are drawn there, "UP" at their foot, 3 m long up
     // the screen and 0.9 m wide. Selected, their ring turns them a quarter: a tap right of their middle, on the floor before,
-    // then finds them.
+    // then finds them. A basin dragged from the Bathroom tab is drawn on the plan too.
     [Fact]
-    public void StairsFromThePlaceObjectsMenuAreDrawnAndTurnedByTheirRing()
+    public void StairsAndFurnitureFromThePlaceObjectsMenuAreDrawnAndStairsTurnedByTheirRing()
     {
         const string Stairs = "dump " + Holder + "/WallHolder/StairsHolder";
         string output = App.Run(NewRoom, Commands(new[]
@@ -400,13 +407,18 @@ public class SketchTests
             "pointer 142 878", "press", "wait 3", "pointer 182 858", "wait 3", "pointer 600 600", "wait 3", "pointer 1000 650", "wait 5", "release", "wait 30",
             "dump " + Holder + "/WallHolder",
         }, Tap(400, 300), Tap(1060, 650), new[] { Stairs }, Tap(400, 300), Tap(1000, 650),
-            Drag(913, 650, 915, 630, 925, 600, 950, 575, 1000, 563), Tap(400, 300), Tap(1060, 650), new[] { Stairs }));
+            Drag(913, 650, 915, 630, 925, 600, 950, 575, 1000, 563), Tap(400, 300), Tap(1060, 650), new[] { Stairs }, Tap(400, 300), new[]
+            {
+                "click Canvas/ToolbarHolder/Toolbar/LeftAnchor/Place Objects", "wait 30", "click DraggableUICanvas/POPanel/TabPanel/POTab(Clone)[0]", "wait 5", "pointer 142 878", "press", "wait 3", "pointer 182 858", "wait 3",
+                "pointer 600 700", "wait 3", "pointer 880 720", "wait 5", "release", "wait 30", "dump " + Holder + "/WallHolder",
+            }));
 
         Assert.Contains("StairsHolder\n    TextHolder\n      DirectionText \"UP\"", output);
         string[] stairs = output.Split("\nStairsHolder\n").Skip(1).ToArray();
         Assert.DoesNotContain("Highlight", stairs[0]);
         Assert.Contains("Action: RotateObject", output);
         Assert.Contains("  Highlight\n", stairs[1]);
+        Assert.Contains("  Object2DHolder\n", LastDump(output, "WallHolder"));
     }
 
     // A tap on the room's name selects its label; the move widget below it drags it 1 m down (then a tap on its new place
