@@ -45,6 +45,7 @@ public class SettingsTests
 
         Assert.Equal("feet", Shown(output, "Unit of Measurement"));
         Assert.Equal("5.91", Shown(output, "Character Height"));         // 1.8 m
+        Assert.Equal("5.58", Shown(output.Substring(output.IndexOf("HeaderText \"Virtual Reality\"")), "Character Height"));   // VR: 1.7 m
         Assert.Equal("0.33", Shown(output, "Indoor wall thickness"));    // 0.1 m
         Assert.Equal("0.66", Shown(output, "Outdoor wall thickness"));   // 0.2 m
         Assert.Equal("60.00", Shown(output, "Camera View Angle"));       // an angle: not converted

@@ -404,28 +404,35 @@ public class View3DTests
         Assert.Equal("1.671", Field(typed, "Distance to right wall corner"));
     }
 
+    // The Place Objects menu opened on a catalogue tab.
+    static string[] PickTab(int tab) => new[] { "click " + Left + "/Place Objects", "wait 30", "click DraggableUICanvas/POPanel/TabPanel/POTab(Clone)[" + tab + "]", "wait 5" };
+
     // From the Place Objects menu, the catalogue tab's item at (x, y) dragged onto the aerial view at (toX, toY).
-    static string[] PlaceFromCatalogue(int tab, int x, int y, int toX, int toY) => new[]
+    static string[] PlaceFromCatalogue(int tab, int x, int y, int toX, int toY) => Commands(PickTab(tab), new[]
     {
-        "click " + Left + "/Place Objects", "wait 30", "click DraggableUICanvas/POPanel/TabPanel/POTab(Clone)[" + tab + "]", "wait 5",
         "pointer " + x + " " + y, "press", "wait 3", "pointer " + (x + 40) + " " + (y - 20), "wait 3", "pointer 600 600", "wait 3",
         "pointer " + toX + " " + toY, "wait 5", "release", "wait 30",
-    };
+    });
 
     // F3: an item of the catalogue dragged into a room stands there at its catalogue size; its model is downloaded
-    // from the vendor's server, which isn't reachable here, so a box holds its place.
+    // from the vendor's server, which isn't reachable here, so a box holds its place. An item tapped, then a tap in
+    // the other room, places one there too.
     [Fact]
-    public void CatalogueItemDraggedIntoTheRoomIsPlaced()
+    public void CatalogueItemDraggedOrTappedIntoTheRoomIsPlaced()
     {
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), new[] { "click " + Left + "/Place Objects", "wait 30",
             "dump DraggableUICanvas/POPanel/ScrollView/Viewport/Content", "click " + Left + "/Place Objects", "wait 10" },
-            PlaceFromCatalogue(0, 542, 878, 1100, 540), new[] { "wait 30", "dump building/Ground" }, Tap(1102, 546)));
+            PlaceFromCatalogue(0, 542, 878, 1100, 540), new[] { "wait 30", "dump building/Ground" }, Tap(1102, 546),
+            new[] { "click " + Left + "/Place Objects", "wait 10" }, PickTab(0), new[] { Mark("tapped") }, Tap(352, 878), Tap(800, 540),
+            new[] { "dump building/Ground" }, Tap(800, 540)));
 
         Assert.Contains("Text \"Bath 1\"", output);
         Assert.Contains("Text \"Toilet\"", output);
         Assert.Matches("\n  bath 1\n    ScaleNode\\(Clone\\)\n      Cube\n", LastDump(output, "Ground").Replace("\r", ""));
         Assert.Contains("DownloadAssetBundle Failed", output);
         Assert.Contains(" Select bath 1 at ", output);
+        Assert.Matches("\n  basin 2\n    ScaleNode\\(Clone\\)\n      Cube\n", LastDump(output, "Ground").Replace("\r", ""));
+        Assert.Contains(" Select basin 2 at ", Part(output, "tapped"));
     }
 
     // F8: stairs from the catalogue are built in place; selected, their menu offers the stair sections; Reverse
@@ -444,22 +451,37 @@ public class View3DTests
         Assert.Equal(0, Lines(Part(output, "deleted"), "Stairs"));
     }
 
-    // F12: a kitchen bench and a round column from the catalogue are built in place, each with its own menu.
+    // F12: a kitchen bench, a round column and a beam from the catalogue are built in place, each with its own menu.
     [Fact]
-    public void BenchAndColumnArePlacedWithTheirMenus()
+    public void BenchColumnAndBeamArePlacedWithTheirMenus()
     {
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(3, 342, 678, 1100, 540),
-            new[] { "click " + Left + "/Place Objects", "wait 10" }, PlaceFromCatalogue(6, 242, 878, 800, 540), new[] { "dump building/Ground" },
+            new[] { "click " + Left + "/Place Objects", "wait 10" }, PlaceFromCatalogue(6, 142, 878, 800, 540),
+            new[] { "click " + Left + "/Place Objects", "wait 10" }, PlaceFromCatalogue(6, 502, 878, 800, 420), new[] { "dump building/Ground" },
             new[] { Mark("bench") }, Tap(1104, 550), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" },
-            new[] { Mark("column") }, Tap(787, 568), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" }));
+            new[] { Mark("column") }, Tap(787, 568), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" },
+            new[] { Mark("beam") }, Tap(800, 420), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" }));
 
         string ground = output.Substring(output.IndexOf("\nGround")).Replace("\r", "");
         Assert.Matches("\n  Work surface\n    ScaleNode\\(Clone\\)\n      KitchenBench\n        Top\n        Sides\n        TopEdge\n", ground);
         Assert.Matches("\n  Column - round\n    ScaleNode\\(Clone\\)\n      Column\n        ColumnGeom\n", ground);
+        Assert.Matches("\n  Beam\n    ScaleNode\\(Clone\\)\n      Beam\n        BeamGeom\n", ground);
         Assert.Contains(" Select Work surface at ", Part(output, "bench"));
         Assert.Contains(" Select Column - round at ", Part(output, "column"));
+        Assert.Contains(" Select Beam at ", Part(output, "beam"));
         Assert.Equal(5, Lines(Part(output, "bench", "column"), "ToggleButton(Clone)"));   // Bench Top, Bench Front, Resize, Copy, Delete
-        Assert.Equal(6, Lines(Part(output, "column"), "ToggleButton(Clone)"));           // Column, Skirting, Coving, Resize, Copy, Delete
+        Assert.Equal(6, Lines(Part(output, "column", "beam"), "ToggleButton(Clone)"));   // Column, Skirting, Coving, Resize, Copy, Delete
+        Assert.Equal(4, Lines(Part(output, "beam"), "ToggleButton(Clone)"));             // Beam, Resize, Copy, Delete
+    }
+
+    // Pozyx playback (Shift+F5, a developer key): the scene's recorded track plays, an avatar for each of its two people.
+    [Fact]
+    public void PozyxPlaybackShowsTheTrackedPeople()
+    {
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), new[] { "hold LeftShift", "key F5", "let LeftShift", "wait 60", "dump Pozyx" }));
+
+        Assert.Equal(2, Lines(LastDump(output, "Pozyx"), "default(Clone)"));
+        Assert.DoesNotContain("at Player.SetPosAndGuessOrientation", output);   // the first sample comes before its avatar is downloaded
     }
 
     // D6: a door put in the wall between the rooms opens by itself as the walk reaches it: Room 2's floor shows
@@ -504,7 +526,7 @@ public class View3DTests
     [Fact]
     public void ACopiedColumnIsPastedWhereTheFloorWasTapped()
     {
-        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(6, 242, 878, 800, 540), new[] { "click " + Left + "/Place Objects", "wait 10" },
+        string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(6, 142, 878, 800, 540), new[] { "click " + Left + "/Place Objects", "wait 10" },
             Tap(787, 568), Tap(870, 363), Tap(1100, 540), Tap(1067, 368), new[] { "dump building/Ground", Mark("pasted") }, Tap(1700, 950), Tap(1100, 568)));
 
         Assert.Contains("Action: Paste", output);

@@ -29,7 +29,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
         mouse = Input.mousePosition + touchingObjPixelOffset;
         ray = cam.ScreenPointToRay(mouse);
 
-        if (isTapDroppingPlaceObject && hasMoved && !IsOverUI())
+        if (isTapDroppingPlaceObject && !IsOverUI())
         {
             touchingObj.SetActive(true);
         }

@@ -100,7 +100,8 @@ public class Pozyx : Photon.PunBehaviour {
 			pos = Vector3.SmoothDamp(oldPos, newPos, ref vel, posSmoothing);
 			if (oldPos == Vector3.zero) // first time?
 				pos = newPos;
-			obj.transform.LookAt(newPos + (newPos - oldPos));
+			if(obj != null)
+				obj.transform.LookAt(newPos + (newPos - oldPos));
 		}
 
         public void UpdateAvatar()

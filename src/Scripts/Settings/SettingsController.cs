@@ -725,10 +725,13 @@ public class SettingsController : MonoBehaviour
 
     public void ResetConvertedViews()
     {
-        ViewInstance vi = modelView.GetViewInstance("HEAD_HEIGHT"); // Get a viewInstance
-        vi.drawableVariable.viewNode.FindChild<DataNode>("float_range").FindChild<FloatNode>("max").SetFloat(UnitConversionController.Instance.GetConvertedValue(3f)); // Reset the max values
+        foreach (string key in new[] { "HEAD_HEIGHT", "VR_CHAR_HEIGHT" })
+        {
+            ViewInstance vi = modelView.GetViewInstance(key); // Get a viewInstance
+            vi.drawableVariable.viewNode.FindChild<DataNode>("float_range").FindChild<FloatNode>("max").SetFloat(UnitConversionController.Instance.GetConvertedValue(3f)); // Reset the max values
 
-        AssignVariableData(vi.drawableVariable); // Re-Assign variable data
+            AssignVariableData(vi.drawableVariable); // Re-Assign variable data
+        }
     }
 
     public void ResetMinSignificantRange()
