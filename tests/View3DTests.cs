@@ -368,15 +368,18 @@ public class View3DTests
         Assert.DoesNotContain("Ext.Room", on);
     }
 
-    // F4: the wall menu's Add Door offers the door types; the one picked goes into the wall where it was tapped,
-    // with its architraves.
+    // F4: the wall menu's Wall Size marks the wall's two heights, A and B, in the view; its Add Door offers the door
+    // types; the one picked goes into the wall where it was tapped, with its architraves.
     [Fact]
     public void AddDoorPutsThePickedDoorInTheTappedWall()
     {
         const string Types = "DraggableUICanvas/POPanel/ScrollView/Viewport/Content";
-        string output = App.Run(WalkInRoom1, Commands(Tap(960, 400), Tap(376, 592),
-            new[] { "dump " + Types, Mark("pick"), "click " + Types + "/Single Swing", "wait 30", "dump building/Ground" }));
+        const string Buttons = Menu + "/SelectionObjectPanel/ButtonGroup/ToggleButton(Clone)";
+        string output = App.Run(WalkInRoom1, Commands(Tap(960, 400),
+            new[] { "click " + Buttons + "[0]", "wait 10", "dump Canvas/WallHeightIndicator3DPrefab(Clone)", "click " + Buttons + "[13]", "wait 30",
+            "dump " + Types, Mark("pick"), "click " + Types + "/Single Swing", "wait 30", "dump building/Ground" }));
 
+        Assert.Contains("Label \"A\"", output);
         Assert.Contains("Text \"Single Swing\"", output);
         Assert.Contains("Text \"Sliding\"", output);
         string picked = Part(output, "pick");
@@ -444,14 +447,16 @@ public class View3DTests
         Assert.Equal(0, Lines(Part(output, "deleted"), "Stairs"));
     }
 
-    // F12: a kitchen bench and a round column from the catalogue are built in place, each with its own menu.
+    // F12: a kitchen bench and a round column from the catalogue are built in place, each with its own menu; Undo
+    // takes back the column, the last placed.
     [Fact]
     public void BenchAndColumnArePlacedWithTheirMenus()
     {
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), PlaceFromCatalogue(3, 342, 678, 1100, 540),
             new[] { "click " + Left + "/Place Objects", "wait 10" }, PlaceFromCatalogue(6, 242, 878, 800, 540), new[] { "dump building/Ground" },
             new[] { Mark("bench") }, Tap(1104, 550), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" },
-            new[] { Mark("column") }, Tap(787, 568), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" }));
+            new[] { Mark("column") }, Tap(787, 568), new[] { "dump " + Menu + "/SelectionObjectPanel/ButtonGroup" },
+            new[] { "click Canvas/ToolbarHolder/UndoRedoToolbar(Clone)/UndoButton", "wait 30", Mark("undone"), "dump building/Ground" }));
 
         string ground = output.Substring(output.IndexOf("\nGround")).Replace("\r", "");
         Assert.Matches("\n  Work surface\n    ScaleNode\\(Clone\\)\n      KitchenBench\n        Top\n        Sides\n        TopEdge\n", ground);
@@ -459,16 +464,22 @@ public class View3DTests
         Assert.Contains(" Select Work surface at ", Part(output, "bench"));
         Assert.Contains(" Select Column - round at ", Part(output, "column"));
         Assert.Equal(5, Lines(Part(output, "bench", "column"), "ToggleButton(Clone)"));   // Bench Top, Bench Front, Resize, Copy, Delete
-        Assert.Equal(6, Lines(Part(output, "column"), "ToggleButton(Clone)"));           // Column, Skirting, Coving, Resize, Copy, Delete
+        Assert.Equal(6, Lines(Part(output, "column", "undone"), "ToggleButton(Clone)"));   // Column, Skirting, Coving, Resize, Copy, Delete
+        string undone = Part(output, "undone");
+        Assert.DoesNotContain("ApexFormat.Read failed", undone);
+        Assert.Equal(0, Lines(undone, "Column - round"));
+        Assert.Equal(1, Lines(undone, "Work surface"));
     }
 
     // D6: a door put in the wall between the rooms opens by itself as the walk reaches it: Room 2's floor shows
     // through the doorway.
-    [Fact]
-    public void DoorOpensWhenTheWalkReachesIt()
+    [Theory]
+    [InlineData("Single Swing")]
+    [InlineData("Sliding")]
+    public void DoorOpensWhenTheWalkReachesIt(string door)
     {
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), DoubleTap(1250, 530), new[] { "hold LeftArrow", "wait 28", "let LeftArrow", "wait 10" },
-            Tap(960, 540), Tap(1699, 562), new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/Single Swing", "wait 30", Mark("closed") },
+            Tap(960, 540), Tap(1699, 562), new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/" + door, "wait 30", Mark("closed") },
             Tap(960, 100), new[] { "hold W", "wait 150", "let W", "wait 30", Mark("walked") }, Tap(960, 100)));
 
         Assert.Contains(" Select WallSide0 at (-0.2", output);   // the wall between the rooms
@@ -493,6 +504,7 @@ public class View3DTests
 
         Assert.Contains("Action: RotateObject", output);
         Assert.Contains("Action: MoveObject", output);
+        Assert.DoesNotContain("missing call to", output);   // each PickUp (placing, moving, resizing) has its PutDown
         string moved = Part(output, "moved", "resized");
         Assert.Contains(" Select Work surface at ", moved);
         Assert.Equal("1.2", Field(moved, "Width"));

@@ -466,6 +466,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 
             if (objectInfo != null)
             {
+                objectInfo.PutDown(touchingParent, true, true); // picked up in StartTouchMove
                 if (objectInfo.snappedWall != null)
                 {
                     objectInfo.RequestGeometryUpdate(false);
@@ -476,6 +477,9 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
         {
             if (touchingObj != null && touchingObj == selectedObj && CanMove(touchingObj))
             {
+                ObjectInfo info = touchingObj.GetComponent<ObjectInfo>();
+                if (info != null) // picked up in StartTouchMove
+                    info.PutDown(touchingParent, true, true);
                 Opening opening = GetOpening(touchingObj);
                 if (opening != null)
                 {
@@ -502,6 +506,9 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 
         if (IsScaleWidget(touchingObj))
         {
+            ObjectInfo scaled = selectedObj != null ? selectedObj.GetComponent<ObjectInfo>() : null;
+            if (scaled != null) // picked up in StartTouchMove
+                scaled.PutDown(touchingParent, true, true);
             // Let collision detection be triggered again
             collisionPauseFrameCount = 0;
             return;

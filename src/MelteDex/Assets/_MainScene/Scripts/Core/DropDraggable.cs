@@ -24,6 +24,10 @@ public static class DropDraggable
         CameraController cc = CameraController.self;
         if (cc != null && cc.isDragAndDroppingObject)
         {
+            // The object being placed was picked up when the drag began (CameraController.InformDragObject)
+            ObjectInfo placed = cc.touchingObj != null ? cc.touchingObj.GetComponent<ObjectInfo>() : null;
+            if (placed != null)
+                placed.PutDown(cc.touchingParent, true, true);
             cc.InformDragObjectFinished();
             dropped = true;
         }
