@@ -5,14 +5,13 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Web;
 using System.Xml.Linq;
 
 namespace Servers
 {
-    public sealed class AddressServer : IDisposable
+    public sealed class AddressServer : LocalServer
     {
         // The fields of a retrieved address that LoqateUtility reads; those the file doesn't give are empty.
         static readonly string[] Fields = ("Id DomesticId Language LanguageAlternatives Department Company SubBuilding BuildingNumber BuildingName "
@@ -20,10 +19,7 @@ namespace Servers
             + "ProvinceName ProvinceCode PostalCode CountryName CountryIso2 CountryIso3 CountryIsoNumber SortingNumber1 SortingNumber2 Barcode "
             + "POBoxNumber Label Type DataLevel").Split(' ').Concat(Enumerable.Range(1, 20).Select(i => "Field" + i)).ToArray();
 
-        readonly HttpListener listener = new HttpListener();
         readonly List<Dictionary<string, string>> addresses = new List<Dictionary<string, string>>();
-
-        public string Url { get; }
 
         // The file: a line of field names, then an address a line, fields split by '|' ('#' lines are comments).
         public AddressServer(string file)
@@ -41,38 +37,18 @@ namespace Servers
                 a["Label"] = string.Join("\n", label.Append(a["CountryName"]));
                 addresses.Add(a);
             }
-
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://localhost:" + port;
-            listener.Prefixes.Add(Url + "/");
-            listener.Start();
-            listener.BeginGetContext(Answer, null);
         }
 
-        void Answer(IAsyncResult result)
+        protected override byte[] Answer(HttpListenerRequest request)
         {
-            HttpListenerContext context;
-            try { context = listener.EndGetContext(result); }
-            catch (Exception) { return; }
-            listener.BeginGetContext(Answer, null);
-
-            NameValueCollection query = HttpUtility.ParseQueryString(context.Request.Url.Query);
-            string path = context.Request.Url.AbsolutePath;
+            NameValueCollection query = HttpUtility.ParseQueryString(request.Url.Query);
+            string path = request.Url.AbsolutePath;
             IEnumerable<XElement> rows = null;
             if (path.StartsWith("/Capture/") && string.IsNullOrEmpty(query["Key"]))   // the proxy adds the key itself
                 rows = Error("2", "Key missing", "The request gave no Key.", "Give the account's Key.");
             else if (path.Contains("Retrieve")) rows = Retrieve(query["Id"] ?? "");
             else if (path.Contains("Find")) rows = Find(query);
-
-            byte[] body = rows == null ? new byte[0] : Encoding.UTF8.GetBytes(new XElement("Response", rows).ToString());
-            context.Response.StatusCode = rows == null ? 404 : 200;
-            context.Response.ContentType = "text/xml; charset=utf-8";
-            context.Response.ContentLength64 = body.Length;
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
+            return rows == null ? null : Encoding.UTF8.GetBytes(new XElement("Response", rows).ToString());
         }
 
         // The addresses whose text holds every word, in the countries asked (alpha-3), or those of one container; a postcode
@@ -126,7 +102,5 @@ namespace Servers
             new[] { Row(("Error", code), ("Description", description), ("Cause", cause), ("Resolution", resolution)) };
 
         static XElement Row(params (string Name, string Value)[] fields) => new XElement("Data", fields.Select(f => new XElement(f.Name, f.Value)));
-
-        public void Dispose() => listener.Close();
     }
 }

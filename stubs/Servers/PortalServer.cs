@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 
@@ -15,12 +14,9 @@ namespace Servers
     // Its store (a folder that lasts between runs, seeded from the Users/ of its own folder on first use) holds per user:
     // Sketches/ (the synced sketches), Uploads.json (the device that uploaded each), SketchPreference.json, Settings.txt
     // and Revisions/<scene>/ (the web page's auto-saves). A sketch with no upload recorded counts as from another device.
-    public sealed class PortalServer : IDisposable
+    public sealed class PortalServer : LocalServer
     {
-        readonly HttpListener listener = new HttpListener();
         readonly string accounts, store;
-
-        public string Url { get; }
 
         public PortalServer(string folder, string store)
         {
@@ -33,24 +29,10 @@ namespace Servers
                     Directory.CreateDirectory(Path.GetDirectoryName(copy));
                     File.Copy(file, copy);
                 }
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://localhost:" + port;
-            listener.Prefixes.Add(Url + "/");
-            listener.Start();
-            listener.BeginGetContext(Answer, null);
         }
 
-        void Answer(IAsyncResult result)
+        protected override byte[] Answer(HttpListenerRequest request)
         {
-            HttpListenerContext context;
-            try { context = listener.EndGetContext(result); }
-            catch (Exception) { return; }
-            listener.BeginGetContext(Answer, null);
-
-            HttpListenerRequest request = context.Request;
             byte[] body;
             using (var read = new MemoryStream())
             {
@@ -60,31 +42,15 @@ namespace Servers
             // The first part of the path is the portal's name (API, TestSketcherAPI, SketcherAPI).
             string[] path = Uri.UnescapeDataString(request.Url.AbsolutePath).Trim('/').Split('/').Skip(1).ToArray();
             string route = string.Join("/", path);
-            byte[] answer;
-            int status = 200;
-            try
+            lock (store)
             {
-                lock (listener)
-                {
-                    if (route == "v1/Users/Login") answer = Text(Login(body));
-                    else if (route == "v1/Users/Sketches") answer = Text(Json(Sketches(request.QueryString["UserID"])));
-                    else if (route == "v1/Users/ModifiedSketches") answer = Text(Json(Modified(request)));
-                    else if (route == "v1/Users/UserUploadSketch") answer = Upload(request, body);
-                    else if (path.Length >= 3 && path[0] == "Users") answer = UserFile(path[1], path.Skip(2).ToArray());
-                    else answer = null;
-                }
-                if (answer == null) status = 404;
+                if (route == "v1/Users/Login") return Text(Login(body));
+                if (route == "v1/Users/Sketches") return Text(Json(Sketches(request.QueryString["UserID"])));
+                if (route == "v1/Users/ModifiedSketches") return Text(Json(Modified(request)));
+                if (route == "v1/Users/UserUploadSketch") return Upload(request, body);
+                if (path.Length >= 3 && path[0] == "Users") return UserFile(path[1], path.Skip(2).ToArray());
+                return null;
             }
-            catch (Exception)
-            {
-                answer = null;
-                status = 500;
-            }
-            context.Response.StatusCode = status;
-            answer ??= new byte[0];
-            context.Response.ContentLength64 = answer.Length;
-            context.Response.OutputStream.Write(answer, 0, answer.Length);
-            context.Response.Close();
         }
 
         static byte[] Text(string text) => Encoding.UTF8.GetBytes(text);
@@ -207,7 +173,5 @@ namespace Servers
             else File.Delete(path);
             return new byte[0];
         }
-
-        public void Dispose() => listener.Close();
     }
 }
