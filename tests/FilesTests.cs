@@ -41,17 +41,22 @@ public class FilesTests
     // What the program printed after the given marker command's output began (the marker is a dump of a missing path).
     static string After(string output, string marker) => output.Substring(output.IndexOf("no object at '" + marker + "'"));
 
-    // The guest's list of sample properties comes from the scene server; one opens with its rooms.
+    // The guest's list of sample properties comes from the scene server; one opens with its rooms, and the
+    // Log in view left under the browser is gone with it: a tap in the aerial view selects a room.
     [Fact]
     public void GuestGoesStraightToTheSceneBrowser()
     {
-        string output = App.Run(App.AsGuest, "dump " + App.SceneBrowser, "click " + Tile(2) + "/MainFrameButton", "wait 60", "dump building", "dump " + SceneName);
+        const string Walk = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Walk";
+        string output = App.Run(App.AsGuest, "dump " + App.SceneBrowser, "click " + Tile(2) + "/MainFrameButton", "wait 60", "dump building", "dump " + SceneName,
+            "click " + Walk, "click " + Walk + "/Dropdown Menu/Viewport/Content/Aerial", "wait 60", "pointer 760 540", "press", "wait 2", "release", "wait 30");
 
         Assert.Contains("HeaderText \"Open...\"", output);
         Assert.Equal(new[] { "Create New", "Garden Flat", "Semi Detached", "Family House" }, Names(output));
         Assert.Contains("SceneName \"Semi Detached\"", output);
         Assert.Contains("\n    Room 1\n", output.Replace("\r", ""));
         Assert.Contains("\n    Room 2\n", output.Replace("\r", ""));
+        Assert.DoesNotContain("Application.OpenURL", output);
+        Assert.Contains(" Select Room 2 at ", output);
     }
 
     [Fact]
@@ -233,7 +238,7 @@ public class FilesTests
             string from = sketches[i].EndsWith(".apex3d") ? Path.Combine(Used.Value, "Scenes", "My House.apex3d") : Path.Combine(TestData, sketches[i]);
             if (File.Exists(from))
                 File.Copy(from, Path.Combine(user, "Sketches", sketches[i]));
-            string modified = DateTime.UtcNow.AddDays(-1 - i).ToString("yyyy-MM-ddTHH:mm:ss.000");
+            string modified = DateTime.UtcNow.AddMinutes(-1 - i).ToString("yyyy-MM-ddTHH:mm:ss.000");
             App.Sql(Path.Combine(user, "Scribe.db"), "INSERT INTO Sketch VALUES (" + (i + 1) + ", 42, 'device', '" + sketches[i] + "', NULL, '42', '"
                 + modified + "', '42', '" + modified + "', 0, NULL, 1, 0, 1)");
         }
@@ -341,7 +346,7 @@ public class FilesTests
     {
         string dir = UserFolder(true, 1, "Zebra Cottage.apex3d", "My House.apex3d", "Beach Shack.apex3d");
         const string Search = App.SceneBrowser + "/Window/Header/SearchBar";
-        string output = App.RunIn(dir, true, Commands(AutoLogin, new[]
+        string output = App.RunIn(dir, true, Commands(AutoLogin, new[] { "click " + Tile(3) + "/MainFrameButton", "wait 60" }, Menu("Save"), Menu("Open"), new[]
         {
             "dump " + Tiles,
             "click " + Search + "/SearchButton", "type " + Search + "/InputHolder/InputField ouse", "wait 5", "dump " + Tiles,
@@ -350,9 +355,12 @@ public class FilesTests
         }));
 
         string[] dumps = output.Split("\nContent\n");
-        Assert.Equal(new[] { "Create New", "Zebra Cottage", "My House", "Beach Shack" }, Names(dumps[1]));   // most recent first
-        Assert.Equal(new[] { "Create New", "My House" }, Names(dumps[2]));
-        Assert.Equal(new[] { "Create New", "Beach Shack", "My House", "Zebra Cottage" }, Names(dumps[3]));
+        Assert.Equal(new[] { "Beach Shack", "Zebra Cottage", "My House" }, Names(dumps[1]));   // most recent first: the one just saved
+        Assert.Equal(new[] { "My House" }, Names(dumps[2]));
+        Assert.Equal(new[] { "Beach Shack", "My House", "Zebra Cottage" }, Names(dumps[3]));
+        // The save's date is written as it is, in 24 hours (a save at 23:42 is not stored as 11:42).
+        var saved = DateTime.Parse((string)App.Sql(Path.Combine(dir, "Users", "42", "Scribe.db"), "SELECT ModifiedDate FROM Sketch WHERE FileName = 'Beach Shack.apex3d'"));
+        Assert.InRange((DateTime.UtcNow - saved).TotalMinutes, 0, 10);
 
         output = App.RunIn(dir, true, Commands(AutoLogin, new[] { "dump " + Sort + "/Caption", "dump " + Tiles }));
 

@@ -419,7 +419,7 @@ public class View3DTests
 
     // F3: an item of the catalogue dragged into a room stands there at its catalogue size; the category's thumbnails
     // and the item's model come from the catalogue server's bundles, the model in place of the box that held it.
-    // An item tapped, then a tap in the other room, places one there too.
+    // An item tapped, then a tap in the other room, places one there too, and Undo takes it back.
     [Fact]
     public void CatalogueItemDraggedOrTappedIntoTheRoomIsPlaced()
     {
@@ -427,7 +427,8 @@ public class View3DTests
             "dump DraggableUICanvas/POPanel/ScrollView/Viewport/Content", "click " + Left + "/Place Objects", "wait 10" },
             PlaceFromCatalogue(0, 542, 878, 1100, 540), new[] { "wait 30", "dump building/Ground" }, Tap(1102, 546),
             new[] { "click " + Left + "/Place Objects", "wait 10" }, PickTab(0), new[] { Mark("tapped") }, Tap(352, 878), Tap(800, 540),
-            new[] { "dump building/Ground" }, Tap(800, 540)));
+            new[] { "dump building/Ground" }, Tap(800, 540),
+            new[] { "click Canvas/ToolbarHolder/UndoRedoToolbar(Clone)/UndoButton", "wait 30", Mark("undone"), "dump building/Ground" }));
 
         Assert.Contains("Text \"Bath 1\"", output);
         Assert.Contains("Text \"Toilet\"", output);
@@ -435,8 +436,10 @@ public class View3DTests
         Assert.Matches("\n  Bath 1\n    ScaleNode\\(Clone\\)\n      Bath 1\n", LastDump(output, "Ground").Replace("\r", ""));
         Assert.Equal(1, Count(output, "Start download bathroom/bath 1"));
         Assert.Contains(" Select Bath 1 at (2.0, 0.6, ", output);   // on top of its 0.56 m box
-        Assert.Matches("\n  Basin 2\n    ScaleNode\\(Clone\\)\n      Basin 2\n", LastDump(output, "Ground").Replace("\r", ""));
+        Assert.Matches("\n  Basin 2\n    ScaleNode\\(Clone\\)\n      Basin 2\n", Part(output, "tapped", "undone").Replace("\r", ""));
         Assert.Contains(" Select Basin 2 at ", Part(output, "tapped"));
+        Assert.DoesNotContain("PutDown: missing call to PickUp()", output);
+        Assert.Equal(0, Lines(Part(output, "undone"), "Basin 2"));
     }
 
     // F8: stairs from the catalogue are built in place; selected, their menu offers the stair sections; Reverse

@@ -300,7 +300,7 @@ public class ScribeLocalDBHandler
                 newSketch = currentSketch;
                 Paramaters.Add("ReferenceID", SystemInfo.deviceUniqueIdentifier);
                 Paramaters.Add("ModifiedBy", CurrentUserID);
-                Paramaters.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-ddThh:mm:ss.000"));
+                Paramaters.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.000"));
                 Paramaters.Add("IsModified", true);
 
                 IDbCommand UpdateCommand = ScribeDataHelper.UpdateReferenceCommand(dbcon.CreateCommand(), "Sketch", Paramaters, "FileName", SketchFilename);
@@ -316,8 +316,8 @@ public class ScribeLocalDBHandler
                 Paramaters.Add("FileName", SketchFilename);
                 Paramaters.Add("CreatedBy", CurrentUserID);
                 Paramaters.Add("ModifiedBy", CurrentUserID);
-                Paramaters.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-ddThh:mm:ss.000"));
-                Paramaters.Add("CreatedDate", DateTime.UtcNow.ToString("yyyy-MM-ddThh:mm:ss.000"));
+                Paramaters.Add("ModifiedDate", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.000"));
+                Paramaters.Add("CreatedDate", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.000"));
                 Paramaters.Add("IsDeleted", false);
                 Paramaters.Add("IsFromServer", false);
                 Paramaters.Add("IsModified", false);

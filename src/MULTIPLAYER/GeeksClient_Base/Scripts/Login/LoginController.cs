@@ -259,6 +259,7 @@ public class LoginController : MonoBehaviour, LoginView.IEvent, LoginAPI.IEvent
     void LoginView.IEvent.OnLoginAsGuest()
 	{
 		_api.SetAsGuestSession();
+		QueuedPopupViews.CloseAll();
 		sceneLoader.LoadStartupSceneList();
 	}
 

@@ -24,10 +24,10 @@ public static class DropDraggable
         CameraController cc = CameraController.self;
         if (cc != null && cc.isDragAndDroppingObject)
         {
-            // The object being placed was picked up when the drag began (CameraController.InformDragObject)
+            // The object being placed was picked up when the drag began (CameraController.InformDragObject); a tapped one was not
             ObjectInfo placed = cc.touchingObj != null ? cc.touchingObj.GetComponent<ObjectInfo>() : null;
             if (placed != null)
-                placed.PutDown(cc.touchingParent, true, true);
+                placed.PutDown(cc.touchingParent, true, true, true);
             cc.InformDragObjectFinished();
             dropped = true;
         }
