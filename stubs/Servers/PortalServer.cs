@@ -168,9 +168,9 @@ namespace Servers
 
         static byte[] Delete(string path, bool folder)
         {
-            if (path == null || (folder ? !Directory.Exists(path) : !File.Exists(path))) return null;
-            if (folder) Directory.Delete(path, true);
-            else File.Delete(path);
+            if (path == null || (!folder && !File.Exists(path))) return null;
+            if (!folder) File.Delete(path);
+            else if (Directory.Exists(path)) Directory.Delete(path, true);   // none stored: nothing to delete (asked after every save)
             return new byte[0];
         }
     }
