@@ -1,4 +1,4 @@
-// The start of the program: `dotnet run --project player [-- --data DIR] [--offline] < session.txt`.
+// The start of the program: `dotnet run --project player [-- --data DIR] [--offline] [--portal DIR] [--webgl] < session.txt`.
 using System;
 
 namespace Player
@@ -14,9 +14,10 @@ namespace Player
                 if (args[i] == "--data" && i + 1 < args.Length) dataFolder = args[++i];
                 else if (args[i] == "--offline") offline = true;
                 else if (args[i] == "--portal" && i + 1 < args.Length) Host.PortalFolder = args[++i];
+                else if (args[i] == "--webgl") UnityEngine.Engine.SetPlatform(UnityEngine.RuntimePlatform.WebGLPlayer);   // the page's part is the session's
                 else
                 {
-                    Console.Error.WriteLine("usage: Player [--data DIR] [--offline] [--portal DIR] < commands");
+                    Console.Error.WriteLine("usage: Player [--data DIR] [--offline] [--portal DIR] [--webgl] < commands");
                     return 2;
                 }
             }

@@ -65,8 +65,8 @@ public static class App
     // Offline: the machine has no connection, the app's servers are not reached.
     public static string RunIn(string dataFolder, bool offline, params string[] commands) => RunIn(dataFolder, offline, null, commands);
 
-    // leica: the reading that the Leica meter's stand-in sends (LEICA_DISTO); null, no meter.
-    public static string RunIn(string dataFolder, bool offline, string leica, string[] commands)
+    // leica: the reading that the Leica meter's stand-in sends (LEICA_DISTO); null, no meter. webgl: as the WebGL player (--webgl).
+    public static string RunIn(string dataFolder, bool offline, string leica, string[] commands, bool webgl = false)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -82,6 +82,7 @@ public static class App
         info.ArgumentList.Add("--portal");
         info.ArgumentList.Add(PortalFolder(dataFolder));
         if (offline) info.ArgumentList.Add("--offline");
+        if (webgl) info.ArgumentList.Add("--webgl");
         info.Environment["LEICA_DISTO"] = leica;
         using Process p = Process.Start(info);
         var output = new StringBuilder();

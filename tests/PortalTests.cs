@@ -75,10 +75,12 @@ public class PortalTests
         Assert.Matches("\"Loft.apex3d\":\"[0-9a-f]{40}\"", File.ReadAllText(Path.Combine(Jane(dir), "Uploads.json")));
     }
 
-    // The web page names the portal user: the app lists the user's sketches and auto-saves, opens one the page names, and
-    // deletes auto-saves on the portal: one of the open property's, or all of a property's.
+    // In the WebGL player (--webgl) the session plays the web page: it says this is the portal and names the user, and
+    // answers the app's SendPortalUser (Site > Open). The app lists the user's sketches and auto-saves from the portal,
+    // opens a tile of either, deletes a tile's auto-saves on the portal, and sends a save to the page; the page opens a
+    // sketch it names and deletes one auto-save of the open property.
     [Fact]
-    public void TheWebPagesPortalUserListsOpensAndDeletesOnThePortal()
+    public void TheWebPagesPortalUserListsOpensDeletesAndSavesOnThePortal()
     {
         string dir = NewDataFolder();
         RunIn(dir, ToLogin);   // the portal's store is made at the first start
@@ -88,18 +90,30 @@ public class PortalTests
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(revisions, name)));
             File.Copy(Path.Combine(Jane(dir), "Sketches", "Cottage.apex3d"), Path.Combine(revisions, name));
         }
+        string[] page = { "call PortalHandler.ReceivedPortalUserPROD 42~false", "wait 30", "call PortalHandler.ReceivedPortalAutoSaveURL", "wait 30", "dump " + Tiles };
+        string[] open = { "click " + Site, "click " + Site + "/Dropdown Menu/Viewport/Content/Open", "wait 30" };
 
         // A call's arguments are split at spaces: a name's spaces are sent escaped, as the page's requests send them.
-        string output = RunIn(dir, Commands(AsGuest, new[]
+        string output = RunIn(dir, false, null, Commands(AsGuest, new[] { "call PortalHandler.ReceivedCheckIfPortal true" }, page, new[]
         {
-            "call PortalHandler.ReceivedPortalUserPROD 42~false", "wait 30", "call PortalHandler.ReceivedPortalAutoSaveURL", "wait 30", "dump " + Tiles,
+            "click " + Tile(2), "wait 60", "dump " + SceneName,
             "call PortalHandler.OpenSketchFile https://portal.example/API/Users/42/Sketches/Cottage.apex3d", "wait 60", "dump " + SceneName,
-            "call PortalHandler.DeleteBackUpInServer Cottage%20auto-save%201", "call PortalHandler.DeleteAllAutoSaveOfSceneInServer Barn", "wait 5",
-        }));
+            "call PortalHandler.DeleteBackUpInServer Cottage%20auto-save%202", "wait 5",
+        }, open, page, new[]
+        {
+            "click " + Tiles + "/LoadSceneItem(Clone)[0]/MainFrameButton/Delete", "wait 30", "click " + App.Popups + "/PopupUtility(Clone)/Window/Buttons/Button2",
+            "wait 30", "dump " + Tiles, "click " + Tile(1), "wait 60", "dump " + SceneName, "dump building",
+            "call SaveSceneController.OnClickSave", "wait 10", "click " + App.Popups + "/AddressPropertyPopup(Clone)/Header/Close", "wait 60",
+        }), true);
 
-        Assert.Equal(new[] { "Create New", "Barn auto-save 1", "Cottage auto-save 1", "Cottage auto-save 2", "Cottage" }, Names(output));
-        Assert.Contains("SceneName \"Cottage\"", output);
-        Assert.Equal(new[] { "Cottage auto-save 2.apex3d" }, Directory.GetFiles(Path.Combine(revisions, "Cottage")).Select(Path.GetFileName).ToArray());
-        Assert.False(Directory.Exists(Path.Combine(revisions, "Barn")));
+        Assert.Equal(new[] { "Create New", "Barn auto-save 1", "Cottage auto-save 1", "Cottage auto-save 2", "Cottage",
+            "Barn auto-save 1", "Cottage auto-save 1", "Cottage", "Cottage auto-save 1", "Cottage" }, Names(output));
+        Assert.Equal(new[] { "Cottage auto-save 1", "Cottage", "Cottage" }, output.Split('\n').Where(l => l.StartsWith("SceneName \"")).Select(l => l.Substring(11, l.Length - 12)));
+        Assert.Contains("Application.ExternalCall: SendPortalUser(", output);
+        Assert.Contains("\n    Wall\n", output);
+        string saved = Path.Combine(dir, "Scenes", "Cottage.apex3d");
+        Assert.Contains("Application.ExternalCall: SendSketchToServer(" + saved + ", " + System.Convert.ToBase64String(File.ReadAllBytes(saved)) + ")", output);
+        Assert.Empty(Directory.GetFileSystemEntries(revisions));   // Barn's from its tile, Cottage's by the save
+        Assert.DoesNotContain("404", output);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Application (the desktop player's paths, platform and quit).
+// Stand-in for the Unity engine (UnityEngine): Application (the desktop player's paths, platform (WebGL when the host says so) and quit).
 using System;
 using System.IO;
 
@@ -13,6 +13,7 @@ WebGLPlayer = 17     }
     {
         internal static string s_PersistentDataPath;
         internal static bool s_Quitting;
+        internal static RuntimePlatform s_Platform = RuntimePlatform.WindowsPlayer;
         static string s_Company = "DefaultCompany", s_Product = "Walkthrough";
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -31,7 +32,7 @@ WebGLPlayer = 17     }
         public static string productName => s_Product;
         public static string identifier => "com." + s_Company + "." + s_Product.Replace(" ", "");
         public static string version => "1.0";
-        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
+        public static RuntimePlatform platform => s_Platform;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isMobilePlatform => false;

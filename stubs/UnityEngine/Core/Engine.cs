@@ -54,6 +54,9 @@ namespace UnityEngine
             PlayerPrefs.Reload();
         }
 
+        // The player the app runs in: the desktop player by default, the WebGL player (its page played by the host) on request.
+        public static void SetPlatform(RuntimePlatform platform) => Application.s_Platform = platform;
+
         // WWW and UnityWebRequest reach only this machine: requests to `host` (e.g. "downloads.example", or
         // "host:port") go to `target` (e.g. "http://localhost:5001"); any other non-local host fails to resolve.
         // The runtime's own web requests (System.Net's WebRequest, under WebClient) to `host` go there too.
