@@ -14,7 +14,7 @@ namespace Player
                 if (args[i] == "--data" && i + 1 < args.Length) dataFolder = args[++i];
                 else if (args[i] == "--offline") offline = true;
                 else if (args[i] == "--portal" && i + 1 < args.Length) Host.PortalFolder = args[++i];
-                else if (args[i] == "--webgl") UnityEngine.Engine.SetPlatform(UnityEngine.RuntimePlatform.WebGLPlayer);   // the page's part is the session's
+                else if (args[i] == "--webgl") Scenes.WebGL = true;   // the page's part is the session's
                 else
                 {
                     Console.Error.WriteLine("usage: Player [--data DIR] [--offline] [--portal DIR] [--webgl] < commands");

@@ -11,6 +11,10 @@ namespace Player
         public const string Splash = "Splash";
         public const string Walkthrough = "Walkthrough";
 
+        // --webgl: the app runs in the WebGL player from the walkthrough on. The splash scene's trial check is this
+        // machine's desktop player's, and stays in force.
+        public static bool WebGL;
+
         public static void Register()
         {
             Engine.RegisterScene(Splash, MakeSplash);
@@ -22,7 +26,11 @@ namespace Player
 
         // The walkthrough: the camera rig with CameraController, the building, the main canvas with the toolbar
         // and the bottom bar, the widgets, the event system and the light.
-        public static void MakeWalkthrough() => Make(Walkthrough);
+        public static void MakeWalkthrough()
+        {
+            if (WebGL) Engine.SetPlatform(RuntimePlatform.WebGLPlayer);
+            Make(Walkthrough);
+        }
 
         // A scene file is one object whose children are the scene's roots; references inside it go by path from it.
         static void Make(string scene)

@@ -15,8 +15,11 @@ public class PlayerStartTests
         Assert.Contains("\"Continue as Guest\"", output);
     }
 
-    [Fact]
-    public void ExpiredTrialEndsInEndOfTrial()
+    // The WebGL player (--webgl) starts behind the same trial check.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ExpiredTrialEndsInEndOfTrial(bool webgl)
     {
         string dir = App.NewDataFolder();
         DateTime start = DateTime.Now.AddDays(-1);
@@ -24,8 +27,8 @@ public class PlayerStartTests
             "{\"Start Year\": " + start.Year + ", \"Start Month\": " + start.Month + ", \"Start Day\": " + start.Day +
             ", \"Start Hour\": " + start.Hour + ", \"Start Minutes\": " + start.Minute + ", \"Start Seconds\": " + start.Second + "}");
 
-        string output = App.RunIn(dir, "wait 90", "dump " + App.Popups + "/PopupUtility(Clone)",
-            "click " + App.Popups + "/PopupUtility(Clone)/Window/Buttons/Button2", "dump");
+        string output = App.RunIn(dir, false, null, new[] { "wait 90", "dump " + App.Popups + "/PopupUtility(Clone)",
+            "click " + App.Popups + "/PopupUtility(Clone)/Window/Buttons/Button2", "dump" }, webgl);
 
         Assert.Contains("\"End of trial\"", output);
         Assert.DoesNotContain("LoginView", output);
