@@ -130,7 +130,7 @@ namespace UnityEngine
 
         // The physics step (the engine's after FixedUpdate): the moving (non-kinematic) bodies of active objects go where
         // their velocity takes them (gravity and drag applied, frozen axes kept). A body with colliders stops against
-        // the other solid colliders in its way (bounds against bounds; those it already overlaps don't hold it).
+        // the other solid colliders in its way (shape against shape; what it already overlaps doesn't hold it).
         public static void Simulate(float dt)
         {
             foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
@@ -149,28 +149,104 @@ namespace UnityEngine
             }
         }
 
-        // The velocity that keeps the body's colliders out of the first solid collider on its way this step.
+        // The velocity that keeps the body's solid spheres and capsules (a capsule as spheres along its axis) out of the
+        // first solid collider on their way this step: a mesh collider by its triangles, a box (a convex mesh's box) by
+        // its faces, a sphere or capsule as it is.
         static Vector3 Sweep(Rigidbody body, Vector3 v, float dt)
         {
-            Collider[] own = body.GetComponentsInChildren<Collider>().Where(x => x.enabled && !x.isTrigger).ToArray();
-            if (own.Length == 0) return v;
-            Bounds shape = own[0].bounds;
-            foreach (Collider x in own) shape.Encapsulate(x.bounds);
             float dist = v.magnitude * dt;
             Vector3 dir = v.normalized;
-            foreach (Collider other in Object.FindObjectsOfType<Collider>())
+            foreach (Collider x in body.GetComponentsInChildren<Collider>())
             {
-                if (!other.enabled || other.isTrigger || other.attachedRigidbody == body) continue;
-                if (GetIgnoreLayerCollision(body.gameObject.layer, other.gameObject.layer)) continue;
-                Bounds b = other.bounds;
-                b.extents += shape.extents;
-                if (RayBox(shape.center, dir, b, out float t, out Vector3 n) && t < dist)
+                if (!x.enabled || x.isTrigger || !Axis(x, out Vector3 a, out Vector3 b, out float r)) continue;
+                int n = Mathf.Max(1, Mathf.CeilToInt(2f * (b - a).magnitude / r));
+                foreach (Collider other in Object.FindObjectsOfType<Collider>())
                 {
-                    dist = Mathf.Max(0f, t - 0.01f);
-                    v = dir * (dist / dt);
+                    if (!other.enabled || other.isTrigger || other.attachedRigidbody == body) continue;
+                    if (GetIgnoreLayerCollision(body.gameObject.layer, other.gameObject.layer)) continue;
+                    bool round = Axis(other, out Vector3 oa, out Vector3 ob, out float oradius);
+                    Vector3[][] faces = round ? null : Faces(other).ToArray();
+                    for (int i = 0; i <= n; i++)
+                    {
+                        Vector3 p = Vector3.Lerp(a, b, (float)i / n);
+                        float t = round ? RayCapsule(p, dir, oa, ob, r + oradius) : faces.Select(f => SphereTriangle(p, r, dir, f)).DefaultIfEmpty(float.PositiveInfinity).Min();
+                        if (t < dist)
+                        {
+                            dist = Mathf.Max(0f, t - 0.01f);
+                            v = dir * (dist / dt);
+                        }
+                    }
                 }
             }
             return v;
+        }
+
+        // A sphere's or capsule's axis (a sphere's ends are its centre) and radius in world space.
+        static bool Axis(Collider c, out Vector3 a, out Vector3 b, out float r)
+        {
+            Matrix4x4 m = c.transform.localToWorldMatrix;
+            Vector3 s = c.transform.lossyScale, h = Vector3.zero;
+            a = b = Vector3.zero;
+            r = Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
+            if (c is SphereCollider sphere) { a = b = m.MultiplyPoint3x4(sphere.center); r *= sphere.radius; return true; }
+            if (!(c is CapsuleCollider capsule)) return false;
+            h[capsule.direction] = Mathf.Max(0f, capsule.height / 2f - capsule.radius);
+            a = m.MultiplyPoint3x4(capsule.center - h);
+            b = m.MultiplyPoint3x4(capsule.center + h);
+            r *= capsule.radius;
+            return true;
+        }
+
+        // A box collider's (or a convex mesh collider's box's) twelve triangles, or a mesh collider's, in world space.
+        static readonly int[] s_BoxTriangles = { 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3 };
+        static IEnumerable<Vector3[]> Faces(Collider c)
+        {
+            MeshCollider mc = c as MeshCollider;
+            if (mc != null && !mc.convex && mc.sharedMesh == null) yield break;
+            Bounds b = c.LocalBounds();
+            Vector3[] v = mc != null && !mc.convex ? mc.sharedMesh.vertices : Enumerable.Range(0, 8).Select(i => b.center + Vector3.Scale(b.extents, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1))).ToArray();
+            int[] t = mc != null && !mc.convex ? mc.sharedMesh.triangles : s_BoxTriangles;
+            Matrix4x4 m = c.transform.localToWorldMatrix;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+                yield return new[] { m.MultiplyPoint3x4(v[t[i]]), m.MultiplyPoint3x4(v[t[i + 1]]), m.MultiplyPoint3x4(v[t[i + 2]]) };
+        }
+
+        // How far a sphere (centre p, radius r) goes along d (unit) before it meets the triangle: its face or an edge. A
+        // triangle whose plane it doesn't move towards doesn't hold it (a floor it slides on), nor a part it already overlaps.
+        static float SphereTriangle(Vector3 p, float r, Vector3 d, Vector3[] f)
+        {
+            Vector3 normal = Vector3.Cross(f[1] - f[0], f[2] - f[0]), n = normal.normalized;
+            float h = Vector3.Dot(p - f[0], n);
+            if (h < 0f) { n = -n; h = -h; }
+            float s = -Vector3.Dot(d, n), t = float.PositiveInfinity;
+            if (s < 1e-6f) return t;
+            Vector3 q = p + d * ((h - r) / s) - n * r;   // where the sphere meets the plane
+            if (h >= r && Vector3.Dot(Vector3.Cross(f[1] - f[0], q - f[0]), normal) >= 0f && Vector3.Dot(Vector3.Cross(f[2] - f[1], q - f[1]), normal) >= 0f
+                && Vector3.Dot(Vector3.Cross(f[0] - f[2], q - f[2]), normal) >= 0f)
+                t = (h - r) / s;
+            for (int i = 0; i < 3; i++) t = Mathf.Min(t, RayCapsule(p, d, f[i], f[(i + 1) % 3], r));
+            return t;
+        }
+
+        // How far a ray from o along d (unit) goes to enter the capsule of axis a-b and radius r (a sphere if a == b);
+        // from inside it, it meets nothing.
+        static float RayCapsule(Vector3 o, Vector3 d, Vector3 a, Vector3 b, float r)
+        {
+            Vector3 ab = b - a, ao = o - a;
+            float l2 = Mathf.Max(Vector3.Dot(ab, ab), 1e-12f);
+            if ((ao - ab * Mathf.Clamp01(Vector3.Dot(ao, ab) / l2)).sqrMagnitude < r * r) return float.PositiveInfinity;
+            float t = Enter(ao - ab * (Vector3.Dot(ao, ab) / l2), d - ab * (Vector3.Dot(d, ab) / l2), r);
+            if (t < float.PositiveInfinity && (Vector3.Dot(ao + d * t, ab) < 0f || Vector3.Dot(ao + d * t, ab) > l2)) t = float.PositiveInfinity;
+            return Mathf.Min(t, Mathf.Min(Enter(ao, d, r), Enter(o - b, d, r)));
+        }
+
+        // The first t >= 0 where |m + e t| = r.
+        static float Enter(Vector3 m, Vector3 e, float r)
+        {
+            float a = Vector3.Dot(e, e), b = Vector3.Dot(m, e), disc = b * b - a * (Vector3.Dot(m, m) - r * r);
+            if (a < 1e-12f || disc < 0f) return float.PositiveInfinity;
+            float t = (-b - Mathf.Sqrt(disc)) / a;
+            return t >= 0f ? t : float.PositiveInfinity;
         }
 
         static bool LayerOk(Collider c, int layerMask) => ((1 << c.gameObject.layer) & layerMask) != 0;
