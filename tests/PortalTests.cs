@@ -78,14 +78,19 @@ public class PortalTests
     // In the WebGL player (--webgl) the session plays the web page: it says this is the portal and names the user, and
     // answers the app's SendPortalUser (Site > Open). The app lists the user's sketches and auto-saves from the portal,
     // opens a tile of either, deletes a tile's auto-saves on the portal, and sends a save to the page; the page opens a
-    // sketch it names and deletes one auto-save of the open property.
+    // sketch it names and deletes one auto-save of the open property. Cottage auto-save 1 is the app's own: the page
+    // opened Cottage, a wall was drawn, and the page stored the auto-save that the app sent (SendBackUpToServer).
     [Fact]
     public void TheWebPagesPortalUserListsOpensDeletesAndSavesOnThePortal()
     {
         string dir = NewDataFolder();
-        RunIn(dir, ToLogin);   // the portal's store is made at the first start
+        RunIn(dir, false, null, Commands(AsGuest, new[] { "call PortalHandler.ReceivedCheckIfPortal true",
+            "call PortalHandler.OpenSketchFile https://portal.example/API/Users/42/Sketches/Cottage.apex3d", "wait 60" },
+            Drag(800, 500, 1000, 500, 1100, 500), new[] { "call AutoSaveController.SaveSceneBackup" }), true);
         string revisions = Path.Combine(Jane(dir), "Revisions");
-        foreach (string name in new[] { "Cottage/Cottage auto-save 1.apex3d", "Cottage/Cottage auto-save 2.apex3d", "Barn/Barn auto-save 1.apex3d" })
+        Directory.CreateDirectory(Path.Combine(revisions, "Cottage"));
+        File.Copy(Directory.GetFiles(Path.Combine(dir, "Scenes", "Backup")).Single(), Path.Combine(revisions, "Cottage", "Cottage auto-save 1.apex3d"));
+        foreach (string name in new[] { "Cottage/Cottage auto-save 2.apex3d", "Barn/Barn auto-save 1.apex3d" })
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(revisions, name)));
             File.Copy(Path.Combine(Jane(dir), "Sketches", "Cottage.apex3d"), Path.Combine(revisions, name));
@@ -102,18 +107,18 @@ public class PortalTests
         }, open, page, new[]
         {
             "click " + Tiles + "/LoadSceneItem(Clone)[0]/MainFrameButton/Delete", "wait 30", "click " + App.Popups + "/PopupUtility(Clone)/Window/Buttons/Button2",
-            "wait 30", "dump " + Tiles, "click " + Tile(1), "wait 60", "dump " + SceneName, "dump building",
+            "wait 30", "dump " + Tiles, "click " + Tile(0), "wait 60", "dump " + SceneName, "dump building",
             "call SaveSceneController.OnClickSave", "wait 10", "click " + App.Popups + "/AddressPropertyPopup(Clone)/Header/Close", "wait 60",
         }), true);
 
         Assert.Equal(new[] { "Create New", "Barn auto-save 1", "Cottage auto-save 1", "Cottage auto-save 2", "Cottage",
             "Barn auto-save 1", "Cottage auto-save 1", "Cottage", "Cottage auto-save 1", "Cottage" }, Names(output));
-        Assert.Equal(new[] { "Cottage auto-save 1", "Cottage", "Cottage" }, output.Split('\n').Where(l => l.StartsWith("SceneName \"")).Select(l => l.Substring(11, l.Length - 12)));
+        Assert.Equal(new[] { "Cottage auto-save 1", "Cottage", "Cottage auto-save 1" }, output.Split('\n').Where(l => l.StartsWith("SceneName \"")).Select(l => l.Substring(11, l.Length - 12)));
         Assert.Contains("Application.ExternalCall: SendPortalUser(", output);
         Assert.Contains("\n    Wall\n", output);
-        string saved = Path.Combine(dir, "Scenes", "Cottage.apex3d");
+        string saved = Path.Combine(dir, "Scenes", "Cottage auto-save 1.apex3d");
         Assert.Contains("Application.ExternalCall: SendSketchToServer(" + saved + ", " + System.Convert.ToBase64String(File.ReadAllBytes(saved)) + ")", output);
-        Assert.Empty(Directory.GetFileSystemEntries(revisions));   // Barn's from its tile, Cottage's by the save
+        Assert.Empty(Directory.GetFileSystemEntries(revisions));   // Barn's from its tile, Cottage's by the save of its auto-save
         Assert.DoesNotContain("404", output);
     }
 }

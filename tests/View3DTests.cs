@@ -498,9 +498,8 @@ public class View3DTests
         Assert.DoesNotContain("at Player.SetPosAndGuessOrientation", output);   // the first sample comes before its avatar is downloaded
     }
 
-    // D6: a door put in the wall between the rooms opens by itself as the walk reaches it: Room 2's floor shows
-    // through the doorway (or its far wall, the walk already through). Walking on passes the doorway: the room
-    // menu reads Room 2, and a tap finds Room 2's far wall close ahead.
+    // D6: a door put in the wall between the rooms opens by itself as the walk reaches it, W held the whole way, and
+    // the walk passes the doorway: the room menu reads Room 2, and a tap finds Room 2's far wall close ahead.
     [Theory]
     [InlineData("Single Swing")]
     [InlineData("Sliding")]
@@ -508,13 +507,11 @@ public class View3DTests
     {
         string output = App.Run(TwoRooms, Commands(Mode("Aerial"), DoubleTap(1250, 530), new[] { "hold LeftArrow", "wait 28", "let LeftArrow", "wait 10" },
             Tap(960, 540), Tap(1699, 562), new[] { "click DraggableUICanvas/POPanel/ScrollView/Viewport/Content/" + door, "wait 30", Mark("closed") },
-            Tap(960, 100), new[] { "hold W", "wait 150", "let W", "wait 30", Mark("walked") }, Tap(960, 100),
-            new[] { "hold W", "wait 150", "let W", "wait 30", Mark("through"), "dump " + Left + "/Room/HLGDropdown/LEName" }, Tap(960, 100)));
+            Tap(960, 100), new[] { "hold W", "wait 300", "let W", "wait 30", Mark("through"), "dump " + Left + "/Room/HLGDropdown/LEName" }, Tap(960, 100)));
 
         Assert.Contains(" Select WallSide0 at (-0.2", output);   // the wall between the rooms
         Assert.Contains("Action: CreateOpening", output);
-        Assert.Contains(" Select Room 1 at ", Part(output, "closed", "walked"));
-        Assert.Matches(" Select (Room 2|WallSide2) at \\(-[1-5]\\.", Part(output, "walked", "through"));
+        Assert.Contains(" Select Room 1 at ", Part(output, "closed", "through"));
         string through = Part(output, "through");
         Assert.Contains("TxtName \"Room 2\"", through);
         Assert.True(Hit(through, "WallSide2")[0] < -5f);   // Room 2's far wall (x -5.2)

@@ -26,9 +26,12 @@ public class AnimateValue
         return active;
     }
 
-    // Starts moving to the target; false if the value is there already
+    // Starts moving to the target; false if the value is there already. A move to that target
+    // already under way goes on.
     public bool SetTarget(float target, float _duration)
     {
+        if (active && mTargetValue == target)
+            return true;
         mTargetValue = target;
         if (mCurrentValue == target)
         {

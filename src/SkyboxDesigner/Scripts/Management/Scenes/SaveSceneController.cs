@@ -110,7 +110,7 @@ public class SaveSceneController : MonoBehaviour
                 {
                     cameraController.portalHandler.SendSketchToServer(path);
 
-                    if (!cameraController.isAutoSave)
+                    if (!isAutoSave)
                         cameraController.portalHandler.DeleteAllAutoSaveOfSceneInServer(filename);
                     else
                         cameraController.portalHandler.DeleteAllAutoSaveOfSceneInServer(cameraController.originalSceneFileName);
