@@ -120,5 +120,14 @@ public class PortalTests
         Assert.Contains("Application.ExternalCall: SendSketchToServer(" + saved + ", " + System.Convert.ToBase64String(File.ReadAllBytes(saved)) + ")", output);
         Assert.Empty(Directory.GetFileSystemEntries(revisions));   // Barn's from its tile, Cottage's by the save of its auto-save
         Assert.DoesNotContain("404", output);
+
+        // The save of a sketch itself deletes that sketch's auto-saves.
+        Directory.CreateDirectory(Path.Combine(revisions, "Cottage"));
+        File.Copy(Path.Combine(Jane(dir), "Sketches", "Cottage.apex3d"), Path.Combine(revisions, "Cottage", "Cottage auto-save 3.apex3d"));
+        output = RunIn(dir, false, null, Commands(AsGuest, new[] { "call PortalHandler.ReceivedCheckIfPortal true", page[0],
+            "call PortalHandler.OpenSketchFile https://portal.example/API/Users/42/Sketches/Cottage.apex3d", "wait 60", "call SaveSceneController.OnClickSave",
+            "wait 10", "click " + App.Popups + "/AddressPropertyPopup(Clone)/Header/Close", "wait 60" }), true);
+        Assert.Contains("Application.ExternalCall: SendSketchToServer(" + Path.Combine(dir, "Scenes", "Cottage.apex3d") + ", ", output);
+        Assert.Empty(Directory.GetFileSystemEntries(revisions));
     }
 }
