@@ -138,7 +138,8 @@ namespace Player
                 Console.Out.WriteLine("Player: " + e.Message);
                 return true;
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException
+                || e is ArgumentException || e is InvalidCastException)
             {
                 Console.Out.WriteLine("Player: bad command '" + line + "'");
                 return true;
@@ -197,7 +198,7 @@ namespace Player
             foreach (Transform c in t)
             {
                 if (c.name != name) continue;
-                if (nth >= 0 && nth-- != 0) continue;
+                if (nth >= 0) { if (nth-- != 0) continue; return Descend(c, parts, i + 1); }
                 GameObject hit = Descend(c, parts, i + 1);
                 if (hit != null && (found == null || (!found.activeInHierarchy && hit.activeInHierarchy))) found = hit;
             }
