@@ -215,8 +215,19 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
                 innerTrans = (FileStreamer.SerialTransform)io.Deserialize();
 
 			createdObj = ReadIFC.self.InstantiateObject(uniqueName, objInfo, -1);
-			if (createdObj == null)
-				return;         // Object could not be found in database
+			if (createdObj == null)         // Object could not be found in database: read past the rest of its data
+			{
+				if (geomType == ObjectGeomType.KitchenBench)
+					LoadSkirting(io, null);
+				else if (geomType == ObjectGeomType.Stairs && io.version >= 29)
+				{
+					if (io.version >= 30)
+						io.Deserialize();
+					for (int n = 0; n < 6; n++)
+						io.Deserialize();
+				}
+				goto RegisterObject;
+			}
 
             GameObject scaleNode = Utils.FindChildWithTag(createdObj, "ScaleNode");
             if (scaleNode == null)
@@ -297,7 +308,10 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
 
                 createdObj      = ReadIFC.self.InstantiateObject(uniqueName, objInfo);
                 if (createdObj == null)
-                    return;
+                {
+                    GameObject.DestroyImmediate(mesh);
+                    goto RegisterObject;
+                }
             
                 ObjectInfo  info            = createdObj.GetComponent<ObjectInfo>();
                 Stairs      stairs          = info.GetStairs();
@@ -333,6 +347,7 @@ public partial class CameraController: MonoBehaviour, IMoveArrowPressed
             }
         }
 
+    RegisterObject:
         if (io.version >= 23)
             io.CreateNewObjectRef(createdObj);
 
