@@ -2065,8 +2065,8 @@ public class ObjectInfo : BaseObject, ISelectionObject
             int regionIndex, sideSockIndex;
             UnpackSocketIndices(out regionIndex, out sideSockIndex, regionIdx);
 
-            snapSocket = snapShape.regions[regionIndex] as SnapSocket;
-            SnapSide snapSide = snapShape.regions[regionIndex] as SnapSide;
+            snapSocket = regionIndex < snapShape.regions.Count ? snapShape.regions[regionIndex] as SnapSocket : null;
+            SnapSide snapSide = regionIndex < snapShape.regions.Count ? snapShape.regions[regionIndex] as SnapSide : null;
             if (sideSockIndex >= 0 && snapSide != null && sideSockIndex < 1000)
             {
                 // Expand 'sockets' list
