@@ -83,7 +83,7 @@ namespace Walkthrough2D
             var newHyp = options.GetClosestDirection(hyp);
             if (newHyp == null)
             {
-                return hyp.direction;
+                return end;
             }
             var snap = newHyp.direction * dist;
             return start + snap;
