@@ -461,7 +461,14 @@ public class ApexFormat : ApexStreamer
 								Storey storey = objectToRead as Storey;
 								if(storey != null)
 									storey.Write(this, flags, saveChildren);
-								else return false;
+								else
+								{
+									if(groupIndex >= 0)
+										WriteGroupEnd(Token.CurrentWallSideIndex);
+									if(parentToken != Token.Undefined)
+										WriteGroupEnd(parentToken);
+									return false;
+								}
 							}
 						}
 					}
