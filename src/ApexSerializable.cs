@@ -193,7 +193,7 @@ namespace CalvoNex
             var singleAsset = Resources.Load<Texture2D>(path);
             if (singleAsset != null)
             {
-                map.Add(singleAsset.name, singleAsset);
+                map[singleAsset.name] = singleAsset;
             }
 
             Func<Material, KeyValuePair<string, Texture2D>> MaterialToPairConvertFunc = mat =>
@@ -235,7 +235,7 @@ namespace CalvoNex
             if (singleMat != null)
             {
                 var keyValue = MaterialToPairConvertFunc(singleMat);
-                map.Add(keyValue.Key, keyValue.Value);
+                map[keyValue.Key] = keyValue.Value;
             }
 
             return map;
