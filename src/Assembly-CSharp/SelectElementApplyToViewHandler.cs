@@ -354,6 +354,7 @@ public class SelectElementApplyToViewHandler : SelectElementViewHandler
         int arrayLength = deployedContents.Length;
         for (int i = 0; i < arrayLength; ++i)
         {
+            if (i == 0 && overrideMainContent) continue;
             ResetSelected(deployedContents[i]);
         }
     }
@@ -378,7 +379,7 @@ public class SelectElementApplyToViewHandler : SelectElementViewHandler
 
         //if not main content
         if (!overrideMainContent
-            && index != 0) UpdateSelected(deployedContents[index], ((index == 0) ? mcApplyType : combinedApplyType));
+            || index != 0) UpdateSelected(deployedContents[index], ((index == 0) ? mcApplyType : combinedApplyType));
     }
 
     #endregion DELEGATES EVENTS
