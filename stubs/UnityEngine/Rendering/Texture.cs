@@ -97,6 +97,7 @@ namespace UnityEngine
         }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
+        public void Release() { }   // frees the GPU copy, which the stand-in doesn't have
     }
 
     public sealed class Sprite : Object

@@ -282,6 +282,18 @@ namespace Walkthrough2D.Preview
 
 				for (int i = 0; i < cameras.Length; i++)
 				{
+					RenderTexture rt = cameras[i].targetTexture;
+					cameras[i].targetTexture = null;
+					if (rt != null)
+					{
+						rt.Release();
+						Object.DestroyImmediate(rt);
+					}
+					Material quadMaterial = quads[i].sharedMaterial;
+					if (quadMaterial != null)
+					{
+						Object.DestroyImmediate(quadMaterial);
+					}
 					Object.DestroyImmediate(cameras[i].gameObject);
 					Object.DestroyImmediate(quads[i].gameObject);
 				}
