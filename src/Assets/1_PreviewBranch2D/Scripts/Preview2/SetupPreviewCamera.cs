@@ -18,7 +18,8 @@ public class SetupPreviewCamera : IGenerateWalkthrough2D
 		for (int i = 0; i < previewStructure.storeyStructures.Count; i++)
 		{
 			Bounds bounds2 = MmCamera.GetStructureBounds(previewStructure.storeyStructures[i].wallHolder.transform);
-			bounds.SetMinMax(bounds2.min, bounds2.max);
+			if (i == 0) bounds = bounds2;
+			else bounds.Encapsulate(bounds2);
 		}
 
 		SetCamerasOrthographicSizeAndOrientation(previewStructure, bounds);
