@@ -169,7 +169,7 @@ public class SnapRegion {
 
 	// Normal at a point defined in world coordinates 
 	public Vector3 GetNormal (Vector3 pt) {
-		Vector3 localPt = snapShape.geomTransform.InverseTransformVector (pt);
+		Vector3 localPt = snapShape.geomTransform.InverseTransformPoint (pt);
 		Vector3 localNormal = GetLocalNormal (localPt);
 		return snapShape.geomTransform.TransformVector (localNormal);
 	}
