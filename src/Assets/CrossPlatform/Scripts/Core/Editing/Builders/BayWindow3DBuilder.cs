@@ -136,6 +136,7 @@ public class BayWindow3DBuilder : Window3DBuilder {
     public void Copy(BayWindow3DBuilder builder) {
         depth = builder.depth;
         isOnFloor = builder.isOnFloor;
+        isOnCeiling = builder.isOnCeiling;
         sidePanelCount = builder.sidePanelCount;
         whichWallSide = builder.whichWallSide;
         needsRoomUpdate = builder.needsRoomUpdate;
