@@ -201,8 +201,10 @@ namespace Walkthrough2D {
 
 		public void Destroy() {
 			BaseEntity.DestroyEntity(entity);
-			BaseEntity.DestroyEntity(wall2D.entity);
-			wall2D.entity.GetGameObject().DestroyObject(true);
+			if (wall2D != null) {
+				BaseEntity.DestroyEntity(wall2D.entity);
+				wall2D.entity.GetGameObject().DestroyObject(true);
+			}
 		}
 
 		#endregion
