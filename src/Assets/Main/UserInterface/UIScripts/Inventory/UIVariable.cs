@@ -126,9 +126,9 @@ public class SelectElementResizeViewHandler : SelectElementViewHandler
 
         // note: update the reference
         SliderRef reference = sliderRefDictionary[key];
-        reference.value = value;
+        reference.value = MonoSingleton<UnitConversionController>.Instance.GetConvertedValue(value);
         reference.min = min;
-        reference.max = max;
+        reference.max = MonoSingleton<UnitConversionController>.Instance.GetConvertedValue(max);
         reference.useMaxValue = useMaxValue;
         if (variables.ContainsKey(key.ToString()))
         {
