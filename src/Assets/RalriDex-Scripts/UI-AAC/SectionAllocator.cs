@@ -67,7 +67,7 @@ namespace AccordionUI
             }
             else  
             {
-                UnityEngine.Object.Destroy(target);
+                UnityEngine.Object.Destroy(target.gameObject);
             }  
             
             return true;
