@@ -381,13 +381,15 @@ public class KitchenBench : BaseObject, ISpecialSelectionObject, ISelectionObjec
     }
     public void InheritPropertiesFrom(KitchenBench from, InheritanceType inheritanceType)
     {
-        if (inheritanceType == InheritanceType.NewObject)    // A new bench takes over the properties of an existing one
+        // A bench takes over the properties of an existing one (new, snapping or already snapped)
         {
             //let's inherit thickness property, for shape consistency, not sure if this is needed.
             ObjectInfo info             = GetObjectInfo();
             Vector3    fromThicknessVec = from.GetObjectInfo().dimensions;
 
             fromThicknessVec.x = info.dimensions.x;
+            if (inheritanceType != InheritanceType.NewObject)
+                fromThicknessVec.z = info.dimensions.z;
             info.SetSize(fromThicknessVec);
 
             edgeShape.InheritFrom(from.edgeShape, true);
