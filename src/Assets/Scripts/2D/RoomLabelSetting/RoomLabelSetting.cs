@@ -728,7 +728,7 @@ namespace Walkthrough2D
                         hlg.enabled = roomLabel.labelGO.activeSelf;
                     }
 
-                    roomLabel.metricLabel.labelGO.SetActive(isOn);
+                    roomLabel.metricLabel.labelGO.SetActive(isOn && room.isToggleDimension);
                 }
             }
 
@@ -760,7 +760,7 @@ namespace Walkthrough2D
                         hlg.enabled = roomLabel.labelGO.activeSelf;
                     }
 
-                    roomLabel.imperialLabel.labelGO.SetActive(isOn);
+                    roomLabel.imperialLabel.labelGO.SetActive(isOn && room.isToggleDimension);
                 }
             }
 
