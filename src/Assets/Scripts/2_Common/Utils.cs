@@ -88,6 +88,7 @@ public static partial class Utils
 
 		Mesh m = new Mesh();
 		m.vertices = verts;
+		m.normals = normals;
 		m.triangles = tris;
 
 		return m;
@@ -141,6 +142,7 @@ public static partial class Utils
 			}
 		}
 
+		mesh.Clear();
 		mesh.vertices = verts;
 		mesh.triangles = tris;
 	}
