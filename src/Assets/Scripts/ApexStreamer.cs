@@ -91,7 +91,7 @@ public class ApexStreamer
 
     public static void CancelAll()
     {
-        foreach( ApexStreamer streamer in streamers )
+        foreach( ApexStreamer streamer in streamers.ToArray() )
         {
             streamer.Close();
         }
@@ -409,6 +409,7 @@ public class ApexStreamer
         else if (reader!=null)
         {
             reader.BaseStream.Seek(pos, SeekOrigin.Begin);
+            peekedDataType = -1;
         }
         else
             LogError("Attempting to use ApexStreamer.JumpTo() with no stream open");
@@ -424,6 +425,9 @@ public class ApexStreamer
         }
         else if (reader!=null)
         {
+            if (peekedDataType >= 0)
+                numBytes--;
+            peekedDataType = -1;
             reader.BaseStream.Seek(numBytes, SeekOrigin.Current);
         }
         else
@@ -585,7 +589,7 @@ public class ApexStreamer
         writer.Write((byte)dataType);
     }
 
-    // Read a data type from the stream.  Returns false if specified type is not read; in that case position is reset.
+    // Read a data type from the stream.  Returns true if specified type is read.
     // Throws exception if next value in stream is not same as expected data type.
     private bool ReadDataType( DataType expectedType )
     {
@@ -606,8 +610,7 @@ public class ApexStreamer
         {
             string err = "ApexStreamer.ReadDataType(): received DataType."+((DataType)dataType)+" ("+dataType+") at position "+position+", but expected DataType."+expectedType+" ("+(byte)expectedType+")";
             Utils.LogError(err);
-            SkipOneData();
-            return false;
+            throw new Exception(err);
         }
         peekedDataType = -1;
         return true;
