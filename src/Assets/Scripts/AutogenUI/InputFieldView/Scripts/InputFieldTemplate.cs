@@ -121,8 +121,14 @@ namespace AccordionUI
             VariableViewData vvData = instance.drawableVariable;
             string unit = UnitConversionController.Instance.GetCurrentUnit();
             //remove any units if they are in it as a safe guard
+            float parsedVal;
+            if (!float.TryParse(sVal.Contains(unit) ? sVal.Remove(sVal.Length - unit.Length) : sVal, out parsedVal))
+            {
+                inputField.text = StringExtensions.ConcatValueAndUnit(vvData.numValue, unit);
+                return;
+            }
             vvData.stringValue = sVal;
-            vvData.numValue = UnitConversionController.Instance.GetBaseMeasurement(float.Parse(sVal.Contains(unit) ? sVal.Remove(sVal.Length - unit.Length) : sVal));
+            vvData.numValue = UnitConversionController.Instance.GetBaseMeasurement(parsedVal);
 
             if (!vvData.dataValueNode.HasChild<StringNode>(INPUT_FIELD_VALUE))
             {
