@@ -22,7 +22,7 @@ namespace AccordionUI
         public InputField inputField { get { return _inputField ?? (_inputField = sceneViewNode.FindChild<DataNode<InputField>>(InputFieldTemplate.INPUT_FIELD_NODE_KEY).Value); } }
 
         private string _unit;
-        public string unit { get { return _unit ?? (_unit = UnitConversionController.Instance.GetCurrentUnit()); } }
+        public string unit { get { return _unit = UnitConversionController.Instance.GetCurrentUnit(); } }
 
         public override void UpdateView()
         {
