@@ -128,7 +128,7 @@ namespace AccordionUI
 
         public override bool IsFocused()
         {
-            return inputField.isFocused;
+            return inputField != null && inputField.isFocused;
         }
 
         public bool IsKeyCodeAllowed()
