@@ -391,7 +391,7 @@ public class ScribeLocalDBHandler
             else
             {
                 newSketch = new ScribeSketch();
-                Paramaters.Add("ID", GetLatestID("Sketch") + 1);
+                Paramaters.Add("ID", newSketch.ID = GetLatestID("Sketch") + 1);
                 Paramaters.Add("PortalUserID", CurrentUserID);
                 Paramaters.Add("FileName", SketchFilename);
                 Paramaters.Add("CreatedBy", CurrentUserID);
