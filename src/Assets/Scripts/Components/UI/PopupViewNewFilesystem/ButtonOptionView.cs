@@ -148,16 +148,16 @@ public class ButtonOptionView : MonoBehaviour
             optionGameObject.transform.SetParent(parent);
             optionGameObject.transform.localScale = Vector3.one;
 
-            var itemInstance = optionGameObject.GetComponent<ButtonItemInstance>();
+            var itemInstance = optionGameObject.GetComponentInChildren<ButtonItemInstance>();
 
             if (hasTextTarget && itemInstance.text)
             {
                 itemInstance.text.text = option.label;
             }
 
-            if (hasIconTarget && itemInstance.image)
+            if (hasIconTarget && itemInstance.image is Image icon)
             {
-                itemIcon.sprite = option.icon;
+                icon.sprite = option.icon;
             }
 
             itemInstance.button.onClick.AddListener(() => { option.onClick(); } );
@@ -175,7 +175,10 @@ public class ButtonOptionView : MonoBehaviour
     {
         foreach (ButtonItemInstance item in items)
         {
-            Destroy(item.gameObject);
+            Transform root = item.transform;
+            while (root.parent != null && root.parent != transform)
+                root = root.parent;
+            Destroy(root.gameObject);
         }
         items.Clear();
     }
