@@ -167,7 +167,7 @@ public class MenuHelper : MonoBehaviour
     {
         get
         {
-            return _menuContentGO ?? (_menuContentGO = transform.GetComponentInChildren<Transform>().gameObject);
+            return _menuContentGO ?? (_menuContentGO = dropDownMenuGO.transform.Find(menuContent).gameObject);
         }
     }
 
@@ -1015,7 +1015,7 @@ public class MenuHelper : MonoBehaviour
         }
 
         Wall wall = CameraController.self.GetSelectedWall();
-        if (wall != null)
+        if (wall != null && room == null)
         {
             // Handle selected wall
             UndoAction.Add(UndoType.ChangeWall, wall.gameObject, 0);
