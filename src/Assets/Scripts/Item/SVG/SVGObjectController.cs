@@ -68,6 +68,10 @@ public class SVGObjectController : MonoBehaviour
         // Find svg group
         GameObjectSimPool pool = null;
         SVGObjectGroup group = database.FindSVG(info);
+        if (group == null)
+        {
+            return null;
+        }
 
         // check if exist in cache
         if(!cachedSVG.TryGetValue(group, out pool))
