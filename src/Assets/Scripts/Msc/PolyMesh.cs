@@ -612,7 +612,8 @@ public class PolyMesh
     if( meshes.Count == 1 ) return meshes[0];
 
     var merged = new PolyMesh();
-    merged.CopyAttributesFrom(meshes[0]);
+    var first = meshes.Find(m => m != null);
+    if( first != null ) merged.CopyAttributesFrom(first);
 
     for( var j=0 ; j<meshes.Count ; ++j )
     {
@@ -622,8 +623,8 @@ public class PolyMesh
       var i = 0;
       for( ; i<mesh.mVerts.Count ; ++i ) {
         merged.mVerts.Add(mesh.mVerts[i]);
-        if( merged.mUVs   != null ) merged.mUVs.Add(mesh.mUVs[i]);
-        if( merged.mNorms != null ) merged.mNorms.Add(mesh.mNorms[i]);
+        if( merged.mUVs   != null ) merged.mUVs.Add(mesh.mUVs != null ? mesh.mUVs[i] : new Vector2(0.5f,0.5f));  // Default mid-range UVs
+        if( merged.mNorms != null ) merged.mNorms.Add(mesh.mNorms != null ? mesh.mNorms[i] : Vector3.zero);
       }
       for( i=0 ; i<mesh.mPolys.Count ; ++i ) { // Copy polygons, changing vertIdx to index in merged list
         var face    = mesh.mPolys[i];
