@@ -545,7 +545,7 @@ public class SelectionView : MonoBehaviour
         else
         {
             rectNewSelectionWindow.localScale = Vector3.one;
-            rectNewSelectionWindow.sizeDelta = menuWindowSize;
+            rectNewSelectionWindow.sizeDelta = MENU_WINDOW_SIZE;
             if (onCompleteAction != null)
                 onCompleteAction();
         }
