@@ -208,6 +208,7 @@ public class ManageFloorController : MonoBehaviour
 		if (grabbedView != null)
 		{
 			grabbedView.ShowEditField(false);
+			TryAddEdittedFloor(grabbedView);
 			grabbedView.SetText(grabbedView.inputText.text);
 		}
 	}
