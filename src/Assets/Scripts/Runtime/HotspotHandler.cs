@@ -182,8 +182,8 @@ public class HotspotHandler : MonoBehaviour
             // Perform a raycast from the position with the inverted plane normal
             float distance = wallSideCount == 1 ? radius : Mathf.Sqrt(radius * radius * 2); //Pitagorean theorem
             float raycastRadius = 0.05f;
-            Physics.SphereCast(raycastOrigin, raycastRadius, -planeNormal, out RaycastHit hitInfo);
-            targetPos = hitInfo.point;
+            bool hasHit = Physics.SphereCast(raycastOrigin, raycastRadius, -planeNormal, out RaycastHit hitInfo);
+            targetPos = hasHit ? hitInfo.point : bottomSpherePos;
 
             bool isIntersecting = false;
             float addedLenght = 0;
