@@ -197,7 +197,7 @@ public class AreaSideBar : MonoBehaviour, CreateNewView.Event
         {
             if (view.toggle.isOn)
             {
-                SelectToggle(view);
+                view.toggle.isOn = false;
                 SetSelected(null);
             }
         }
