@@ -347,6 +347,12 @@ public class SelectionMenuDelegate3D : MonoBehaviour {
 
     private SelectElementViewHandler SelectComplete(bool condition, string objToSelect) {
         condition = false;
+        if (objToSelect == "Window") {
+            shouldDeleteCompleteWindow = false;
+        }
+        else {
+            shouldDeleteCompleteDoor = false;
+        }
         SelectElementViewHandler vh = selectionView.GetSelectElementViewHandler(objToSelect);
         UpdateSelection(vh);
         OnSetViewHandler(vh);
