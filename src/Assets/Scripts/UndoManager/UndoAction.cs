@@ -115,6 +115,9 @@ public class UndoAction
 	public static void DeleteAll()
 	{
 		delayClosingUndo = false;
+		if(!Close()) {
+			return;
+		}
 		current = oldest;
 		TruncateList();
 	}
@@ -278,10 +281,8 @@ public class UndoAction
 		isOpen = false;
 		SceneModified.Set();
 
-		if(preventLockBreaking) {
-			if(CameraController.self.preventLockBreaking) {
-				DoUndo(true);
-			}
+		if(preventLockBreaking && CameraController.self.preventLockBreaking) {
+			DoUndo(true);
 			Utils.Notify("Change prevented as it would break a locked measurement. To make the change anyway, press Redo.", -1);
 		} else if(Multiplayer.isConnected) {
 			if(Multiplayer.isMaster) {
@@ -363,7 +364,9 @@ public class UndoAction
 			return;
 		}
 
-		Close();
+		if(!Close()) {
+			return;
+		}
 
 		if(undo) {
 			if(!CanUndo()) {
