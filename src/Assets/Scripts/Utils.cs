@@ -291,6 +291,7 @@ public static partial class Utils {
 
   public static Material GetObjectMaterial(GameObject obj, string materialName, bool shared = false) {
     Material[] materials = GetObjectMaterials(obj, shared);
+    if (materials == null) return null;
     foreach (Material mat in materials) {
       if (mat.name.Equals(materialName)) return mat;
     }
@@ -312,7 +313,7 @@ public static partial class Utils {
     Renderer[] renderers = obj.GetComponentsInChildren<Renderer>();
     shared = shared || !Application.isPlaying || CameraController.GetMaterialReference(obj, ApplyType.NONE) != null; 
     foreach (Renderer renderer in renderers) {
-      if (renderer.materials == null || renderer.materials.Length == 0) continue;
+      if (renderer.sharedMaterials == null || renderer.sharedMaterials.Length == 0) continue;
       if (shared) list.AddRange(renderer.sharedMaterials);
       else        list.AddRange(renderer.materials);
     }
@@ -407,7 +408,7 @@ public static partial class Utils {
     GameObject[] objList = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects();
     for (objIndex=0; objIndex<objList.Length; objIndex++) if (objList[objIndex].name == childName) break;
     if (objIndex >= objList.Length) return null;
-    if (path[pathIndex] != '/') pathIndex = SkipTo(path, pathIndex, "/");
+    if (pathIndex < path.Length && path[pathIndex] != '/') pathIndex = SkipTo(path, pathIndex, "/");
     Transform rootTrans = objList[objIndex].transform;
     Transform obj2 = null;
     while (pathIndex < path.Length && path[pathIndex]=='/') {
@@ -632,6 +633,7 @@ public static partial class Utils {
         int tri = mesh.triangles[i + j];
         List<int> foundList = null;
         for (int k=0; k<meshLists.Count; k++) {
+          if (meshLists[k] == triangleList) continue;
           foreach (int index in meshLists[k]) {  // vertex indices of mesh found so far
             if (mesh.vertices[index] == mesh.vertices[tri]) {   // search over vertex positions for equality, not vertex indices
               foundList = meshLists[k];
