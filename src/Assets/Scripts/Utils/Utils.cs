@@ -169,7 +169,7 @@ public static partial class Utils {
 			m2.SetTriangles(subMeshTriangles[j].ToArray(), j);
 		}
 		m2.RecalculateBounds();
-		if(m2.normals==null || m2.normals.Length!=mesh.vertexCount) {
+		if(m2.normals==null || m2.normals.Length!=m2.vertexCount) {
 			m2.RecalculateNormals();
 		}
 		return m2;
