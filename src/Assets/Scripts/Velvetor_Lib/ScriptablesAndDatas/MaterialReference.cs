@@ -48,6 +48,11 @@ public bool Set(MaterialVariant mat, GameObject obj = null) {
 	color = mat.color;
 	emission = mat.emission;
 	customProperty = mat.customProperty;
+	if (material != mat) {
+		if (material != null)
+			material.RemoveRef();
+		mat.AddRef();
+	}
 	material = mat;
 	if (obj != null) {
 		ApplyMaterial(obj);
