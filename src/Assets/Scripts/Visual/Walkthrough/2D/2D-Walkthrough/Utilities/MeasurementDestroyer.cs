@@ -33,7 +33,8 @@ namespace Walkthrough2D
 
 		public static MeasurementDestroyer GetOrAdd (GameObject go)
 		{
-			return go.GetComponent<MeasurementDestroyer> () ?? go.AddComponent<MeasurementDestroyer> ();
+			var existing = go.GetComponent<MeasurementDestroyer> ();
+			return existing != null ? existing : go.AddComponent<MeasurementDestroyer> ();
 		}
 	}
 }
