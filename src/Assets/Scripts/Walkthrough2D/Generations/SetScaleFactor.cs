@@ -7,6 +7,7 @@ namespace Walkthrough2D
 		private Camera _cam;
 		private float _lastHeight;
 		private float _lastOrthographicSize;
+		private bool _lastMinimapEnabled;
 		private float _camViewportSize = 0.28f;
 
 		public void Generate(W2DStructure structure)
@@ -14,9 +15,10 @@ namespace Walkthrough2D
 			_cam = structure.initialCam.unityCamera;
 			float currentHeight = Screen.height;
 			float currentOrthographicSize = _cam.orthographicSize;
-			if (_lastHeight != currentHeight || currentOrthographicSize != _lastOrthographicSize)
+			bool currentMinimapEnabled = CameraController.self.minimap.enabled;
+			if (_lastHeight != currentHeight || currentOrthographicSize != _lastOrthographicSize || currentMinimapEnabled != _lastMinimapEnabled)
 			{
-                if(CameraController.self.minimap.enabled){
+                if(currentMinimapEnabled){
                     structure.scaleFactor = currentHeight * _camViewportSize / 2f / currentOrthographicSize;
                 }
                 else{
@@ -24,6 +26,7 @@ namespace Walkthrough2D
                 }
 				_lastHeight = currentHeight;
 				_lastOrthographicSize = currentOrthographicSize;
+				_lastMinimapEnabled = currentMinimapEnabled;
 			}
 		}
 
