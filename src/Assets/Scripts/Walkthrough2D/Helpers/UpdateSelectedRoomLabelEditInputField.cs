@@ -77,7 +77,7 @@ namespace Walkthrough2D.Sketch
 
             ratio /= numLines;
 
-            if (_labelRef.editLabelInputField.inputField.textComponent.fontSize != _prevFontSize)
+            if (_labelRef.editLabelInputField.inputField.textComponent.fontSize != (int)(ratio * UIHelper.canvasScalerHeight))
             {
                 CameraController.self.w2dController.StartCoroutineFromMono(ChangeFontSizeDelay(ratio));
             }
@@ -90,7 +90,7 @@ namespace Walkthrough2D.Sketch
             if (_labelRef == null)
                 yield break;
 
-            if (_labelRef.editLabelInputField.inputField.textComponent.fontSize != _prevFontSize)
+            if (_labelRef.editLabelInputField.inputField.textComponent.fontSize != (int)(ratio * UIHelper.canvasScalerHeight))
             {
                 _labelRef.editLabelInputField.inputField.textComponent.fontSize = (int)(ratio * UIHelper.canvasScalerHeight);
                 _prevFontSize = (int)(ratio * UIHelper.canvasScalerHeight);
