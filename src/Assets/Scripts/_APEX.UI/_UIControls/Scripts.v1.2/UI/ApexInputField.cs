@@ -254,7 +254,7 @@ public sealed class APEXInputField : MonoBehaviour, IPointerClickHandler, IAllow
         if (nextIndex >= 1)
         {
             char lastChar = inputField.text[nextIndex - 1];
-            if (!lastChar.Equals(character))
+            if (lastChar.Equals(character))
             {
                 return;
             }
@@ -272,14 +272,16 @@ public sealed class APEXInputField : MonoBehaviour, IPointerClickHandler, IAllow
 
     void HandleNumbersOnly()
     {
-        if (inputField.text.Length >= 1 &&
-              IsKeyAcceptedOnNumpad(inputField.text[inputField.text.Length - 1]))
+        int nextIndex = inputField.caretPosition;
+        if (nextIndex >= 1 &&
+              IsKeyAcceptedOnNumpad(inputField.text[nextIndex - 1]))
         {
 
         }
-        else if (inputField.text.Length >= 1)
+        else if (nextIndex >= 1)
         {
-            inputField.text = inputField.text.Substring(0, inputField.text.Length - 1);
+            inputField.text = inputField.text.Remove(nextIndex - 1, 1);
+            inputField.caretPosition = nextIndex - 1;
         }
     }
 

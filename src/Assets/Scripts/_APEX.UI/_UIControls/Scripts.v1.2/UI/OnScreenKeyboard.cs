@@ -109,8 +109,9 @@ public class OnScreenKeyboard : MonoBehaviour
             case KeyCode.Backspace:
                 if (caret > 0)
                 {
-                    focus.text = text.Remove(caret - 1, 1);
+                    focus.SetTextWithoutNotify(text.Remove(caret - 1, 1));
                     focus.caretPosition = caret - 1;
+                    focus.onValueChanged.Invoke(focus.text);
                 }
                 break;
             case KeyCode.Delete:
@@ -179,8 +180,9 @@ public class OnScreenKeyboard : MonoBehaviour
             return;
         string text = focus.text ?? "";
         int caret = Mathf.Clamp(focus.caretPosition, 0, text.Length);
-        focus.text = text.Insert(caret, s);
-        focus.caretPosition = caret + s.Length;
+        focus.SetTextWithoutNotify(text.Insert(caret, s));
+        focus.caretPosition = caret + s.Length;   // the caret moves before the change is told, as in typing
+        focus.onValueChanged.Invoke(focus.text);
     }
 
     // The topmost rect under the canvas that holds the field
