@@ -38,7 +38,7 @@ public sealed class EditValueProtocol : APEXInputField.EditProtocol
         float value;
         if (TryEvaluate(RemoveUnit(str), out value))
         {
-            finalValue = Math.Round(value, 3).ToString(CultureInfo.CurrentCulture);
+            finalValue = Math.Round(value, 3).ToString(CultureInfo.InvariantCulture);
             if (field != null && field.text != finalValue)
             {
                 field.text = finalValue;
@@ -95,7 +95,7 @@ public sealed class EditValueProtocol : APEXInputField.EditProtocol
                 i++;
 
             float term;
-            if (!float.TryParse(text.Substring(start, i - start), NumberStyles.Float, CultureInfo.CurrentCulture, out term))
+            if (!float.TryParse(text.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture, out term))
                 return false;
 
             value += sign * term;
