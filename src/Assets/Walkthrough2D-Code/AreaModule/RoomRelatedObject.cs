@@ -32,6 +32,14 @@ namespace Walkthrough2D.AreaModule
         public void Populate(bool includeFloor = false, bool includeStoreyColumns = false)
         {
             allMesh.Clear();
+            _columns.Clear();
+            _unusableAreas.Clear();
+            _stairs.Clear();
+            _perimeterWallSides.Clear();
+            _perimeterOpenings.Clear();
+            _perimeterDoors.Clear();
+            _perimeterWindows.Clear();
+            _externalSides.Clear();
             
             if(includeFloor)
                 allMesh.Add(archRoom.floorAreaMesh);
