@@ -78,6 +78,12 @@ public class TextGuidelineTest : MonoBehaviour
         WWW downloaderWWW = new WWW(sheetDownloadLink);
         yield return downloaderWWW;
 
+        if (!string.IsNullOrEmpty(downloaderWWW.error))
+        {
+            Debug.LogError("Sheet download failed: " + downloaderWWW.error);
+            yield break;
+        }
+
         string textValue = System.Text.Encoding.UTF8.GetString(downloaderWWW.bytes);
         Debug.Log(textValue);
 
