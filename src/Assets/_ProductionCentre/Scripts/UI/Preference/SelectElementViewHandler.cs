@@ -447,6 +447,10 @@ public class SelectElementViewHandler : ScriptableObject, IApexSerializable
 
     public void SetOpenerToggleListener(OnToggleValueChanged listener = null)
     {
+        if (this._openerToggle == null) {
+            return;
+        }
+
         this._openerToggle.onValueChanged.RemoveAllListeners();
 
         if (listener != null) {
@@ -524,7 +528,7 @@ public class SelectElementViewHandler : ScriptableObject, IApexSerializable
 
     public void SetShowToggleListener(OnToggleValueChanged listener = null)
     {
-        if (!this.mcHasShowToggle) {
+        if (!this.mcHasShowToggle || this._showToggleReference == null) {
             return;
         }
 
