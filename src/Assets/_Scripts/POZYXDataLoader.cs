@@ -392,7 +392,7 @@ public class Pozyx : Photon.PunBehaviour {
             player.UpdateAvatar();
 
             // Send info to remote clients
-            if (Multiplayer.isConnected) {
+            if (Multiplayer.isConnected && player.obj != null) {
                 photonView.RPC("UpdatePlayers", PhotonTargets.Others, player.id, player.pos, player.obj.transform.rotation);    // Update info
                 Debug.Log("PUN RPC: LOCAL, Updating client players.");
             }
@@ -407,6 +407,8 @@ public class Pozyx : Photon.PunBehaviour {
         {
             Debug.Log("Updating own players from master client.");
             Player player = GetPlayer(playerID);
+            if (player.obj == null)
+                return;
             player.obj.transform.position = pos;
             player.obj.transform.rotation = rot;
             player.UpdateAvatar();
@@ -417,7 +419,8 @@ public class Pozyx : Photon.PunBehaviour {
         if (players.Count < 0)
             return;
         for(int i = 0; i < players.Count; i++)
-			players[i].obj.SetActive(show);
+			if(players[i].obj != null)
+				players[i].obj.SetActive(show);
 	}
 
 
