@@ -34,7 +34,7 @@ public class AvatarHandler
         yield return www;
 
         var ab = www.assetBundle;
-        if (www.error == null)
+        if (www.error == null && ab != null)
         {
             avatarPrefab = ab.LoadAsset<GameObject>(avatarName);
             onFinishedDownload(true);
