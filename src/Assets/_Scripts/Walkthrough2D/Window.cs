@@ -40,7 +40,7 @@ public class Window : EmptyOpening
 				transform.InverseTransformPoint(s + Vector3.up * height),
 			};
 			float width = Vector3.Distance(s, e);
-			Vector3 normal = Vector3.Cross(corners[1] - corners[0], corners[3] - corners[0]).normalized;
+			Vector3 normal = Vector3.Cross(corners[3] - corners[0], corners[1] - corners[0]).normalized;
 			mesh.vertices = new Vector3[] { corners[0], corners[1], corners[2], corners[3], corners[0], corners[1], corners[2], corners[3] };
 			mesh.normals = new Vector3[] { normal, normal, normal, normal, -normal, -normal, -normal, -normal };
 			var uv = new Vector2[] { new Vector2(0, 0), new Vector2(width, 0), new Vector2(width, height), new Vector2(0, height) };
