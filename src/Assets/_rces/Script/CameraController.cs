@@ -50,11 +50,19 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed {
 
                 i=Utils.SkipSpace(line, i);
 
+                if (i >= line.Length) {
+                    continue;
+                }
+
                 int builtInOn = Utils.ReadInt(line, ref i);
 
                 i=Utils.SkipSpace(line, i);
 
                 string holeName = Utils.ReadString(line, ref i);
+
+                if (string.IsNullOrEmpty(holeName)) {
+                    continue;
+                }
 
                 if (holeName[0] == '<') {
                     //
