@@ -335,10 +335,11 @@ public class Beam : BaseObject, ISpecialSelectionObject, ISnappableDynamicObject
 
 	private void UpdateSides(ref Vector3[] outline, ref bool[] hasProfile, ref Vector3[] prevDirs, ref Vector3[] nextDirs)
 	{
-		List<Vector3> allVerts = new List<Vector3>();
-		List<Vector3> allNorms = new List<Vector3>();
-		List<Vector2> allUVs = new List<Vector2>();
-		List<int> allTris = new List<int>();
+		Mesh topMesh = geomObj.GetComponent<MeshFilter>().sharedMesh;
+		List<Vector3> allVerts = new List<Vector3>(topMesh.vertices);
+		List<Vector3> allNorms = new List<Vector3>(topMesh.normals);
+		List<Vector2> allUVs = new List<Vector2>(topMesh.uv);
+		List<int> allTris = new List<int>(topMesh.triangles);
 		List<PolyMesh> edgeMeshes = new List<PolyMesh>();
 
 		for (int i = 0; i < outline.Length; i++)
