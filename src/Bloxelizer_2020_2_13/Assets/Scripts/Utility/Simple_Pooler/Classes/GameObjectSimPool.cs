@@ -93,7 +93,10 @@ public class GameObjectSimPool : SimPool<GameObject>
     {
         for (int i = 0; i < activeItems.Count; i++, i--)
         {
-            Destroy(activeItems[i]);
+            if (!Destroy(activeItems[i]))
+            {
+                activeItems.RemoveAt(i);
+            }
         }
 
         activeItems.Clear();
