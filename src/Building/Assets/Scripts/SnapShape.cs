@@ -456,13 +456,13 @@ public class SnapShape
         Vector3 frontEndPt = GetFrontRegion().centre;
         Vector3 backEndPt = GetBackRegion().centre;
         SnapSocket frontSocket = GetFrontSocket(true);
-        if (frontSocket != null)
+        if (frontSocket != null && frontSocket.junction != null)
         {
             frontSocket = frontSocket.junction.GetNextSocket(frontSocket);
             frontEndPt = frontSocket.centre;
         }
         SnapSocket backSocket = GetBackSocket(true);
-        if (backSocket != null)
+        if (backSocket != null && backSocket.junction != null)
         {
             backSocket = backSocket.junction.GetNextSocket(backSocket);
             backEndPt = backSocket.centre;
@@ -782,6 +782,8 @@ public class SnapShape
                     otherRegion = shape.regions[j];
                     otherSocket = otherRegion as SnapSocket;
                     otherSide = otherRegion as SnapSide;
+                    mySocket = myRegion as SnapSocket;
+                    mySide = myRegion as SnapSide;
                     if (otherSocket != null || otherSide != null)
                     {
                         // Never touch to another that's already connected to other in a different way
