@@ -109,9 +109,11 @@ public class BottomUIController : MonoBehaviour
         if (roomToggleIcon.name != "Icon")
             Utils.Log("Room Toggle Icon might have been change in the hierarchy");
 
-        _areaHolderCanvasGroup = areaHolder.GetComponent<CanvasGroup>() ?? areaHolder.gameObject.AddComponent<CanvasGroup>();
-            _arrowHolderCanvasGroup = arrowHolder.GetComponent<CanvasGroup>() ??
-                                      arrowHolder.AddComponent<CanvasGroup>();
+        _areaHolderCanvasGroup = areaHolder.GetComponent<CanvasGroup>();
+        if (_areaHolderCanvasGroup == null) _areaHolderCanvasGroup = areaHolder.gameObject.AddComponent<CanvasGroup>();
+            _arrowHolderCanvasGroup = arrowHolder.GetComponent<CanvasGroup>();
+            if (_arrowHolderCanvasGroup == null)
+                _arrowHolderCanvasGroup = arrowHolder.AddComponent<CanvasGroup>();
     }
 
     private void Start() {
