@@ -106,6 +106,12 @@ public class Multiplayer : PunBehaviour {
     if (state && avatarHandler.AvatarPrefab != null) {
       self.playerPrefab = avatarHandler.AvatarPrefab;
       PhotonNetwork.ConnectUsingSettings("v1.0");
+    } else {
+      PhotonNetwork.offlineMode = true;
+      if (onJoinedRoomSuccess != null) {
+        onJoinedRoomSuccess(false);
+        onJoinedRoomSuccess = null;
+      }
     }
   }
 
@@ -706,6 +712,9 @@ public class Multiplayer : PunBehaviour {
     streamer = null;
 
     if (changes == null) {
+      if (isUndone) {
+        UndoAction.current = savedCurrent;
+      }
       return;
     }
 
