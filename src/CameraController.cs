@@ -83,7 +83,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 		if (currentOpenDoor != null)
 		{
 			Door tagObj = GetMainObject(currentOpenDoor).GetComponent<Door>();
-			float dist = Vector2.Distance(cameraTransform.transform.position, currentOpenDoor.transform.position);
+			float dist = Vector2.Distance(new Vector2(cameraTransform.position.x, cameraTransform.position.z), new Vector2(currentOpenDoor.transform.position.x, currentOpenDoor.transform.position.z));
 			if (dist > openDistance * 2 && tagObj.IsOpen)
 			{
 				SelectHit(hit, false, true, currentOpenDoor);
@@ -355,8 +355,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 	public bool IsSceneLocal()
 	{
 		bool isURI = Uri.IsWellFormedUriString(Utils.EscapeForWWW(sceneFileName), UriKind.RelativeOrAbsolute);
-		isURI = true;
-		Debug.LogError("is URI " + isURI + " sceneFileName " + sceneFileName);
+		Debug.Log("is URI " + isURI + " sceneFileName " + sceneFileName);
 		return !isURI;
 	}
 	public Wall GetSelectedWall(GameObject obj = null)
