@@ -414,7 +414,7 @@ public class CreateAndDestroyDimensions : IUpdateWalkthrough2D
 				if (dimensionData.measurable is WallsideMeasurable wallMeasurableSide)
 				{
 					if(wallMeasurableSide.IsInListOfWallsides(selectedMeasureViews))
-						break;
+						continue;
 
 					WallSide wallSide = wallMeasurableSide.wallSide;
 					WallSide related = wallSide.ParallelNextInRoom(false);
@@ -441,6 +441,8 @@ public class CreateAndDestroyDimensions : IUpdateWalkthrough2D
 									dimensions[dataIndex].mergedDimensionData = merge.mergedDimensionData;
 									_sketchStructure.dimensionGroup.Remove(dimensions[i]);
 									dimensions = _sketchStructure.dimensionGroup.dimensions;
+									if (i < dataIndex)
+										dataIndex--;
 									shouldMerge = true;
 									merged = true;
 									break;
