@@ -2150,7 +2150,7 @@ public class ArchRoom : BaseObject
 
 				if (room.IsFloorHidden() || room.WasFloorHidden())
 				{
-					Storey storeyBelow = room.storey.nextBelow;
+					Storey storeyBelow = room.storey?.nextBelow;
 					if (storeyBelow != null)
 					{
 						// request storey update for all interior rooms	
@@ -2177,7 +2177,7 @@ public class ArchRoom : BaseObject
 
 				if (room.IsCeilingHidden() || room.WasCeilingHidden())
 				{
-					Storey storeyAbove = room.storey.nextAbove;
+					Storey storeyAbove = room.storey?.nextAbove;
 					if (storeyAbove != null)
 					{
 						ArchRoom roomAbove = null;
