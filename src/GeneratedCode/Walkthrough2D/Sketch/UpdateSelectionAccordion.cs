@@ -725,7 +725,7 @@ namespace Walkthrough2D.Sketch
                     var dir = (p2 - p1).normalized;
                     dir = new Vector3(dir.z, 0, -dir.x);
                     var pos = dir * offset + mid;
-                    mid.y = controller.HeadHeight;
+                    mid.y = storeyHeight + headheight;
                     pos.y = storeyHeight + headheight;
 
                     //check if is valid position
