@@ -63,7 +63,9 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 				else if(data.IsSkirtOrCornice())
 				{
 					bool isCornice = data.type == ApplyType.CORNICE;
-					WallSide[] wallSides = building.GetComponentsInChildren<WallSide>(true);
+					WallSide skirtingSide = skirting.GetWallSide();
+					Storey storey = skirtingSide != null ? skirtingSide.GetStorey() : GetStorey(skirting.objectInfo.gameObject);
+					WallSide[] wallSides = storey.GetComponentsInChildren<WallSide>(true);
 					for(int i = 0; i < wallSides.Length; i++)
 					{
 						Skirting s = (isCornice) ? wallSides[i].cornice : wallSides[i].skirting;
@@ -306,7 +308,10 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
 			return null;
 
 		if(data.IsMaterialRelated())
-			return GetSelectedObjectMaterialSpecific(data, specificObj).name.Replace(" (Instance)", "");
+		{
+			Material mat = GetSelectedObjectMaterialSpecific(data, specificObj);
+			return mat != null ? mat.name.Replace(" (Instance)", "") : null;
+		}
 		if(data.HasAny(ApplyType.VARIANT))
 			return (specificObj as ObjectInfo).currentVariant.ToString();
 
