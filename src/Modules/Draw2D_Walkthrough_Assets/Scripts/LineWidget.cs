@@ -70,7 +70,8 @@ namespace Walkthrough2D
 			_vectorLine.points3 [1] = endPt;
 			_vectorLine.Draw3D ();
 
-			collider = _vectorLine.rectTransform.gameObject.AddComponent<BoxCollider> ();
+			if (collider == null)
+				collider = _vectorLine.rectTransform.gameObject.AddComponent<BoxCollider> ();
 			collider.center = _vectorLine.rectTransform.InverseTransformPoint ((startPt + endPt) / 2.0f);
 			if (dir == Vector3.right) {
 				collider.size = new Vector3 (length, 0.05f, 0.1f);
