@@ -47,7 +47,7 @@ namespace Walkthrough2D.Sketch
                     {
                         selectable.select.Hide();
 
-                        if (!selectable.select.isSelected)
+                        if (selectable.select.isSelected)
                         {
                             // those are some old objects that don't support selection
                             selectable.highlight.Hide();
@@ -56,7 +56,7 @@ namespace Walkthrough2D.Sketch
                     }
 
                     SceneElement sceneElement = selectable.sceneElement;
-                    if (sceneElement != null &&
+                    if (sceneElement != null && !selectedObjects.Contains(selectable) &&
                         SceneTrackers.currentSelected.Contains(sceneElement))
                     {
                         SceneTrackers.Deselect(sceneElement);
