@@ -707,7 +707,7 @@ public partial class ReadIFC : MonoBehaviour
 
                                 side = side.nextInRoom;
                             }
-                            while (side != room.firstSide);
+                            while (side != room.firstSide && side != null);
                         }
 
                         continue;
