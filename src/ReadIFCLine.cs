@@ -102,7 +102,7 @@ public partial class ReadIFC
                 if (line[i] == '-')
                     i = Utils.SkipSpace(line, i + 1);
                 int startIdx = i;
-                while (i < line.Length && line[i] != ';' && !char.IsWhiteSpace(line[i])) i++;
+                while (i < line.Length && line[i] != ';' && line[i] != ',' && !char.IsWhiteSpace(line[i])) i++;
                 if (i >= line.Length) return;
 
                 // e.g. ' , 2;  0.3000'
@@ -110,6 +110,7 @@ public partial class ReadIFC
                 IFCDoorParams doorParams = new IFCDoorParams();
 
                 string typeStr = line.Substring(startIdx, i - startIdx);
+                if (line[i] == ',') i++;   // the comma that ends the type
                 i = Utils.SkipSpace(line, i);
                 if (line[i] != ';' && line[i] != '*')
                 {
@@ -234,7 +235,16 @@ public partial class ReadIFC
 
         globalScale = 1;
         string[] unitRef = ReadArray(node.args[0]);
-        node = FindNode(unitRef[0]);
+        node = null;
+        foreach (string unit in unitRef)
+        {
+            IFCNode unitNode = FindNode(unit);
+            if (unitNode != null && unitNode.args.Length > 1 && Utils.StrSame(unitNode.args[1], ".LENGTHUNIT."))
+            {
+                node = unitNode;
+                break;
+            }
+        }
         if (node == null)
             return false;
 
@@ -251,7 +261,7 @@ public partial class ReadIFC
             if (offset > 0)
             {
                 globalScale *= float.Parse(
-                    measureUnitNode.args[0].Substring(offset, measureUnitNode.args[0].Length - offset - 1));
+                    measureUnitNode.args[0].Substring(offset, measureUnitNode.args[0].Length - offset - 1), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             node = FindNode(measureUnitNode.args[1], "IfcSIUnit");
@@ -684,6 +694,7 @@ public partial class ReadIFC
 
             for (int j = 0; j < repItems.Length; j++)
             {
+                node = FindNode(shapeReps[i], "IfcShapeRepresentation");
                 if (Utils.StrSame(node.args[1], "'Axis'") &&
                     Utils.StrSame(node.args[2], "'Curve2D'"))
                 {
@@ -798,7 +809,7 @@ public partial class ReadIFC
                                         if (reverse)
                                             idx = n - 1 - idx;
 
-                                        node = FindNode(pointRefs[l], "IfcCartesianPoint");
+                                        node = FindNode(pointRefs[idx], "IfcCartesianPoint");
                                         tpts.Add(rotation * ReadPt(node.args[0]) + pos);
                                         arcRadius.Add(0);
                                         arcClockwise.Add(true);
@@ -1331,7 +1342,7 @@ public partial class ReadIFC
 
     public float ReadDist(string str)
     {
-        return float.Parse(str) * globalScale;
+        return float.Parse(str, System.Globalization.CultureInfo.InvariantCulture) * globalScale;
     }
 
 
@@ -1354,19 +1365,19 @@ public partial class ReadIFC
 
         Vector3 vec = new Vector3(defX, defY, defZ);
         int endIdx = Utils.SkipTo(str, i, ",)");
-        vec.x = float.Parse(str.Substring(i, endIdx - i));
+        vec.x = float.Parse(str.Substring(i, endIdx - i), System.Globalization.CultureInfo.InvariantCulture);
         if (endIdx >= str.Length || str[endIdx] == ')')
             return vec;
 
         i = endIdx + 1;
         endIdx = Utils.SkipTo(str, i, ",)");
-        vec.z = float.Parse(str.Substring(i, endIdx - i));
+        vec.z = float.Parse(str.Substring(i, endIdx - i), System.Globalization.CultureInfo.InvariantCulture);
         if (endIdx >= str.Length || str[endIdx] == ')')
             return vec;
 
         i = endIdx + 1;
         endIdx = Utils.SkipTo(str, i, ",)");
-        vec.y = float.Parse(str.Substring(i, endIdx - i));
+        vec.y = float.Parse(str.Substring(i, endIdx - i), System.Globalization.CultureInfo.InvariantCulture);
 
         return vec;
     }
