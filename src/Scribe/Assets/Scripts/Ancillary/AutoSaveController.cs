@@ -85,7 +85,6 @@ public class AutoSaveController : MonoBehaviour
                 cameraController.portalHandler.SendAutoSaveToServer(fileName, cameraController.sceneName);
             }
             SceneModified.ClearAutoSave();
-            SceneModified.Clear();
         }
         else
         {
