@@ -54,7 +54,7 @@ namespace Walkthrough2D
         public override void EditLabel()
         {
             EditLabel(this, labelTMP.text);
-            editLabelInputField.AddOnUpdateListener(() => { TabCycle(); });
+            editLabelInputField.AddOnUpdateListener(TabCycle);
             editLabelInputField.AllowNumbersOnly();
             editLabelInputField.SetToNumberPadCustom();
             OnScreenKeyboard osk = CameraController.self.onScreenKeyboard;
@@ -81,7 +81,9 @@ namespace Walkthrough2D
                 UndoAction.Add(UndoType.ChangeRoomName, _roomEntity.room.gameObject, flags: 0, includeParent: true);
                 _roomEntity.room.imperialDimension = value;
             }
-            editLabelInputField.RemoveOnUpdateListener(() => { TabCycle(); });
+            editLabelInputField.RemoveOnUpdateListener(TabCycle);
+            if (_checkBtn != null)
+                CameraController.self.onScreenKeyboard.SetDefaultKey53Listener();
             _unitsPtr = 0;
             roomLabel.StopLabelEdit(this);
         }
