@@ -53,7 +53,7 @@ namespace Walkthrough2D
         public override void EditLabel()
         {
             EditLabel(this, labelTMP.text);
-            editLabelInputField.AddOnUpdateListener(() => { TabCycle(); });
+            editLabelInputField.AddOnUpdateListener(TabCycle);
             editLabelInputField.AllowNumbersOnly();
             editLabelInputField.SetToNumberPadCustom();
             OnScreenKeyboard osk = CameraController.self.onScreenKeyboard;
@@ -80,7 +80,7 @@ namespace Walkthrough2D
                 _roomEntity.room.metricDimension = value;
             }
 
-            editLabelInputField.RemoveOnUpdateListener(() => { TabCycle(); });
+            editLabelInputField.RemoveOnUpdateListener(TabCycle);
             CameraController.self.onScreenKeyboard.SetDefaultKey53Listener();
             _checkBtn = null;
             _unitsPtr = 0;
