@@ -143,6 +143,10 @@ namespace Walkthrough2D
 
         static void SetUpSlideCavity (DoorReference doorRef)
         {
+            if (doorRef.openingView2D == null) {
+                return;
+            }
+
             VectorLine line = GenerateCavity(doorRef);
             line.rectTransform.SetParent (doorRef.entity.GetTransform ());
             line.rectTransform.localScale = Vector3.one;
