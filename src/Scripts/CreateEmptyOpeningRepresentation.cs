@@ -141,9 +141,11 @@ namespace Walkthrough2D
                 VectorLine.SetCamera3D(cam);
             }
 
-            line.SetWidth(openingReference.thickness * CameraController.self.w2dScaleFactor);
-            line.Draw3D();
-            W2DUtils.SetParentAndFollow(line.rectTransform, holder);
+            if (line != null) {
+                line.SetWidth(openingReference.thickness * CameraController.self.w2dScaleFactor);
+                line.Draw3D();
+                W2DUtils.SetParentAndFollow(line.rectTransform, holder);
+            }
 
             if (architraveLine != null) {
                 architraveLine.SetWidth(openingReference.thickness * CameraController.self.w2dScaleFactor * 1.3f);
