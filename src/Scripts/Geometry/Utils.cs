@@ -123,6 +123,7 @@ public static partial class Utils {
 		}
 		
 		// create merged mesh
+		meshes = meshes.Where(m => m != null).ToArray();
 		Mesh combined = MergeMeshes(meshes);
 		if(combined == null) return null;
 		// create new gameobject and populate it with the mesh
@@ -259,7 +260,7 @@ public static partial class Utils {
 		};
 		mergedObj.AddComponent<MeshFilter>().mesh = mergedMesh;
 		MeshRenderer mergedRend = mergedObj.AddComponent<MeshRenderer>();
-		mergedRend.sharedMaterials = mats;
+		mergedRend.sharedMaterials = mats ?? (mergeMaterials ? new Material[] { rend.sharedMaterial } : rend.sharedMaterials);
 
 		return mergedObj;
 	}
@@ -365,7 +366,7 @@ public static partial class Utils {
 		if(origMesh == null) return null;
 		
 		Vector3[] verts = new Vector3[origMesh.vertexCount];
-		Vector3[] norms = new Vector3[origMesh.vertexCount];
+		Vector3[] norms = (origMesh.normals != null && origMesh.normals.Length == origMesh.vertexCount) ? new Vector3[origMesh.vertexCount] : null;
 		for(int i = 0; i < origMesh.vertexCount; ++i) {
 			verts[i] = LocalTransformPt(obj.transform, origMesh.vertices[i]);
 			if(origMesh.normals != null && origMesh.normals.Length == origMesh.vertexCount) {
@@ -378,7 +379,7 @@ public static partial class Utils {
 		Mesh newMesh = new Mesh();
 		newMesh.name = origMesh.name + "_absorbed";
 		newMesh.vertices = verts;
-		newMesh.normals = norms;
+		if(norms != null) newMesh.normals = norms;
 		newMesh.uv = origMesh.uv;
 		newMesh.uv2 = origMesh.uv2;
 		newMesh.uv3 = origMesh.uv3;
@@ -544,7 +545,7 @@ public static partial class Utils {
 		for(int i = 0; i < triLists.Count; ++i)
 			slicedMesh.SetTriangles(triLists[i].ToArray(), i);
 		slicedMesh.RecalculateBounds();
-		if(slicedMesh.normals == null || slicedMesh.normals.Length != mesh.vertexCount)
+		if(slicedMesh.normals == null || slicedMesh.normals.Length != slicedMesh.vertexCount)
 			slicedMesh.RecalculateNormals();
 
 		// if a new game object was asked for, store the mesh in it
