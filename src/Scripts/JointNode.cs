@@ -717,7 +717,7 @@ public class JointNode {
 					}
 				}
 			}
-			success = SpreadOverLocksFirst(nextNode, options);
+			success = success && SpreadOverLocksFirst(nextNode, options);
 		}
 
 		RecordedJointNodes.Record(success ? "Finished" : "Cancelled");
