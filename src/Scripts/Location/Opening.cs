@@ -242,7 +242,7 @@ public class Opening : System.IComparable<Opening>
 		bool hasDoorSills = false;
 		for (int i = 0; i < apron.Length; i++)
 		{
-			if (apron[i].isEnabled || sill[i].isEnabled)
+			if ((apron[i] != null && apron[i].isEnabled) || (sill[i] != null && sill[i].isEnabled))
 			{
 				hasDoorSills = true;
 				break;
@@ -1229,6 +1229,7 @@ public class Opening : System.IComparable<Opening>
 			dimensions = new Dimension3D(CameraController.self.camDimension);
 		DestroyDimensions();
 		dimensions = new Dimension3D(CameraController.self.camDimension);
+		needCreation = true;
 		dimensions.DrawDimensionLine(Dimension3D.LinePosition.Top, wallVertEndPt, holeVertStartPt, null, "Bars", 20);
 		dimensions.DrawDimensionLine(Dimension3D.LinePosition.Vertical, holeVertStartPt, holeVertEndPt, null, "Bars", 20);
         if (emptyOpening.isWindowOpening || window != null)
