@@ -165,6 +165,8 @@ public class MinimapUIHandler : MonoBehaviour
 			button.textContent.alignment = TextAnchor.MiddleCenter;
 			button.onValueChanged.AddListener((on) =>
 			{
+				if (!on)
+					return;
 				selectedFloorName = button.name;
 				floor.onFloorClicked.Invoke();
 			});
