@@ -63,8 +63,8 @@ namespace Walkthrough2D.AreaModule {
    foreach (var source in allColumns) {
     if (target == source)
      continue;
-    if (source.IsSunk() || source.GetRoom() != archRoom)
-     source.IsObjectSunkInRoom(archRoom);
+    if ((source.IsSunk() || source.GetRoom() != archRoom) && !source.IsObjectSunkInRoom(archRoom))
+     continue;
     if (!AreColumnEffectOverlapping(target, source))
      continue;
     CutColumnFromSpace(source.GetColumn(), polygons);
