@@ -161,6 +161,7 @@ public class RoomType
         {
             List<string> roomNameList = new List<string>();
             var jNode = _jNode["RoomNames"].AsArray;
+            if (jNode == null) return roomNameList.ToArray();
             for (int i = 0; i < jNode.Count; i++)
             {
                 roomNameList.Add(jNode[i].Value);
