@@ -1,6 +1,7 @@
-// Stand-in for MiniJSON (namespace MiniJSON): Json.Serialize. System.Text.Json writes the text.
+// Stand-in for MiniJSON (namespace MiniJSON): Json.Serialize and Json.Deserialize. System.Text.Json writes and reads the text.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -20,6 +21,46 @@ namespace MiniJSON
                 using (var writer = new Utf8JsonWriter(stream, options))
                     WriteValue(writer, obj);
                 return Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
+
+        /// <summary>Objects become Dictionary&lt;string, object&gt;, arrays List&lt;object&gt;, whole numbers long,
+        /// other numbers double; null where the text is not JSON.</summary>
+        public static object Deserialize(string json)
+        {
+            try
+            {
+                using (JsonDocument doc = JsonDocument.Parse(json))
+                    return ReadValue(doc.RootElement);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        static object ReadValue(JsonElement e)
+        {
+            switch (e.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    var dict = new Dictionary<string, object>();
+                    foreach (JsonProperty p in e.EnumerateObject()) dict[p.Name] = ReadValue(p.Value);
+                    return dict;
+                case JsonValueKind.Array:
+                    var list = new List<object>();
+                    foreach (JsonElement item in e.EnumerateArray()) list.Add(ReadValue(item));
+                    return list;
+                case JsonValueKind.String:
+                    return e.GetString();
+                case JsonValueKind.Number:
+                    return e.TryGetInt64(out long l) ? (object)l : e.GetDouble();
+                case JsonValueKind.True:
+                    return true;
+                case JsonValueKind.False:
+                    return false;
+                default:
+                    return null;
             }
         }
 

@@ -21,8 +21,8 @@ public class ScribeDataHelper
     public static Dictionary<string, object> ObjectToDictionary(System.Object obj)
     {
         Dictionary<string, object> dict = new Dictionary<string, object>();
-        string json = MiniJSON.Json.Serialize(obj);
-        return JsonUtility.FromJson<Dictionary<string, object>>(json);
+        string json = JsonUtility.ToJson(obj);
+        return MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
     }
 
     public static T JSONToObject<T>(string jsonString)
