@@ -244,11 +244,15 @@ public class ScribeServerSyncHandler
         {
             if (!InputExtension.HasSpecialCharacters(itm.FileName))
             {
+                string dwnResp = await DownloadSketchFileAsync(UserID, itm.FileName);
+                if (dwnResp != "done")
+                {
+                    continue;
+                }
+
                 ScribeLocalDBHandler localDB = new ScribeLocalDBHandler(UserID);
                 localDB.CheckUserDatabase();
                 localDB.SaveUserSketchFromServer(itm);
-
-                await DownloadSketchFileAsync(UserID, itm.FileName);
             }
         }
 
