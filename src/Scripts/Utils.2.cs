@@ -558,13 +558,13 @@ public static partial class Utils {
 		if (i == i1) {
 			return 0;
 		}
-		return float.Parse(line.Substring(i1, i - i1));
+		return float.Parse(line.Substring(i1, i - i1), System.Globalization.CultureInfo.InvariantCulture);
 	}
 	public static float ReadFloat(string str) {
 		if (string.IsNullOrEmpty(str)) {
 			return 0;
 		}
-		return float.Parse(str);
+		return float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	public static Vector3 ReadVector3(string line, ref int i) {
@@ -894,7 +894,7 @@ public static partial class Utils {
 	static bool ArePointsOnDifferentSides(Vector3 startLine, Vector3 endLine, Vector3 pt1, Vector3 pt2) {
 		bool result = false;
 		Vector3 Bsub1 = endLine - startLine;
-		Vector3 Nk = new Vector3(-Bsub1.z, Bsub1.y, Bsub1.x);
+		Vector3 Nk = new Vector3(-Bsub1.z, 0f, Bsub1.x);
 		float sig1 = Vector3.Dot(Nk, pt1 - startLine);
 		float sig2 = Vector3.Dot(Nk, pt2 - startLine);
 		if (sig1 * sig2 < 0) {
