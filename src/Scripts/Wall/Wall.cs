@@ -258,9 +258,13 @@ public partial class Wall : BaseObject, Directable {
 		if (whichEnd == WhichEnd.Start) {
 			sidePt = side.start;
 			aWalk = aWalk.otherWay;										// We are at the part of the tall wall that is closest to the wall end
+			if (aWalk.wallSide == null)
+				return false;
 			nwEndPos = aWalk.wallSide.end;
 		} else {
 			sidePt = side.end;
+			if (aWalk.wallSide == null)
+				return false;
 			nwEndPos = aWalk.wallSide.start;
 		}
 
