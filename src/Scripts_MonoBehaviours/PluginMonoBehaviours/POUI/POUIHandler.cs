@@ -541,12 +541,45 @@ public class POUIHandler : MonoBehaviour
 
         try
         {
-            StartCoroutine(DownloadAllThumbnails());
+            StartCoroutine(RunCatchingErrors(DownloadAllThumbnails()));
         }
         catch (System.Exception)
         {
 
             NotificationController.ShowWithInfoIcon("Error Download!", 4f);
+        }
+    }
+
+    private IEnumerator RunCatchingErrors(IEnumerator routine)
+    {
+        var stack = new Stack<IEnumerator>();
+        stack.Push(routine);
+        while (stack.Count > 0)
+        {
+            object current = null;
+            bool failed = false;
+            bool finished = false;
+            try
+            {
+                if (!stack.Peek().MoveNext()) finished = true;
+                else current = stack.Peek().Current;
+            }
+            catch (System.Exception)
+            {
+                failed = true;
+            }
+
+            if (failed)
+            {
+                hasErrorDownloadingObjects = true;
+                NotificationController.ShowWithInfoIcon("Error Download!", 4f);
+                if (OnFinishedDownloadCache != null) OnFinishedDownloadCache();
+                yield break;
+            }
+
+            if (finished) stack.Pop();
+            else if (current is IEnumerator) stack.Push((IEnumerator)current);
+            else yield return current;
         }
     }
 
