@@ -25,6 +25,11 @@ public class SaveSceneController : MonoBehaviour
                     QueuedPopupViews.SetChild(m_modelView.transform);
                     m_modelView.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
                 }
+                else
+                {
+                    sceneBrowseHandler = new SceneBrowseHandler(m_modelView.FileBrowser, m_modelView.GetComponent<PopupView>());
+                    sceneBrowseHandler.SetupBrowser();
+                }
             }
             return m_modelView;
         }
