@@ -15,7 +15,7 @@ public static partial class Utils
   public static bool IsPointInWedge(Vector3 pt, Vector3 centre, Vector3 a, Vector3 b, bool clockwise)
   {
     // If the direction from the centre varies from the direction of the arc by less than 180 degree to both sides, it's inside the arc
-    return IsDirectionBetween(pt - centre, a, b, clockwise);
+    return IsDirectionBetween(pt - centre, a - centre, b - centre, clockwise);
   }
 
   // ---------- 2D low-level functions used by triangulation algorithm ------
@@ -527,6 +527,7 @@ public static partial class Utils
         resultSubPolys = new LinkedList<PolygonPt>();
 
         ptStart = intriXZ;
+        startHolePtIdx = -1;
         firstHoleIdx = 0;
         ptLast = PolygonPt.NewNode(intriXZ.Value);
 
