@@ -77,6 +77,7 @@ namespace Walkthrough2D.Minimap {
             zoomButton.Init(structure);
             uiHandler.Initialize(CameraController.self.rectVariant, minimapToggle);
             minimapView = uiHandler.areaHolder.GetComponent<Image>();
+            knownHolder = viewTransform;
             minimapView.color = Color.clear;
             minimapObj.SetActive(false);
         }
