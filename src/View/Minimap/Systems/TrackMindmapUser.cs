@@ -6,6 +6,7 @@ namespace Walkthrough2D.Minimap {
         public void Update(W2DStructure wStructure) {
             var minimap = wStructure as MinimapStructure;
             if (minimap.user.view2D == null) {
+                minimap.followingViews.Remove(minimap.user.view2D);
                 GameObject newUserView = UserReference.CreateMinimapPlayer(minimap.user);
                 newUserView.transform.SetParent(minimap.userHolder.transform);
                 SetupGlobalHolderChildren.SetLocalY(newUserView.transform, 0.05f);
@@ -21,6 +22,7 @@ namespace Walkthrough2D.Minimap {
                 }
                 //Some view stuff is null or materials are destroyed because deactivated for very long
                 if (avatar.view2D == null || avatar.view2D.GetGameObject() == null) {
+                    minimap.followingViews.Remove(avatar.view2D);
                     GameObject newUserView = UserReference.CreateMinimapPlayer(avatar);
                     newUserView.transform.SetParent(minimap.userHolder.transform);
                     SetupGlobalHolderChildren.SetLocalY(newUserView.transform, 0.001f);
