@@ -1216,7 +1216,11 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
             if (previousRoom.storey != curStorey)
             {
                 Vector3 viewPoint = previousRoom.GetPtInRoom();
-                previousRoom = NearestRoom(curStorey, viewPoint);
+                ArchRoom nearest = curStorey != null ? NearestRoom(curStorey, viewPoint) : null;
+                if (nearest != null)
+                {
+                    previousRoom = nearest;
+                }
             }
             RoomButtonCB(previousRoom);
         }
