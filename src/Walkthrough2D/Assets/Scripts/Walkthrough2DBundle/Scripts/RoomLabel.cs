@@ -234,6 +234,9 @@ namespace Walkthrough2D {
 
 		public void SetFontSize() {
 			ArrangeLayout();
+			if (labelTMP == null) {
+				return;
+			}
 
 			// Size constant factors
 			float cameraSize = viewingCamera.orthographicSize / (viewingCamera.unityCamera.pixelHeight / 2f);
@@ -249,8 +252,8 @@ namespace Walkthrough2D {
 
 			// Apply that font size
 			labelTMP.fontSize = fontSize;
-			metricLabel.labelTMP.fontSize = fontSize;
-			imperialLabel.labelTMP.fontSize = fontSize;
+			if (metricLabel != null) metricLabel.labelTMP.fontSize = fontSize;
+			if (imperialLabel != null) imperialLabel.labelTMP.fontSize = fontSize;
 
 			if (ratio > 0f | isPreview) { // If visible, update the label
 				Vector3[] vertices = room.floorObj.GetComponent<MeshFilter>().mesh.vertices;
@@ -265,23 +268,23 @@ namespace Walkthrough2D {
 						}
 					});
 					labelTMP.gameObject.SetActive(false);
-					metricLabel.labelTMP.gameObject.SetActive(false);
-					imperialLabel.labelTMP.gameObject.SetActive(false);
+					if (metricLabel != null) metricLabel.labelTMP.gameObject.SetActive(false);
+					if (imperialLabel != null) imperialLabel.labelTMP.gameObject.SetActive(false);
 				} else if(isPreview) {
 					if (labelTMP.gameObject.activeSelf) {
 						labelTMP.gameObject.SetActive(true);
 					}
-					if (metricLabel.labelTMP.gameObject.activeSelf) {
+					if (metricLabel != null && metricLabel.labelTMP.gameObject.activeSelf) {
 						metricLabel.labelTMP.gameObject.SetActive(true);
 					}
-					if (imperialLabel.labelTMP.gameObject.activeSelf) {
+					if (imperialLabel != null && imperialLabel.labelTMP.gameObject.activeSelf) {
 						imperialLabel.labelTMP.gameObject.SetActive(true);
 					}
 					onTextHide?.Invoke(true);
 				} else {
 					labelTMP.gameObject.SetActive(true);
-					metricLabel.labelTMP.gameObject.SetActive(true);
-					imperialLabel.labelTMP.gameObject.SetActive(true);
+					if (metricLabel != null) metricLabel.labelTMP.gameObject.SetActive(true);
+					if (imperialLabel != null) imperialLabel.labelTMP.gameObject.SetActive(true);
 					onTextHide?.Invoke(true);
 				}
 				if (room.IsFloorHidden() && CameraController.self.modeStatus == 4) {
@@ -289,8 +292,8 @@ namespace Walkthrough2D {
 				}
 			} else { // Label is too small, hide it
 				labelTMP.gameObject.SetActive(false);
-				metricLabel.labelTMP.gameObject.SetActive(false);
-				imperialLabel.labelTMP.gameObject.SetActive(false);
+				if (metricLabel != null) metricLabel.labelTMP.gameObject.SetActive(false);
+				if (imperialLabel != null) imperialLabel.labelTMP.gameObject.SetActive(false);
 				onTextHide?.Invoke(false);
 			}
 			UpdateRoomName(isPreview ? (ratio <= 0f) : ratio < 1f );
