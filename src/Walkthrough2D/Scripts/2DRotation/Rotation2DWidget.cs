@@ -215,9 +215,10 @@ public sealed class CircularArcXZLine : LineBase
         Vector3 start_rad = startPt - circleCenter;
         Vector3 end_rad = endPt - circleCenter;
 
-        // Calculate the angle between start and end
-        float start_angle = Utils.Angle(start_rad, end_rad);
-        float end_angle = Utils.Angle(end_rad, start_rad);
+        // Calculate the angles of start and end
+        float start_angle = Mathf.Atan2(start_rad.z, start_rad.x) * Mathf.Rad2Deg;
+        float end_angle = Mathf.Atan2(end_rad.z, end_rad.x) * Mathf.Rad2Deg;
+        end_angle = start_angle + Mathf.DeltaAngle(start_angle, end_angle);
 
         // Lerp between those values based on ratio
         float lerp_angle = Mathf.Lerp(start_angle, end_angle, ratio) * Mathf.Deg2Rad;
@@ -236,7 +237,7 @@ public sealed class CircularArcXZLine : LineBase
 
     public override Vector3 GetNormal(float ratio)
     {
-        Vector3 normal = GetPoint(ratio) - arcCentre;
+        Vector3 normal = GetPoint(ratio) - GetCircleCenter();
         normal.y = 0;
         normal.Normalize();
 
