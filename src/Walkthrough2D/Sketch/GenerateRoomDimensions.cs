@@ -95,10 +95,10 @@ namespace Walkthrough2D
                 if ((refPts[1] - refPts[0]).magnitude > maxLength)
                 {
                     isectPt = currIsectPt;
+                    maxLength = (refPts[1] - refPts[0]).magnitude;
                 }
                 currIsectPt += currDimLineDir * increment;
                 dimDir = refPts[1] - refPts[0];
-                maxLength = dimDir.magnitude;
                 roomRef.GetDimensionLineEndPoints(out refPts, out wvs, currIsectPt, lineDirection);
                 
             } while (roomRef.archRoom.IsPointInRoom(currIsectPt));
