@@ -210,6 +210,13 @@ public class WallGraph : MonoBehaviour {
         pt1 = Vector3.zero; 
         pt2 = Vector3.zero;
 
+        Vector3 d1 = side1A.endPt - side1A.startPt;
+        Vector3 d2 = side2A.endPt - side2A.startPt;
+        if(Mathf.Approximately(d1.x * d2.z - d1.z * d2.x, 0f)) {
+            // parallel sides have no intersection point
+            return false;
+        }
+
         WhichEnd w1a = NodeLineJunction.GetClosestEndWithJunction(junction, side1A);
         WhichEnd w1b = NodeLineJunction.GetClosestEndWithJunction(junction, side1B);
         WhichEnd w2a = NodeLineJunction.GetClosestEndWithJunction(junction, side2A);
@@ -379,6 +386,14 @@ public class WallGraph : MonoBehaviour {
                 edges.Remove(junction.edges[1]);
                 
                 edges.Add(mergedLine);
+
+                foreach(NodeLineJunction other in nodes) {
+                    for(int k = 0; other != junction && k < other.edges.Count; k ++) {
+                        if(other.edges[k] == junction.edges[0] || other.edges[k] == junction.edges[1]) {
+                            other.edges[k] = mergedLine;
+                        }
+                    }
+                }
 
                 nodes.RemoveAt(i);
             }

@@ -29,6 +29,7 @@ namespace UnityEngine
             foreach (float v in values) if (v < m) m = v;
             return m;
         }
+        public static bool Approximately(float a, float b) => Abs(a - b) <= 1e-6f * Max(Abs(a), Abs(b));
         public static float DeltaAngle(float current, float target)
         {
             float delta = (target - current) % 360f;
