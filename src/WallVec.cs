@@ -2101,7 +2101,7 @@ public class WallVec : ICurveUser {
 					}
 					startSubSegmentIdx = isoMeshes.Count;
 					Utils.CreateSkirtingBoard(isoMeshes, "", skirtingType, profile, segStart, segEnd, prevDir, nextDir, worldUp, intoWall, flipProfile, false, skirting, 0.0f, null, null);
-					PrepareSkirtingMeshes(isoMeshes, startSubSegmentIdx, sideStart, sideEnd, origin, worldDir, startSideDir, endSideDir, origNextDir, origPrevDir, numSubdivs, openingIdx == 0, openingIdx == isoMeshes.Count - 1);
+					PrepareSkirtingMeshes(isoMeshes, startSubSegmentIdx, sideStart, sideEnd, origin, worldDir, startSideDir, endSideDir, origNextDir, origPrevDir, numSubdivs, openingIdx == 0, openingIdx == sideWall.openings.Count);
 					capStart = false;
 					capEnd = false;
 				}
