@@ -1123,7 +1123,7 @@ public partial class CameraController : MonoBehaviour, IMoveArrowPressed
     IEnumerator DisableCollisionDetection(ObjectInfo objInfo)
     {
         yield return new WaitForSeconds(0.1f);
-        EnableCollisionDetection(pastedObject, false);
+        EnableCollisionDetection(objInfo != null ? objInfo.gameObject : null, false);
     }
 
     #endregion
