@@ -59,7 +59,7 @@ namespace Walkthrough2D
 		void ApplyOSKPan()
 		{
 			CameraController controller = CameraController.self;
-			if(controller.onScreenKeyboard.isActive)
+			if(controller.onScreenKeyboard != null && controller.onScreenKeyboard.isActive)
 			{
 				if(controller.onScreenKeyboard == null || controller.onScreenKeyboard.focus == null)
 					return;
