@@ -48,6 +48,8 @@ namespace Walkthrough2D
 
 		public static void CreateRoomName(ArchRoom room, W2DStructure structure)
 		{
+			if(room == null)
+				return;
 			if(room == null || !room.isInterior || room.IsFloorHidden())
 			{
 				var rLabel = RoomLabel.CreateRoomLabels(room, structure.camera, structure.roomLabelHolder.transform,
