@@ -375,8 +375,10 @@ public class MovingRoom
                     else
                         MainSystem.recentUpdatedArea.AddWall(checkVec.wall);
 
+                    if (checkVec == endVec)
+                        break;
                     checkVec = checkVec.nextInRoom;
-                } while (checkVec != endVec);
+                } while (true);
             }
 
             // We're back at the start
