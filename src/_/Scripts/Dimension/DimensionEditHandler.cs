@@ -642,7 +642,7 @@ public class DimensionEditHandler : MonoBehaviour, IAllowKeycode
         {
             onEnterPressed();
         }
-        if (_dimensionEditView != null && controller.leica.IsConnected)
+        if (_dimensionEditView != null && _isEditingDimension && controller.leica.IsConnected)
         {
             SetLeicaValueToEditView();
         }
