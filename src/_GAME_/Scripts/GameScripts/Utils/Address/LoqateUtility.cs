@@ -300,7 +300,8 @@ public class LoqateUtility : MonoBehaviour
     if (_onFindResponseSuccess != null)
     {
       List<Responselist> tmpResponseList = new List<Responselist>();
-      for (int i = 0; i < orderCtr; i++)
+      int orderLimit = _responseList.Count > 0 ? Math.Max(orderCtr, _responseList.Max(x => x.orderNumber) + 1) : orderCtr;
+      for (int i = 0; i < orderLimit; i++)
       {
         tmpResponseList.AddRange(_responseList.Where(x => x.orderNumber == i));
         tmpResponseList.AddRange(_containerResponseList.Where(x => x.orderNumber == i));
