@@ -81,6 +81,7 @@ public class CSVTheme : ThemeReference
         catch (Exception e)
         {
             isFinished(GenerateFailedResponse($"Error on Downloader Sheet: {e.Message}"));
+            yield break;
         }
         
         if(themeURL.Length > 0)
@@ -100,6 +101,10 @@ public class CSVTheme : ThemeReference
             {
                 isFinished(GenerateFailedResponse($"Error on Target Google Sheet: {e.Message}"));
             }
+        }
+        else
+        {
+            isFinished(GenerateFailedResponse("Error on Downloader Sheet: theme URL not found"));
         }
     }
 
