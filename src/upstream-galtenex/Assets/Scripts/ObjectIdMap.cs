@@ -12,8 +12,10 @@ public class ObjectIdMap
 
     public static void Init ()
     {
-        if (HasDownloaded())
+        if (HasDownloaded()) {
+            BuildOldNameMap();
             return;
+        }
 
         map = new SortedDictionary<int, SharedObjectInfo>();
         BuildOldNameMap();
