@@ -204,6 +204,7 @@ public class Curve
         _radius = curve2._radius;
         _arcHeight = curve2._arcHeight;
         _arcClockwise = curve2._arcClockwise;
+        needsUpdate = true;
 
         if (reverseDirection)
         {
@@ -605,7 +606,7 @@ public class Curve
 
     public Vector3 GetNearestPt(Vector3 pt)
     {
-        Vector3 inwards = GetNormal(pt, true);
+        Vector3 inwards = GetNormal(pt, false);
         if (IsCurved())
         {
             if (IsCurvedConvex())
@@ -1125,13 +1126,14 @@ public class Curve
                     for (int k=startIndex; k!=endIndex; k+=dir)
                     {
                         // Add cached corner after adjusting offset for corners.
-                        Vector3 p2 = GetCornerPt(k);
+                        int c = dir > 0 ? k : k - 1; // corner index at the far end of segment k in walk direction
+                        Vector3 p2 = GetCornerPt(c);
                         if (offset != 0)
                         {
                             Vector3 p0 = p2;
-                            Vector3 p1 = GetCornerPt(k + dir);
-                            Vector3 dir0 = _directions[k];
-                            Vector3 dir1 = _directions[k+dir];
+                            Vector3 p1 = GetCornerPt(c + 1);
+                            Vector3 dir0 = _directions[c];
+                            Vector3 dir1 = _directions[c + 1];
 
                             p0 += Utils.CounterClock90(dir0) * offset;
                             p1 += Utils.CounterClock90(dir1) * offset;
