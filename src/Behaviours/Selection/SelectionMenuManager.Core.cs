@@ -96,7 +96,8 @@ public class SelectionMenuManager : MonoBehaviour
     void Awake()
     {
         _instance = this;
-        _selectionView = GetComponent<SelectionView>() ?? gameObject.AddComponent<SelectionView>();
+        _selectionView = GetComponent<SelectionView>();
+        if (_selectionView == null) _selectionView = gameObject.AddComponent<SelectionView>();
         _selectionView.Initialize();
 
         var viewHandlers = Resources.LoadAll<SelectElementViewHandler>(VIEW_HANDLERS_PATH);
