@@ -71,11 +71,13 @@ public class FilesTests
     [Fact]
     public void TheSiteMenuOffersAGuestTheLoginView()
     {
-        string output = App.Run(App.NewProperty, Commands(new[] { "dump " + SiteItem + "Login" }, Menu("Login"), new[] { "dump " + App.Popups }));
+        string output = App.Run(App.NewProperty, Commands(new[] { "dump " + SiteItem + "Login" }, Menu("Login"), new[] { "dump " + App.Popups },
+            LogIn("secret"), new[] { "dump " + SiteItem + "Login" }));
 
         Assert.Contains("TxtName \"Login\"", output);
         string popups = output.Substring(output.LastIndexOf("\nQueuedPopupViews"));
         Assert.True(popups.IndexOf("\n  LoginView(Clone)") > popups.IndexOf("\n  LoadScenePopup(Clone)"), popups);   // on top again
+        Assert.Contains("TxtName \"Logout\"", popups);   // the guest has logged in as jane
     }
 
     [Fact]
@@ -157,12 +159,13 @@ public class FilesTests
     public void AChangedPropertyIsBackedUpAfterFiveMinutes()
     {
         string dir = App.NewDataFolder();
-        App.RunIn(dir, Commands(App.NewProperty, DrawWall, new[] { "wait 9100" }));   // 300 s at 30 frames a second
+        string output = App.RunIn(dir, Commands(App.NewProperty, DrawWall, new[] { "wait 9100" }, Menu("New"), new[] { "dump " + Popup }));   // 300 s at 30 frames a second
 
         string[] backups = Directory.GetFiles(Path.Combine(dir, "Scenes", "Backup"));
         Assert.Single(backups);
         Assert.StartsWith("auto-save unsaved ", Path.GetFileName(backups[0]));
         Assert.EndsWith(".apex3d", backups[0]);
+        Assert.Contains("Title \"Hold on!\"", output);   // a backup is not a save: leaving the property still asks
     }
 
     [Fact]
