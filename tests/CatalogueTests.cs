@@ -2,7 +2,7 @@ using System.IO;
 using Xunit;
 using static App;
 
-// What the catalogue server gives beyond the Place Objects menu: the settings' environments (K1) and the catalogue
+// What the catalogue server gives beyond the Place Objects menu: the settings' environments and the catalogue
 // that an online run keeps for offline use.
 public class CatalogueTests
 {

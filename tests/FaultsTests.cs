@@ -4,7 +4,7 @@ using Xunit;
 using static App;
 
 // Mends of faults on the main paths that gave a job a visible result: the Place Objects panel opened by a wall's
-// AddDoor opener, and the stairs' Support section (F8). Screen pixels, origin bottom-left.
+// AddDoor opener, and the stairs' Support section. Screen pixels, origin bottom-left.
 public class FaultsTests
 {
     const string Left = "Canvas/ToolbarHolder/Toolbar/LeftAnchor";
@@ -32,7 +32,7 @@ public class FaultsTests
         Assert.Equal(1, Count(output, "\n  Garage\n"));
     }
 
-    // F8: the stairs' Support section offers the support and the style beneath as check boxes, the stairs' own
+    // The stairs' Support section offers the support and the style beneath as check boxes, the stairs' own
     // (Boxed, Steps) checked; a tap on "To Floor" checks that instead.
     [Fact]
     public void TheStairsSupportSectionOffersSupportAndStyleBeneath()

@@ -6,7 +6,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
 using static App;
 
-// Account and start-up (A) and property files (B): guest, account pages, the Site menu's login, new, the
+// Account and start-up and property files: guest, account pages, the Site menu's login, new, the
 // unsaved-changes guard, save, save as, auto-save, save on quit, window size and exit; offline: log in, auto-login,
 // log out, the first-run gate, the user's scene list (open, delete, search and sort), IFC and .mdl files.
 public class FilesTests

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static App;
 
-// Floors (G), area calculation (H), preview (I), undo and redo (J). Screen pixels, origin bottom-left.
+// Floors, area calculation, preview, undo and redo. Screen pixels, origin bottom-left.
 public class PlanTests
 {
     const string Level = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Level";
@@ -301,7 +301,7 @@ public class PlanTests
         Assert.Equal(new[] { "Living", "Service" }, Shown(groups, "Name"));
     }
 
-    // Area groups with what they hold (H5) and the preview's settings (I5) are saved in the property and come back with it.
+    // Area groups with what they hold and the preview's settings are saved in the property and come back with it.
     [Fact]
     public void AreasAndPreviewSettingsComeBackWithTheSavedProperty()
     {

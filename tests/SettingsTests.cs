@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 using static App;
 
-// Settings (K1), the theme's defaults (K2), the property address popup (C1) and multiplayer sessions (L1, L2).
+// Settings, the theme's defaults, the property address popup and multiplayer sessions.
 public class SettingsTests
 {
     const string Site = "Canvas/ToolbarHolder/Toolbar/LeftAnchor/Site";

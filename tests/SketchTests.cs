@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static App;
 
-// The 2D sketch editor (E): drawing walls and rooms, selecting, moving, the selection menu, deleting.
+// The 2D sketch editor: drawing walls and rooms, selecting, moving, the selection menu, deleting.
 // The plan's camera shows 1 m as 49 px; screen pixels, origin bottom-left.
 public class SketchTests
 {

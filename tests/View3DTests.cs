@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static App;
 
-// Viewing and navigation (D) and 3D editing (F), on a property of two rooms drawn in the sketch.
+// Viewing and navigation and 3D editing, on a property of two rooms drawn in the sketch.
 // Screen pixels, origin bottom-left; the 3D views' cameras are where the program puts them.
 public class View3DTests
 {
