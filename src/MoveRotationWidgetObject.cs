@@ -1,11 +1,10 @@
 using UnityEngine;
 using Walkthrough2D;
 
-public class MoveRotationWidget : IMovable
+public class MoveRotationWidgetObject : IMovable
 {
 	private Vector3 startHitPt;
     private float startAngle;
-	private ObjectInfo _objectInfo;
     private GameObject _objectToRotate;
     private RotationWidget _rotation3DWidget;
     private Rotation2DWidget _rotation2DWidget;
@@ -15,11 +14,10 @@ public class MoveRotationWidget : IMovable
     public Vector3 initialWorldClickPosition { get; set; }
     public bool multi { get; set; }
 
-    public MoveRotationWidget(Rotation2DWidget rotationWidget, GameObject objectToRotate)
+    public MoveRotationWidgetObject(Rotation2DWidget rotationWidget, GameObject objectToRotate)
     {
         _objectToRotate = objectToRotate;
         _rotation3DWidget = rotationWidget.go.GetComponent<RotationWidget>();
-        _objectInfo = _objectToRotate.GetComponent<ObjectInfo>();
         _rotation2DWidget = rotationWidget;
     }
 
@@ -50,19 +48,10 @@ public class MoveRotationWidget : IMovable
 
 			angle = angle + startAngle;
 
-            ObjectInfo objInfo = null;
-            if (this._objectToRotate != null)
-            {
-                objInfo = _objectToRotate.GetComponent<ObjectInfo>();
-            }
-            if (objInfo != null)
-			{
-                objInfo.SetAndSnapAngle(angle, false);
-            }
+            Vector3 angles = _objectToRotate.transform.eulerAngles;
+            angles.y = angle; 
+            _objectToRotate.transform.eulerAngles = angles;
         }
-
-        _objectInfo.OnMoved();
-        CameraController.self.InformFor2DRefresh(_objectInfo.gameObject);
 
         _rotation3DWidget.Grab();
 	}
@@ -72,19 +61,11 @@ public class MoveRotationWidget : IMovable
         UndoAction.Add(UndoType.RotateObject, _objectToRotate);
 		startHitPt = this.initialWorldClickPosition;
 		startAngle = _objectToRotate.transform.eulerAngles.y;
-        previousParent = _objectInfo.transform.parent.gameObject;
-
-        _objectInfo.PickUp(true, true, false, true);
         _rotation3DWidget.Grab();
 	}
 
 	public void OnStop(Vector3 position, W2DStructure sketcher)
 	{
-        GameObject newParent = (previousParent != CameraController.self.touchingLastGoodParent) ? previousParent : CameraController.self.touchingLastGoodParent;
-        _objectInfo.PutDown(newParent.gameObject, true, true, false);
-
-        _objectInfo.OnMoved();
-        
         _rotation3DWidget.Release();
         _rotation2DWidget.GetSelectable().select.Hide(); 
     }
