@@ -25,18 +25,11 @@ namespace MiniJSON
         }
 
         /// <summary>Objects become Dictionary&lt;string, object&gt;, arrays List&lt;object&gt;, whole numbers long,
-        /// other numbers double; null where the text is not JSON.</summary>
+        /// other numbers double.</summary>
         public static object Deserialize(string json)
         {
-            try
-            {
-                using (JsonDocument doc = JsonDocument.Parse(json))
-                    return ReadValue(doc.RootElement);
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
+            using (JsonDocument doc = JsonDocument.Parse(json))
+                return ReadValue(doc.RootElement);
         }
 
         static object ReadValue(JsonElement e)
