@@ -89,6 +89,7 @@ public class BasicMaterial {
 		}
 
 		MaterialVariant newV = new MaterialVariant(variants[0].material, color, emission);
+		newV.customProperty = customProperty;
 		variants.Add(newV);
 		return newV;
 	}

@@ -591,12 +591,11 @@ public class Column : BaseObject, ISpecialSelectionObject, ISelectionObject, ISn
     void UpdateHeight()
     {
         var objInfo = GetObjectInfo();
+        ClearBits(ColumnFlags.NeedHeight);
         if (objInfo.storey == null)
         {
             return;
         }
-
-        ClearBits(ColumnFlags.NeedHeight);
 
         float height = 0f;
         Vector3 pos = objInfo.transform.position;

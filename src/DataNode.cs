@@ -99,6 +99,8 @@ public class DataNode : ISerializable
 
     public void RemoveAllChild()
     {
+        foreach (DataNode child in children.Values) child.parent = null;
+        _cachedChildrenValues = null;
         children.Clear();
     }
     public bool RemoveChild(DataNode child)
@@ -133,6 +135,7 @@ public class DataNode : ISerializable
         {
             return;
         }
+        child.RemoveFromParent();
         _cachedChildrenValues = null;
         children[child.key] = child;
         child.parent = this;
@@ -216,10 +219,17 @@ public sealed class DataNode<T> : DataNode, ISerializable
         set { _value = value; }
     }
 
+    private DataNode() { }
+
     public override void GetObjectData(SerializationInfo info, StreamingContext context)
     {
         base.GetObjectData(info, context);
         info.AddValue("dataVal", _value, typeof(T));
+    }
+
+    public DataNode(SerializationInfo info, StreamingContext context) : base(info, context)
+    {
+        _value = (T)info.GetValue("dataVal", typeof(T));
     }
 
     public static DataNode<T> CreateDataNode(string key, T value)
@@ -387,6 +397,25 @@ public sealed class SelectionNode : DataNode
     public DataNode pressed { get; private set; }
     public DataNode highlighted { get; private set; }
     public DataNode disabled { get; private set; }
+
+    private SelectionNode() { }
+
+    public override void GetObjectData(SerializationInfo info, StreamingContext context)
+    {
+        base.GetObjectData(info, context);
+        info.AddValue("normal", normal, typeof(DataNode));
+        info.AddValue("pressed", pressed, typeof(DataNode));
+        info.AddValue("highlighted", highlighted, typeof(DataNode));
+        info.AddValue("disabled", disabled, typeof(DataNode));
+    }
+
+    public SelectionNode(SerializationInfo info, StreamingContext context) : base(info, context)
+    {
+        normal = (DataNode)info.GetValue("normal", typeof(DataNode));
+        pressed = (DataNode)info.GetValue("pressed", typeof(DataNode));
+        highlighted = (DataNode)info.GetValue("highlighted", typeof(DataNode));
+        disabled = (DataNode)info.GetValue("disabled", typeof(DataNode));
+    }
 
     public static SelectionNode CreateSelectionNode(
         string key,

@@ -99,9 +99,9 @@ public class DragAndDropUI : UIBehaviour, IBeginDragHandler, IEndDragHandler, ID
     public void OnEndDrag(PointerEventData eventData)
     {
         didUIScroll = false;
+        scrollRect.OnEndDrag(eventData);
         if (isDragging)
         {
-            scrollRect.OnEndDrag(eventData);
             CameraController.self.InformDragObjectFinished();
         }
         else

@@ -22,13 +22,13 @@ public class LoadSceneController : MonoBehaviour
 				var prefab = Resources.Load<GameObject>(@"UI/LoadScenePopup");
 				var gameOb = Instantiate(prefab);
 				m_modelView = gameOb.GetComponent<LoadSceneModelView>();
+				}
 
 				sceneBrowseHandler = new SceneBrowseHandler(m_modelView.FileBrowser, m_modelView.GetComponent<PopupView>());
 				m_modelView.FileBrowser.onPrimaryClicked += OnSceneOptionClicked;
 
 				sceneBrowseHandler.SetupBrowser();
 				Resources.UnloadUnusedAssets();
-				}
 			}
 
 			return m_modelView;

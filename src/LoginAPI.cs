@@ -80,7 +80,7 @@ public sealed class LoginAPI
 
 		if (user == null) return new UserSession(NO_USER.username, NO_USER.password);
 
-		return new UserSession(user.Username, ScribeDataHelper.SimpleDecrypt(user.Password));
+		return new UserSession(user.Username, ScribeDataHelper.SimpleDecrypt(user.Password), user.ID);
 	}
 
 	public void SetListener(IEvent evt)

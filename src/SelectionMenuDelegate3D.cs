@@ -875,6 +875,7 @@ public class SelectionMenuDelegate3D : MonoBehaviour {
         // anchor can ignore wallside and wall can ignore wallside while the
         // object is in the middle of the scene
         else if (selectedWall != null) {
+            wallSide = selectedWall.GetStableWallSide();
             skirting = wallSide.skirting;
             cornice = wallSide.cornice;
         }

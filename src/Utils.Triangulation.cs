@@ -480,7 +480,7 @@ public static partial class Utils
           if (hole2 == null)
           {
             // Create two-sided hole
-            hole2 = (PolygonPt[])origHole.Clone();
+            hole2 = Array.ConvertAll(origHole, pt => new PolygonPt(pt));
             Array.Reverse(hole2);
             bool wasOrigEdge = hole2[0].isOrigEdge; // Transfer orientation of isOrigEdge
             for (int i = 1; i < hole2.Length; i++)

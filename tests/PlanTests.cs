@@ -233,11 +233,12 @@ public class PlanTests
         Assert.Contains("Room_Name (inactive) \"Room\"", LastDump(output, "RoomNameHolder"));
     }
 
+    // A second press on the text while it is edited (to move the cursor) keeps what was typed.
     [Fact]
     public void TheDisclaimerIsShownAndEditedOnTheSheet()
     {
         string output = App.Run(RoomInPreview, Commands(new[] { "click " + PreviewPanel + "/ToggleSlider(Clone)[1]/SlideToggle", "wait 5", "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" },
-            Press(1339, 125), new[] { "type Canvas/DraggableInputField(Clone)/InputField Sold as seen", "key Return", "wait 5",
+            Press(1339, 125), new[] { "type Canvas/DraggableInputField(Clone)/InputField Sold as seen" }, Press(1339, 125), new[] { "key Return", "wait 5",
             "dump " + PreviewSheet + "/DisclaimerPanel(Clone)" }));
 
         Assert.Contains("DisclaimerPanel(Clone)\n  DisclaimerText \"Enter disclaimer text here\"", output);

@@ -151,7 +151,7 @@ namespace CalvoNex
 
             if (length < 2)
             {
-                return (Vector4)CastValue(typeof(Vector4), valueToParse);
+                return new Vector4() { x = (float)CastValue(typeof(float), valueToParse) };
             }
 
             if (length > 4) return new Vector4();

@@ -24,10 +24,6 @@ namespace Walkthrough2D.Preview
                         disclaimerController.CreateDraggableInputField();
                         StartEditDisclaimer();
                     }
-                    else
-                    {
-                        StartEditDisclaimer();
-                    }
                 }
                 else
                 {
